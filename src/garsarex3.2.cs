@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.GraphicsInterface;
+using Autodesk.AutoCAD.Geometry;
+using DotNetARX;
+using System.Data;
+using System.Windows.Forms;
+using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using Exception = System.Exception;
+
+using System.Data.OleDb;
+using Excel = NetOffice.ExcelApi;
+using CADApp = Autodesk.AutoCAD.ApplicationServices.Application;
+namespace garsarex
+{
+    public partial class garsarex3
+    {
+        [CommandMethod("getpol")]
+
+        public static void GetPolyline()
+        {
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+            Editor ed = doc.Editor;
+            try
+            {
+
+                using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = db.TransactionManager.StartTransaction())
+                {
+
+
+                    ObjectId layerysid1000 = LayerTools.AddLayer(db, "墙外轮廓线_设计（单体）");
+                    List<Line> prolist = db.GetEntsInModelSpace<Line>().Where(a => a.LayerId == layerysid1000).ToList();
+
+                    List<DBText> text = db.GetEntsInModelSpace<DBText>().Where(a => a.LayerId == layerysid1000).ToList();
+                    if (text.Count > 0)
+                    {
+
+                        var apro = new ProgressMeter();
+                        apro.SetLimit(text.Count);
+                        apro.Start("正在构线中...");
+                        foreach (var item in text)
+                        {
+                            apro.MeterProgress();
+                            System.Windows.Forms.Application.DoEvents();
+                            Point3d Point3d1 = new Point3d(item.Position.X, item.Position.Y, 0);
+                            Point3d Point3d2 = new Point3d(item.Position.X, item.Position.Y + 30000, 0);
+                            Point3dList linepointlist = new Point3dList();
+                            linepointlist.Add(Point3d1);
+                            linepointlist.Add(Point3d2);
+                            SelectionFilter filter = new SelectionFilter(new TypedValueList() { { 0, "LINE" } });
+
+                            PromptSelectionResult res = ed.SelectFence(linepointlist, filter);
+                            string sid = item.TextString;
+                            if (res.Status == PromptStatus.OK)
+                            {
+                                Line abc = new Line();
+                                foreach (ObjectId sle in res.Value.GetObjectIds())
+                                {
+                                    abc = trans.GetObject(sle, OpenMode.ForRead) as Line;
+                                    if (abc.StartPoint.Y - abc.EndPoint.Y < 10)
+                                    {
+                                        break;
+                                    }
+
+                                }
+
+                                Line abc1 = null;
+                                abc1 = abc.StartPoint.X > abc.EndPoint.X ? new Line(abc.StartPoint, abc.EndPoint) : abc1 = new Line(abc.EndPoint, abc.StartPoint);
+
+                                Polyline lastpol = new Polyline();
+
+
+                                if (abc1 != null)
+                                {
+                                    lastpol = getnextpoint(prolist, abc1);
+                                    if (lastpol != null)
+                                    {
+                                        RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
+                                        if (!pRat.Has("garsarex"))
+                                        {
+                                            RegAppTableRecord pRata = new RegAppTableRecord();
+                                            pRata.Name = "garsarex";
+                                            pRat.Add(pRata);
+                                            trans.AddNewlyCreatedDBObject(pRata, true);
+                                        }
+                                        ResultBuffer resbuf = new ResultBuffer();
+                                        resbuf.Add(new TypedValue(1001, "garsarex"));
+                                        resbuf.Add(new TypedValue(1000, item.TextString));
+                                        lastpol.XData = resbuf;
+                                        db.AddToModelSpace(lastpol);
+                                    }
+                                }
+
+                                if (lastpol != null)
+                                {
+                                    abc1 = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
+                                    Polyline lastpol1 = lastpol;
+                                    while (abc1 != null)
+                                    {
+                                        abc1 = null;
+                                        List<Line> lineChain = new List<Line>();
+
+                                        int vertices = lastpol.NumberOfVertices;
+
+                                        Point3d start = lastpol.GetPoint3dAt(vertices - 1);
+
+                                        for (int i = 0; i < vertices; i++)
+                                        {
+                                            //Find the next vertex
+                                            Point3d end = lastpol.GetPoint3dAt(i);
+
+                                            //Create a line from them
+                                            Line toadd = new Line(start, end);
+                                            //Add it to our chain
+                                            lineChain.Add(toadd);
+                                            //Update the start point of our next line to the 
+                                            //endpoint of the last line
+                                            start = end;
+                                        }
+
+                                        // Get the minimum sum of end X values
+                                        double minx = lineChain.Min(t => t.StartPoint.X + t.EndPoint.X);
+
+
+
+                                        // Now, return the line with exactly that sum
+                                        Line screwLine = lineChain.Find(t => t.StartPoint.X + t.EndPoint.X == minx);
+                                        if (screwLine != null
+                                            && Math.Abs(screwLine.StartPoint.X - screwLine.EndPoint.X) < 10)
+                                        {
+
+
+                                            Point3d Point3d1x = new Point3d(screwLine.StartPoint.X - 10, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
+                                            Point3d Point3d2x = new Point3d(screwLine.StartPoint.X - 501, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
+
+                                            Point3dList linepointlist1 = new Point3dList();
+                                            linepointlist1.Add(Point3d1x);
+                                            linepointlist1.Add(Point3d2x);
+
+
+                                            PromptSelectionResult res2 = ed.SelectFence(linepointlist1, filter);
+                                            if (res2.Status == PromptStatus.OK)
+                                            {
+
+                                                foreach (ObjectId sle in res2.Value.GetObjectIds())
+                                                {
+                                                    Line abc11x = trans.GetObject(sle, OpenMode.ForRead) as Line;
+                                                    if (abc11x.StartPoint.Y > abc11x.EndPoint.Y)
+                                                    {
+                                                        abc1 = new Line(abc11x.StartPoint, abc11x.EndPoint);
+                                                    }
+                                                    else
+                                                    {
+                                                        abc1 = new Line(abc11x.EndPoint, abc11x.StartPoint);
+                                                    }
+                                                    if (abc11x.StartPoint.X - abc11x.EndPoint.X < 10)
+                                                    {
+                                                        break;
+                                                    }
+                                                    abc1 = null;
+                                                }
+                                                if (abc1 != null)
+                                                {
+                                                    lastpol = getnextpoint(prolist, abc1);
+                                                    if (lastpol != null)
+                                                    {
+                                                        RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
+                                                        if (!pRat.Has("garsarex"))
+                                                        {
+                                                            RegAppTableRecord pRata = new RegAppTableRecord();
+                                                            pRata.Name = "garsarex";
+                                                            pRat.Add(pRata);
+                                                            trans.AddNewlyCreatedDBObject(pRata, true);
+                                                        }
+                                                        ResultBuffer resbuf = new ResultBuffer();
+                                                        resbuf.Add(new TypedValue(1001, "garsarex"));
+                                                        resbuf.Add(new TypedValue(1000, item.TextString));
+                                                        lastpol.XData = resbuf;
+                                                        db.AddToModelSpace(lastpol);
+                                                    }
+                                                }
+                                            }
+                                        }
+                                    }
+
+
+
+
+                                    abc1 = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
+                                    lastpol = lastpol1;
+
+                                    while (abc1 != null)
+                                    {
+
+                                        abc1 = null;
+                                        List<Line> lineChain = new List<Line>();
+
+                                        int vertices = lastpol.NumberOfVertices;
+
+                                        Point3d start = lastpol.GetPoint3dAt(vertices - 1);
+
+                                        for (int i = 0; i < vertices; i++)
+                                        {
+                                            //Find the next vertex
+                                            Point3d end = lastpol.GetPoint3dAt(i);
+
+                                            //Create a line from them
+                                            Line toadd = new Line(start, end);
+                                            //Add it to our chain
+                                            lineChain.Add(toadd);
+                                            //Update the start point of our next line to the 
+                                            //endpoint of the last line
+                                            start = end;
+                                        }
+
+                                        // Get the maximum sum of end X values
+                                        double maxx = lineChain.Max(t => t.StartPoint.X + t.EndPoint.X);
+
+
+
+                                        // Now, return the line with exactly that sum
+                                        Line screwLine = lineChain.Find(t => t.StartPoint.X + t.EndPoint.X == maxx);
+                                        if (screwLine != null
+                                            && Math.Abs(screwLine.StartPoint.X - screwLine.EndPoint.X) < 10)
+                                        {
+
+
+
+                                            Point3d Point3d1x = new Point3d(screwLine.StartPoint.X + 10, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
+                                            Point3d Point3d2x = new Point3d(screwLine.StartPoint.X + 501, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
+                                            Point3dList linepointlist1 = new Point3dList();
+                                            linepointlist1.Add(Point3d1x);
+                                            linepointlist1.Add(Point3d2x);
+
+
+                                            PromptSelectionResult res2 = ed.SelectFence(linepointlist1, filter);
+                                            if (res2.Status == PromptStatus.OK)
+                                            {
+
+                                                foreach (ObjectId sle in res2.Value.GetObjectIds())
+                                                {
+                                                    Line abc11x = trans.GetObject(sle, OpenMode.ForRead) as Line;
+                                                    if (abc11x.StartPoint.Y < abc11x.EndPoint.Y)
+                                                    {
+                                                        abc1 = new Line(abc11x.StartPoint, abc11x.EndPoint);
+                                                    }
+                                                    else
+                                                    {
+                                                        abc1 = new Line(abc11x.EndPoint, abc11x.StartPoint);
+                                                    }
+                                                    if (abc11x.StartPoint.X - abc11x.EndPoint.X < 10)
+                                                    {
+                                                        break;
+                                                    }
+                                                    abc1 = null;
+                                                }
+
+
+                                                if (abc1 != null)
+                                                {
+                                                    lastpol = getnextpoint(prolist, abc1);
+                                                    if (lastpol != null)
+                                                    {
+                                                        RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
+                                                        if (!pRat.Has("garsarex"))
+                                                        {
+                                                            RegAppTableRecord pRata = new RegAppTableRecord();
+                                                            pRata.Name = "garsarex";
+                                                            pRat.Add(pRata);
+                                                            trans.AddNewlyCreatedDBObject(pRata, true);
+                                                        }
+                                                        ResultBuffer resbuf = new ResultBuffer();
+                                                        resbuf.Add(new TypedValue(1001, "garsarex"));
+                                                        resbuf.Add(new TypedValue(1000, item.TextString));
+                                                        lastpol.XData = resbuf;
+                                                        db.AddToModelSpace(lastpol);
+                                                    }
+                                                }
+
+                                            }
+                                        }
+                                    }
+
+                                }
+                            }
+                        }
+                        apro.Stop();
+                    }
+                    else
+                    {
+                        Polyline p1 = new Polyline();
+                        p1 = getnextpoint(prolist, null);
+                        if (p1 != null)
+                        {
+                            db.AddToModelSpace(p1);
+                        }
+                    }
+
+                    trans.Commit();
+
+                }
+
+            }
+            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+            {
+                CADApp.ShowAlertDialog("出错了 " + ex.ToString());
+            }
+
+        }
+    }
+}

@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows;
 using DotNetARX;
-using NetOffice.ExcelApi.Tools;
 using NetOffice.ExcelApi;
 
 using ExcelApp = NetOffice.ExcelApi.Application;

@@ -278,7 +278,7 @@ namespace garsarex
         /// Sorts the passed list in place by dh before binding, so the caller's list order changes
         /// too. Coordinates are printed with three decimals, and xx and yy are shown as they stand.
         /// </summary>
-        void updateDHDataGridView(List<GHCLENT> listDHs)
+        public void updateDHDataGridView(List<GHCLENT> listDHs)
         {
             //sorting
             listDHs.Sort((x, y) => x.dh.CompareTo(y.dh));
@@ -1356,7 +1356,7 @@ namespace garsarex
                     {
                         if (zh.objId.IsValid)
                         {
-                            DBText st = zh.objId.GetObject(OpenMode.ForRead) as DBText;
+                            DBText st = zh.objId.GetObject(OpenMode.ForWrite) as DBText;
                             if (st != null)
                             {
                                 st.TextString = newZH;
@@ -1379,7 +1379,7 @@ namespace garsarex
 
                     // SendStringToExecute queues the command, so the redraw runs after this
                     // handler returns.
-                    acDoc.SendStringToExecute("redraw", true, false, true);
+                    acDoc.SendStringToExecute("redraw ", true, false, true);
                 }
             }
         }

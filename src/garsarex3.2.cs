@@ -7,7 +7,6 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.GraphicsInterface;
 using Autodesk.AutoCAD.Geometry;
 using DotNetARX;
 using System.Data;
@@ -20,7 +19,7 @@ using Excel = NetOffice.ExcelApi;
 using CADApp = Autodesk.AutoCAD.ApplicationServices.Application;
 namespace garsarex
 {
-    public partial class garsarex3
+    public partial class ghcl3
     {
         [CommandMethod("getpol")]
 
@@ -65,7 +64,7 @@ namespace garsarex
                                 foreach (ObjectId sle in res.Value.GetObjectIds())
                                 {
                                     abc = trans.GetObject(sle, OpenMode.ForRead) as Line;
-                                    if (abc.StartPoint.Y - abc.EndPoint.Y < 10)
+                                    if (Math.Abs(abc.StartPoint.Y - abc.EndPoint.Y) < 10)
                                     {
                                         break;
                                     }
@@ -161,7 +160,7 @@ namespace garsarex
                                                     {
                                                         abc1 = new Line(abc11x.EndPoint, abc11x.StartPoint);
                                                     }
-                                                    if (abc11x.StartPoint.X - abc11x.EndPoint.X < 10)
+                                                    if (Math.Abs(abc11x.StartPoint.X - abc11x.EndPoint.X) < 10)
                                                     {
                                                         break;
                                                     }
@@ -256,7 +255,7 @@ namespace garsarex
                                                     {
                                                         abc1 = new Line(abc11x.EndPoint, abc11x.StartPoint);
                                                     }
-                                                    if (abc11x.StartPoint.X - abc11x.EndPoint.X < 10)
+                                                    if (Math.Abs(abc11x.StartPoint.X - abc11x.EndPoint.X) < 10)
                                                     {
                                                         break;
                                                     }

@@ -16,7 +16,7 @@ namespace garsarex
 {
   
 
-    public partial class garsarex3
+    public partial class ghcl3
     {
         public static void insertdh(Point3d insertp, string dh,string zh)//插入点号函数接口
         {
@@ -71,7 +71,7 @@ namespace garsarex
                     atts.Add("DH", dh);
                     atts.Add("ZH", zh);
                     ObjectId idbIdDimId = BlockTools.InsertBlockReference(currentdb.CurrentSpaceId, "dh", "dh", insertp, new Scale3d(1), 0, atts);
-                    Addblkrefatt(idbIdDimId, "DH", "okok");
+                    Addblkrefatt(idbIdDimId, "DH", dh);
                     DBText dbT = new DBText();
                     dbT.TextString = dh;
                     dbT.Position = insertp;
@@ -527,7 +527,7 @@ namespace garsarex
                                 Entity ent = id.GetObject(OpenMode.ForRead) as Entity;
                                 if (ent.GetType() == typeof(DBText))
                                 {
-                                    WriteXdata(ent, "garsarex", "是","幢名文字");
+                                    WriteXdata(ent, "ghcl", "是","幢名文字");
                                 }        
                             }
                             ed.WriteMessage("确认" + entidslist.Count.ToString() + "个幢号文字");

@@ -23,7 +23,7 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace garsarex
 {
-	public partial class garsarex6
+	public partial class ghcl6
 	{
 		//把选中的轮廓线，插入到另外一个图。
 		[CommandMethod("AppendAxis", CommandFlags.UsePickSet | CommandFlags.Session)]

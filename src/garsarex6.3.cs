@@ -18,7 +18,7 @@ using garsarex;
 
 namespace garsarex
 {
-    public partial class garsarex6
+    public partial class ghcl6
     {
 
         [CommandMethod("WriteAxisNumber", CommandFlags.Modal)]

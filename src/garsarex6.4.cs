@@ -4,18 +4,13 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.GraphicsInterface;
-using Autodesk.AutoCAD.GraphicsSystem;
-using Autodesk.AutoCAD.Interop;
-using Autodesk.AutoCAD.Interop.Common;
-using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.EditorInput;
 
 using DotNetARX;
 
 namespace garsarex
 {
-	public partial class garsarex6
+	public partial class ghcl6
 	{
 		public static void hideblayers( Line line )
 		{

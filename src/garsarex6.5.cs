@@ -12,7 +12,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Colors;
-using Autodesk.AutoCAD.PlottingServices;
 
 using DotNetARX;
 using CadApp = Autodesk.AutoCAD.ApplicationServices.Application;
@@ -22,7 +21,7 @@ using CadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace garsarex
 {
-    public partial class garsarex6
+    public partial class ghcl6
     {
         [CommandMethod ("writeleveltoaxis")]
         public static void WriteLeveltoaxis()
@@ -144,7 +143,7 @@ namespace garsarex
                             DBText leveltext = txtid.GetObject(OpenMode.ForRead) as DBText;
                             Extents3d ext3d = leveltext.GeometricExtents;
                             var entk0 = (from k in deKEY.g
-                                         let en = k.entId.GetObject(OpenMode.ForRead) as Entity
+                                         let en = k.objId.GetObject(OpenMode.ForRead) as Entity
                                          select en).ToList();
 
                             var entk3ds = entk0.Select(e => new { a = e, d =(e.GetCenter().Y - ext3d.MinPoint.Y) < 0 ? Math.Abs (e.GetCenter().Y - ext3d.MinPoint.Y) : 3000d}).Where(rd=>rd.d<2000d).OrderBy(rd=>rd.d).Select(rd=> new {ent=rd.a,Ydis=rd.d}).ToList ();

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using DotNetARX;
-using NetOffice.Tools;
 
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -18,7 +17,7 @@ using acad = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace garsarex
 {
-	public partial class garsarex6
+	public partial class ghcl6
 	{
 		[CommandMethod("LocateAxis", CommandFlags.UsePickSet | CommandFlags.Session)]
 		public void sortkzxs()

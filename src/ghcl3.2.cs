@@ -16,8 +16,6 @@ using AcApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using AcDb = Autodesk.AutoCAD.DatabaseServices;
 using AcDbApp = Autodesk.AutoCAD.ApplicationServices.Application;
 using AcGe = Autodesk.AutoCAD.Geometry;
-using AcGi = Autodesk.AutoCAD.GraphicsInterface;
-using AcGs = Autodesk.AutoCAD.GraphicsSystem;
 using AcRx = Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Windows;
 using CadApplication = Autodesk.AutoCAD.ApplicationServices.Application;

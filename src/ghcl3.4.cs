@@ -20,6 +20,8 @@ namespace garsarex
     {
 
         //写坐标表
+        [CommandMethod("WriteCoord")]
+        public static void WriteCoordText() { WriteCoordText(28); }
         public static void WriteCoordText(int totalrow=28)
         {
             try

@@ -26,6 +26,7 @@ namespace garsarex
         /// 设置实体的xdata , option: 1.幢名文字 2.四至间距 3.最近间距 4. 项目名称 5.±0高程
         /// </summary>
         [CommandMethod("Set5Xd", CommandFlags.UsePickSet | CommandFlags.Redraw)]
+        public static void Set5Xd() { Set5Xd(""); }
         public static void Set5Xd(string option = "")
 		{
             Autodesk.AutoCAD.ApplicationServices.Document doc = AcadApp.DocumentManager.MdiActiveDocument;

@@ -19,6 +19,7 @@ namespace garsarex
         /// 获取样本文字的图层、颜色、样式和字高
         /// </summary>
         [CommandMethod("getsty")]
+        public static void gettextstyle() { gettextstyle(""); }
         public static void gettextstyle(string tstyle = "")
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;

@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.EditorInput;
 
 namespace garsarex
 {
-    public class ghcl6
+    public partial class ghcl6
     {
         [CommandMethod("DelPoxyEntity", CommandFlags.Redraw | CommandFlags.Modal)]
         public static void openzhs()

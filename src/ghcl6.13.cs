@@ -19,8 +19,8 @@ namespace garsarex
         private static ZHTreeView gridZH = null;
         private static KZXDataGridView gridKZX = null;
         private static GHCLENTAttrPane paneAttr = null;
-        private static DHDataGridView gridDH = null;
-        private static List<GHCLAxis> listGHCLAxis = new List<GHCLAxis>();
+        private static ZHTreeView gridDH => gridZH;
+        private static List<GARSAREXAxis> listGARSAREXAxis = new List<GARSAREXAxis>();
         private static bool bZHInited = false;
         private static bool bDefMenuAdded = false;
         private static string activedpalettename = "";

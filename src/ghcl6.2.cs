@@ -20,7 +20,6 @@ using DotNetARX;
 
 using acad_app = Autodesk.AutoCAD.ApplicationServices.Application;
 using System.Collections;
-using ExcelXLS;
 
 namespace garsarex
 {

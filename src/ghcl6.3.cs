@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using DotNetARX;
-using NetOffice.ExcelApi.Enums;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

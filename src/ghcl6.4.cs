@@ -84,7 +84,7 @@ namespace garsarex
                     }
 
                     if (type1 == GHCLENT.type_building_single_axis || type1 == GHCLENT.type_originlocateline || type2 == GHCLENT.type_building_single_axis || type2 == GHCLENT.type_originlocateline ||
-                        (type1 == GHCLENT.type_building_axis && ghent.classType == typeof(Line)) || (type2 == GHCLENT.type_building_axis && ghent.classType == typeof(Line)))
+                        (type1 == GHCLENT.type_building_axis && ghent1.classType == typeof(Line)) || (type2 == GHCLENT.type_building_axis && ghent2.classType == typeof(Line)))
                     {
                         if (ghent.dimpos.IsNullOrWhiteSpace())
                         {

@@ -4,12 +4,10 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Runtime;
-using MyTextBox;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using DotNetARX;
-using NetOffice;
 using System.Security.Cryptography;
 using System.Security.Policy;
 
@@ -165,6 +163,7 @@ namespace garsarex
                             Autodesk.AutoCAD.DatabaseServices.BlockReference dbRef = br.GetObject(OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.BlockReference;
                             DBObjectCollection dbs = new DBObjectCollection();
                             dbRef.Explode(dbs);
+                            dbRef.Erase();
                             List<ObjectId> selectids = new List<ObjectId>();
                             foreach (var item in dbs)
                             {

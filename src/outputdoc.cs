@@ -15,15 +15,13 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Collections.Generic;
-using Microsoft.Office.Interop.Excel;//引用excel表
 
 
-using Microsoft.Office.Core;
 using WordApp = Microsoft.Office.Interop.Word;//引用word
 using System.Linq;
 namespace garsarex
 {
-    class outputdoc
+    public class outputdoc
     {
         //杀word进程的方法
         public static void killWinWordProcess() //杀进程的方法 要用到System.Diagnostics;
@@ -36,7 +34,7 @@ namespace garsarex
             }
         }
         [CommandMethod("Savedoc")]
-        void savedoc()
+        public void savedoc()
         {
             killWinWordProcess();//打开词前先杀死已经打开的一些词文件
             Object FilePath;

@@ -1,0 +1,270 @@
+// Stand-in for AutoCAD's Editor: prompts answered by the host's script lines, selections computed over model space
+// (pick, window, crossing, fence, polygons, ALL, filters), the pickfirst set, the current view and screen/world conversion.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using CoreApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+
+namespace Autodesk.AutoCAD.EditorInput
+{
+    public sealed class Editor
+    {
+        internal const int ScreenWidth = 1000, ScreenHeight = 750;
+        internal Editor(Document doc) { Document = doc; }
+        public Document Document { get; }
+        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
+        public event PointMonitorEventHandler PointMonitor;
+
+        // 当前视图（俯视，中心、宽、高）
+        internal double CenterX, CenterY, Width, Height;
+        bool viewSet;
+
+        public void WriteMessage(string message) => CommandLine.Write(message);
+        public void WriteMessage(string message, params object[] parameter) => CommandLine.Write(string.Format(message, parameter));
+
+        // 取下一行作答并回显；null 表示 Esc（或脚本已完）
+        static string Answer(string message, bool allowSpaces)
+        {
+            string s = CommandLine.NextInput(allowSpaces);
+            CommandLine.Echo(message, s ?? "*取消*");
+            return s == null || s.Trim().Equals("*Cancel*", StringComparison.OrdinalIgnoreCase) ? null : s;
+        }
+
+        internal static bool TryPoint(string s, out Point3d p)
+        {
+            p = Point3d.Origin;
+            string[] f = (s ?? "").Trim().Split(',');
+            var v = new double[3];
+            if (f.Length < 2 || f.Length > 3) return false;
+            for (int i = 0; i < f.Length; i++)
+                if (!double.TryParse(f[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i])) return false;
+            p = new Point3d(v[0], v[1], v[2]);
+            return true;
+        }
+
+        PromptPointResult GetPointCore(string message, bool allowNone)
+        {
+            while (true)
+            {
+                string s = Answer(message, false);
+                if (s == null) return new PromptPointResult(PromptStatus.Cancel, Point3d.Origin);
+                if (s == "") return new PromptPointResult(PromptStatus.None, Point3d.Origin);
+                if (TryPoint(s, out Point3d p)) { Monitor(p); return new PromptPointResult(PromptStatus.OK, p); }
+                CommandLine.Write("需要点或选项关键字。\n");
+            }
+        }
+        public PromptPointResult GetPoint(PromptPointOptions options) => GetPointCore(options.Message, options.AllowNone);
+        public PromptPointResult GetCorner(PromptCornerOptions options) => GetPointCore(options.Message, options.AllowNone);
+
+        public PromptResult GetString(PromptStringOptions options)
+        {
+            string s = Answer(options.Message, options.AllowSpaces);
+            if (s == null) return new PromptResult(PromptStatus.Cancel, "");
+            return new PromptResult(PromptStatus.OK, s == "" && options.UseDefaultValue ? options.DefaultValue : s);
+        }
+
+        public PromptIntegerResult GetInteger(PromptIntegerOptions options)
+        {
+            while (true)
+            {
+                string s = Answer(options.Message, false);
+                if (s == null) return new PromptIntegerResult(PromptStatus.Cancel, 0);
+                if (s == "") return options.UseDefaultValue ? new PromptIntegerResult(PromptStatus.OK, options.DefaultValue) : new PromptIntegerResult(PromptStatus.None, 0);
+                if (int.TryParse(s, out int v)) return new PromptIntegerResult(PromptStatus.OK, v);
+                CommandLine.Write("需要整数值。\n");
+            }
+        }
+
+        public PromptFileNameResult GetFileNameForOpen(PromptOpenFileOptions options)
+        {
+            string s = Answer(options.Message, true);
+            if (s == null) return new PromptFileNameResult(PromptStatus.Cancel, "");
+            return s.Trim() == "" ? new PromptFileNameResult(PromptStatus.None, "") : new PromptFileNameResult(PromptStatus.OK, s.Trim());
+        }
+
+        public PromptEntityResult GetEntity(PromptEntityOptions options)
+        {
+            while (true)
+            {
+                string s = Answer(options.Message, false);
+                if (s == null) return new PromptEntityResult(PromptStatus.Cancel, ObjectId.Null, Point3d.Origin);
+                if (s == "") return new PromptEntityResult(PromptStatus.None, ObjectId.Null, Point3d.Origin);
+                if (!TryPoint(s, out Point3d p)) { CommandLine.Write("需要点或选项关键字。\n"); continue; }
+                Monitor(p);
+                Entity e = PickAt(p);
+                if (e == null) { CommandLine.Write("未选择对象。\n"); continue; }
+                if (options.Allowed.Count > 0 && !options.Allowed.Any(a => a.Item2 ? e.GetType() == a.Item1 : a.Item1.IsInstanceOfType(e)))
+                { CommandLine.Write(options.RejectMessage + "\n"); continue; }
+                return new PromptEntityResult(PromptStatus.OK, e.ObjectId, p);
+            }
+        }
+
+        public PromptSelectionResult GetSelection() => GetSelection(new PromptSelectionOptions());
+        public PromptSelectionResult GetSelection(PromptSelectionOptions options)
+        {
+            if (CommandLine.CurrentFlags is CommandFlags f && (f & CommandFlags.UsePickSet) != 0 && Document.Pickfirst.Length > 0)
+                return new PromptSelectionResult(Document.Pickfirst);
+            var ids = new List<ObjectId>();
+            while (true)
+            {
+                string s = Answer(options.MessageForAdding, true);
+                if (s == null) return new PromptSelectionResult(null, PromptStatus.Cancel);
+                if (s.Trim() == "") return new PromptSelectionResult(ids);
+                List<ObjectId> found = SelectBy(s, true);
+                if (found == null) { CommandLine.Write("*无效选择*\n"); continue; }
+                CommandLine.Write("找到 " + found.Count + " 个\n");
+                ids.AddRange(found.Except(ids));
+            }
+        }
+
+        // 选择行：ALL | W p1 p2 | C p1 p2 | WP p.. | CP p.. | F p.. | 点
+        internal List<ObjectId> SelectBy(string s, bool monitor)
+        {
+            string[] f = s.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string op = f[0].ToUpperInvariant();
+            if (op == "ALL") return Select(e => true, null);
+            var pts = new List<Point3d>();
+            foreach (string x in f.Skip(TryPoint(f[0], out _) ? 0 : 1))
+            {
+                if (!TryPoint(x, out Point3d p)) return null;
+                pts.Add(p);
+            }
+            if (pts.Count == 1 && f.Length == 1)
+            {
+                if (monitor) Monitor(pts[0]);
+                Entity e = PickAt(pts[0]);
+                return e == null ? new List<ObjectId>() : new List<ObjectId> { e.ObjectId };
+            }
+            if ((op == "W" || op == "C") && pts.Count == 2)
+                pts = new List<Point3d> { pts[0], new Point3d(pts[1].X, pts[0].Y, 0), pts[1], new Point3d(pts[0].X, pts[1].Y, 0) };
+            switch (op)
+            {
+                case "W": case "WP": return pts.Count < 3 ? null : Select(e => Inside(e, pts), null);
+                case "C": case "CP": return pts.Count < 3 ? null : Select(e => Crossing(e, pts), null);
+                case "F": return pts.Count < 2 ? null : Select(e => Fence(e, pts), null);
+            }
+            return null;
+        }
+
+        List<ObjectId> Select(Func<Entity, bool> test, SelectionFilter filter) =>
+            Document.Database.ModelSpaceEntities().Where(e => (filter == null || filter.Match(e)) && test(e)).Select(e => e.ObjectId).ToList();
+
+        public PromptSelectionResult SelectAll() => SelectAll(null);
+        public PromptSelectionResult SelectAll(SelectionFilter filter) => new PromptSelectionResult(Select(e => true, filter));
+        public PromptSelectionResult SelectFence(Point3dCollection fence) => SelectFence(fence, null);
+        public PromptSelectionResult SelectFence(Point3dCollection fence, SelectionFilter filter) =>
+            new PromptSelectionResult(Select(e => Fence(e, Pts(fence)), filter));
+        public PromptSelectionResult SelectCrossingPolygon(Point3dCollection polygon, SelectionFilter filter) =>
+            new PromptSelectionResult(Select(e => Crossing(e, Pts(polygon)), filter));
+        public PromptSelectionResult SelectWindowPolygon(Point3dCollection polygon, SelectionFilter filter) =>
+            new PromptSelectionResult(Select(e => Inside(e, Pts(polygon)), filter));
+
+        public PromptSelectionResult SelectImplied() => new PromptSelectionResult(Document.Pickfirst);
+        public void SetImpliedSelection(ObjectId[] selectedObjects) => Document.SetPickfirst(selectedObjects);
+
+        static List<Point3d> Pts(Point3dCollection c)
+        {
+            var l = new List<Point3d>();
+            for (int i = 0; i < c.Count; i++) l.Add(c[i]);
+            return l;
+        }
+
+        // --- 几何判断（XY 平面）
+        static bool InPolygon(Point3d p, List<Point3d> poly)
+        {
+            bool c = false;
+            for (int i = 0, j = poly.Count - 1; i < poly.Count; j = i++)
+                if ((poly[i].Y > p.Y) != (poly[j].Y > p.Y) &&
+                    p.X < (poly[j].X - poly[i].X) * (p.Y - poly[i].Y) / (poly[j].Y - poly[i].Y) + poly[i].X) c = !c;
+            return c;
+        }
+        static double Cross(Point3d o, Point3d a, Point3d b) => (a.X - o.X) * (b.Y - o.Y) - (a.Y - o.Y) * (b.X - o.X);
+        static bool OnSeg(Point3d a, Point3d b, Point3d p) =>
+            Math.Abs(Cross(a, b, p)) < 1e-9 && Math.Min(a.X, b.X) - 1e-9 <= p.X && p.X <= Math.Max(a.X, b.X) + 1e-9 && Math.Min(a.Y, b.Y) - 1e-9 <= p.Y && p.Y <= Math.Max(a.Y, b.Y) + 1e-9;
+        static bool SegsCross(Point3d a, Point3d b, Point3d c, Point3d d)
+        {
+            double d1 = Cross(c, d, a), d2 = Cross(c, d, b), d3 = Cross(a, b, c), d4 = Cross(a, b, d);
+            if (((d1 > 0 && d2 < 0) || (d1 < 0 && d2 > 0)) && ((d3 > 0 && d4 < 0) || (d3 < 0 && d4 > 0))) return true;
+            return OnSeg(c, d, a) || OnSeg(c, d, b) || OnSeg(a, b, c) || OnSeg(a, b, d);
+        }
+        static bool PathsCross(List<Point3d> a, List<Point3d> b, bool closeB)
+        {
+            int nb = closeB ? b.Count : b.Count - 1;
+            if (a.Count == 1) { for (int j = 0; j < nb; j++) if (OnSeg(b[j], b[(j + 1) % b.Count], a[0])) return true; return false; }
+            for (int i = 0; i + 1 < a.Count; i++)
+                for (int j = 0; j < nb; j++)
+                    if (SegsCross(a[i], a[i + 1], b[j], b[(j + 1) % b.Count])) return true;
+            return false;
+        }
+        static bool Inside(Entity e, List<Point3d> poly)
+        {
+            var s = e.ShapePoints();
+            return s.Count > 0 && s.All(p => InPolygon(p, poly)) && !PathsCross(s, poly, true);
+        }
+        static bool Crossing(Entity e, List<Point3d> poly)
+        {
+            var s = e.ShapePoints();
+            return s.Any(p => InPolygon(p, poly)) || PathsCross(s, poly, true);
+        }
+        static bool Fence(Entity e, List<Point3d> fence) => PathsCross(e.ShapePoints(), fence, false);
+
+        // 点取：拾取框内最近的实体
+        internal Entity PickAt(Point3d p)
+        {
+            double tol = Convert.ToDouble(CoreApp.GetSystemVariable("PICKBOX")) * PixelSize();
+            Entity best = null;
+            double bd = double.MaxValue;
+            foreach (Entity e in Document.Database.ModelSpaceEntities())
+            {
+                double d = e.DistanceToPoint(p);
+                if (d <= tol && (d < bd || d == bd && (e is Curve || !(best is Curve)))) { bd = d; best = e; }
+            }
+            return best;
+        }
+
+        void Monitor(Point3d p)
+        {
+            if (PointMonitor == null) return;
+            Entity e = PickAt(p);
+            var picked = e == null ? new FullSubentityPath[0] : new[] { new FullSubentityPath(new[] { e.ObjectId }, new SubentityId()) };
+            PointMonitor(this, new PointMonitorEventArgs(new InputPointContext(p, picked)));
+        }
+
+        // --- 视图
+        void EnsureView() { if (!viewSet) ZoomExtents(); }
+        double PixelSize() { EnsureView(); return Math.Max(Width / ScreenWidth, Height / ScreenHeight); }
+
+        internal void ZoomExtents()
+        {
+            var pts = Document.Database.ModelSpaceEntities().SelectMany(e => e.ShapePoints()).ToList();
+            if (pts.Count == 0) { SetView(0, 0, ScreenWidth, ScreenHeight); return; }
+            double x0 = pts.Min(p => p.X), x1 = pts.Max(p => p.X), y0 = pts.Min(p => p.Y), y1 = pts.Max(p => p.Y);
+            SetView((x0 + x1) / 2, (y0 + y1) / 2, Math.Max(x1 - x0, 1e-6) * 1.05, Math.Max(y1 - y0, 1e-6) * 1.05);
+        }
+        internal void Zoom(Point3d a, Point3d b) => SetView((a.X + b.X) / 2, (a.Y + b.Y) / 2, Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y));
+        void SetView(double cx, double cy, double w, double h) { CenterX = cx; CenterY = cy; Width = w; Height = h; viewSet = true; }
+
+        public ViewTableRecord GetCurrentView()
+        {
+            EnsureView();
+            return new ViewTableRecord { CenterPoint = new Point2d(CenterX, CenterY), Width = Width, Height = Height };
+        }
+        public void SetCurrentView(ViewTableRecord value) => SetView(value.CenterPoint.X, value.CenterPoint.Y, value.Width, value.Height);
+
+        public System.Drawing.Point PointToScreen(Point3d pt, int viewportNumber)
+        {
+            double s = PixelSize();
+            return new System.Drawing.Point((int)Math.Round(ScreenWidth / 2.0 + (pt.X - CenterX) / s), (int)Math.Round(ScreenHeight / 2.0 - (pt.Y - CenterY) / s));
+        }
+        public Point3d PointToWorld(System.Drawing.Point pt, int viewportNumber)
+        {
+            double s = PixelSize();
+            return new Point3d(CenterX + (pt.X - ScreenWidth / 2.0) * s, CenterY - (pt.Y - ScreenHeight / 2.0) * s, 0);
+        }
+    }
+}

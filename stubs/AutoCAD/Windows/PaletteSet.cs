@@ -1,0 +1,106 @@
+// Stand-in for AutoCAD's Autodesk.AutoCAD.Windows: PaletteSet as a WinForms window holding a TabControl (one tab a palette),
+// and the object context-menu extension with its menu items (clicked from the host's script with @menu).
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Autodesk.AutoCAD.Windows
+{
+    public class Window
+    {
+        public virtual bool Visible { get; set; }
+    }
+
+    public class Palette
+    {
+        internal Palette(string name, PaletteSet set) { Name = name; PaletteSet = set; }
+        public string Name { get; set; }
+        public PaletteSet PaletteSet { get; }
+    }
+
+    public class PalettePersistEventArgs : EventArgs { }
+    public delegate void PalettePersistEventHandler(object sender, PalettePersistEventArgs e);
+
+    public class PaletteActivatedEventArgs : EventArgs
+    {
+        public PaletteActivatedEventArgs(Palette activated, Palette deactivated) { Activated = activated; Deactivated = deactivated; }
+        public Palette Activated { get; }
+        public Palette Deactivated { get; }
+    }
+    public delegate void PaletteActivatedEventHandler(object sender, PaletteActivatedEventArgs e);
+
+    public class PaletteSet : Window
+    {
+        internal static readonly List<PaletteSet> All = new List<PaletteSet>();
+        internal readonly Form Form;
+        internal readonly TabControl Tabs = new TabControl { Dock = DockStyle.Fill };
+        readonly List<Palette> palettes = new List<Palette>();
+        Palette current;
+        bool loaded;
+
+        public PaletteSet(string name, Guid toolId)
+        {
+            Form = new Form { Text = name, Name = name, ShowInTaskbar = false, Size = new Size(420, 700) };
+            Form.Controls.Add(Tabs);
+            Form.FormClosing += (s, e) => { e.Cancel = true; Visible = false; };
+            Tabs.SelectedIndexChanged += (s, e) => Activate(Tabs.SelectedIndex);
+            All.Add(this);
+        }
+
+        public event PalettePersistEventHandler Load;
+        public event PalettePersistEventHandler Save;
+        public event PaletteActivatedEventHandler PaletteActivated;
+
+        public Palette Add(string name, Control control)
+        {
+            var page = new TabPage(name) { Name = name };
+            control.Dock = DockStyle.Fill;
+            page.Controls.Add(control);
+            Tabs.TabPages.Add(page);
+            var p = new Palette(name, this);
+            palettes.Add(p);
+            if (current == null) current = p;
+            return p;
+        }
+
+        public override bool Visible
+        {
+            get => Form.Visible;
+            set
+            {
+                if (value && !loaded) { loaded = true; Load?.Invoke(this, new PalettePersistEventArgs()); }
+                if (value) { Form.Show(); System.Windows.Forms.Application.DoEvents(); } else Form.Hide();
+            }
+        }
+
+        internal void Activate(int index)
+        {
+            if (index < 0 || index >= palettes.Count) return;
+            if (Tabs.SelectedIndex != index) { Tabs.SelectedIndex = index; return; }
+            Palette old = current;
+            current = palettes[index];
+            PaletteActivated?.Invoke(this, new PaletteActivatedEventArgs(current, old));
+        }
+
+        internal void RaiseSave() { if (loaded) Save?.Invoke(this, new PalettePersistEventArgs()); }
+    }
+
+    public class MenuItemCollection : List<MenuItem> { }
+
+    public class MenuItem
+    {
+        public MenuItem(string value) { Text = value; }
+        public string Text { get; set; }
+        public bool Enabled { get; set; } = true;
+        public MenuItemCollection MenuItems { get; } = new MenuItemCollection();
+        public event EventHandler Click;
+        internal void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
+    }
+
+    public class ContextMenuExtension
+    {
+        public string Title { get; set; }
+        public MenuItemCollection MenuItems { get; } = new MenuItemCollection();
+    }
+}

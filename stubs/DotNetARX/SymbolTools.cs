@@ -1,0 +1,238 @@
+// Stands in for DotNetARX's LayerTools, TextStyleTools, DimStyleTools, BlockTools, GroupTools and DictTools: written from how src/ calls them.
+using System;
+using System.Collections.Generic;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+
+namespace DotNetARX
+{
+    internal static class SymbolTools
+    {
+        //取名为name的表记录；没有时新建，新记录加入数据库后再调用fill
+        internal static ObjectId AddRecord<T>(Database db, ObjectId tableId, string name, Action<T, Transaction> fill) where T : SymbolTableRecord, new()
+        {
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                SymbolTable table = (SymbolTable)trans.GetObject(tableId, OpenMode.ForRead);
+                ObjectId id;
+                if (table.Has(name))
+                    id = table[name];
+                else
+                {
+                    T record = new T();
+                    record.Name = name;
+                    table.UpgradeOpen();
+                    id = table.Add(record);
+                    trans.AddNewlyCreatedDBObject(record, true);
+                    fill?.Invoke(record, trans);
+                }
+                trans.Commit();
+                return id;
+            }
+        }
+    }
+
+    public static class LayerTools
+    {
+        public static ObjectId AddLayer(this Database db, string layerName)
+        {
+            return SymbolTools.AddRecord<LayerTableRecord>(db, db.LayerTableId, layerName, null);
+        }
+
+        public static bool SetLayerColor(this Database db, string layerName, short colorIndex)
+        {
+            bool found;
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                LayerTable lt = (LayerTable)trans.GetObject(db.LayerTableId, OpenMode.ForRead);
+                found = lt.Has(layerName);
+                if (found)
+                {
+                    LayerTableRecord ltr = (LayerTableRecord)trans.GetObject(lt[layerName], OpenMode.ForWrite);
+                    ltr.Color = Color.FromColorIndex(ColorMethod.ByAci, colorIndex);
+                }
+                trans.Commit();
+            }
+            return found;
+        }
+
+        public static List<LayerTableRecord> GetAllLayers(this Database db)
+        {
+            List<LayerTableRecord> layers = new List<LayerTableRecord>();
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                LayerTable lt = (LayerTable)trans.GetObject(db.LayerTableId, OpenMode.ForRead);
+                foreach (ObjectId id in lt)
+                    layers.Add((LayerTableRecord)trans.GetObject(id, OpenMode.ForRead));
+                trans.Commit();
+            }
+            return layers;
+        }
+    }
+
+    public static class TextStyleTools
+    {
+        public static ObjectId AddTextStyle(this Database db, string styleName, string fontFilename)
+        {
+            return SymbolTools.AddRecord<TextStyleTableRecord>(db, db.TextStyleTableId, styleName, (ts, trans) => ts.FileName = fontFilename);
+        }
+    }
+
+    public static class DimStyleTools
+    {
+        public static ObjectId AddDimStyle(this Database db, string styleName)
+        {
+            return SymbolTools.AddRecord<DimStyleTableRecord>(db, db.DimStyleTableId, styleName, null);
+        }
+    }
+
+    public static class BlockTools
+    {
+        //已有同名块时返回该块，不改动它
+        public static ObjectId AddBlockTableRecord(this Database db, string blockName, List<Entity> ents)
+        {
+            return SymbolTools.AddRecord<BlockTableRecord>(db, db.BlockTableId, blockName, (btr, trans) =>
+            {
+                foreach (Entity ent in ents)
+                {
+                    btr.AppendEntity(ent);
+                    trans.AddNewlyCreatedDBObject(ent, true);
+                }
+            });
+        }
+
+        public static ObjectId InsertBlockReference(this ObjectId spaceId, string layer, string blockName, Point3d position, Scale3d scale, double rotateAngle)
+        {
+            return spaceId.InsertBlockReference(layer, blockName, position, scale, rotateAngle, null);
+        }
+
+        //块定义中的属性定义生成属性，值取自attNameValues（按标记）；块不存在时返回ObjectId.Null
+        public static ObjectId InsertBlockReference(this ObjectId spaceId, string layer, string blockName, Point3d position, Scale3d scale, double rotateAngle, Dictionary<string, string> attNameValues)
+        {
+            Database db = spaceId.Database;
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                BlockTable bt = (BlockTable)trans.GetObject(db.BlockTableId, OpenMode.ForRead);
+                ObjectId id = ObjectId.Null;
+                if (bt.Has(blockName))
+                {
+                    BlockReference br = new BlockReference(position, bt[blockName]);
+                    br.ScaleFactors = scale;
+                    br.Rotation = rotateAngle;
+                    id = ((BlockTableRecord)trans.GetObject(spaceId, OpenMode.ForWrite)).AppendEntity(br);
+                    trans.AddNewlyCreatedDBObject(br, true);
+                    br.Layer = layer;
+                    if (attNameValues != null)
+                    {
+                        foreach (ObjectId defId in (BlockTableRecord)trans.GetObject(bt[blockName], OpenMode.ForRead))
+                        {
+                            if (!(trans.GetObject(defId, OpenMode.ForRead) is AttributeDefinition def) || def.Constant) continue;
+                            AttributeReference att = new AttributeReference();
+                            att.SetAttributeFromBlock(def, br.BlockTransform);
+                            if (Find(attNameValues, def.Tag, out string value)) att.TextString = value;
+                            br.AttributeCollection.AppendAttribute(att);
+                            trans.AddNewlyCreatedDBObject(att, true);
+                        }
+                    }
+                }
+                trans.Commit();
+                return id;
+            }
+        }
+
+        public static void UpdateAttributesInBlock(this ObjectId blockRefId, Dictionary<string, string> attNameValues)
+        {
+            using (Transaction trans = blockRefId.Database.TransactionManager.StartTransaction())
+            {
+                if (trans.GetObject(blockRefId, OpenMode.ForRead) is BlockReference br)
+                {
+                    foreach (ObjectId attId in br.AttributeCollection)
+                    {
+                        AttributeReference att = (AttributeReference)trans.GetObject(attId, OpenMode.ForRead);
+                        if (!Find(attNameValues, att.Tag, out string value)) continue;
+                        att.UpgradeOpen();
+                        att.TextString = value;
+                    }
+                }
+                trans.Commit();
+            }
+        }
+
+        //属性标记不区分大小写
+        static bool Find(Dictionary<string, string> values, string tag, out string value)
+        {
+            foreach (KeyValuePair<string, string> pair in values)
+            {
+                if (string.Equals(pair.Key, tag, StringComparison.OrdinalIgnoreCase))
+                {
+                    value = pair.Value;
+                    return true;
+                }
+            }
+            value = null;
+            return false;
+        }
+    }
+
+    public static class GroupTools
+    {
+        //组已存在时返回ObjectId.Null
+        public static ObjectId CreateGroup(this Database db, string groupName, ObjectIdList ids)
+        {
+            using (Transaction trans = db.TransactionManager.StartTransaction())
+            {
+                DBDictionary groupDict = (DBDictionary)trans.GetObject(db.GroupDictionaryId, OpenMode.ForRead);
+                ObjectId id = ObjectId.Null;
+                if (!groupDict.Contains(groupName))
+                {
+                    Group group = new Group(groupName, true);
+                    groupDict.UpgradeOpen();
+                    id = groupDict.SetAt(groupName, group);
+                    trans.AddNewlyCreatedDBObject(group, true);
+                    group.Append(ids);
+                }
+                trans.Commit();
+                return id;
+            }
+        }
+
+        public static void AppendEntityToGroup(this ObjectId groupId, ObjectIdList entityIds)
+        {
+            using (Transaction trans = groupId.Database.TransactionManager.StartTransaction())
+            {
+                ((Group)trans.GetObject(groupId, OpenMode.ForWrite)).Append(entityIds);
+                trans.Commit();
+            }
+        }
+    }
+
+    public static class DictTools
+    {
+        //写入对象扩展字典中的Xrecord（没有扩展字典时创建）；已有同名条目时改写其数据
+        public static ObjectId AddXrecord(this ObjectId id, string searchKey, TypedValueList values)
+        {
+            using (Transaction trans = id.Database.TransactionManager.StartTransaction())
+            {
+                DBObject obj = trans.GetObject(id, OpenMode.ForWrite);
+                if (obj.ExtensionDictionary.IsNull) obj.CreateExtensionDictionary();
+                DBDictionary dict = (DBDictionary)trans.GetObject(obj.ExtensionDictionary, OpenMode.ForWrite);
+                ObjectId xrecId;
+                if (dict.Contains(searchKey))
+                {
+                    xrecId = dict.GetAt(searchKey);
+                    ((Xrecord)trans.GetObject(xrecId, OpenMode.ForWrite)).Data = values;
+                }
+                else
+                {
+                    Xrecord xrec = new Xrecord();
+                    xrec.Data = values;
+                    xrecId = dict.SetAt(searchKey, xrec);
+                    trans.AddNewlyCreatedDBObject(xrec, true);
+                }
+                trans.Commit();
+                return xrecId;
+            }
+        }
+    }
+}

@@ -14,6 +14,8 @@ namespace garsarex
         /// </summary>
         public static void AddXData(ObjectId id, string regAppName, TypedValueList values)
         {
+            if (id.IsNull)
+                throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.eNullObjectId);
             using (Transaction trans = id.Database.TransactionManager.StartTransaction())
             {
                 RegAppTable rat = (RegAppTable)trans.GetObject(id.Database.RegAppTableId, OpenMode.ForRead);
@@ -39,6 +41,8 @@ namespace garsarex
         /// </summary>
         public static TypedValueList GetXData(ObjectId id, string regAppName)
         {
+            if (id.IsNull)
+                throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.eNullObjectId);
             using (Transaction trans = id.Database.TransactionManager.StartTransaction())
             {
                 DBObject obj = trans.GetObject(id, OpenMode.ForRead);

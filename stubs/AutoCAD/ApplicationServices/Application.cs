@@ -8,13 +8,12 @@ using Autodesk.AutoCAD.Windows;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-    public struct MSG { public IntPtr hwnd; public int message; public IntPtr wParam; public IntPtr lParam; public int time; public int pt_x; public int pt_y; }
+    public struct MSG { public IntPtr hwnd; public int message; public IntPtr wParam, lParam; }
 
     public class PreTranslateMessageEventArgs : EventArgs
     {
         public PreTranslateMessageEventArgs(MSG message) { Message = message; }
         public MSG Message { get; }
-        public bool Handled { get; set; }
     }
     public delegate void PreTranslateMessageEventHandler(object sender, PreTranslateMessageEventArgs e);
 

@@ -9,25 +9,19 @@ using System.Text;
 
 namespace Autodesk.AutoCAD.Customization
 {
-    public enum MacroType { Any, Toolbar, Menu }
-
     public class CustomizationSection
     {
-        public CustomizationSection() { MenuGroup = new MenuGroup("", this); }
-        public CustomizationSection(string fileName) : this()
+        public CustomizationSection(string fileName)
         {
-            CUIFileName = fileName;
+            MenuGroup = new MenuGroup();
             if (File.Exists(fileName)) Read(File.ReadAllLines(fileName));
         }
         public MenuGroup MenuGroup { get; }
         public string MenuGroupName { get => MenuGroup.Name; set => MenuGroup.Name = value; }
-        public string CUIFileName { get; private set; }
-        public bool IsModified => true;
 
-        public MenuMacro getMenuMacro(string macroId) =>
+        MenuMacro FindMacro(string macroId) =>
             MenuGroup.MacroGroups.SelectMany(g => g.MenuMacros).FirstOrDefault(m => m.ElementID == macroId);
 
-        public bool Save() => SaveAs(CUIFileName);
         public bool SaveAs(string fileName)
         {
             var sb = new StringBuilder();
@@ -37,7 +31,6 @@ namespace Autodesk.AutoCAD.Customization
                     sb.Append(string.Join("\t", "宏", g.Name, m.ElementID, m.Macro.Name, m.Macro.Command, m.Macro.HelpString)).Append('\n');
             foreach (PopMenu p in MenuGroup.PopMenus) WriteMenu(sb, p, "");
             File.WriteAllText(fileName, sb.ToString(), new UTF8Encoding(false));
-            CUIFileName = fileName;
             return true;
         }
 
@@ -76,7 +69,7 @@ namespace Autodesk.AutoCAD.Customization
                         stack.Add(pm);
                         break;
                     case "分隔": new PopMenuItem(parent, -1); break;
-                    case "项": new PopMenuItem(getMenuMacro(f[2]), f[1], parent, -1); break;
+                    case "项": new PopMenuItem(FindMacro(f[2]), f[1], parent, -1); break;
                 }
             }
         }
@@ -84,9 +77,8 @@ namespace Autodesk.AutoCAD.Customization
 
     public class MenuGroup
     {
-        internal MenuGroup(string name, CustomizationSection cs) { Name = name; CustomizationSection = cs; }
-        public string Name { get; set; }
-        public CustomizationSection CustomizationSection { get; }
+        internal MenuGroup() { }
+        public string Name { get; set; } = "";
         public MacroGroupCollection MacroGroups { get; } = new MacroGroupCollection();
         public PopMenuCollection PopMenus { get; } = new PopMenuCollection();
     }
@@ -100,16 +92,9 @@ namespace Autodesk.AutoCAD.Customization
 
     public class MacroGroup
     {
-        public MacroGroup(string name, MenuGroup parent) { Name = name; Parent = parent; parent?.MacroGroups.Add(this); }
+        public MacroGroup(string name, MenuGroup parent) { Name = name; parent?.MacroGroups.Add(this); }
         public string Name { get; set; }
-        public MenuGroup Parent { get; }
         public MacroCollection MenuMacros { get; } = new MacroCollection();
-        public MenuMacro CreateMenuMacro(string name, string command, string tag, string helpString, MacroType type, string smallImage, string largeImage, string labelId)
-        {
-            var m = new MenuMacro(this, name, command, tag);
-            m.Macro.HelpString = helpString; m.Macro.SmallImage = smallImage; m.Macro.LargeImage = largeImage; m.Macro.MacroType = type;
-            return m;
-        }
     }
 
     public class Macro
@@ -119,7 +104,6 @@ namespace Autodesk.AutoCAD.Customization
         public string HelpString { get; set; } = "";
         public string SmallImage { get; set; }
         public string LargeImage { get; set; }
-        public MacroType MacroType { get; set; }
     }
 
     public class MenuMacro
@@ -127,19 +111,16 @@ namespace Autodesk.AutoCAD.Customization
         public MenuMacro(MacroGroup parent, string name, string command, string tag)
         {
             Macro = new Macro { Name = name, Command = command };
-            ElementID = tag; Parent = parent;
+            ElementID = tag;
             parent?.MenuMacros.Add(this);
         }
         public Macro Macro { get; }
         public string ElementID { get; set; }
-        public string Name => Macro.Name;
-        public MacroGroup Parent { get; }
     }
 
     public class PopMenuCollection : Collection<PopMenu>
     {
         public bool IsNameFree(string name) => !this.Any(p => p.Name == name);
-        public PopMenu FindPopWithAlias(string alias) => this.FirstOrDefault(p => p.Aliases.Contains(alias));
     }
 
     public class PopMenuItemCollection : Collection<PopMenuItem> { }
@@ -148,13 +129,12 @@ namespace Autodesk.AutoCAD.Customization
     {
         public PopMenu(string name, StringCollection aliases, string tag, MenuGroup parent)
         {
-            Name = name; Aliases = aliases ?? new StringCollection(); ElementID = tag; Parent = parent;
+            Name = name; Aliases = aliases ?? new StringCollection(); ElementID = tag;
             parent?.PopMenus.Add(this);
         }
         public string Name { get; set; }
         public StringCollection Aliases { get; }
         public string ElementID { get; set; }
-        public MenuGroup Parent { get; }
         public PopMenuItemCollection PopMenuItems { get; } = new PopMenuItemCollection();
     }
 
@@ -164,12 +144,11 @@ namespace Autodesk.AutoCAD.Customization
         public PopMenuItem(PopMenu parent, int index) { SeparatorItem = true; Insert(parent, index); }
         public PopMenuItem(MenuMacro macro, string nameRef, PopMenu parent, int index)
         {
-            Name = nameRef ?? macro?.Name; MacroID = macro?.ElementID; Insert(parent, index);
+            Name = nameRef ?? macro?.Macro.Name; MacroID = macro?.ElementID; Insert(parent, index);
         }
         internal PopMenuItem() { }
         internal void Insert(PopMenu parent, int index)
         {
-            Parent = parent;
             if (parent == null) return;
             if (index < 0 || index > parent.PopMenuItems.Count) parent.PopMenuItems.Add(this);
             else parent.PopMenuItems.Insert(index, this);
@@ -177,7 +156,6 @@ namespace Autodesk.AutoCAD.Customization
         public string Name { get; set; }
         public string MacroID { get; set; }
         public bool SeparatorItem { get; set; }
-        public PopMenu Parent { get; private set; }
     }
 
     public class PopMenuRef : PopMenuItem

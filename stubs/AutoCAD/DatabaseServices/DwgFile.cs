@@ -257,7 +257,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal static void Read(Database db, string fileName)
         {
-            var root = XDocument.Load(fileName).Root;
+            XElement root;
+            try { root = XDocument.Load(fileName).Root; }
+            catch (System.Xml.XmlException) { throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.eBadDwgFile); }
             var c = new Ctx { db = db };
             Database.loading = true;
             try

@@ -65,7 +65,7 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             string s = Answer(options.Message, options.AllowSpaces);
             if (s == null) return new PromptResult(PromptStatus.Cancel, "");
-            return new PromptResult(PromptStatus.OK, s == "" && options.UseDefaultValue ? options.DefaultValue : s);
+            return new PromptResult(PromptStatus.OK, s);
         }
 
         public PromptIntegerResult GetInteger(PromptIntegerOptions options)
@@ -74,7 +74,7 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 string s = Answer(options.Message, false);
                 if (s == null) return new PromptIntegerResult(PromptStatus.Cancel, 0);
-                if (s == "") return options.UseDefaultValue ? new PromptIntegerResult(PromptStatus.OK, options.DefaultValue) : new PromptIntegerResult(PromptStatus.None, 0);
+                if (s == "") return new PromptIntegerResult(PromptStatus.None, 0);
                 if (int.TryParse(s, out int v)) return new PromptIntegerResult(PromptStatus.OK, v);
                 CommandLine.Write("需要整数值。\n");
             }
@@ -115,7 +115,7 @@ namespace Autodesk.AutoCAD.EditorInput
                 string s = Answer(options.MessageForAdding, true);
                 if (s == null) return new PromptSelectionResult(null, PromptStatus.Cancel);
                 if (s.Trim() == "") return new PromptSelectionResult(ids);
-                List<ObjectId> found = SelectBy(s, true);
+                List<ObjectId> found = SelectBy(s, false);
                 if (found == null) { CommandLine.Write("*无效选择*\n"); continue; }
                 CommandLine.Write("找到 " + found.Count + " 个\n");
                 ids.AddRange(found.Except(ids));
@@ -123,7 +123,8 @@ namespace Autodesk.AutoCAD.EditorInput
         }
 
         // 选择行：ALL | W p1 p2 | C p1 p2 | WP p.. | CP p.. | F p.. | 点
-        internal List<ObjectId> SelectBy(string s, bool monitor)
+        // click：命令行外的单击（PICK）：移动光标（PointMonitor），点在表格上则选中单元格
+        internal List<ObjectId> SelectBy(string s, bool click)
         {
             string[] f = s.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             string op = f[0].ToUpperInvariant();
@@ -136,8 +137,9 @@ namespace Autodesk.AutoCAD.EditorInput
             }
             if (pts.Count == 1 && f.Length == 1)
             {
-                if (monitor) Monitor(pts[0]);
+                if (click) Monitor(pts[0]);
                 Entity e = PickAt(pts[0]);
+                if (click && e is Table t) ClickCell(t, pts[0]);
                 return e == null ? new List<ObjectId>() : new List<ObjectId> { e.ObjectId };
             }
             if ((op == "W" || op == "C") && pts.Count == 2)
@@ -154,7 +156,6 @@ namespace Autodesk.AutoCAD.EditorInput
         List<ObjectId> Select(Func<Entity, bool> test, SelectionFilter filter) =>
             Document.Database.ModelSpaceEntities().Where(e => (filter == null || filter.Match(e)) && test(e)).Select(e => e.ObjectId).ToList();
 
-        public PromptSelectionResult SelectAll() => SelectAll(null);
         public PromptSelectionResult SelectAll(SelectionFilter filter) => new PromptSelectionResult(Select(e => true, filter));
         public PromptSelectionResult SelectFence(Point3dCollection fence) => SelectFence(fence, null);
         public PromptSelectionResult SelectFence(Point3dCollection fence, SelectionFilter filter) =>
@@ -227,6 +228,19 @@ namespace Autodesk.AutoCAD.EditorInput
             return best;
         }
 
+        static void ClickCell(Table t, Point3d p)
+        {
+            double s = t.ScaleFactors.X == 0 ? 1 : t.ScaleFactors.X;
+            Vector3d v = t.Position.GetVectorTo(p).RotateBy(-t.Rotation, Vector3d.ZAxis);
+            int c = Index(t.colW, v.X / s), r = Index(t.rowH, -v.Y / s);
+            t.sub = r < 0 || c < 0 ? null : new[] { r, c, r, c };
+        }
+        static int Index(List<double> sizes, double d)
+        {
+            for (int i = 0; i < sizes.Count; d -= sizes[i++]) if (d >= 0 && d < sizes[i]) return i;
+            return -1;
+        }
+
         void Monitor(Point3d p)
         {
             if (PointMonitor == null) return;
@@ -260,11 +274,6 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             double s = PixelSize();
             return new System.Drawing.Point((int)Math.Round(ScreenWidth / 2.0 + (pt.X - CenterX) / s), (int)Math.Round(ScreenHeight / 2.0 - (pt.Y - CenterY) / s));
-        }
-        public Point3d PointToWorld(System.Drawing.Point pt, int viewportNumber)
-        {
-            double s = PixelSize();
-            return new Point3d(CenterX + (pt.X - ScreenWidth / 2.0) * s, CenterY - (pt.Y - ScreenHeight / 2.0) * s, 0);
         }
     }
 }

@@ -31,15 +31,13 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         public PromptStringOptions(string message) : base(message) { }
         public bool AllowSpaces { get; set; }
-        public string DefaultValue { get; set; } = "";
-        public bool UseDefaultValue { get; set; }
+        public string DefaultValue { get; set; } = ""; // 如 AutoCAD：未设 UseDefaultValue 时回车不取它
     }
     public class PromptIntegerOptions : PromptOptions
     {
         public PromptIntegerOptions(string message) : base(message) { }
         public bool AllowNone { get; set; }
         public int DefaultValue { get; set; }
-        public bool UseDefaultValue { get; set; }
     }
     public class PromptEntityOptions : PromptOptions
     {
@@ -100,19 +98,12 @@ namespace Autodesk.AutoCAD.EditorInput
         public SelectionSet Value { get; }
     }
 
-    public class SelectedObject
-    {
-        internal SelectedObject(ObjectId id) { ObjectId = id; }
-        public ObjectId ObjectId { get; }
-    }
-    public class SelectionSet : IEnumerable
+    public class SelectionSet
     {
         readonly ObjectId[] ids;
         internal SelectionSet(IEnumerable<ObjectId> ids) { this.ids = ids.ToArray(); }
         public int Count => ids.Length;
-        public SelectedObject this[int index] => new SelectedObject(ids[index]);
         public ObjectId[] GetObjectIds() => (ObjectId[])ids.Clone();
-        public IEnumerator GetEnumerator() => ids.Select(i => new SelectedObject(i)).GetEnumerator();
     }
 
     // 过滤：0 类型、8 图层、7 文字样式、2 块名、62 颜色、1001 扩展数据应用名、-4 <and/<or/<not/<xor

@@ -34,6 +34,7 @@ namespace AcadHost
             if (first == null) Open("Drawing1.dwg");
             else CoreApp.DocumentManager.MdiActiveDocument = first;
             Run(File.ReadAllLines(args[b + 1]));
+            CommandLine.NewLine();
             foreach (PaletteSet ps in PaletteSet.All) ps.RaiseSave();
         }
     }

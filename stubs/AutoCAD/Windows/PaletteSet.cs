@@ -14,9 +14,8 @@ namespace Autodesk.AutoCAD.Windows
 
     public class Palette
     {
-        internal Palette(string name, PaletteSet set) { Name = name; PaletteSet = set; }
+        internal Palette(string name) { Name = name; }
         public string Name { get; set; }
-        public PaletteSet PaletteSet { get; }
     }
 
     public class PalettePersistEventArgs : EventArgs { }
@@ -24,9 +23,8 @@ namespace Autodesk.AutoCAD.Windows
 
     public class PaletteActivatedEventArgs : EventArgs
     {
-        public PaletteActivatedEventArgs(Palette activated, Palette deactivated) { Activated = activated; Deactivated = deactivated; }
+        public PaletteActivatedEventArgs(Palette activated, Palette deactivated) { Activated = activated; }
         public Palette Activated { get; }
-        public Palette Deactivated { get; }
     }
     public delegate void PaletteActivatedEventHandler(object sender, PaletteActivatedEventArgs e);
 
@@ -58,7 +56,7 @@ namespace Autodesk.AutoCAD.Windows
             control.Dock = DockStyle.Fill;
             page.Controls.Add(control);
             Tabs.TabPages.Add(page);
-            var p = new Palette(name, this);
+            var p = new Palette(name);
             palettes.Add(p);
             if (current == null) current = p;
             return p;
@@ -92,8 +90,6 @@ namespace Autodesk.AutoCAD.Windows
     {
         public MenuItem(string value) { Text = value; }
         public string Text { get; set; }
-        public bool Enabled { get; set; } = true;
-        public MenuItemCollection MenuItems { get; } = new MenuItemCollection();
         public event EventHandler Click;
         internal void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
     }

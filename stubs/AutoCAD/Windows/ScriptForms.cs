@@ -112,7 +112,9 @@ namespace Autodesk.AutoCAD.Windows
             switch (c)
             {
                 case ComboBox cb:
-                    int i = Enumerable.Range(0, cb.Items.Count).Where(k => cb.GetItemText(cb.Items[k]) == value).DefaultIfEmpty(-1).First();
+                    var texts = cb.Items.Cast<object>().Select(cb.GetItemText).ToList();
+                    int i = texts.IndexOf(value);
+                    if (i < 0 && texts.Count(x => x.EndsWith(value)) == 1) i = texts.FindIndex(x => x.EndsWith(value)); // 如图形全路径只写文件名
                     if (i >= 0) cb.SelectedIndex = i;
                     else if (cb.DropDownStyle != ComboBoxStyle.DropDownList) cb.Text = value;
                     else throw new ArgumentException(c.Name + " 没有选项 " + value);
@@ -182,7 +184,8 @@ namespace Autodesk.AutoCAD.Windows
                         ((IDataGridViewEditingCell)ck).EditingCellFormattedValue = Bool(v);
                         g.NotifyCurrentCellDirty(true);
                     }
-                    g.EndEdit();
+                    try { g.EndEdit(); }
+                    catch (NullReferenceException) { } // Mono：CellEndEdit 中重建了表格
                     break;
                 case "click":
                     g.CurrentCell = g[col, row];
@@ -233,12 +236,11 @@ namespace Autodesk.AutoCAD.Windows
             foreach (var m in CoreApp.ObjectMenus)
             {
                 if (!ents.All(o => m.Key.Type.IsInstanceOfType(o))) continue;
-                MenuItem it = Items(m.Value.MenuItems).FirstOrDefault(x => x.Text == text);
+                MenuItem it = m.Value.MenuItems.FirstOrDefault(x => x.Text == text);
                 if (it != null) { it.PerformClick(); return; }
             }
             throw new ArgumentException("右键菜单中没有 " + text);
         }
-        static IEnumerable<MenuItem> Items(IEnumerable<MenuItem> l) => l.SelectMany(i => new[] { i }.Concat(Items(i.MenuItems)));
 
         static void Tab(string name)
         {

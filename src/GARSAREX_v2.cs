@@ -293,19 +293,21 @@ namespace garsarex
         //以下两个变量共同实现成句柄表一行选择命令中，自动定位画线功能
         private Editor ed = AcApp.DocumentManager.MdiActiveDocument.Editor;
         private static Entity sEntity = null;
+        private static System.EventHandler jump = null;
 
         [CommandMethod("AddJump")]
         public void AddDocEvent()
         {
             //设置选择集改变事件处理器
-            AcApp.DocumentManager.MdiActiveDocument.ImpliedSelectionChanged += new System.EventHandler(this.doc_ImpliedSelectionChanged);
+            AcApp.DocumentManager.MdiActiveDocument.ImpliedSelectionChanged -= jump;
+            AcApp.DocumentManager.MdiActiveDocument.ImpliedSelectionChanged += jump = new System.EventHandler(this.doc_ImpliedSelectionChanged);
         }
 
         [CommandMethod("DelJump")]
         public void RemoveDocEvent()
         {
             //取消选择集改变事件处理器
-            AcApp.DocumentManager.MdiActiveDocument.ImpliedSelectionChanged -= new System.EventHandler(this.doc_ImpliedSelectionChanged);
+            AcApp.DocumentManager.MdiActiveDocument.ImpliedSelectionChanged -= jump;
         }
 
         public void doc_ImpliedSelectionChanged(System.Object sender, System.EventArgs e)

@@ -171,6 +171,11 @@ namespace garsarex
                                     outXdata = appname;
                                 }
                             }
+                            if (appNameTotal > triggeringNM && outXdata == appname)  // 添加缺省的属性值
+                            {
+                                newrb.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, (stratt + attval)));
+                                outXdata = "添加" + attval;
+                            }
                             if (appNameTotal == triggeringNM)     // 从appname个数与xdata数据数组计数器相同开始查找相应属性值
                             {
                                 string strV = tV.Value.ToString();
@@ -188,11 +193,6 @@ namespace garsarex
                             else
                             {
                                 newrb.Add(tV);   // 复制到新的表
-                            }
-                            if (appNameTotal > triggeringNM && outXdata == appname)  // 添加缺省的属性值
-                            {
-                                newrb.Add(new TypedValue((int)DxfCode.ExtendedDataAsciiString, (stratt + attval)));
-                                outXdata = "添加" + attval;
                             }
                         }
                         if (outXdata == appname)  // 添加缺省的属性值

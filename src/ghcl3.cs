@@ -322,6 +322,7 @@ namespace garsarex
                                     Point3d psciaa = new Point3d(base1.X, base1.Y + 28000 * p1, base1.Z);
                                     Vector3d dsciaa = base1.GetVectorTo(psciaa);
                                     mm.TransformBy(Matrix3d.Displacement(dsciaa));
+                                    Tools.AddToModelSpace(db, mm);
                                     OLL.Add(mm.ObjectId);
                                 }
                                 jjh = p1.ToString() + "：" + jjh;

@@ -119,7 +119,7 @@ namespace garsarex
                                     GHCLENT gh = new GHCLENT(ent.ObjectId);
                                     gh.pushzhs();//获取组名
                                     gh.getrobots(GHCLENT.type_zh);
-                                    gh.text = dbt.TextString;
+                                    gh.zh = gh.text = dbt.TextString;
                                     gh.inBlock = false;
                                     if (ZHTreeView.zhs != null && ZHTreeView.zhs.Count > 0)
                                     {

@@ -102,6 +102,7 @@ namespace garsarex
                     {
                         GHCLENT ghclent1 = new GHCLENT(en.ObjectId);
                         ghclent1.getdoors();
+                        ghclent1.classType = en.GetType();
                         if (!DotNetARX.Tools.IsNullOrWhiteSpace(ghclent1.type))
                         {
                             gs.Add(ghclent1);

@@ -37,7 +37,7 @@ namespace garsarex.Tests
             return output.ToString();
         }
 
-        public static string Data(string name) => Path.Combine(Path.GetDirectoryName(typeof(Cad).Assembly.Location), "data", name);
+        public static string Data(string name) => Path.Combine(Path.GetDirectoryName(new Uri(typeof(Cad).Assembly.CodeBase).LocalPath), "data", name);
 
         public static Database Db => Application.DocumentManager.MdiActiveDocument.Database;
 

@@ -47,9 +47,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal ObjectId[] Pickfirst = new ObjectId[0];
         internal void SetPickfirst(ObjectId[] ids)
         {
-            ids = ids ?? new ObjectId[0];
+            ids = (ids ?? new ObjectId[0]).Distinct().ToArray(); // 选择集中每个对象只一次
             if (ids.SequenceEqual(Pickfirst)) return;
-            Pickfirst = (ObjectId[])ids.Clone();
+            Pickfirst = ids;
             ImpliedSelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 

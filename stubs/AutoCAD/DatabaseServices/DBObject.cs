@@ -38,14 +38,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         internal void T() { if (db != null) db.Touch(this); }
 
+        // 已在事务中为写打开的对象：AutoCAD 的 UpgradeOpen 报 eWasOpenForWrite，对象仍为写；这里不报错，随后的 DowngradeOpen 也不降级
+        internal bool keptWrite;
         public void UpgradeOpen()
         {
+            if (db != null && db.TransactionManager.stack.Any(t => t.written.Contains(this))) { keptWrite = true; return; }
             writable = true;
             if (db == null) return;
             var t = db.TransactionManager.TopTransaction; if (t != null) { t.written.Add(this); t.Snap(this); }
         }
         public void DowngradeOpen()
         {
+            if (keptWrite) { keptWrite = false; return; }
             writable = false;
             if (db != null) foreach (var t in db.TransactionManager.stack) t.written.Remove(this);
         }

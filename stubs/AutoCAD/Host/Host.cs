@@ -30,7 +30,7 @@ namespace AcadHost
             int b = Array.FindIndex(args, a => a.Equals("/b", StringComparison.OrdinalIgnoreCase));
             if (b < 0 || b + 1 >= args.Length) { Console.Error.WriteLine("用法: mono acad.exe [图形 ...] /b 脚本.scr"); Environment.ExitCode = 2; return; }
             Document first = null;
-            foreach (string dwg in args.Take(b)) first = first ?? Open(dwg);
+            foreach (string dwg in args.Take(b)) { Document d = Open(dwg); first = first ?? d; }
             if (first == null) Open("Drawing1.dwg");
             else CoreApp.DocumentManager.MdiActiveDocument = first;
             Run(File.ReadAllLines(args[b + 1]));

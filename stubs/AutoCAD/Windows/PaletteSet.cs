@@ -1,4 +1,5 @@
-// Stand-in for AutoCAD's Autodesk.AutoCAD.Windows: PaletteSet as a WinForms window holding a TabControl (one tab a palette),
+// Stand-in for AutoCAD's Autodesk.AutoCAD.Windows: PaletteSet as a WinForms window with a tab strip (one tab a palette; the palettes
+// stacked beneath it, the active one in front, so each keeps its own Visible as in AutoCAD),
 // and the object context-menu extension with its menu items (clicked from the host's script with @menu).
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,9 @@ namespace Autodesk.AutoCAD.Windows
     {
         internal static readonly List<PaletteSet> All = new List<PaletteSet>();
         internal readonly Form Form;
-        internal readonly TabControl Tabs = new TabControl { Dock = DockStyle.Fill };
+        internal readonly TabControl Tabs = new TabControl { Dock = DockStyle.Top, Height = 24 };
+        readonly Panel Body = new Panel { Dock = DockStyle.Fill };
+        readonly List<Control> controls = new List<Control>();
         readonly List<Palette> palettes = new List<Palette>();
         Palette current;
         bool loaded;
@@ -40,6 +43,8 @@ namespace Autodesk.AutoCAD.Windows
         public PaletteSet(string name, Guid toolId)
         {
             Form = new Form { Text = name, Name = name, ShowInTaskbar = false, Size = new Size(420, 700) };
+            Body.Tag = this;
+            Form.Controls.Add(Body);
             Form.Controls.Add(Tabs);
             Form.FormClosing += (s, e) => { e.Cancel = true; Visible = false; };
             Tabs.SelectedIndexChanged += (s, e) => Activate(Tabs.SelectedIndex);
@@ -54,7 +59,8 @@ namespace Autodesk.AutoCAD.Windows
         {
             var page = new TabPage(name) { Name = name };
             control.Dock = DockStyle.Fill;
-            page.Controls.Add(control);
+            Body.Controls.Add(control);
+            controls.Add(control);
             Tabs.TabPages.Add(page);
             var p = new Palette(name);
             palettes.Add(p);
@@ -78,8 +84,12 @@ namespace Autodesk.AutoCAD.Windows
             if (Tabs.SelectedIndex != index) { Tabs.SelectedIndex = index; return; }
             Palette old = current;
             current = palettes[index];
+            controls[index].BringToFront();
             PaletteActivated?.Invoke(this, new PaletteActivatedEventArgs(current, old));
         }
+
+        // 控件在非活动侧栏页上（被前面的页挡住）
+        internal static bool Behind(Control c) => c != null && (c.Parent is Panel p && p.Tag is PaletteSet && p.Controls.GetChildIndex(c) > 0 || Behind(c.Parent));
 
         internal void RaiseSave() { if (loaded) Save?.Invoke(this, new PalettePersistEventArgs()); }
     }

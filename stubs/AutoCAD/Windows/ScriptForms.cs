@@ -134,7 +134,7 @@ namespace Autodesk.AutoCAD.Windows
 
         static void Click(Control c)
         {
-            if (!c.Visible || !c.Enabled) throw new ArgumentException("控件 " + c.Name + " 当前不可见或不可用");
+            if (!c.Visible || !c.Enabled || PaletteSet.Behind(c)) throw new ArgumentException("控件 " + c.Name + " 当前不可见或不可用");
             if (c is IButtonControl b) b.PerformClick();
             else Raise(c, "OnClick", EventArgs.Empty);
         }

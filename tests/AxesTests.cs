@@ -1,0 +1,152 @@
+using System.Linq;
+using AcadHost;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Xunit;
+
+namespace garsarex.Tests
+{
+    /// <summary>轴线与单体图：WriteAxisNumber、ttt、RefreshAxis、ZTWriteAxisNumber、LocateAxis、AppendAxis、AddSingle、Locate、writeleveltoaxis 与 OutSelectForm。</summary>
+    public class AxesTests
+    {
+        // 单体图（mm）：DOTE 轴线，轴号 1-3 为 _AXISO 块，A、B 为圆加文字；WALL 上闭合外框与一根补充线。
+        // 总图（m）：1#楼 与转 30° 的 2#楼，文字在闭合线内，脚本先 CreateZH、CreateBuilding。
+        const string Single = "axes-single.dwg", Site = "axes-site.dwg";
+        const string Prepare = "DOC 2\nCreateZH\nCreateBuilding\nDOC 1\n", Outline = "PICK W -100,-100 12100,8100\n";
+        const string Choose2 = "@comboBoxDWG=d2.dwg\n@comboBoxZH=2#楼\n@click buttonOK\n";
+
+        static string X(Entity e) => string.Concat(e.GetXDataForApplication("ghcl6")?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
+
+        static string Axis(Entity e) => X(e).Split(';').SkipWhile(s => s != "axis").Skip(1).FirstOrDefault();
+
+        static T[] Tagged<T>(string start) where T : Entity => Cad.Ents<T>().Where(e => X(e).StartsWith(start)).ToArray();
+
+        static void Near(double x, double y, Point3d p) => Assert.True(p.DistanceTo(new Point3d(x, y, 0)) < 0.001, p.ToString());
+
+        [Fact]
+        public void WriteAxisNumber_tags_the_axis_lines_2_and_the_bubbles_0()
+        {
+            Cad.Run("WriteAxisNumber", Single);
+            Line[] axes = Cad.Ents<Line>().Where(l => l.Layer == "DOTE").ToArray();
+            Assert.Equal(new[] { "1", "2", "3", "A", "B" }, axes.Select(Axis));
+            Assert.All(axes, l => Assert.StartsWith("666;2;", X(l)));
+            Assert.Equal("", X(Cad.Ents<Line>().Single(l => l.Layer == "WALL")));
+            Assert.Equal(new[] { "1", "2", "3" }, Tagged<BlockReference>("666;0;").Select(Axis));
+            Assert.Equal(new[] { "A", "B", "A", "B" }, Tagged<Circle>("666;0;").Select(Axis));
+        }
+
+        [Fact]
+        public void ttt_finds_and_tags_only_the_bubbles()
+        {
+            Cad.Run("ttt", Single);
+            Assert.Equal(3, Tagged<BlockReference>("666;0;").Length);
+            Assert.Equal(4, Tagged<Circle>("666;0;").Length);
+            Assert.DoesNotContain(Cad.Ents<Line>(), l => X(l) != "");
+        }
+
+        [Fact]
+        public void RefreshAxis_counts_the_bubbles_with_their_axis_lines()
+        {
+            Assert.Contains("获得7条轴线数据。", Cad.Run("RefreshAxis", Single));
+        }
+
+        [Fact]
+        public void ZTWriteAxisNumber_copies_the_axes_of_model_space_and_building_blocks_onto_the_noprint_layer()
+        {
+            Cad.Run("ZTWriteAxisNumber", "axes-zt.dwg");
+            Entity[] copies = Cad.Ents<Entity>().Where(e => e.Layer == GHCLENT.layer_dw_noprint).ToArray();
+            Assert.Equal(new[] { "6", "5", "1", "2", "A", "B" }, copies.OfType<Line>().Select(l => X(l).StartsWith("666;1;") ? Axis(l) : "?"));
+            Near(200, 99, copies.OfType<Line>().ElementAt(2).StartPoint);
+            Assert.Equal(new[] { "6", "1", "2", "A", "B" }, copies.OfType<BlockReference>().Select(b => X(b).StartsWith("666;0;") ? Axis(b) : "?"));
+            Assert.Equal("5", Axis(copies.OfType<Circle>().Single()));
+            Assert.StartsWith("666;0;", X(copies.OfType<DBText>().Single()));
+            Assert.Equal("has", Axis(Cad.Ents<BlockReference>().Single(b => b.Name == "BLD1")));
+        }
+
+        [Fact]
+        public void LocateAxis_inserts_the_outline_at_the_building_chosen_in_the_dialog()
+        {
+            string output = Cad.Run(Prepare + Outline + "LocateAxis\n" + Choose2, Single, Site);
+            Assert.Contains("闭合线有4个关键点，程序匹配成功4个关键点", output);
+            Polyline[] placed = Cad.Ents<Polyline>().Where(p => p.Layer == GHCLENT.layer_dw_axis).ToArray();
+            Assert.Single(placed);
+            Assert.StartsWith("666;3;zh;2#楼;", X(placed[0]));
+            Near(150, 100, placed[0].GetPoint3dAt(0));
+            Near(160.3923, 106, placed[0].GetPoint3dAt(1));
+            Near(146, 106.9282, placed[0].GetPoint3dAt(3));
+            Assert.Empty(Cad.Ents<BlockReference>());
+            Host.Run("DOC 1");
+            Assert.StartsWith("666;3;zh;2#楼;", X(Cad.Ents<Polyline>().Single()));
+        }
+
+        [Fact]
+        public void LocateAxis_cancelled_in_the_dialog_changes_no_drawing()
+        {
+            string output = Cad.Run(Prepare + Outline + "LocateAxis\n@click buttonCancel", Single, Site);
+            Assert.Contains("操作取消。", output);
+            Assert.Equal("", X(Cad.Ents<Polyline>().Single()));
+            Host.Run("DOC 2");
+            Assert.Equal(2, Cad.Ents<Polyline>().Count);
+        }
+
+        [Fact]
+        public void LocateAxis_needs_another_drawing_a_selection_and_a_closed_outline()
+        {
+            Assert.Contains("[提示] 当前没有额外打开的相关文档，操作中止。", Cad.Run("LocateAxis", Single));
+            Assert.Contains("如需定位构面线，请先选择单体构面线。", Cad.Run("LocateAxis", Single, Site));
+            Assert.Contains("[提示] 当前选中集中无闭合多段线", Cad.Run("PICK W 1900,7900 2100,9100\nLocateAxis", Single, Site));
+        }
+
+        [Fact]
+        public void AppendAxis_adds_the_picked_lines_beside_the_located_outline()
+        {
+            // 第二次打开对话框时沿用上次的图纸和幢号，直接确定
+            string output = Cad.Run(Prepare + Outline + "LocateAxis\n" + Choose2 + "DOC 1\nPICK\nPICK W 1900,7900 2100,9100\nAppendAxis\n@checkBoxIsColorIndex200=1\n@click buttonOK", Single, Site);
+            Assert.Contains("精确匹配成功。", output);
+            Line added = Tagged<Line>("666;4;zh;2#楼;").Single();
+            Assert.Equal(GHCLENT.layer_dw_noprint, added.Layer);
+            Assert.Equal(200, added.ColorIndex);
+            Near(147.7321, 107.9282, added.StartPoint);
+            Near(147.2321, 108.7942, added.EndPoint);
+        }
+
+        [Fact]
+        public void AppendAxis_before_LocateAxis_asks_for_the_outline_first()
+        {
+            string output = Cad.Run(Prepare + "PICK W 1900,7900 2100,9100\nAppendAxis\n" + Choose2, Single, Site);
+            Assert.Contains("[提示] 2#楼未提取过闭合单体构面线，请先使用[插入单体构面线]功能。", output);
+            Assert.Equal("", X(Cad.Ents<Line>().Single(l => l.Layer == "WALL")));
+        }
+
+        [Fact]
+        public void AddSingle_inserts_the_outline_once_at_the_name()
+        {
+            Cad.Run(Prepare + Outline + "AddSingle\n@comboBoxDWG=d2.dwg\n@comboBoxZH=1#楼\n@click buttonOK", Single, Site);
+            Polyline added = Tagged<Polyline>("666;3;zh;1#楼;").Single();
+            Near(98, 99, added.GetPoint3dAt(0));
+            Near(110, 107, added.GetPoint3dAt(2));
+            Assert.Empty(Cad.Ents<BlockReference>());
+        }
+
+        [Fact]
+        public void Locate_moves_the_selection_onto_the_site_axes()
+        {
+            Cad.Run("PICK W 98,98 114,110\nLocate", "axes-locate.dwg");
+            Polyline moved = Cad.Ents<Polyline>().Single();
+            Near(200, 102, moved.GetPoint3dAt(0));
+            Near(212, 110, moved.GetPoint3dAt(2));
+            Near(199, 102, Cad.Ents<Line>()[3].StartPoint);
+        }
+
+        [Fact]
+        public void writeleveltoaxis_tags_the_level_texts_and_their_frames_17()
+        {
+            Cad.Run("writeleveltoaxis", "axes-levels.dwg");
+            Assert.Equal(new[] { "一层平面图", "二层平面图" }, Tagged<DBText>("666;17;").Select(t => t.TextString));
+            Assert.Equal(new[] { 8000.0, 28000.0 }, Tagged<Polyline>("666;17;dh;").Select(p => p.GetPoint3dAt(0).Y));
+            Line[] lines = Cad.Ents<Line>().ToArray();
+            Assert.StartsWith("666;2;dh;一层平面图;", X(lines[1]));
+            Assert.StartsWith("666;2;dh;二层平面图;", X(lines[3]));
+        }
+    }
+}

@@ -1,0 +1,274 @@
+using System.Linq;
+using System.Windows.Forms;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Xunit;
+
+namespace garsarex.Tests
+{
+    /// <summary>点号与标注：CreateDH、DH、BDH、SortDH、ShowDH、SelectDH、DrawPoint、dh1、SelectTextInCircle、CreateDIM…setdim。</summary>
+    public class PointsTests
+    {
+        const string Site = "points-site.dwg", Tagged = "points-tagged.dwg";
+
+        static string X(Entity e) => string.Concat(e.GetXDataForApplication("ghcl6")?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
+
+        static string Att(BlockReference br, string tag)
+        {
+            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
+                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).First(a => a.Tag == tag).TextString;
+        }
+
+        static BlockReference Dh(double x, double y) => Cad.Ents<BlockReference>().Single(b => b.Name == "dh" && b.Position.IsEqualTo(new Point3d(x, y, 0)));
+
+        static AlignedDimension Dim(double x1, double x2) => Cad.Ents<AlignedDimension>().First(d => d.XLine1Point.X == x1 && d.XLine2Point.X == x2);
+
+        static ObjectId[] Picked() => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.SelectImplied().Value.GetObjectIds();
+
+        static Control Find(Control c, string name) => c.Name == name ? c : c.Controls.Cast<Control>().Select(k => Find(k, name)).FirstOrDefault(k => k != null);
+
+        [Fact]
+        public void CreateDH_puts_points_on_the_outline_corners_of_the_coordinate_texts()
+        {
+            string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDH", Site);
+            Assert.Contains("总图共找到2个规划定位点，程序自动生成2个点号。", output);
+            BlockReference p = Dh(30, 20);
+            Assert.Equal(GHCLENT.layer_dw_dh, p.Layer);
+            Assert.Equal("1#楼", Att(p, "ZH"));
+            Assert.StartsWith("666;8;zh;1#楼;dh;1;xx;20.000;yy;30.000;", X(p));
+            Assert.StartsWith("666;8;zh;2#楼;dh;2;", X(Dh(50, 20)));
+            Assert.Contains(Cad.Ents<DBText>(), t => X(t).StartsWith("666;9;zh;1#楼;xx;20.000;"));
+        }
+
+        [Fact]
+        public void CreateDH_with_points_there_asks_and_makes_them_anew()
+        {
+            string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDH\nCreateDH\n@click buttonOK", Site);
+            Assert.Contains("@click buttonOK", output);
+            Assert.EndsWith("程序自动生成2个点号。", output.Trim());
+            Assert.Equal(2, Cad.Ents<BlockReference>().Count(b => b.Name == "dh"));
+        }
+
+        [Fact]
+        public void CreateDH_takes_coordinate_blocks_and_numbers_control_line_points_K()
+        {
+            string output = Cad.Run("CreateZH\nCreateKZX\nCreateBuilding\nCreateDH", @"<Drawing><Layer Name=""规划控制线"" />
+  <Block Name=""zb""><Circle Radius=""0.5"" /><AttributeDefinition Tag=""X"" Height=""1"" /><AttributeDefinition Tag=""Y"" Height=""1"" /></Block>
+  <Block Name=""*Model_Space"">
+    <Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""30,0"" /><Vertex P=""30,20"" /><Vertex P=""0,20"" /></Polyline>
+    <DBText Position=""10,10,0"" Height=""2"" TextString=""1#楼"" />
+    <BlockReference Name=""zb"" Position=""33,3,0""><AttributeReference Tag=""X"" TextString=""X=0.000"" /><AttributeReference Tag=""Y"" TextString=""Y=30.000"" /></BlockReference>
+    <Polyline Layer=""规划控制线""><Vertex P=""-10,40"" /><Vertex P=""100,40"" /></Polyline>
+    <BlockReference Name=""zb"" Position=""60,43,0""><AttributeReference Tag=""X"" TextString=""X=40.000"" /><AttributeReference Tag=""Y"" TextString=""Y=60.000"" /></BlockReference>
+  </Block></Drawing>");
+            Assert.Contains("总图共找到2个规划定位点，程序自动生成2个点号。", output);
+            Assert.StartsWith("666;8;zh;1#楼;dh;1;", X(Dh(30, 0)));
+            Assert.Equal("K1", Att(Dh(60, 40), "DH"));
+            Assert.Equal(62, Dh(60, 40).ColorIndex);
+        }
+
+        [Fact]
+        public void CreateDH_and_CreateDIM_without_names_ask_for_them_first()
+        {
+            string output = Cad.Run("ShowZH\nCreateDH\nCreateDIM", "<Drawing/>");
+            Assert.Contains("[提示] 请先提取幢号！", output);
+            Assert.Contains("[提示] 请先提取幢号。", output);
+            Assert.Empty(Cad.Ents<BlockReference>());
+        }
+
+        [Fact]
+        public void DH_numbers_the_points_clicked_with_the_name_of_their_outline()
+        {
+            Cad.Run("DH\n5\n29,19\n51,19\n", Tagged);
+            Assert.Equal("5", Att(Dh(29, 19), "DH"));
+            Assert.StartsWith("666;8;zh;1#楼;dh;5;", X(Dh(29, 19)));
+            Assert.Equal("2#楼", Att(Dh(51, 19), "ZH"));
+            Assert.Equal("6", Att(Dh(51, 19), "DH"));
+        }
+
+        [Fact]
+        public void DH_with_a_prefix_pads_the_numbers_below_ten()
+        {
+            Cad.Run("DH\nW9\n29,19\n51,19\n", Tagged);
+            Assert.Equal("W09", Att(Dh(29, 19), "DH"));
+            Assert.Equal("W10", Att(Dh(51, 19), "DH"));
+        }
+
+        [Fact]
+        public void DH_Enter_at_the_first_number_goes_on_after_the_highest()
+        {
+            string output = Cad.Run("DH\n\n29,19\n", Tagged);
+            Assert.Contains("当前起始：3", output);
+            Assert.Equal("3", Att(Dh(29, 19), "DH"));
+        }
+
+        [Fact]
+        public void BDH_inserts_the_typed_numbers()
+        {
+            Cad.Run("BDH\nK7\n140,10\nK8\n141,10\n\n\n", Tagged);
+            Assert.Equal("K7", Att(Dh(140, 10), "DH"));
+            Assert.StartsWith("666;8;dh;K8;", X(Dh(141, 10)));
+        }
+
+        [Fact]
+        public void SortDH_renumbers_the_points_by_building_order()
+        {
+            string output = Cad.Run("SortDH", Tagged);
+            Assert.Contains("按幢号重新编排2个点号。", output);
+            Assert.Equal("1", Att(Dh(30, 20), "DH"));
+            Assert.StartsWith("666;8;zh;2#楼;dh;2;", X(Dh(50, 20)));
+        }
+
+        [Fact]
+        public void ShowDH_lists_all_points_in_the_palette_sorted()
+        {
+            Cad.Run("ShowZH\nBDH\n0\n140,10\n\n\nShowDH", Tagged);
+            var grid = (DataGridView)Application.OpenForms.Cast<Control>().Select(f => Find(f, "dataGridViewDH")).First(c => c != null);
+            Assert.Equal(new[] { "0", "1", "2" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["点号"].Value.ToString()));
+        }
+
+        [Fact]
+        public void SelectDH_selects_all_points()
+        {
+            Assert.Contains("总共选中2个点号", Cad.Run("SelectDH", Tagged));
+            Assert.Equal(Cad.Ents<BlockReference>().Select(b => b.ObjectId), Picked());
+        }
+
+        [Fact]
+        public void DrawPoint_draws_the_grid_rows_and_reads_all_points_back()
+        {
+            string output = Cad.Run("DrawPoint\n@grid dataGridViewCoord cell 0 点号 P1\n@grid dataGridViewCoord cell 0 X 300\n@grid dataGridViewCoord cell 0 Y 400\n"
+                + "@grid dataGridViewCoord cell 0 色号 5\n@grid dataGridViewCoord cell 1 点号 P2\n@grid dataGridViewCoord cell 1 X 20\n@grid dataGridViewCoord cell 1 Y 80\n"
+                + "@click buttonDraw\n@click buttonGet\n@click buttonDraw", Tagged);
+            Assert.Contains("共2条记录；成功展点2个。", output);
+            Assert.Contains("共取4个点坐标。", output);
+            Assert.Contains("共4条记录；成功展点4个。", output);
+            BlockReference p = Cad.Ents<BlockReference>().First(b => b.Position.IsEqualTo(new Point3d(400, 300, 0)));
+            Assert.Equal(5, p.ColorIndex);
+            Assert.StartsWith("666;8;dh;P1;xx;300;yy;400;", X(p));
+            Assert.Equal(2, Cad.Ents<BlockReference>().Count(b => b.Position.IsEqualTo(new Point3d(400, 300, 0)) && Att(b, "DH") == "P1" && b.ColorIndex == 5));
+            Assert.Equal("2#楼", Att(Cad.Ents<BlockReference>().First(b => b.Position.IsEqualTo(new Point3d(80, 20, 0))), "ZH"));
+        }
+
+        [Fact]
+        public void dh1_inserts_the_number_and_a_text_and_stops_at_a_cancelled_point()
+        {
+            Cad.Run("dh1\n120,120\nP9\ndh1\n*Cancel*", Site);
+            Assert.Equal("P9", Att(Dh(120, 120), "DH"));
+            Assert.Contains(Cad.Ents<DBText>(), t => t.TextString == "P9" && t.Layer == "dh");
+            Assert.Single(Cad.Ents<BlockReference>(), b => b.Name == "dh");
+        }
+
+        [Fact]
+        public void SelectTextInCircle_selects_the_texts_in_small_circles()
+        {
+            Assert.Contains("共选择1个圆内文字。", Cad.Run("SelectTextInCircle", Site));
+            Assert.Equal(new[] { Cad.Ents<DBText>().Single(t => t.TextString == "J1").ObjectId }, Picked());
+        }
+
+        [Fact]
+        public void CreateDIM_tags_the_dimensions_between_buildings()
+        {
+            Cad.Run("CreateZH\nCreateBuilding\nCreateDIM", Site);
+            AlignedDimension d = Dim(30, 50);
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", X(d));
+            Assert.Equal("外", d.Suffix);
+            Assert.Equal(GHCLENT.layer_dw_dim, d.Layer);
+        }
+
+        [Fact]
+        public void CreateDIMbak_tags_the_dimensions_between_buildings()
+        {
+            string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDIMbak", Site);
+            Assert.Contains("共取1个四至间距", output);
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", X(Dim(30, 50)));
+            Assert.Equal("外", Dim(30, 50).Suffix);
+        }
+
+        [Fact]
+        public void RefreshDIM_tags_a_dimension_from_a_building_line_as_axis()
+        {
+            Cad.Run("RefreshDIM", Tagged);
+            AlignedDimension d = Dim(100, 120);
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;控制线;", X(d));
+            Assert.Contains("dimpos;轴;", X(d));
+            Assert.Equal(GHCLENT.layer_dw_dim, d.Layer);
+            Assert.Equal("", d.Suffix);
+        }
+
+        [Fact]
+        public void SetSuffix_writes_the_position_of_tagged_dimensions()
+        {
+            string output = Cad.Run("SetSuffix", Tagged);
+            Assert.Contains("共有1 个对齐标注已设定（轴外挂檐）； 还有 1 个未设定。", output);
+            Assert.Equal("外", Dim(30, 50).Suffix);
+        }
+
+        [Fact]
+        public void SelectNoAtt_normalises_the_drawing_and_selects_untagged_entities()
+        {
+            string output = Cad.Run("SelectNoAtt", Tagged);
+            Assert.Contains("共有2个实体未赋属性。", output);
+            Assert.All(Cad.Ents<DBText>().Where(t => t.TextString.EndsWith("#楼")), t => Assert.Equal(GHCLENT.layer_zh, t.Layer));
+            Assert.Equal("华文细黑", Cad.Ents<DBText>().Single(t => t.TextString == "杂项").TextStyleName);
+            Assert.Equal(new[] { Dim(100, 120).ObjectId, Cad.Ents<DBText>().Single(t => t.TextString == "杂项").ObjectId }, Picked().OrderBy(id => id.Handle.Value));
+        }
+
+        [Fact]
+        public void SetPrintScale_multiplies_dim_scale_point_and_text_heights()
+        {
+            string output = Cad.Run("SetPrintScale\n@textBoxDIM=2\n@textBoxDH=2\n@textBoxother=3\n@click buttonconfirm", Tagged);
+            Assert.Contains("共调整点号2个", output);
+            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
+                Assert.Equal(2, ((DimStyleTableRecord)tr.GetObject(((DimStyleTable)tr.GetObject(Cad.Db.DimStyleTableId, OpenMode.ForRead))["平行"], OpenMode.ForRead)).Dimscale);
+            Assert.Equal(6, Cad.Ents<DBText>().Single(t => t.TextString == "1#楼").Height);
+            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
+                Assert.Equal(4, ((AttributeReference)tr.GetObject(Dh(30, 20).AttributeCollection[0], OpenMode.ForRead)).Height);
+        }
+
+        [Fact]
+        public void SetPrintScale_with_texts_picked_scales_only_those()
+        {
+            string output = Cad.Run("PICK 11,11\nSetPrintScale\n@textBoxother=2\n@click buttonconfirm", Tagged);
+            Assert.Contains("共调整选中文字1个", output);
+            Assert.Equal(4, Cad.Ents<DBText>().Single(t => t.TextString == "1#楼").Height);
+            Assert.Equal(2, Cad.Ents<DBText>().Single(t => t.TextString == "2#楼").Height);
+        }
+
+        [Fact]
+        public void WriteBZ_writes_the_explanation_beside_the_longest_side()
+        {
+            Cad.Run("WriteBZ", Tagged);
+            DBText t = Cad.Ents<DBText>().Single(x => x.TextString == "西侧说明");
+            Assert.Equal(GHCLENT.layer_dw_asistprint, t.Layer);
+            Assert.True(t.AlignmentPoint.DistanceTo(new Point3d(15, 1, 0)) < 1e-6);
+            Assert.StartsWith("666;15;", X(t));
+        }
+
+        [Fact]
+        public void BBC_dimensions_the_picked_polyline_side()
+        {
+            Cad.Run("BBC\n30,5\n35,-3\n", Site);
+            AlignedDimension d = Cad.Ents<AlignedDimension>().Single(x => x.Layer == "尺寸标注");
+            Assert.Equal("biancang", d.DimensionStyleName);
+            Assert.Equal(new Point3d(30, 0, 0), d.XLine1Point);
+            Assert.Equal(new Point3d(30, 20, 0), d.XLine2Point);
+        }
+
+        [Fact]
+        public void GetDim_copies_dimensions_on_the_four_lines()
+        {
+            Cad.Run("GetDim", Site);
+            Assert.Equal(new Point3d(140, 0, 0), Cad.Ents<AlignedDimension>().Single(d => d.Layer == "_设计_尺寸标注").XLine1Point);
+        }
+
+        [Fact]
+        public void setdim_sets_the_dim_scale_from_the_title_block_width()
+        {
+            Cad.Run("setdim", Site);
+            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
+                foreach (ObjectId id in (DimStyleTable)tr.GetObject(Cad.Db.DimStyleTableId, OpenMode.ForRead))
+                    Assert.Equal(2, ((DimStyleTableRecord)tr.GetObject(id, OpenMode.ForRead)).Dimscale);
+        }
+    }
+}

@@ -165,6 +165,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("ShowZH\n@grid dataGridViewZH cell 0 1 9#楼\n@grid dataGridViewZH cell 2 0 1", Tagged);
             Assert.Contains("幢号: 1#楼 修改为: 9#楼", output);
+            Assert.Contains("命令: REDRAW\n", output);
             Assert.Equal("9#楼", ((DBText)Ent("A2")).TextString);
             Assert.StartsWith("666;13;zh;9#楼;", X("A2"));
             Assert.All(new[] { "B2", "B4", "D1" }, h => Assert.Contains(";zh;9#楼;", X(h)));

@@ -25,7 +25,6 @@ namespace garsarex
         private Button buttonApply;
 
         private ObjectId[] ids = new ObjectId[0];
-        private ghcl6 owner = null;
         private bool multi = false;
         //显示时的值，应用时只写回改动过的字段
         private Dictionary<Control, string> shown = new Dictionary<Control, string>();
@@ -97,7 +96,6 @@ namespace garsarex
         /// </summary>
         public void updateAttrPane(GHCLENT ent, ghcl6 g)
         {
-            owner = g;
             multi = false;
             comboBoxZH.Visible = true;
             labelZH.Visible = true;
@@ -155,7 +153,7 @@ namespace garsarex
                 GHCLENT ent = new GHCLENT(ids[0]);
                 ent.pushzhs();
                 ent.getdoors();
-                updateAttrPane(ent, owner);
+                updateAttrPane(ent, null);
             }
         }
     }

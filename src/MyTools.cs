@@ -30,7 +30,7 @@ namespace garsarex
                 DBObject obj = trans.GetObject(id, OpenMode.ForWrite);
                 TypedValueList xdata = new TypedValueList();
                 xdata.Add(DxfCode.ExtendedDataRegAppName, regAppName);
-                xdata.AddRange(values.Where(tv => tv.TypeCode != (int)DxfCode.ExtendedDataRegAppName));
+                xdata.AddRange(values);
                 obj.XData = xdata;
                 trans.Commit();
             }
@@ -45,25 +45,9 @@ namespace garsarex
                 throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.eNullObjectId);
             using (Transaction trans = id.Database.TransactionManager.StartTransaction())
             {
-                DBObject obj = trans.GetObject(id, OpenMode.ForRead);
-                ResultBuffer rb = obj.XData;
+                ResultBuffer rb = trans.GetObject(id, OpenMode.ForRead).GetXDataForApplication(regAppName);
                 trans.Commit();
-                if (rb == null)
-                    return null;
-                TypedValueList result = null;
-                foreach (TypedValue tv in rb)
-                {
-                    if (tv.TypeCode == (int)DxfCode.ExtendedDataRegAppName)
-                    {
-                        if (result != null)
-                            break;
-                        if (tv.Value.ToString() == regAppName)
-                            result = new TypedValueList();
-                    }
-                    if (result != null)
-                        result.Add(tv);
-                }
-                return result;
+                return rb == null ? null : new TypedValueList(rb.AsArray());
             }
         }
 

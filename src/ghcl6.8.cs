@@ -49,7 +49,7 @@ namespace garsarex
                 MyTools.AddMacro1(csCUIx, "补点号", "^C^CBDH ", "ID_BDH", "补点:  BDH", "");
                 MyTools.AddMacro1(csCUIx, "按幢重排点号", "^C^CSortDH ", "ID_SortDH", "按幢重排点号", "");
                 MyTools.AddMacro1(csCUIx, "刷新标注", "^C^CRefreshDIM ", "ID_RefreshDIM", "刷新标注:   RefreshDIM", "");
-                MyTools.AddMacro1(csCUIx, "插入边长标注", "^C^CBBC ", "ID_DimLengthOfSide", "插入边长标注:  DimLengthOfSide", "");
+                MyTools.AddMacro1(csCUIx, "插入边长标注", "^C^CBBC ", "ID_DimLengthOfSide", "插入边长标注:  BBC", "");
                 MyTools.AddMacro1(csCUIx, "插入坐标和图廓", "^C^CWriteCoord ", "ID_WriteCoord", "插入坐标和图廓:  WriteCoord", "");
                 MyTools.AddMacro1(csCUIx, "选中无属性实体", "^C^CSelectNoAtt ", "ID_SelectNoAtt", "选中无属性实体", "");
                 MyTools.AddMacro1(csCUIx, "插入线说明文字", "^C^CWriteBZ ", "ID_WriteBZ", "插入线说明文字", "");

@@ -34,8 +34,10 @@ namespace garsarex
         //各类型化表的共同部分：自增主键 ID、按行类型枚举
         public abstract class TypedTable<TRow> : DataTable, IEnumerable<TRow> where TRow : DataRow
         {
-            protected TypedTable(string name, string strs, string dbls, bool dt = true)
+            readonly Func<DataRowBuilder, TRow> newRow;
+            protected TypedTable(string name, string strs, string dbls, Func<DataRowBuilder, TRow> newRow, bool dt = true)
             {
+                this.newRow = newRow;
                 TableName = name;
                 var id = Columns.Add("ID", typeof(int));
                 id.AutoIncrement = true; id.AutoIncrementSeed = -1; id.AutoIncrementStep = -1;
@@ -47,20 +49,19 @@ namespace garsarex
             public int Count => Rows.Count;
             public TRow this[int index] => (TRow)Rows[index];
             protected override Type GetRowType() => typeof(TRow);
+            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => newRow(b);
             public IEnumerator<TRow> GetEnumerator() => Rows.Cast<TRow>().GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         public class jcJianCeDataTable : TypedTable<jcJianCeRow>
         {
-            public jcJianCeDataTable() : base("jcJianCe", "ZouDH DinWeiDH", "ZouX ZouY DinWeiX DinWeiY Xdw_z Ydw_z Ddw_z", false) { }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => new jcJianCeRow(b);
+            public jcJianCeDataTable() : base("jcJianCe", "ZouDH DinWeiDH", "ZouX ZouY DinWeiX DinWeiY Xdw_z Ydw_z Ddw_z", b => new jcJianCeRow(b), false) { }
         }
 
         public class jcJianCeRow : DataRow
         {
             internal jcJianCeRow(DataRowBuilder b) : base(b) { }
-            public string ZouDH { get => (string)this["ZouDH"]; set => this["ZouDH"] = value; }
             public double ZouX { get => (double)this["ZouX"]; set => this["ZouX"] = value; }
             public double ZouY { get => (double)this["ZouY"]; set => this["ZouY"] = value; }
             public string DinWeiDH { get => (string)this["DinWeiDH"]; set => this["DinWeiDH"] = value; }
@@ -73,8 +74,7 @@ namespace garsarex
 
         public class jcDinWeiDataTable : TypedTable<jcDinWeiRow>
         {
-            public jcDinWeiDataTable() : base("jcDinWei", "DinWeiDH", "DWX DWY", false) { }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => new jcDinWeiRow(b);
+            public jcDinWeiDataTable() : base("jcDinWei", "DinWeiDH", "DWX DWY", b => new jcDinWeiRow(b), false) { }
         }
 
         public class jcDinWeiRow : DataRow
@@ -102,8 +102,7 @@ namespace garsarex
 
         public class ZTDimensionsDataTable : TypedTable<ZTDimensionsRow>
         {
-            public ZTDimensionsDataTable() : base("ZTDimensions", "建筑名称 四至方向 句柄", "总图尺寸 X1 Y1 X2 Y2 复核尺寸 ds") { }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => new ZTDimensionsRow(b);
+            public ZTDimensionsDataTable() : base("ZTDimensions", "建筑名称 四至方向 句柄", "总图尺寸 X1 Y1 X2 Y2 复核尺寸 ds", b => new ZTDimensionsRow(b)) { }
             public void AddZTDimensionsRow(ZTDimensionsRow row) => Rows.Add(row);
         }
 
@@ -117,8 +116,7 @@ namespace garsarex
 
         public class CHDimDataTable : TypedTable<CHDimRow>
         {
-            public CHDimDataTable() : base("CHDim", "建筑名称 四至方向 句柄", "测绘尺寸 X1 Y1 X2 Y2") { }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => new CHDimRow(b);
+            public CHDimDataTable() : base("CHDim", "建筑名称 四至方向 句柄", "测绘尺寸 X1 Y1 X2 Y2", b => new CHDimRow(b)) { }
             public void AddCHDimRow(CHDimRow row) => Rows.Add(row);
         }
 
@@ -131,21 +129,18 @@ namespace garsarex
         //视图：总图尺寸（ID 为 ZTDimensions 的 ID）与两端相同的测绘尺寸
         public class 总图与测绘尺寸比较DataTable : TypedTable<总图与测绘尺寸比较Row>
         {
-            public 总图与测绘尺寸比较DataTable() : base("总图与测绘尺寸比较", "建筑名称 四至方向 句柄 测绘句柄", "总图尺寸 测绘尺寸") { PrimaryKey = null; Columns["ID"].AutoIncrement = false; }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => new 总图与测绘尺寸比较Row(b);
+            public 总图与测绘尺寸比较DataTable() : base("总图与测绘尺寸比较", "建筑名称 四至方向 句柄 测绘句柄", "总图尺寸 测绘尺寸", b => new 总图与测绘尺寸比较Row(b)) { PrimaryKey = null; Columns["ID"].AutoIncrement = false; }
         }
 
         public class 总图与测绘尺寸比较Row : DataRow
         {
             internal 总图与测绘尺寸比较Row(DataRowBuilder b) : base(b) { }
-            public double 总图尺寸 => (double)this["总图尺寸"];
             public double 测绘尺寸 => (double)this["测绘尺寸"];
         }
 
         public class ZTCoordDataTable : TypedTable<ZTCoordRow>
         {
-            public ZTCoordDataTable() : base("ZTCoord", "幢号 点号", "总图X 总图Y") { }
-            protected override DataRow NewRowFromBuilder(DataRowBuilder b) => new ZTCoordRow(b);
+            public ZTCoordDataTable() : base("ZTCoord", "幢号 点号", "总图X 总图Y", b => new ZTCoordRow(b)) { }
         }
 
         public class ZTCoordRow : DataRow

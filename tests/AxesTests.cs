@@ -15,11 +15,9 @@ namespace garsarex.Tests
         const string Prepare = "DOC 2\nCreateZH\nCreateBuilding\nDOC 1\n", Outline = "PICK W -100,-100 12100,8100\n";
         const string Choose2 = "@comboBoxDWG=d2.dwg\n@comboBoxZH=2#楼\n@click buttonOK\n";
 
-        static string X(Entity e) => string.Concat(e.GetXDataForApplication("ghcl6")?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
+        static string Axis(Entity e) => Cad.Tag(e).Split(';').SkipWhile(s => s != "axis").Skip(1).FirstOrDefault();
 
-        static string Axis(Entity e) => X(e).Split(';').SkipWhile(s => s != "axis").Skip(1).FirstOrDefault();
-
-        static T[] Tagged<T>(string start) where T : Entity => Cad.Ents<T>().Where(e => X(e).StartsWith(start)).ToArray();
+        static T[] Tagged<T>(string start) where T : Entity => Cad.Ents<T>().Where(e => Cad.Tag(e).StartsWith(start)).ToArray();
 
         static void Near(double x, double y, Point3d p) => Assert.True(p.DistanceTo(new Point3d(x, y, 0)) < 0.001, p.ToString());
 
@@ -29,8 +27,8 @@ namespace garsarex.Tests
             Cad.Run("WriteAxisNumber", Single);
             Line[] axes = Cad.Ents<Line>().Where(l => l.Layer == "DOTE").ToArray();
             Assert.Equal(new[] { "1", "2", "3", "A", "B" }, axes.Select(Axis));
-            Assert.All(axes, l => Assert.StartsWith("666;2;", X(l)));
-            Assert.Equal("", X(Cad.Ents<Line>().Single(l => l.Layer == "WALL")));
+            Assert.All(axes, l => Assert.StartsWith("666;2;", Cad.Tag(l)));
+            Assert.Equal("", Cad.Tag(Cad.Ents<Line>().Single(l => l.Layer == "WALL")));
             Assert.Equal(new[] { "1", "2", "3" }, Tagged<BlockReference>("666;0;").Select(Axis));
             Assert.Equal(new[] { "A", "B", "A", "B" }, Tagged<Circle>("666;0;").Select(Axis));
         }
@@ -41,7 +39,7 @@ namespace garsarex.Tests
             Cad.Run("ttt", Single);
             Assert.Equal(3, Tagged<BlockReference>("666;0;").Length);
             Assert.Equal(4, Tagged<Circle>("666;0;").Length);
-            Assert.DoesNotContain(Cad.Ents<Line>(), l => X(l) != "");
+            Assert.DoesNotContain(Cad.Ents<Line>(), l => Cad.Tag(l) != "");
         }
 
         [Fact]
@@ -55,11 +53,11 @@ namespace garsarex.Tests
         {
             Cad.Run("ZTWriteAxisNumber", "axes-zt.dwg");
             Entity[] copies = Cad.Ents<Entity>().Where(e => e.Layer == GHCLENT.layer_dw_noprint).ToArray();
-            Assert.Equal(new[] { "6", "5", "1", "2", "A", "B" }, copies.OfType<Line>().Select(l => X(l).StartsWith("666;1;") ? Axis(l) : "?"));
+            Assert.Equal(new[] { "6", "5", "1", "2", "A", "B" }, copies.OfType<Line>().Select(l => Cad.Tag(l).StartsWith("666;1;") ? Axis(l) : "?"));
             Near(200, 99, copies.OfType<Line>().ElementAt(2).StartPoint);
-            Assert.Equal(new[] { "6", "1", "2", "A", "B" }, copies.OfType<BlockReference>().Select(b => X(b).StartsWith("666;0;") ? Axis(b) : "?"));
+            Assert.Equal(new[] { "6", "1", "2", "A", "B" }, copies.OfType<BlockReference>().Select(b => Cad.Tag(b).StartsWith("666;0;") ? Axis(b) : "?"));
             Assert.Equal("5", Axis(copies.OfType<Circle>().Single()));
-            Assert.StartsWith("666;0;", X(copies.OfType<DBText>().Single()));
+            Assert.StartsWith("666;0;", Cad.Tag(copies.OfType<DBText>().Single()));
             Assert.Equal("has", Axis(Cad.Ents<BlockReference>().Single(b => b.Name == "BLD1")));
         }
 
@@ -70,13 +68,13 @@ namespace garsarex.Tests
             Assert.Contains("闭合线有4个关键点，程序匹配成功4个关键点", output);
             Polyline[] placed = Cad.Ents<Polyline>().Where(p => p.Layer == GHCLENT.layer_dw_axis).ToArray();
             Assert.Single(placed);
-            Assert.StartsWith("666;3;zh;2#楼;", X(placed[0]));
+            Assert.StartsWith("666;3;zh;2#楼;", Cad.Tag(placed[0]));
             Near(150, 100, placed[0].GetPoint3dAt(0));
             Near(160.3923, 106, placed[0].GetPoint3dAt(1));
             Near(146, 106.9282, placed[0].GetPoint3dAt(3));
             Assert.Empty(Cad.Ents<BlockReference>());
             Host.Run("DOC 1");
-            Assert.StartsWith("666;3;zh;2#楼;", X(Cad.Ents<Polyline>().Single()));
+            Assert.StartsWith("666;3;zh;2#楼;", Cad.Tag(Cad.Ents<Polyline>().Single()));
         }
 
         [Fact]
@@ -84,7 +82,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run(Prepare + Outline + "LocateAxis\n@click buttonCancel", Single, Site);
             Assert.Contains("操作取消。", output);
-            Assert.Equal("", X(Cad.Ents<Polyline>().Single()));
+            Assert.Equal("", Cad.Tag(Cad.Ents<Polyline>().Single()));
             Host.Run("DOC 2");
             Assert.Equal(2, Cad.Ents<Polyline>().Count);
         }
@@ -115,7 +113,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run(Prepare + "PICK W 1900,7900 2100,9100\nAppendAxis\n" + Choose2, Single, Site);
             Assert.Contains("[提示] 2#楼未提取过闭合单体构面线，请先使用[插入单体构面线]功能。", output);
-            Assert.Equal("", X(Cad.Ents<Line>().Single(l => l.Layer == "WALL")));
+            Assert.Equal("", Cad.Tag(Cad.Ents<Line>().Single(l => l.Layer == "WALL")));
         }
 
         [Fact]
@@ -145,8 +143,8 @@ namespace garsarex.Tests
             Assert.Equal(new[] { "一层平面图", "二层平面图" }, Tagged<DBText>("666;17;").Select(t => t.TextString));
             Assert.Equal(new[] { 8000.0, 28000.0 }, Tagged<Polyline>("666;17;dh;").Select(p => p.GetPoint3dAt(0).Y));
             Line[] lines = Cad.Ents<Line>().ToArray();
-            Assert.StartsWith("666;2;dh;一层平面图;", X(lines[1]));
-            Assert.StartsWith("666;2;dh;二层平面图;", X(lines[3]));
+            Assert.StartsWith("666;2;dh;一层平面图;", Cad.Tag(lines[1]));
+            Assert.StartsWith("666;2;dh;二层平面图;", Cad.Tag(lines[3]));
         }
     }
 }

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using AcadHost;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Xunit;
 
@@ -40,12 +39,6 @@ namespace garsarex.Tests
         // 与 garsarex.dll 一同发布的 Word 模板（测试输出文件夹里）
         static readonly string Template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "规划测量模板.docx");
 
-        static Document Doc => Application.DocumentManager.MdiActiveDocument;
-
-        static string X(Entity e) => string.Concat(e.GetXDataForApplication("ghcl6")?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
-
-        static string[] Picked() => Doc.Editor.SelectImplied().Value?.GetObjectIds().Select(id => id.Handle.ToString()).OrderBy(h => h).ToArray() ?? new string[0];
-
         static string DocXml(string docx)
         {
             using (var zip = ZipFile.OpenRead(docx))
@@ -63,7 +56,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("SelectExport\n@comboBoxDWG=d2.dwg\n@click buttonOK", Src, Dst);
             Assert.Contains("选中2个增量实体。", output);
-            Assert.Equal(new[] { "2D0", "2E0" }, Picked());
+            Assert.Equal("2D0 2E0", Cad.PickedHandles());
         }
 
         [Fact]
@@ -71,14 +64,14 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK ALL\nExportMap\n@comboBoxDWG=d2.dwg\n@click buttonOK\n@ok", Src, Dst);
             Assert.Contains("共更新7个实体。", output);
-            Assert.EndsWith("d2.dwg", Doc.Name);
-            var kzx = Cad.Ents<Polyline>().Single(p => X(p).StartsWith("666;10;"));
+            Assert.EndsWith("d2.dwg", Cad.Doc.Name);
+            var kzx = Cad.Ents<Polyline>().Single(p => Cad.Tag(p).StartsWith("666;10;"));
             Assert.Equal(GHCLENT.layer_ghkzx, kzx.Layer);
-            Assert.Contains("handlesrc;2C0;", X(kzx));
+            Assert.Contains("handlesrc;2C0;", Cad.Tag(kzx));
             Assert.Equal(GHCLENT.layer_dw_dh, Cad.Ents<BlockReference>().Single().Layer);
             Assert.Equal(4, Cad.Ents<DBText>().Count);
             Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Cast<Document>().First();
-            Assert.DoesNotContain(Cad.Ents<Entity>(), e => X(e).Contains("handlesrc"));
+            Assert.DoesNotContain(Cad.Ents<Entity>(), e => Cad.Tag(e).Contains("handlesrc"));
         }
 
         [Fact]
@@ -97,7 +90,7 @@ namespace garsarex.Tests
             Assert.Contains("DllNotFoundException: WalkReg64.dll", output);
             Assert.DoesNotContain("[对话框]", output);
             // 检查之后 ExportDoc 所做的：定位点号与距离标注的 GHCLENT 交给 openkzxs
-            Doc.ImpliedSelectionChanged += (s, e) =>
+            Cad.Doc.ImpliedSelectionChanged += (s, e) =>
             {
                 var list = new List<GHCLENT>();
                 using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
@@ -174,7 +167,7 @@ namespace garsarex.Tests
             Func<int, string> cell = r => "PICK " + (t.Position.X + t.Columns[0].Width + t.Columns[1].Width / 2) + "," + (t.Position.Y - t.Rows[0].Height * (r + 0.5));
             Host.Run(cell(3));
             Assert.Equal(250, t.Cells[3, 1].BackgroundColor.ColorIndex);
-            Assert.True(new Point2d(10, 10).GetDistanceTo(Doc.Editor.GetCurrentView().CenterPoint) < 1e-6);
+            Assert.True(new Point2d(10, 10).GetDistanceTo(Cad.Doc.Editor.GetCurrentView().CenterPoint) < 1e-6);
             Host.Run("DelJump\n" + cell(2));
             Assert.Equal(136, t.Cells[2, 1].BackgroundColor.ColorIndex);
             Host.Run("AddJump\nPICK\n" + cell(2));
@@ -196,13 +189,10 @@ namespace garsarex.Tests
             File.Copy(Cad.Data(Src), Path.Combine(dir, "甲.dwg"));
             File.Copy(Cad.Data(Dst), Path.Combine(dir, "乙.dwg"));
             Cad.Run("GetBlocksFromDwgs\n@file " + dir, "<Drawing/>");
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-            {
-                var bt = (BlockTable)tr.GetObject(Cad.Db.BlockTableId, OpenMode.ForRead);
-                Assert.Equal(7, ((BlockTableRecord)tr.GetObject(bt["甲"], OpenMode.ForRead)).Cast<ObjectId>().Count());
-                Assert.Equal(3, ((BlockTableRecord)tr.GetObject(bt["乙"], OpenMode.ForRead)).Cast<ObjectId>().Count());
-                Assert.True(bt.Has("dh"));
-            }
+            var bt = Cad.Open<BlockTable>(Cad.Db.BlockTableId);
+            Assert.Equal(7, Cad.Open<BlockTableRecord>(bt["甲"]).Cast<ObjectId>().Count());
+            Assert.Equal(3, Cad.Open<BlockTableRecord>(bt["乙"]).Cast<ObjectId>().Count());
+            Assert.True(bt.Has("dh"));
         }
 
         [Fact]
@@ -213,7 +203,7 @@ namespace garsarex.Tests
             Assert.Contains("命令: AllGHCL\n总共选中6个规划测量实体\n", output);
             Assert.Contains("总共选中6个规划测量实体(幢号、构面线、补充线、点号、标注等)", output);
             Assert.Contains("命令: SelectAll\n总共选中5个规划测量实体", output);
-            Assert.Equal(new[] { "1A3", "1A4", "2C0", "2D0", "2E0" }, Picked());
+            Assert.Equal("1A3 1A4 2C0 2D0 2E0", Cad.PickedHandles());
         }
 
         [Fact]

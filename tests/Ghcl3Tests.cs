@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Xunit;
@@ -29,27 +28,7 @@ namespace garsarex.Tests
             if (xml != null) File.WriteAllText(tempDataSet.StorePath, xml);
         }
 
-        static string X(Entity e, string app = "ghcl") => string.Join("|", e.GetXDataForApplication(app)?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
-
-        static Entity H(string handle) => Cad.Ents<Entity>().Single(e => e.Handle.ToString() == handle);
-
-        static string[] Group(string name)
-        {
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-            {
-                var d = (DBDictionary)tr.GetObject(Cad.Db.GroupDictionaryId, OpenMode.ForRead);
-                if (!d.Contains(name)) return null;
-                return ((Group)tr.GetObject(d.GetAt(name), OpenMode.ForRead)).GetAllEntityIds().Select(id => id.Handle.ToString()).OrderBy(h => h).ToArray();
-            }
-        }
-
-        static string Att(string handle, string tag)
-        {
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-                return ((BlockReference)H(handle)).AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).Single(a => a.Tag == tag).TextString;
-        }
-
-        static ObjectId[] Picked() => Application.DocumentManager.MdiActiveDocument.Editor.SelectImplied().Value?.GetObjectIds() ?? new ObjectId[0];
+        static string X(Entity e, string app = "ghcl") => Cad.Tag(e, app, "|");
 
         static string[] OnLayer(string layer) => Cad.Ents<Entity>().Where(e => e.Layer == layer).Select(e => e.GetType().Name).OrderBy(n => n).ToArray();
 
@@ -91,7 +70,7 @@ namespace garsarex.Tests
         public void SelLayerEntitys_selects_what_GetGHKZX_made()
         {
             Cad.Run("GetGHKZX\nSelLayerEntitys", Kzx);
-            var picked = Picked().Select(id => ((Entity)id.GetObject(OpenMode.ForRead)).Layer).OrderBy(l => l).ToArray();
+            var picked = Cad.Picked().Select(id => ((Entity)id.GetObject(OpenMode.ForRead)).Layer).OrderBy(l => l).ToArray();
             Assert.Equal(new[] { "_总图_四线", "_总图_四线", "_设计_尺寸标注" }, picked);
         }
 
@@ -150,12 +129,9 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK 250,0\nSetXR\nk2\nhello", Names);
             Assert.Contains("字典条目：k2 值：hello   1个写入完毕。", output);
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-            {
-                var d = (DBDictionary)tr.GetObject(H("105").ExtensionDictionary, OpenMode.ForRead);
-                Assert.Equal("hello", ((Xrecord)tr.GetObject(d.GetAt("k2"), OpenMode.ForRead)).Data.AsArray().Single().Value);
-                Assert.True(d.Contains("info"));
-            }
+            var d = Cad.Open<DBDictionary>(Cad.Ent("105").ExtensionDictionary);
+            Assert.Equal("hello", Cad.Open<Xrecord>(d.GetAt("k2")).Data.AsArray().Single().Value);
+            Assert.True(d.Contains("info"));
         }
 
         [Fact]
@@ -179,8 +155,8 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK 250,0\nSetXD\n面积\n12.5", Names);
             Assert.Contains("属性：面积 属性值：12.5   1个写入完毕。", output);
-            Assert.Equal("面积12.5", X(H("105"), "garsarex"));
-            Assert.Equal("编组2#楼", X(H("105")));
+            Assert.Equal("面积12.5", X(Cad.Ent("105"), "garsarex"));
+            Assert.Equal("编组2#楼", X(Cad.Ent("105")));
         }
 
         [Fact]
@@ -195,28 +171,22 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("HandleZoom 105", Names);
             Assert.Contains("ok！", output);
-            Assert.Equal("105", Picked().Single().Handle.ToString());
-            var view = Application.DocumentManager.MdiActiveDocument.Editor.GetCurrentView();
+            Assert.Equal("105", Cad.Picked().Single().Handle.ToString());
+            var view = Cad.Doc.Editor.GetCurrentView();
             Assert.Equal(250, view.CenterPoint.X, 6);
         }
 
         [Fact]
-        public void SetZH_marks_names_that_SetGroup_then_groups_with_their_dimensions()
+        public void SetZH_marks_names_that_SetGroup_then_groups_with_their_dimensions_keeping_the_other_applications_tags()
         {
-            string output = Cad.Run("PICK 10.5,10.5\nSetZH\nPICK\nPICK C -20,0 40,45\nSetGroup", Names);
+            string output = Cad.Run("PICK 10.5,10.5\nSetZH\nPICK\nPICK C -20,0 40,45\nSetGroup\nPICK\nPICK C 100,-25 130,15\nSetGroup", Names);
             Assert.Contains("3个实体成功编组。", output);
-            Assert.Equal("是幢名文字|编组1#楼", X(H("100")));
-            Assert.Equal("编组1#楼", X(H("101")));
-            Assert.Equal(new[] { "100", "101", "102" }, Group("1#楼"));
-        }
-
-        [Fact]
-        public void SetGroup_keeps_the_other_applications_tags()
-        {
-            Cad.Run("PICK C 100,-25 130,15\nSetGroup", Names);
-            Assert.Equal("是幢名文字|编组2#楼", X(H("103")));
-            Assert.Equal("666;13;zh;2#楼;", X(H("103"), "ghcl6"));
-            Assert.Equal(new[] { "103", "104" }, Group("2#楼"));
+            Assert.Equal("是幢名文字|编组1#楼", X(Cad.Ent("100")));
+            Assert.Equal("编组1#楼", X(Cad.Ent("101")));
+            Assert.Equal("100 101 102", Cad.Group("1#楼"));
+            Assert.Equal("是幢名文字|编组2#楼", X(Cad.Ent("103")));
+            Assert.Equal("666;13;zh;2#楼;", X(Cad.Ent("103"), "ghcl6"));
+            Assert.Equal("103 104", Cad.Group("2#楼"));
         }
 
         [Fact]
@@ -224,9 +194,8 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK 250,0\nSetGroup\n", Names);
             Assert.Contains("输入拟编组组名（空值则放弃本次编组）", output);
-            Assert.Equal("编组2#楼", X(H("105")));
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-                Assert.Equal(0, ((DBDictionary)tr.GetObject(Cad.Db.GroupDictionaryId, OpenMode.ForRead)).Count);
+            Assert.Equal("编组2#楼", X(Cad.Ent("105")));
+            Assert.Equal(0, Cad.Open<DBDictionary>(Cad.Db.GroupDictionaryId).Count);
         }
 
         [Fact]
@@ -234,7 +203,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("SameToGroup", Names);
             Assert.Contains("2个实体加入编组2#楼 组中。", output);
-            Assert.Equal(new[] { "104", "105" }, Group("2#楼"));
+            Assert.Equal("104 105", Cad.Group("2#楼"));
         }
 
         [Fact]
@@ -242,7 +211,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK 10.5,10.5\nS1", Names);
             Assert.Contains("共标记1个【是幢名文字】对象。", output);
-            Assert.Equal("是幢名文字", X(H("100")));
+            Assert.Equal("是幢名文字", X(Cad.Ent("100")));
         }
 
         [Fact]
@@ -250,7 +219,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK 10.5,10.5\nSet5Xd\n2", Names);
             Assert.Contains("共标记1个【是四至间距】对象。", output);
-            Assert.Equal("是四至间距", X(H("100")));
+            Assert.Equal("是四至间距", X(Cad.Ent("100")));
         }
 
         [Fact]
@@ -258,15 +227,15 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("PICK 10.5,10.5\nSet5Xd\n9", Names);
             Assert.Contains("[提示] 选项错误。", output);
-            Assert.Equal("", X(H("100")));
+            Assert.Equal("", X(Cad.Ent("100")));
         }
 
         [Fact]
         public void addatt_adds_an_attribute_to_the_block_reference()
         {
             Cad.Run("addatt\n300,300\nZH\nA", Names);
-            Assert.Equal("A", Att("106", "ZH"));
-            Assert.Equal("J1", Att("106", "DH"));
+            Assert.Equal("A", Cad.Att(Cad.Ent("106"), "ZH"));
+            Assert.Equal("J1", Cad.Att(Cad.Ent("106"), "DH"));
         }
 
         [Fact]
@@ -274,7 +243,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("blkrefattvalue\n300,300\nDH\n\nblkrefattvalue\n300,300\nDH\nJ9", Names);
             Assert.Contains("属性：DH 属性值：J1", output);
-            Assert.Equal("J9", Att("106", "DH"));
+            Assert.Equal("J9", Cad.Att(Cad.Ent("106"), "DH"));
         }
 
         [Fact]
@@ -317,7 +286,7 @@ namespace garsarex.Tests
             Store(JcRows);
             Cad.Run("WriteCoord\n1", "<Drawing><Block Name=\"gctkhasatt\"><AttributeDefinition Tag=\"工程编号\" Height=\"3\" /></Block>"
                 + "<Block Name=\"*Model_Space\"><Line StartPoint=\"0,0,0\" EndPoint=\"100,100,0\" /></Block></Drawing>");
-            Assert.Equal("工程编号：", Att(Cad.Ents<BlockReference>().Single(b => b.Name == "gctkhasatt").Handle.ToString(), "工程编号"));
+            Assert.Equal("工程编号：", Cad.Att(Cad.Ents<BlockReference>().Single(b => b.Name == "gctkhasatt"), "工程编号"));
         }
 
         [Fact]

@@ -1,12 +1,6 @@
-using System;
-using System.IO;
 using System.Linq;
-using Control = System.Windows.Forms.Control;
 using Form = System.Windows.Forms.Form;
-using AcadHost;
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.EditorInput;
 using Xunit;
 
 namespace garsarex.Tests
@@ -16,63 +10,29 @@ namespace garsarex.Tests
     {
         const string Raw = "names-a.dwg", Tagged = "names-b.dwg";
 
-        static Entity Ent(string handle) => Cad.Ents<Entity>().Single(e => e.Handle.ToString() == handle);
-
-        static string X(string handle) => string.Concat(Ent(handle).GetXDataForApplication("ghcl6")?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
-
-        static string Picked()
-        {
-            PromptSelectionResult r = Application.DocumentManager.MdiActiveDocument.Editor.SelectImplied();
-            return r.Status != PromptStatus.OK ? "" : string.Join(" ", r.Value.GetObjectIds().Select(id => id.Handle.ToString()).OrderBy(h => h));
-        }
-
-        static string Group(string name)
-        {
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-            {
-                var groups = (DBDictionary)tr.GetObject(Cad.Db.GroupDictionaryId, OpenMode.ForRead);
-                if (!groups.Contains(name)) return "";
-                var g = (Autodesk.AutoCAD.DatabaseServices.Group)tr.GetObject(groups.GetAt(name), OpenMode.ForRead);
-                return string.Join(" ", g.GetAllEntityIds().Select(id => id.Handle.ToString()).OrderBy(h => h));
-            }
-        }
-
-        /// <summary>在同一会话中接着运行脚本（不重开图形），返回输出。</summary>
-        static string More(string script)
-        {
-            var output = new StringWriter();
-            TextWriter old = Console.Out;
-            Console.SetOut(output);
-            try { Host.Run(script); }
-            finally { Console.SetOut(old); }
-            return output.ToString();
-        }
-
-        static Control Find(Control c, string name) => c.Name == name ? c : c.Controls.Cast<Control>().Select(k => Find(k, name)).FirstOrDefault(k => k != null);
-
         static string Names() => string.Join(" ", ZHTreeView.zhs.Select(z => z.order + z.text));
 
         [Fact]
         public void CreateZH_tags_the_names_in_order_and_groups_them()
         {
             Cad.Run("CreateZH", Raw);
-            Assert.StartsWith("666;13;zh;1#楼;", X("A2"));
-            Assert.Contains(";order;1;", X("A2"));
-            Assert.Contains(";order;2;", X("A1"));
-            Assert.StartsWith("666;13;zh;门卫;", X("A3"));
-            Assert.Equal("", X("A5") + X("A6") + X("A7"));
-            Assert.Equal("A1 A2 A3 A4", Group(ZHTreeView.groupNameZH));
-            Assert.Equal("A2", Group("A2"));
+            Assert.StartsWith("666;13;zh;1#楼;", Cad.Tag("A2"));
+            Assert.Contains(";order;1;", Cad.Tag("A2"));
+            Assert.Contains(";order;2;", Cad.Tag("A1"));
+            Assert.StartsWith("666;13;zh;门卫;", Cad.Tag("A3"));
+            Assert.Equal("", Cad.Tag("A5") + Cad.Tag("A6") + Cad.Tag("A7"));
+            Assert.Equal("A1 A2 A3 A4", Cad.Group(ZHTreeView.groupNameZH));
+            Assert.Equal("A2", Cad.Group("A2"));
         }
 
         [Fact]
         public void CreateZH_on_a_named_drawing_asks_and_adds_only_new_names()
         {
             Cad.Run("CreateZH\n@cancel", Tagged);
-            Assert.Equal("", X("A7"));
-            More("CreateZH\n@ok");
-            Assert.StartsWith("666;13;zh;3#楼;", X("A7"));
-            Assert.Equal("", X("A8"));
+            Assert.Equal("", Cad.Tag("A7"));
+            Cad.More("CreateZH\n@ok");
+            Assert.StartsWith("666;13;zh;3#楼;", Cad.Tag("A7"));
+            Assert.Equal("", Cad.Tag("A8"));
             Assert.Equal("1#楼 2#楼 3#楼 门卫", string.Join(" ", ZHTreeView.zhs.Select(z => z.text).OrderBy(t => t)));
         }
 
@@ -81,14 +41,11 @@ namespace garsarex.Tests
         {
             Cad.Run("ShowZHAll", Tagged);
             Assert.Equal("11#楼 22#楼 3门卫", Names());
-            Assert.Contains(";order;3;", X("A3"));
+            Assert.Contains(";order;3;", Cad.Tag("A3"));
             Assert.Equal("C1 C2", string.Join(" ", KZXDataGridView.kzxs.Select(k => k.handle)));
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-            {
-                Assert.True(((TextStyleTable)tr.GetObject(Cad.Db.TextStyleTableId, OpenMode.ForRead)).Has("华文细黑"));
-                var dims = (DimStyleTable)tr.GetObject(Cad.Db.DimStyleTableId, OpenMode.ForRead);
-                Assert.All(new[] { "平行", "垂直", "边长", "无引线" }, n => Assert.True(dims.Has(n)));
-            }
+            Assert.True(Cad.Open<TextStyleTable>(Cad.Db.TextStyleTableId).Has("华文细黑"));
+            var dims = Cad.Open<DimStyleTable>(Cad.Db.DimStyleTableId);
+            Assert.All(new[] { "平行", "垂直", "边长", "无引线" }, n => Assert.True(dims.Has(n)));
         }
 
         [Fact]
@@ -96,10 +53,10 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("ShowZH\nPICK 161,11\nZH", Tagged);
             Assert.Contains("添加选中的幢号:3#楼", output);
-            Assert.StartsWith("666;13;zh;3#楼;", X("A7"));
-            Assert.Contains(";order;4;", X("A7"));
-            Assert.Equal("A1 A2 A3 A7", Group(ZHTreeView.groupNameZH));
-            Assert.Equal("A7", Group("A7"));
+            Assert.StartsWith("666;13;zh;3#楼;", Cad.Tag("A7"));
+            Assert.Contains(";order;4;", Cad.Tag("A7"));
+            Assert.Equal("A1 A2 A3 A7", Cad.Group(ZHTreeView.groupNameZH));
+            Assert.Equal("A7", Cad.Group("A7"));
         }
 
         [Fact]
@@ -107,12 +64,12 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("ShowZH\nPICK W 0,5 100,15\n@menu 取消幢号属性\n@cancel", Tagged);
             Assert.Contains("操作取消", output);
-            Assert.StartsWith("666;13;", X("A1"));
-            output = More("@menu 取消幢号属性\n@ok");
+            Assert.StartsWith("666;13;", Cad.Tag("A1"));
+            output = Cad.More("@menu 取消幢号属性\n@ok");
             Assert.Contains("取消2个幢号文字", output);
-            Assert.Equal("666;;zh;;", X("A1"));
-            Assert.Equal("666;;zh;;", X("A2"));
-            Assert.Equal("A3", Group(ZHTreeView.groupNameZH));
+            Assert.Equal("666;;zh;;", Cad.Tag("A1"));
+            Assert.Equal("666;;zh;;", Cad.Tag("A2"));
+            Assert.Equal("A3", Cad.Group(ZHTreeView.groupNameZH));
             Assert.Equal("门卫", string.Join(" ", ZHTreeView.zhs.Select(z => z.text)));
         }
 
@@ -121,43 +78,43 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("AddContextMenuSetZH\nShowZH\nPICK 70,30\nPICK 50,-0.5\n@menu 取消规划测量属性", Tagged);
             Assert.Contains("取消2个规划测量属性", output);
-            Assert.Equal("666;;zh;;", X("B2"));
-            Assert.Equal("666;;zh;;", X("D1"));
-            Assert.StartsWith("666;13;zh;1#楼;", X("A2"));
+            Assert.Equal("666;;zh;;", Cad.Tag("B2"));
+            Assert.Equal("666;;zh;;", Cad.Tag("D1"));
+            Assert.StartsWith("666;13;zh;1#楼;", Cad.Tag("A2"));
         }
 
         [Fact]
         public void ShowAttr_pane_edits_the_picked_entity_or_the_values_of_several()
         {
             Cad.Run("ShowAttr\n@tab 属性\nPICK 50,-0.5", Tagged);
-            Form palette = System.Windows.Forms.Application.OpenForms.Cast<Form>().Single(f => Find(f, "comboBoxType") != null);
-            Assert.Equal("定位点号 1#楼 J1", string.Join(" ", new[] { "comboBoxType", "comboBoxZH", "textBoxDH" }.Select(n => Find(palette, n).Text)));
-            More("PICK\nPICK 0,15\n@textBoxExplain=北侧外墙\n@comboBoxZH=门卫\n@click buttonApply");
-            Assert.StartsWith("666;1;zh;门卫;", X("B1"));
-            Assert.Contains(";explain;北侧外墙;", X("B1"));
-            More("PICK\nPICK W 0,5 100,15\n@textBoxExplain=多选\n@comboBoxZH=门卫\n@click buttonApply");
-            Assert.StartsWith("666;13;zh;2#楼;", X("A1"));
-            Assert.Contains(";explain;多选;", X("A1"));
-            Assert.Contains(";explain;多选;", X("A2"));
+            Form palette = System.Windows.Forms.Application.OpenForms.Cast<Form>().Single(f => Cad.Find(f, "comboBoxType") != null);
+            Assert.Equal("定位点号 1#楼 J1", string.Join(" ", new[] { "comboBoxType", "comboBoxZH", "textBoxDH" }.Select(n => Cad.Find(palette, n).Text)));
+            Cad.More("PICK\nPICK 0,15\n@textBoxExplain=北侧外墙\n@comboBoxZH=门卫\n@click buttonApply");
+            Assert.StartsWith("666;1;zh;门卫;", Cad.Tag("B1"));
+            Assert.Contains(";explain;北侧外墙;", Cad.Tag("B1"));
+            Cad.More("PICK\nPICK W 0,5 100,15\n@textBoxExplain=多选\n@comboBoxZH=门卫\n@click buttonApply");
+            Assert.StartsWith("666;13;zh;2#楼;", Cad.Tag("A1"));
+            Assert.Contains(";explain;多选;", Cad.Tag("A1"));
+            Assert.Contains(";explain;多选;", Cad.Tag("A2"));
         }
 
         [Fact]
         public void Palette_row_header_and_detail_grids_select_the_entities_of_a_building()
         {
             Cad.Run("ShowZH\nZOOM\nW\n150,0\n170,20\n@grid dataGridViewZH rowheader 0", Tagged);
-            Assert.Equal("A2 B4 D1 E1", Picked());
-            using (ViewTableRecord view = Application.DocumentManager.MdiActiveDocument.Editor.GetCurrentView())
+            Assert.Equal("A2 B4 D1 E1", Cad.PickedHandles());
+            using (ViewTableRecord view = Cad.Doc.Editor.GetCurrentView())
                 Assert.Equal("(60,10) 200", view.CenterPoint + " " + view.Width);
-            More("@grid dataGridViewZH dblclick 0 1");
-            Assert.Equal("A2 B2 B4 D1 E1", Picked());
-            More("@grid dataGridViewZTBD select 0");
-            Assert.Equal("B2", Picked());
-            More("@grid dataGridViewBuilding select 0");
-            Assert.Equal("B4", Picked());
-            More("@grid dataGridViewDH select 0");
-            Assert.Equal("D1", Picked());
-            More("@grid dataGridViewDIM select 0");
-            Assert.Equal("E1", Picked());
+            Cad.More("@grid dataGridViewZH dblclick 0 1");
+            Assert.Equal("A2 B2 B4 D1 E1", Cad.PickedHandles());
+            Cad.More("@grid dataGridViewZTBD select 0");
+            Assert.Equal("B2", Cad.PickedHandles());
+            Cad.More("@grid dataGridViewBuilding select 0");
+            Assert.Equal("B4", Cad.PickedHandles());
+            Cad.More("@grid dataGridViewDH select 0");
+            Assert.Equal("D1", Cad.PickedHandles());
+            Cad.More("@grid dataGridViewDIM select 0");
+            Assert.Equal("E1", Cad.PickedHandles());
         }
 
         [Fact]
@@ -166,13 +123,13 @@ namespace garsarex.Tests
             string output = Cad.Run("ShowZH\n@grid dataGridViewZH cell 0 1 9#楼\n@grid dataGridViewZH cell 2 0 1", Tagged);
             Assert.Contains("幢号: 1#楼 修改为: 9#楼", output);
             Assert.Contains("命令: REDRAW\n", output);
-            Assert.Equal("9#楼", ((DBText)Ent("A2")).TextString);
-            Assert.StartsWith("666;13;zh;9#楼;", X("A2"));
-            Assert.All(new[] { "B2", "B4", "D1" }, h => Assert.Contains(";zh;9#楼;", X(h)));
-            Assert.Contains(";dim2;9#楼;", X("E1"));
+            Assert.Equal("9#楼", ((DBText)Cad.Ent("A2")).TextString);
+            Assert.StartsWith("666;13;zh;9#楼;", Cad.Tag("A2"));
+            Assert.All(new[] { "B2", "B4", "D1" }, h => Assert.Contains(";zh;9#楼;", Cad.Tag(h)));
+            Assert.Contains(";dim2;9#楼;", Cad.Tag("E1"));
             Assert.Equal("1门卫 29#楼 32#楼", Names());
-            Assert.Contains(";order;1;", X("A3"));
-            Assert.Contains(";order;3;", X("A1"));
+            Assert.Contains(";order;1;", Cad.Tag("A3"));
+            Assert.Contains(";order;3;", Cad.Tag("A1"));
         }
 
         [Fact]
@@ -182,7 +139,7 @@ namespace garsarex.Tests
             Assert.Contains("[消息框] 幢名不可以为空!", output);
             Assert.Contains("[消息框] 幢名存在重复!", output);
             Assert.Contains("[消息框] 无效的顺序号，需要大于0!", output);
-            Assert.Equal("1#楼", ((DBText)Ent("A2")).TextString);
+            Assert.Equal("1#楼", ((DBText)Cad.Ent("A2")).TextString);
             Assert.Equal("11#楼 22#楼 3门卫", Names());
         }
 
@@ -190,25 +147,25 @@ namespace garsarex.Tests
         public void Palette_remove_untags_a_building_and_remove_all_the_rest()
         {
             Cad.Run("ShowZH\n@tab 幢相关\n@grid dataGridViewZH rowheader 1\n@click btnDelZH", Tagged);
-            Assert.Equal("666;;zh;;", X("A1"));
-            Assert.Equal("666;;zh;;", X("B1"));
+            Assert.Equal("666;;zh;;", Cad.Tag("A1"));
+            Assert.Equal("666;;zh;;", Cad.Tag("B1"));
             Assert.Equal("11#楼 2门卫", Names());
-            Assert.Contains(";order;2;", X("A3"));
-            Assert.Equal("A2 A3", Group(ZHTreeView.groupNameZH));
-            More("@click buttonDelAllZH");
+            Assert.Contains(";order;2;", Cad.Tag("A3"));
+            Assert.Equal("A2 A3", Cad.Group(ZHTreeView.groupNameZH));
+            Cad.More("@click buttonDelAllZH");
             Assert.Empty(ZHTreeView.zhs);
-            Assert.Equal("666;;zh;;", X("A2"));
-            Assert.Equal("666;;zh;;", X("B4"));
-            Assert.Equal("", Group(ZHTreeView.groupNameZH));
+            Assert.Equal("666;;zh;;", Cad.Tag("A2"));
+            Assert.Equal("666;;zh;;", Cad.Tag("B4"));
+            Assert.Equal("", Cad.Group(ZHTreeView.groupNameZH));
         }
 
         [Fact]
         public void Palette_dimension_grid_writes_tick_position_and_compared_distance()
         {
             Cad.Run("ShowZH\n@grid dataGridViewZH rowheader 0\n@grid dataGridViewDIM cell 0 0 1\n@grid dataGridViewDIM cell 0 1 外\n@grid dataGridViewDIM cell 0 比对距离 12.3456", Tagged);
-            Assert.Contains(";dim1out;0;dim2out;1;dimpos;外;", X("E1"));
-            Assert.Contains(";comparedis;12.346;", X("E1"));
-            Assert.Equal("外", ((AlignedDimension)Ent("E1")).Suffix);
+            Assert.Contains(";dim1out;0;dim2out;1;dimpos;外;", Cad.Tag("E1"));
+            Assert.Contains(";comparedis;12.346;", Cad.Tag("E1"));
+            Assert.Equal("外", ((AlignedDimension)Cad.Ent("E1")).Suffix);
         }
 
         [Fact]
@@ -217,7 +174,7 @@ namespace garsarex.Tests
             Cad.Run("ShowZHAll\n@tab 属性\nPICK 161,11\n@comboBoxType=幢名\n@click buttonApply\nPICK\nPICK -40,-40\n@comboBoxType=控制线\n@click buttonApply", Tagged);
             Assert.Equal(3, ZHTreeView.zhs.Count);
             Assert.Equal(2, KZXDataGridView.kzxs.Count);
-            More("@tab 幢相关\n@click buttonRefresh\n@tab 控制线\n@click buttonRefresh");
+            Cad.More("@tab 幢相关\n@click buttonRefresh\n@tab 控制线\n@click buttonRefresh");
             Assert.Contains(ZHTreeView.zhs, z => z.text == "3#楼");
             Assert.Equal(3, KZXDataGridView.kzxs.Count);
         }
@@ -227,7 +184,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("CreateKZX", Raw);
             Assert.Contains("共找到1条控制线", output);
-            Assert.StartsWith("666;10;", X("C1"));
+            Assert.StartsWith("666;10;", Cad.Tag("C1"));
             Assert.Equal("C1", KZXDataGridView.kzxs.Single().handle);
         }
 
@@ -235,9 +192,9 @@ namespace garsarex.Tests
         public void ShowKZX_grid_selects_and_removes_control_lines()
         {
             Cad.Run("ShowKZX\n@tab 控制线\n@grid dataGridViewKZXSummary select 0,1", Tagged);
-            Assert.Equal("C1 C2", Picked());
-            More("@grid dataGridViewKZXSummary select 1\n@click btnDelZH");
-            Assert.Equal("666;;zh;;", X("C2"));
+            Assert.Equal("C1 C2", Cad.PickedHandles());
+            Cad.More("@grid dataGridViewKZXSummary select 1\n@click btnDelZH");
+            Assert.Equal("666;;zh;;", Cad.Tag("C2"));
             Assert.Equal("C1", KZXDataGridView.kzxs.Single().handle);
         }
 
@@ -246,10 +203,10 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("CreateZH\nCreateBuilding", Raw);
             Assert.Contains("共取4个建筑关联块", output);
-            Assert.StartsWith("666;1;zh;2#楼;", X("B1"));
-            Assert.StartsWith("666;1;zh;1#楼;", X("B2"));
-            Assert.StartsWith("666;1;zh;门卫;", X("B3"));
-            Assert.StartsWith("666;1;zh;3#楼;", X("B5"));
+            Assert.StartsWith("666;1;zh;2#楼;", Cad.Tag("B1"));
+            Assert.StartsWith("666;1;zh;1#楼;", Cad.Tag("B2"));
+            Assert.StartsWith("666;1;zh;门卫;", Cad.Tag("B3"));
+            Assert.StartsWith("666;1;zh;3#楼;", Cad.Tag("B5"));
         }
 
         [Fact]
@@ -259,7 +216,7 @@ namespace garsarex.Tests
             Assert.Contains("[提示] 请先生成幢号：CreateZH", output);
             output = Cad.Run("ShowZH\nPICK 161,61\nZH\nPICK\nCreateBuilding", Tagged);
             Assert.Contains("[提示] 幢名文字列表中存在重复的幢名，请先确保幢名无重复", output);
-            Assert.Equal("666;1;zh;2#楼;", X("B1"));
+            Assert.Equal("666;1;zh;2#楼;", Cad.Tag("B1"));
         }
 
         [Fact]
@@ -270,9 +227,9 @@ namespace garsarex.Tests
   <Line Handle=""F1"" StartPoint=""10,5,0"" EndPoint=""10,45,0"" /><Line Handle=""F2"" StartPoint=""5,20,0"" EndPoint=""95,20,0"" /><Line Handle=""F3"" StartPoint=""200,20,0"" EndPoint=""300,20,0"" />
 </Block></Drawing>");
             Assert.Contains("有幢范围 1个；赋幢号实体2个。", output);
-            Assert.Contains(";zh;1#楼;", X("F1"));
-            Assert.Contains(";zh;1#楼;", X("F2"));
-            Assert.Equal("", X("F3"));
+            Assert.Contains(";zh;1#楼;", Cad.Tag("F1"));
+            Assert.Contains(";zh;1#楼;", Cad.Tag("F2"));
+            Assert.Equal("", Cad.Tag("F3"));
         }
 
         [Fact]

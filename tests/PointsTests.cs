@@ -11,21 +11,9 @@ namespace garsarex.Tests
     {
         const string Site = "points-site.dwg", Tagged = "points-tagged.dwg";
 
-        static string X(Entity e) => string.Concat(e.GetXDataForApplication("ghcl6")?.AsArray().Skip(1).Select(v => v.Value) ?? new object[0]);
-
-        static string Att(BlockReference br, string tag)
-        {
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).First(a => a.Tag == tag).TextString;
-        }
-
         static BlockReference Dh(double x, double y) => Cad.Ents<BlockReference>().Single(b => b.Name == "dh" && b.Position.IsEqualTo(new Point3d(x, y, 0)));
 
         static AlignedDimension Dim(double x1, double x2) => Cad.Ents<AlignedDimension>().First(d => d.XLine1Point.X == x1 && d.XLine2Point.X == x2);
-
-        static ObjectId[] Picked() => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.SelectImplied().Value.GetObjectIds();
-
-        static Control Find(Control c, string name) => c.Name == name ? c : c.Controls.Cast<Control>().Select(k => Find(k, name)).FirstOrDefault(k => k != null);
 
         [Fact]
         public void CreateDH_puts_points_on_the_outline_corners_of_the_coordinate_texts()
@@ -34,10 +22,10 @@ namespace garsarex.Tests
             Assert.Contains("总图共找到2个规划定位点，程序自动生成2个点号。", output);
             BlockReference p = Dh(30, 20);
             Assert.Equal(GHCLENT.layer_dw_dh, p.Layer);
-            Assert.Equal("1#楼", Att(p, "ZH"));
-            Assert.StartsWith("666;8;zh;1#楼;dh;1;xx;20.000;yy;30.000;", X(p));
-            Assert.StartsWith("666;8;zh;2#楼;dh;2;", X(Dh(50, 20)));
-            Assert.Contains(Cad.Ents<DBText>(), t => X(t).StartsWith("666;9;zh;1#楼;xx;20.000;"));
+            Assert.Equal("1#楼", Cad.Att(p, "ZH"));
+            Assert.StartsWith("666;8;zh;1#楼;dh;1;xx;20.000;yy;30.000;", Cad.Tag(p));
+            Assert.StartsWith("666;8;zh;2#楼;dh;2;", Cad.Tag(Dh(50, 20)));
+            Assert.Contains(Cad.Ents<DBText>(), t => Cad.Tag(t).StartsWith("666;9;zh;1#楼;xx;20.000;"));
         }
 
         [Fact]
@@ -62,8 +50,8 @@ namespace garsarex.Tests
     <BlockReference Name=""zb"" Position=""60,43,0""><AttributeReference Tag=""X"" TextString=""X=40.000"" /><AttributeReference Tag=""Y"" TextString=""Y=60.000"" /></BlockReference>
   </Block></Drawing>");
             Assert.Contains("总图共找到2个规划定位点，程序自动生成2个点号。", output);
-            Assert.StartsWith("666;8;zh;1#楼;dh;1;", X(Dh(30, 0)));
-            Assert.Equal("K1", Att(Dh(60, 40), "DH"));
+            Assert.StartsWith("666;8;zh;1#楼;dh;1;", Cad.Tag(Dh(30, 0)));
+            Assert.Equal("K1", Cad.Att(Dh(60, 40), "DH"));
             Assert.Equal(62, Dh(60, 40).ColorIndex);
         }
 
@@ -80,18 +68,18 @@ namespace garsarex.Tests
         public void DH_numbers_the_points_clicked_with_the_name_of_their_outline()
         {
             Cad.Run("DH\n5\n29,19\n51,19\n", Tagged);
-            Assert.Equal("5", Att(Dh(29, 19), "DH"));
-            Assert.StartsWith("666;8;zh;1#楼;dh;5;", X(Dh(29, 19)));
-            Assert.Equal("2#楼", Att(Dh(51, 19), "ZH"));
-            Assert.Equal("6", Att(Dh(51, 19), "DH"));
+            Assert.Equal("5", Cad.Att(Dh(29, 19), "DH"));
+            Assert.StartsWith("666;8;zh;1#楼;dh;5;", Cad.Tag(Dh(29, 19)));
+            Assert.Equal("2#楼", Cad.Att(Dh(51, 19), "ZH"));
+            Assert.Equal("6", Cad.Att(Dh(51, 19), "DH"));
         }
 
         [Fact]
         public void DH_with_a_prefix_pads_the_numbers_below_ten()
         {
             Cad.Run("DH\nW9\n29,19\n51,19\n", Tagged);
-            Assert.Equal("W09", Att(Dh(29, 19), "DH"));
-            Assert.Equal("W10", Att(Dh(51, 19), "DH"));
+            Assert.Equal("W09", Cad.Att(Dh(29, 19), "DH"));
+            Assert.Equal("W10", Cad.Att(Dh(51, 19), "DH"));
         }
 
         [Fact]
@@ -99,15 +87,15 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("DH\n\n29,19\n", Tagged);
             Assert.Contains("当前起始：3", output);
-            Assert.Equal("3", Att(Dh(29, 19), "DH"));
+            Assert.Equal("3", Cad.Att(Dh(29, 19), "DH"));
         }
 
         [Fact]
         public void BDH_inserts_the_typed_numbers()
         {
             Cad.Run("BDH\nK7\n140,10\nK8\n141,10\n\n\n", Tagged);
-            Assert.Equal("K7", Att(Dh(140, 10), "DH"));
-            Assert.StartsWith("666;8;dh;K8;", X(Dh(141, 10)));
+            Assert.Equal("K7", Cad.Att(Dh(140, 10), "DH"));
+            Assert.StartsWith("666;8;dh;K8;", Cad.Tag(Dh(141, 10)));
         }
 
         [Fact]
@@ -115,15 +103,15 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("SortDH", Tagged);
             Assert.Contains("按幢号重新编排2个点号。", output);
-            Assert.Equal("1", Att(Dh(30, 20), "DH"));
-            Assert.StartsWith("666;8;zh;2#楼;dh;2;", X(Dh(50, 20)));
+            Assert.Equal("1", Cad.Att(Dh(30, 20), "DH"));
+            Assert.StartsWith("666;8;zh;2#楼;dh;2;", Cad.Tag(Dh(50, 20)));
         }
 
         [Fact]
         public void ShowDH_lists_all_points_in_the_palette_sorted()
         {
             Cad.Run("ShowZH\nBDH\n0\n140,10\n\n\nShowDH", Tagged);
-            var grid = (DataGridView)Application.OpenForms.Cast<Control>().Select(f => Find(f, "dataGridViewDH")).First(c => c != null);
+            var grid = (DataGridView)Application.OpenForms.Cast<Control>().Select(f => Cad.Find(f, "dataGridViewDH")).First(c => c != null);
             Assert.Equal(new[] { "0", "1", "2" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["点号"].Value.ToString()));
         }
 
@@ -131,7 +119,7 @@ namespace garsarex.Tests
         public void SelectDH_selects_all_points()
         {
             Assert.Contains("总共选中2个点号", Cad.Run("SelectDH", Tagged));
-            Assert.Equal(Cad.Ents<BlockReference>().Select(b => b.ObjectId), Picked());
+            Assert.Equal(Cad.Ents<BlockReference>().Select(b => b.ObjectId), Cad.Picked());
         }
 
         [Fact]
@@ -145,16 +133,16 @@ namespace garsarex.Tests
             Assert.Contains("共4条记录；成功展点4个。", output);
             BlockReference p = Cad.Ents<BlockReference>().First(b => b.Position.IsEqualTo(new Point3d(400, 300, 0)));
             Assert.Equal(5, p.ColorIndex);
-            Assert.StartsWith("666;8;dh;P1;xx;300;yy;400;", X(p));
-            Assert.Equal(2, Cad.Ents<BlockReference>().Count(b => b.Position.IsEqualTo(new Point3d(400, 300, 0)) && Att(b, "DH") == "P1" && b.ColorIndex == 5));
-            Assert.Equal("2#楼", Att(Cad.Ents<BlockReference>().First(b => b.Position.IsEqualTo(new Point3d(80, 20, 0))), "ZH"));
+            Assert.StartsWith("666;8;dh;P1;xx;300;yy;400;", Cad.Tag(p));
+            Assert.Equal(2, Cad.Ents<BlockReference>().Count(b => b.Position.IsEqualTo(new Point3d(400, 300, 0)) && Cad.Att(b, "DH") == "P1" && b.ColorIndex == 5));
+            Assert.Equal("2#楼", Cad.Att(Cad.Ents<BlockReference>().First(b => b.Position.IsEqualTo(new Point3d(80, 20, 0))), "ZH"));
         }
 
         [Fact]
         public void dh1_inserts_the_number_and_a_text_and_stops_at_a_cancelled_point()
         {
             Cad.Run("dh1\n120,120\nP9\ndh1\n*Cancel*", Site);
-            Assert.Equal("P9", Att(Dh(120, 120), "DH"));
+            Assert.Equal("P9", Cad.Att(Dh(120, 120), "DH"));
             Assert.Contains(Cad.Ents<DBText>(), t => t.TextString == "P9" && t.Layer == "dh");
             Assert.Single(Cad.Ents<BlockReference>(), b => b.Name == "dh");
         }
@@ -163,7 +151,7 @@ namespace garsarex.Tests
         public void SelectTextInCircle_selects_the_texts_in_small_circles()
         {
             Assert.Contains("共选择1个圆内文字。", Cad.Run("SelectTextInCircle", Site));
-            Assert.Equal(new[] { Cad.Ents<DBText>().Single(t => t.TextString == "J1").ObjectId }, Picked());
+            Assert.Equal(new[] { Cad.Ents<DBText>().Single(t => t.TextString == "J1").ObjectId }, Cad.Picked());
         }
 
         [Fact]
@@ -171,7 +159,7 @@ namespace garsarex.Tests
         {
             Cad.Run("CreateZH\nCreateBuilding\nCreateDIM", Site);
             AlignedDimension d = Dim(30, 50);
-            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", X(d));
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", Cad.Tag(d));
             Assert.Equal("外", d.Suffix);
             Assert.Equal(GHCLENT.layer_dw_dim, d.Layer);
         }
@@ -181,7 +169,7 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDIMbak", Site);
             Assert.Contains("共取1个四至间距", output);
-            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", X(Dim(30, 50)));
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", Cad.Tag(Dim(30, 50)));
             Assert.Equal("外", Dim(30, 50).Suffix);
         }
 
@@ -190,8 +178,8 @@ namespace garsarex.Tests
         {
             Cad.Run("RefreshDIM", Tagged);
             AlignedDimension d = Dim(100, 120);
-            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;控制线;", X(d));
-            Assert.Contains("dimpos;轴;", X(d));
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;控制线;", Cad.Tag(d));
+            Assert.Contains("dimpos;轴;", Cad.Tag(d));
             Assert.Equal(GHCLENT.layer_dw_dim, d.Layer);
             Assert.Equal("", d.Suffix);
         }
@@ -211,7 +199,7 @@ namespace garsarex.Tests
             Assert.Contains("共有2个实体未赋属性。", output);
             Assert.All(Cad.Ents<DBText>().Where(t => t.TextString.EndsWith("#楼")), t => Assert.Equal(GHCLENT.layer_zh, t.Layer));
             Assert.Equal("华文细黑", Cad.Ents<DBText>().Single(t => t.TextString == "杂项").TextStyleName);
-            Assert.Equal(new[] { Dim(100, 120).ObjectId, Cad.Ents<DBText>().Single(t => t.TextString == "杂项").ObjectId }, Picked().OrderBy(id => id.Handle.Value));
+            Assert.Equal(new[] { Dim(100, 120).ObjectId, Cad.Ents<DBText>().Single(t => t.TextString == "杂项").ObjectId }, Cad.Picked().OrderBy(id => id.Handle.Value));
         }
 
         [Fact]
@@ -219,11 +207,9 @@ namespace garsarex.Tests
         {
             string output = Cad.Run("SetPrintScale\n@textBoxDIM=2\n@textBoxDH=2\n@textBoxother=3\n@click buttonconfirm", Tagged);
             Assert.Contains("共调整点号2个", output);
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-                Assert.Equal(2, ((DimStyleTableRecord)tr.GetObject(((DimStyleTable)tr.GetObject(Cad.Db.DimStyleTableId, OpenMode.ForRead))["平行"], OpenMode.ForRead)).Dimscale);
+            Assert.Equal(2, Cad.Open<DimStyleTableRecord>(Cad.Open<DimStyleTable>(Cad.Db.DimStyleTableId)["平行"]).Dimscale);
             Assert.Equal(6, Cad.Ents<DBText>().Single(t => t.TextString == "1#楼").Height);
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-                Assert.Equal(4, ((AttributeReference)tr.GetObject(Dh(30, 20).AttributeCollection[0], OpenMode.ForRead)).Height);
+            Assert.Equal(4, Cad.Open<AttributeReference>(Dh(30, 20).AttributeCollection[0]).Height);
         }
 
         [Fact]
@@ -242,7 +228,7 @@ namespace garsarex.Tests
             DBText t = Cad.Ents<DBText>().Single(x => x.TextString == "西侧说明");
             Assert.Equal(GHCLENT.layer_dw_asistprint, t.Layer);
             Assert.True(t.AlignmentPoint.DistanceTo(new Point3d(15, 1, 0)) < 1e-6);
-            Assert.StartsWith("666;15;", X(t));
+            Assert.StartsWith("666;15;", Cad.Tag(t));
         }
 
         [Fact]
@@ -266,9 +252,8 @@ namespace garsarex.Tests
         public void setdim_sets_the_dim_scale_from_the_title_block_width()
         {
             Cad.Run("setdim", Site);
-            using (Transaction tr = Cad.Db.TransactionManager.StartTransaction())
-                foreach (ObjectId id in (DimStyleTable)tr.GetObject(Cad.Db.DimStyleTableId, OpenMode.ForRead))
-                    Assert.Equal(2, ((DimStyleTableRecord)tr.GetObject(id, OpenMode.ForRead)).Dimscale);
+            foreach (ObjectId id in Cad.Open<DimStyleTable>(Cad.Db.DimStyleTableId))
+                Assert.Equal(2, Cad.Open<DimStyleTableRecord>(id).Dimscale);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace DotNetARX
 {
     public static class CUITools
     {
-        //打开菜单文件；文件不存在时新建菜单组为menuGroupName的菜单
+        //opens the menu file; when it does not exist, a new menu with the menu group menuGroupName
         public static CustomizationSection AddCui(this Document doc, string cuiFile, string menuGroupName)
         {
             CustomizationSection cs = new CustomizationSection(cuiFile);
@@ -16,7 +16,7 @@ namespace DotNetARX
             return cs;
         }
 
-        //菜单组中已有同名下拉菜单时返回null
+        //null when the menu group already has a pull-down menu of that name
         public static PopMenu AddPopMenu(this MenuGroup menuGroup, string name, StringCollection tag, string id)
         {
             if (!menuGroup.PopMenus.IsNameFree(name)) return null;

@@ -30,18 +30,12 @@ namespace DotNetARX
 
         public static implicit operator ResultBuffer(TypedValueList src)
         {
-            if (src == null) return null;
-            ResultBuffer rb = new ResultBuffer();
-            foreach (TypedValue value in src) rb.Add(value);
-            return rb;
+            return src == null ? null : new ResultBuffer(src.ToArray());
         }
 
         public static implicit operator TypedValueList(ResultBuffer src)
         {
-            if (src == null) return null;
-            TypedValueList list = new TypedValueList();
-            foreach (TypedValue value in src) list.Add(value);
-            return list;
+            return src == null ? null : new TypedValueList(src.AsArray());
         }
     }
 
@@ -68,7 +62,7 @@ namespace DotNetARX
         }
     }
 
-    //记下最后按下的键（如Esc），供长循环中途退出
+    //remembers the last key pressed (e.g. Esc), so that long loops can stop
     public class MessageFilter : IMessageFilter
     {
         public Keys KeyName { get; set; }

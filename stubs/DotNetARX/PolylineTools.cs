@@ -12,7 +12,7 @@ namespace DotNetARX
                 pline.AddVertexAt(i, new Point2d(pts[i].X, pts[i].Y), 0, 0, 0);
         }
 
-        //偏移多段线：正值偏向同GetOffsetCurves
+        //offsets the polyline: positive distances to the same side as GetOffsetCurves
         public static DBObjectCollection Offset(this Polyline pline, double dist)
         {
             return pline.GetOffsetCurves(dist);

@@ -9,7 +9,7 @@ namespace DotNetARX
 {
     internal static class SymbolTools
     {
-        //取名为name的表记录；没有时新建，新记录加入数据库后再调用fill
+        //the table record named name; when missing, a new one, passed to fill once it is in the database
         internal static ObjectId AddRecord<T>(Database db, ObjectId tableId, string name, Action<T, Transaction> fill) where T : SymbolTableRecord, new()
         {
             using (Transaction trans = db.TransactionManager.StartTransaction())
@@ -89,7 +89,7 @@ namespace DotNetARX
 
     public static class BlockTools
     {
-        //已有同名块时返回该块，不改动它
+        //an existing block of that name is returned unchanged
         public static ObjectId AddBlockTableRecord(this Database db, string blockName, List<Entity> ents)
         {
             return SymbolTools.AddRecord<BlockTableRecord>(db, db.BlockTableId, blockName, (btr, trans) =>
@@ -107,7 +107,7 @@ namespace DotNetARX
             return spaceId.InsertBlockReference(layer, blockName, position, scale, rotateAngle, null);
         }
 
-        //块定义中的属性定义生成属性，值取自attNameValues（按标记）；块不存在时返回ObjectId.Null
+        //the block's attribute definitions give attributes, valued from attNameValues (by tag); ObjectId.Null when the block does not exist
         public static ObjectId InsertBlockReference(this ObjectId spaceId, string layer, string blockName, Point3d position, Scale3d scale, double rotateAngle, Dictionary<string, string> attNameValues)
         {
             Database db = spaceId.Database;
@@ -159,7 +159,7 @@ namespace DotNetARX
             }
         }
 
-        //属性标记不区分大小写
+        //attribute tags ignore case
         static bool Find(Dictionary<string, string> values, string tag, out string value)
         {
             foreach (KeyValuePair<string, string> pair in values)
@@ -177,7 +177,7 @@ namespace DotNetARX
 
     public static class GroupTools
     {
-        //组已存在时返回ObjectId.Null
+        //ObjectId.Null when the group already exists
         public static ObjectId CreateGroup(this Database db, string groupName, ObjectIdList ids)
         {
             using (Transaction trans = db.TransactionManager.StartTransaction())
@@ -209,7 +209,7 @@ namespace DotNetARX
 
     public static class DictTools
     {
-        //写入对象扩展字典中的Xrecord（没有扩展字典时创建）；已有同名条目时改写其数据
+        //writes an Xrecord into the object's extension dictionary (created when missing); an existing entry of that key gets the new data
         public static ObjectId AddXrecord(this ObjectId id, string searchKey, TypedValueList values)
         {
             using (Transaction trans = id.Database.TransactionManager.StartTransaction())

@@ -51,7 +51,7 @@ namespace DotNetARX
             }
         }
 
-        //几何范围的中心
+        //the centre of the geometric extents
         public static Point3d GetCenter(this Entity ent)
         {
             Extents3d ext = ent.GeometricExtents;
@@ -103,7 +103,7 @@ namespace DotNetARX
 
     public static class ViewTableTools
     {
-        //把当前视图设为窗口pt1-pt2，保持视图的宽高比
+        //sets the current view to the window pt1-pt2, keeping the view's aspect ratio
         public static void ZoomWindow(this Editor ed, Point3d pt1, Point3d pt2)
         {
             ViewTableRecord view = ed.GetCurrentView();

@@ -1,4 +1,4 @@
-// 代替 NetOffice.ExcelApi（NetOffice 对 Excel 的封装）：Workbooks.Open 用 ExcelDataReader 读真实的 .xls/.xlsx，Cells[行, 列].Value 取其值
+// Stand-in for NetOffice.ExcelApi (NetOffice's wrapper of Excel): Workbooks.Open reads a real .xls/.xlsx with ExcelDataReader, Cells[row, column].Value gives its values.
 using System;
 using System.Collections.Generic;
 using System.IO;

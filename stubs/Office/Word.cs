@@ -1,4 +1,5 @@
-// 代替 Word 的 Office PIA（Microsoft.Office.Interop.Word）：在真实的 .docx（zip 里的 XML）上打开、查找替换、表格行/单元格/合并、插图片、另存；.docx 里没有简单位置的格式（字体、对齐、边框、宽高）只留在内存
+// Stand-in for Word's Office PIA (Microsoft.Office.Interop.Word) on a real .docx (XML in a zip): open, find and replace, table rows, cells and merges,
+// pictures, save as. Formats without a simple place in the .docx (font, alignment, borders, sizes) stay in memory only.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,9 +26,9 @@ namespace Microsoft.Office.Interop.Word
     static class Docx
     {
         internal static readonly XNamespace W = "http://schemas.openxmlformats.org/wordprocessingml/2006/main", WP = "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing";
-        //代码里的 Windows 路径（\）在这里换成 /
+        //Windows paths (\) in the code become / here
         internal static string FilePath(object f) => Path.DirectorySeparatorChar == '/' ? Regex.Replace(f.ToString(), @"\\+", "/") : f.ToString();
-        //每个 XML 元素只配一个包装对象，这样设在它上面的格式能留住
+        //one wrapper per XML element, so formats set on it are kept
         internal static T Of<T>(XElement e, Func<XElement, T> make) where T : class
         {
             var o = e.Annotation<T>();
@@ -138,7 +139,7 @@ namespace Microsoft.Office.Interop.Word
         public Row this[int Index] => Docx.Of(List.ElementAt(Index - 1), e => new Row(e));
         public WdRowHeightRule HeightRule { get; set; }
         public float Height { get; set; }
-        //新行照最后一行（或 BeforeRow）的格子，内容与纵向合并都清掉
+        //a new row copies the cells of the last row (or of BeforeRow), without their content and vertical merges
         public Row Add(ref object BeforeRow)
         {
             var before = (BeforeRow as Row)?.E;
@@ -168,7 +169,7 @@ namespace Microsoft.Office.Interop.Word
         internal Cell(XElement e) { E = e; Range = new Range(e); }
         public Range Range { get; }
         public Borders Borders { get; } = new Borders();
-        //同一行的横向合并写 gridSpan，同一列的纵向合并写 vMerge；各格有字的段落并到第一格
+        //across a row the merge writes gridSpan, down a column vMerge; the cells' paragraphs with text go into the first cell
         public void Merge(Cell MergeTo)
         {
             List<XElement> cells;
@@ -202,7 +203,7 @@ namespace Microsoft.Office.Interop.Word
         public ParagraphFormat ParagraphFormat { get; } = new ParagraphFormat();
         public Cells Cells { get; } = new Cells();
         public Paragraphs Paragraphs => new Paragraphs(E);
-        //单元格的文字：原有段落换成给定文字（\r 分段），保留第一段的段落与字体格式
+        //a cell's text: its paragraphs are replaced by the text (\r between paragraphs), keeping the first paragraph's paragraph and font format
         public string Text
         {
             get => string.Join("\r", E.Descendants(Docx.W + "p").Select(Docx.Text)) + (E.Name == Docx.W + "tc" ? "\r\a" : "\r");
@@ -265,7 +266,7 @@ namespace Microsoft.Office.Interop.Word
         public string Text { get; set; }
         public Replacement Replacement { get; } = new Replacement();
         public void ClearFormatting() { }
-        //在活动文档的每个段落里找；Replace 给 wdReplaceAll 时全部替换（替换后的段落文字放进第一个 w:t）
+        //searches each paragraph of the active document; with Replace = wdReplaceAll replaces all (the paragraph's new text goes into its first w:t)
         public bool Execute(ref object FindText, ref object MatchCase, ref object MatchWholeWord, ref object MatchWildcards, ref object MatchSoundsLike, ref object MatchAllWordForms, ref object Forward, ref object Wrap, ref object Format, ref object ReplaceWith, ref object Replace, ref object MatchKashida, ref object MatchDiacritics, ref object MatchAlefHamza, ref object MatchControl)
         {
             string f = FindText as string ?? Text, r = ReplaceWith as string ?? Replacement.Text;
@@ -290,7 +291,7 @@ namespace Microsoft.Office.Interop.Word
         readonly Document doc;
         internal InlineShapes(Document d) { doc = d; }
         public InlineShape this[int Index] => Docx.Of(doc.Body.Descendants(Docx.WP + "inline").ElementAt(Index - 1), e => new InlineShape(e));
-        //图片存进 word/media，加关系与内容类型，在 Range 的第一段里加一个嵌入图
+        //the picture goes into word/media with a relationship and content type, and inline into the first paragraph of Range
         public InlineShape AddPicture(string FileName, ref object LinkToFile, ref object SaveWithDocument, ref object Range)
         {
             var bytes = File.ReadAllBytes(Docx.FilePath(FileName));
@@ -323,7 +324,7 @@ namespace Microsoft.Office.Interop.Word
         readonly XElement E;
         Shape shape;
         internal InlineShape(XElement e) { E = e; }
-        //宽高以磅计，写进图的 extent（1 磅 = 12700 EMU）
+        //width and height in points, written to the picture's extent (1 pt = 12700 EMU)
         public float Width { get => (long)E.Element(Docx.WP + "extent").Attribute("cx") / 12700f; set => Set("cx", value); }
         public float Height { get => (long)E.Element(Docx.WP + "extent").Attribute("cy") / 12700f; set => Set("cy", value); }
         void Set(string a, float pt)

@@ -8,11 +8,10 @@ using Autodesk.AutoCAD.Windows;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-    public struct MSG { public IntPtr hwnd; public int message; public IntPtr wParam, lParam; }
+    public struct MSG { public int message; }
 
     public class PreTranslateMessageEventArgs : EventArgs
     {
-        public PreTranslateMessageEventArgs(MSG message) { Message = message; }
         public MSG Message { get; }
     }
     public delegate void PreTranslateMessageEventHandler(object sender, PreTranslateMessageEventArgs e);
@@ -20,12 +19,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public static class Application
     {
         public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
-        public static event PreTranslateMessageEventHandler PreTranslateMessage { add => Core.Application.PreTranslateMessage += value; remove => Core.Application.PreTranslateMessage -= value; }
         public static object GetSystemVariable(string name) => Core.Application.GetSystemVariable(name);
-        public static void SetSystemVariable(string name, object value) => Core.Application.SetSystemVariable(name, value);
         public static void ShowAlertDialog(string message) => Core.Application.ShowAlertDialog(message);
-        public static DialogResult ShowModalDialog(Form formToShow) => Core.Application.ShowModalDialog(formToShow);
-        public static void AddObjectContextMenuExtension(RXClass runtimeClass, ContextMenuExtension e) => Core.Application.AddObjectContextMenuExtension(runtimeClass, e);
+        public static DialogResult ShowModalDialog(Form formToShow) => formToShow.ShowDialog();
+        public static void AddObjectContextMenuExtension(RXClass runtimeClass, ContextMenuExtension e) =>
+            Core.Application.ObjectMenus.Add(new KeyValuePair<RXClass, ContextMenuExtension>(runtimeClass, e));
     }
 }
 
@@ -34,25 +32,18 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
     public static class Application
     {
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
-        // 没有 Windows 消息，从不触发
-        public static event PreTranslateMessageEventHandler PreTranslateMessage;
+        // no Windows messages here: never raised
+        public static event PreTranslateMessageEventHandler PreTranslateMessage { add { } remove { } }
 
         internal static readonly List<KeyValuePair<RXClass, ContextMenuExtension>> ObjectMenus = new List<KeyValuePair<RXClass, ContextMenuExtension>>();
 
         static readonly Dictionary<string, object> sysvars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
-            { "CVPORT", (short)2 }, { "PICKSTYLE", (short)1 }, { "PICKFIRST", (short)1 }, { "PICKADD", (short)2 },
-            { "PICKBOX", (short)3 }, { "FILEDIA", (short)1 }, { "CMDECHO", (short)1 },
+            { "CVPORT", (short)2 }, { "PICKSTYLE", (short)1 }, { "PICKBOX", (short)3 },
         };
 
         public static object GetSystemVariable(string name)
         {
-            Document doc = DocumentManager.MdiActiveDocument;
-            switch (name.ToUpperInvariant())
-            {
-                case "DWGNAME": return doc == null ? "" : System.IO.Path.GetFileName(doc.Name);
-                case "DWGPREFIX": return doc == null ? "" : System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(doc.Name)) + System.IO.Path.DirectorySeparatorChar;
-            }
             if (!sysvars.TryGetValue(name, out object v)) throw new Runtime.Exception(ErrorStatus.eInvalidInput);
             return v;
         }
@@ -64,14 +55,5 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         }
 
         public static void ShowAlertDialog(string message) { CommandLine.NewLine(); CommandLine.Write("[提示] " + message + "\n"); }
-
-        public static DialogResult ShowModalDialog(Form formToShow)
-        {
-            ScriptForms.Install();
-            return formToShow.ShowDialog();
-        }
-
-        public static void AddObjectContextMenuExtension(RXClass runtimeClass, ContextMenuExtension e) =>
-            ObjectMenus.Add(new KeyValuePair<RXClass, ContextMenuExtension>(runtimeClass, e));
     }
 }

@@ -10,18 +10,10 @@ using Autodesk.AutoCAD.EditorInput;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-    public class DocumentCollectionEventArgs : EventArgs
-    {
-        public DocumentCollectionEventArgs(Document document) { Document = document; }
-        public Document Document { get; }
-    }
+    public class DocumentCollectionEventArgs : EventArgs { }
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
 
-    public class DocumentDestroyedEventArgs : EventArgs
-    {
-        public DocumentDestroyedEventArgs(string fileName) { FileName = fileName; }
-        public string FileName { get; }
-    }
+    public class DocumentDestroyedEventArgs : EventArgs { }
     public delegate void DocumentDestroyedEventHandler(object sender, DocumentDestroyedEventArgs e);
 
     public sealed class DocumentLock : IDisposable
@@ -40,20 +32,20 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public event EventHandler ImpliedSelectionChanged;
         public DocumentLock LockDocument() => new DocumentLock();
 
-        // 文字排队，当前命令结束后执行；末尾的空格或换行才提交
+        // the text is queued and runs after the current command; only a final space or line break submits it
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) =>
             CommandLine.Send(this, command, activate);
 
         internal ObjectId[] Pickfirst = new ObjectId[0];
         internal void SetPickfirst(ObjectId[] ids)
         {
-            ids = (ids ?? new ObjectId[0]).Distinct().ToArray(); // 选择集中每个对象只一次
+            ids = (ids ?? new ObjectId[0]).Distinct().ToArray(); // each object once in the set
             if (ids.SequenceEqual(Pickfirst)) return;
             Pickfirst = ids;
             ImpliedSelectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        // 实例命令：每个图形一个对象
+        // instance commands: one object per drawing
         internal readonly Dictionary<Type, object> CommandObjects = new Dictionary<Type, object>();
     }
 
@@ -78,11 +70,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 if (value == active || (value != null && !docs.Contains(value))) return;
                 active = value;
                 HostApplicationServices.WorkingDatabase = value?.Database;
-                if (value != null) DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(value));
+                if (value != null) DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs());
             }
         }
 
-        // 打开图形文件为新文档并激活；文件不存在则新建同名空图
+        // opens a drawing file as a new, active document; a missing file gives a new empty drawing of that name
         internal Document Open(string path)
         {
             string full = Path.GetFullPath(path);
@@ -96,7 +88,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
             else db = new Database(true, true);
             var doc = new Document(db, full);
             docs.Add(doc);
-            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs(doc));
+            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs());
             MdiActiveDocument = doc;
             return doc;
         }
@@ -106,7 +98,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
             docs.Remove(doc);
             if (active == doc) { active = null; MdiActiveDocument = docs.LastOrDefault(); }
             if (active == null) HostApplicationServices.WorkingDatabase = null;
-            DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs(doc.Name));
+            DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs());
         }
     }
 }

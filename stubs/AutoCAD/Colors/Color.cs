@@ -12,7 +12,6 @@ namespace Autodesk.AutoCAD.Colors
         public short ColorIndex { get; private set; }
         public bool IsByLayer { get { return ColorIndex == 256; } }
         public bool IsByBlock { get { return ColorIndex == 0; } }
-        public bool IsByAci { get { return ColorMethod == ColorMethod.ByAci; } }
         public static Color FromColorIndex(ColorMethod colorMethod, short colorIndex)
         {
             if (colorMethod == ColorMethod.ByLayer) colorIndex = 256;
@@ -25,6 +24,5 @@ namespace Autodesk.AutoCAD.Colors
         public override bool Equals(object obj) { var c = obj as Color; return c != null && c.ColorIndex == ColorIndex; }
         public override int GetHashCode() { return ColorIndex; }
         public override string ToString() { return IsByLayer ? "BYLAYER" : IsByBlock ? "BYBLOCK" : ColorIndex.ToString(); }
-        public override object Clone() { return this; }
     }
 }

@@ -140,7 +140,7 @@ namespace Autodesk.AutoCAD.Customization
 
     public class PopMenuItem
     {
-        // 分隔线
+        // a separator
         public PopMenuItem(PopMenu parent, int index) { SeparatorItem = true; Insert(parent, index); }
         public PopMenuItem(MenuMacro macro, string nameRef, PopMenu parent, int index)
         {

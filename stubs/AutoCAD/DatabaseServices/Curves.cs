@@ -16,15 +16,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Arc, Ext; public Point3d A, B, C; public double R, SA, SW, P0, P1;
         public static Seg L(Point3d a, Point3d b, double p0, double p1) { return new Seg { A = a, B = b, P0 = p0, P1 = p1 }; }
         public static Seg Ar(Point3d c, double r, double sa, double sw, double p0, double p1) { return new Seg { Arc = true, C = c, R = r, SA = sa, SW = sw, P0 = p0, P1 = p1 }; }
-        public double Length { get { return Arc ? R * Math.Abs(SW) : A.DistanceTo(B); } }
         public Point3d At(double f) { if (!Arc) return A + (B - A) * f; double a = SA + SW * f; return new Point3d(C.X + R * Math.Cos(a), C.Y + R * Math.Sin(a), C.Z); }
         public Point3d Start { get { return At(0); } }
         public Point3d End { get { return At(1); } }
-        public Vector3d Tangent(double f)
-        {
-            if (!Arc) return B - A;
-            double a = SA + SW * f; return new Vector3d(-Math.Sin(a), Math.Cos(a), 0) * (R * SW);
-        }
         // fraction along the segment of the point nearest to p (in XY)
         public double Closest(Point3d p, bool ext)
         {
@@ -142,15 +136,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public virtual Point3d StartPoint { get { return Segs()[0].Start; } set { throw new Exception(ErrorStatus.eNotApplicable); } }
         public virtual Point3d EndPoint { get { var s = Segs(); return s[s.Count - 1].End; } set { throw new Exception(ErrorStatus.eNotApplicable); } }
-        public virtual double StartParam { get { var s = Segs(); return s.Count == 0 ? 0 : s[0].P0; } }
-        public virtual double EndParam { get { var s = Segs(); return s.Count == 0 ? 0 : s[s.Count - 1].P1; } }
-        public bool Closed { get { return IsClosedCurve; } }
         internal virtual bool IsClosedCurve { get { return false; } }
-        public virtual bool IsPeriodic { get { return false; } }
         public double Area { get { return Math.Abs(Geo.Area(Segs())); } }
         internal double SignedArea { get { return Geo.Area(Segs()); } }
         public virtual Curve3d GetGeCurve() { return new DbCurve3d(this); }
-        public virtual Curve3d GetGeCurve(Tolerance tolerance) { return GetGeCurve(); }
 
         Seg SegAt(double param, out double f)
         {
@@ -159,35 +148,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
             f = s.P1 == s.P0 ? 0 : (param - s.P0) / (s.P1 - s.P0); return s;
         }
         public Point3d GetPointAtParameter(double value) { double f; var s = SegAt(value, out f); return s.At(f); }
-        public double GetDistanceAtParameter(double value)
-        {
-            double d = 0;
-            foreach (var s in Segs()) { if (value >= s.P1) { d += s.Length; continue; } if (value > s.P0) d += s.Length * (value - s.P0) / (s.P1 - s.P0); break; }
-            return d;
-        }
-        public double GetParameterAtDistance(double dist)
-        {
-            var l = Segs(); double d = 0;
-            foreach (var s in l) { double len = s.Length; if (dist <= d + len) return len == 0 ? s.P0 : s.P0 + (s.P1 - s.P0) * Math.Max(0, (dist - d) / len); d += len; }
-            return EndParam;
-        }
-        public Point3d GetPointAtDist(double value) { return GetPointAtParameter(GetParameterAtDistance(value)); }
         public double GetParameterAtPoint(Point3d point)
         {
             double best = double.MaxValue, par = 0;
             foreach (var s in Segs()) { double f = s.Closest(point, false), d = s.At(f).DistanceTo(point); if (d < best - 1e-12) { best = d; par = s.P0 + (s.P1 - s.P0) * f; } }
             return par;
         }
-        public double GetDistAtPoint(Point3d point) { return GetDistanceAtParameter(GetParameterAtPoint(point)); }
         public Point3d GetClosestPointTo(Point3d givenPoint, bool extend)
         {
             Point3d best = givenPoint; double bd = double.MaxValue;
             foreach (var s in ExtSegs(extend)) { var p = s.At(s.Closest(givenPoint, s.Ext)); double d = p.DistanceTo(givenPoint); if (d < bd) { bd = d; best = p; } }
             return best;
         }
-        public Point3d GetClosestPointTo(Point3d givenPoint, Vector3d direction, bool extend) { return GetClosestPointTo(givenPoint, extend); }
-        public Vector3d GetFirstDerivative(double value) { double f; var s = SegAt(value, out f); return s.Tangent(f) / Math.Max(1e-12, s.P1 - s.P0); }
-        public Vector3d GetFirstDerivative(Point3d point) { return GetFirstDerivative(GetParameterAtPoint(point)); }
         public virtual DBObjectCollection GetOffsetCurves(double offsetDist) { throw new Exception(ErrorStatus.eNotApplicable); }
         internal override List<Point3d> ShapePoints()
         {
@@ -208,8 +180,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] public override Point3d EndPoint { get { return b; } set { W(); b = value; } }
         public double Length { get { return a.DistanceTo(b); } }
         public double Angle { get { return new Vector2d(b.X - a.X, b.Y - a.Y).Angle; } }
-        public Vector3d Delta { get { return b - a; } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } }
         internal override List<Seg> Segs() { return new List<Seg> { Seg.L(a, b, 0, Length) }; }
         internal override void TransformCore(Matrix3d m) { a = a.TransformBy(m); b = b.TransformBy(m); }
         public override Curve3d GetGeCurve() { return new LineSegment3d(a, b); }
@@ -227,16 +197,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal List<Vtx> v = new List<Vtx>();
         bool closed; double elevation;
         public Polyline() { }
-        public Polyline(int vertices) { }
         internal override void CopyLists() { base.CopyLists(); v = new List<Vtx>(v); }
-        [P] public new bool Closed { get { return closed; } set { W(); closed = value; } }
+        [P] public bool Closed { get { return closed; } set { W(); closed = value; } }
         internal override bool IsClosedCurve { get { return closed; } }
         [P] public double Elevation { get { return elevation; } set { W(); elevation = value; } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } }
         public int NumberOfVertices { get { return v.Count; } }
-        public double Length { get { return Segs().Sum(s => s.Length); } }
-        public bool HasBulges { get { return v.Any(x => x.B != 0); } }
-        public bool IsOnlyLines { get { return !HasBulges; } }
         public double ConstantWidth
         {
             get { return v.Count == 0 ? 0 : v[0].SW; }
@@ -251,13 +216,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void RemoveVertexAt(int index) { Chk(index); W(); v.RemoveAt(index); }
         public Point2d GetPoint2dAt(int value) { Chk(value); return v[value].P; }
         public Point3d GetPoint3dAt(int value) { Chk(value); return new Point3d(v[value].P.X, v[value].P.Y, elevation); }
-        public void SetPointAt(int index, Point2d pt) { Chk(index); W(); var x = v[index]; x.P = pt; v[index] = x; }
         public double GetBulgeAt(int index) { Chk(index); return v[index].B; }
-        public void SetBulgeAt(int index, double bulge) { Chk(index); W(); var x = v[index]; x.B = bulge; v[index] = x; }
-        public double GetStartWidthAt(int index) { Chk(index); return v[index].SW; }
-        public double GetEndWidthAt(int index) { Chk(index); return v[index].EW; }
-        public void SetStartWidthAt(int index, double startWidth) { Chk(index); W(); var x = v[index]; x.SW = startWidth; v[index] = x; }
-        public void SetEndWidthAt(int index, double endWidth) { Chk(index); W(); var x = v[index]; x.EW = endWidth; v[index] = x; }
         int NextOf(int index) { return index + 1 < v.Count ? index + 1 : closed ? 0 : -1; }
         public SegmentType GetSegmentType(int index)
         {
@@ -271,11 +230,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             int j = NextOf(index); if (index < 0 || j < 0) throw new Exception(ErrorStatus.eInvalidIndex);
             return new LineSegment3d(GetPoint3dAt(index), GetPoint3dAt(j));
-        }
-        public LineSegment2d GetLineSegment2dAt(int index)
-        {
-            int j = NextOf(index); if (index < 0 || j < 0) throw new Exception(ErrorStatus.eInvalidIndex);
-            return new LineSegment2d(v[index].P, v[j].P);
         }
         internal override List<Seg> Segs()
         {
@@ -341,12 +295,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         Point3d center; double radius;
         public Circle() { }
-        public Circle(Point3d center, Vector3d normal, double radius) { this.center = center; this.radius = radius; }
         [P] public Point3d Center { get { return center; } set { W(); center = value; } }
         [P] public double Radius { get { return radius; } set { W(); radius = value; } }
-        public double Diameter { get { return 2 * radius; } set { Radius = value / 2; } }
-        public double Circumference { get { return 2 * Math.PI * radius; } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } }
         internal override bool IsClosedCurve { get { return true; } }
         internal override List<Seg> Segs() { return new List<Seg> { Seg.Ar(center, radius, 0, 2 * Math.PI, 0, 2 * Math.PI) }; }
         internal override void TransformCore(Matrix3d m) { center = center.TransformBy(m); radius *= m.ScaleFactor; }
@@ -359,15 +309,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Point3d center; double radius, sa, ea;
         public Arc() { }
         public Arc(Point3d center, double radius, double startAngle, double endAngle) { this.center = center; this.radius = radius; sa = startAngle; ea = endAngle; }
-        public Arc(Point3d center, Vector3d normal, double radius, double startAngle, double endAngle) : this(center, radius, startAngle, endAngle) { }
         [P] public Point3d Center { get { return center; } set { W(); center = value; } }
         [P] public double Radius { get { return radius; } set { W(); radius = value; } }
         [P] public double StartAngle { get { return sa; } set { W(); sa = value; } }
         [P] public double EndAngle { get { return ea; } set { W(); ea = value; } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } }
         double Sweep { get { double s = (ea - sa) % (2 * Math.PI); if (s <= 0) s += 2 * Math.PI; return s; } }
-        public double TotalAngle { get { return Sweep; } }
-        public double Length { get { return radius * Sweep; } }
         internal override List<Seg> Segs() { return new List<Seg> { Seg.Ar(center, radius, sa, Sweep, sa, sa + Sweep) }; }
         internal override void TransformCore(Matrix3d m)
         {
@@ -384,8 +330,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         Point3d center; Vector3d major = Vector3d.XAxis; double ratio = 1, sa, ea = 2 * Math.PI;
         public Ellipse() { }
-        public Ellipse(Point3d center, Vector3d unitNormal, Vector3d majorAxis, double radiusRatio, double startAngle, double endAngle)
-        { this.center = center; major = majorAxis; ratio = radiusRatio; sa = startAngle; ea = endAngle; }
         [P] public Point3d Center { get { return center; } set { W(); center = value; } }
         [P] public Vector3d MajorAxis { get { return major; } set { W(); major = value; } }
         [P] public double RadiusRatio { get { return ratio; } set { W(); ratio = value; } }
@@ -408,10 +352,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal List<Point3d> pts = new List<Point3d>();
         public Spline() { }
-        public Spline(Point3dCollection fitPoints, int order, double fitTolerance) { pts.AddRange(fitPoints.Cast<Point3d>()); }
         internal override void CopyLists() { base.CopyLists(); pts = new List<Point3d>(pts); }
-        public int NumFitPoints { get { return pts.Count; } }
-        public Point3d GetFitPointAt(int index) { return pts[index]; }
         internal override List<Seg> Segs() { return Geo.Ring(pts); }
         internal override void TransformCore(Matrix3d m) { pts = pts.Select(p => p.TransformBy(m)).ToList(); }
         internal override string DxfName { get { return "SPLINE"; } }

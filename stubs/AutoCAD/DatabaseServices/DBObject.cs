@@ -22,12 +22,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId ObjectId { get { return db == null ? ObjectId.Null : new ObjectId(db, handle); } }
         public Handle Handle { get { return new Handle(handle); } }
-        public Database Database { get { return db; } }
         public ObjectId OwnerId { get { return db == null || owner == 0 ? ObjectId.Null : new ObjectId(db, owner); } }
         public bool IsErased { get { return erased; } }
-        public bool IsWriteEnabled { get { return db == null || writable; } }
-        public bool IsReadEnabled { get { return true; } }
-        public bool IsNewObject { get { return db == null; } }
 
         // setters call W(): objects in a database must be open for write
         internal void W()
@@ -136,7 +132,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             MaxPoint = new Point3d(Math.Max(MaxPoint.X, pt.X), Math.Max(MaxPoint.Y, pt.Y), Math.Max(MaxPoint.Z, pt.Z));
         }
         public void AddExtents(Extents3d src) { AddPoint(src.MinPoint); AddPoint(src.MaxPoint); }
-        public void Set(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
         public void TransformBy(Matrix3d mat)
         {
             var pts = Corners().Select(p => p.TransformBy(mat)).ToList();
@@ -158,7 +153,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public abstract partial class Entity : DBObject
     {
-        internal string layer; internal short color = 256; internal bool visible = true, highlighted;
+        internal string layer; internal short color = 256; internal bool visible = true;
 
         [P] public string Layer
         {
@@ -188,15 +183,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Color Color { get { return Color.FromColorIndex(ColorMethod.ByAci, color); } set { W(); color = value.ColorIndex; } }
         [P] public bool Visible { get { return visible; } set { W(); visible = value; } }
         public string BlockName { get { var b = OwnerId.Obj as BlockTableRecord; return b == null ? "" : b.Name; } }
-        public ObjectId BlockId { get { return OwnerId; } }
-        public void SetDatabaseDefaults() { SetDatabaseDefaults(db ?? HostApplicationServices.WorkingDatabase); }
-        public void SetDatabaseDefaults(Database database) { if (database != null) { W(); layer = database.clayer; color = 256; } }
-        public void Highlight() { highlighted = true; }
-        public void Unhighlight() { highlighted = false; }
+        public void Highlight() { }
+        public void Unhighlight() { }
 
         internal abstract void TransformCore(Matrix3d m);
         public void TransformBy(Matrix3d transform) { W(); TransformCore(transform); }
-        public virtual Entity GetTransformedCopy(Matrix3d transform) { var c = (Entity)Clone(); c.TransformCore(transform); return c; }
         public virtual void Explode(DBObjectCollection entitySet) { throw new Exception(ErrorStatus.eNotApplicable); }
 
         internal virtual bool TryExtents(out Extents3d ext)
@@ -209,7 +200,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get { Extents3d e; if (!TryExtents(out e)) throw new Exception(ErrorStatus.eInvalidExtents); return e; }
         }
-        public Extents3d? Bounds { get { Extents3d e; return TryExtents(out e) ? e : (Extents3d?)null; } }
 
         internal virtual string DxfName { get { return GetType().Name.ToUpperInvariant(); } }
         // the outline as segments; non-curves give their extents rectangle
@@ -239,10 +229,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             IntersectWith(entityPointer, intersectType, points, thisGraphicSystemMarker, otherGraphicSystemMarker);
         }
-        public void IntersectWith(Entity entityPointer, Intersect intersectType, Point3dCollection points, long thisGraphicSystemMarker, long otherGraphicSystemMarker)
-        {
-            IntersectWith(entityPointer, intersectType, points, IntPtr.Zero, IntPtr.Zero);
-        }
 
         internal override void OnAdded()
         {
@@ -254,9 +240,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class FullSubentityPath
     {
-        readonly ObjectId[] ids;
-        public FullSubentityPath(ObjectId[] objectIds, SubentityId subentId) { ids = objectIds; }
-        public ObjectId[] GetObjectIds() { return ids; }
+        public FullSubentityPath(ObjectId[] objectIds, SubentityId subentId) { }
     }
     public struct SubentityId { }
 
@@ -272,7 +256,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return r == null ? ObjectId.Null : r.ObjectId;
         }
         public bool Has(string key) { return !Get(key).IsNull; }
-        public bool Has(ObjectId id) { return ids.Contains(id) && !id.IsErased; }
         public ObjectId this[string key] { get { var id = Get(key); if (id.IsNull) throw new Exception(ErrorStatus.eKeyNotFound); return id; } }
         public ObjectId Add(SymbolTableRecord value)
         {
@@ -283,7 +266,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public SymbolTableEnumerator GetEnumerator() { return new SymbolTableEnumerator(Records().Select(r => r.ObjectId).ToList()); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-        public SymbolTable IncludingErased { get { return this; } }
     }
     public sealed class SymbolTableEnumerator : IEnumerator<ObjectId>
     {
@@ -323,8 +305,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             if (this is LayerTableRecord && eq(db.clayer)) db.clayer = n;
         }
-        public bool IsDependent { get { return name != null && name.Contains("|"); } }
-        public bool IsResolved { get { return true; } }
     }
 
     public sealed class BlockTable : SymbolTable { }
@@ -342,12 +322,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Point3d origin;
         internal override void CopyLists() { base.CopyLists(); ids = new List<ObjectId>(ids); }
         [P] public Point3d Origin { get { return origin; } set { W(); origin = value; } }
-        [P] public string Comments { get; set; }
-        public bool IsLayout { get { return name != null && (name.StartsWith("*Model_Space", StringComparison.OrdinalIgnoreCase) || name.StartsWith("*Paper_Space", StringComparison.OrdinalIgnoreCase)); } }
-        public bool IsAnonymous { get { return name != null && name.StartsWith("*") && !IsLayout; } }
-        public bool IsFromExternalReference { get { return false; } }
-        public bool IsDynamicBlock { get { return false; } }
-        public bool HasAttributeDefinitions { get { return Entities().Any(e => e is AttributeDefinition); } }
         internal IEnumerable<Entity> Entities() { return ids.Select(i => i.Obj as Entity).Where(e => e != null && !e.IsErased).ToList(); }
         public ObjectId AppendEntity(Entity entity)
         {
@@ -373,29 +347,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class LayerTableRecord : SymbolTableRecord
     {
-        short color = 7; bool off, frozen, locked, plot = true;
+        short color = 7; bool off, plot = true;
         public Color Color { get { return Color.FromColorIndex(ColorMethod.ByAci, color); } set { W(); color = value.ColorIndex; } }
         [P] internal short ColorIndex { get { return color; } set { W(); color = value; } }
         [P] public bool IsOff { get { return off; } set { W(); off = value; } }
-        [P] public bool IsFrozen { get { return frozen; } set { W(); frozen = value; } }
-        [P] public bool IsLocked { get { return locked; } set { W(); locked = value; } }
         [P] public bool IsPlottable { get { return plot; } set { W(); plot = value; } }
     }
 
     public class TextStyleTableRecord : SymbolTableRecord
     {
-        string file = "", big = ""; double size, xscale = 1, oblique;
+        string file = "";
         [P] public string FileName { get { return file; } set { W(); file = value; } }
-        [P] public string BigFontFileName { get { return big; } set { W(); big = value; } }
-        [P] public double TextSize { get { return size; } set { W(); size = value; } }
-        [P] public double XScale { get { return xscale; } set { W(); xscale = value; } }
-        [P] public double ObliquingAngle { get { return oblique; } set { W(); oblique = value; } }
     }
 
     public class DimStyleTableRecord : SymbolTableRecord
     {
-        internal string txsty = "Standard", post = "";
-        bool sd1, sd2, se1, se2, tih = true, toh = true; double scale = 1, txt = 2.5, asz = 2.5, exe = 1.25, exo = 0.625, gap = 0.625; int dec = 4, tmove, tad;
+        internal string txsty = "Standard";
+        bool sd1, sd2, se1, se2, tih = true, toh = true; double scale = 1, txt = 2.5; int dec = 4, tmove;
         public ObjectId Dimtxsty
         {
             get { return db == null ? ObjectId.Null : db.TextStyles.Get(txsty); }
@@ -410,14 +378,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] public bool Dimtoh { get { return toh; } set { W(); toh = value; } }
         [P] public double Dimscale { get { return scale; } set { W(); scale = value; } }
         [P] public double Dimtxt { get { return txt; } set { W(); txt = value; } }
-        [P] public double Dimasz { get { return asz; } set { W(); asz = value; } }
-        [P] public double Dimexe { get { return exe; } set { W(); exe = value; } }
-        [P] public double Dimexo { get { return exo; } set { W(); exo = value; } }
-        [P] public double Dimgap { get { return gap; } set { W(); gap = value; } }
         [P] public int Dimdec { get { return dec; } set { W(); dec = value; } }
         [P] public int Dimtmove { get { return tmove; } set { W(); tmove = value; } }
-        [P] public int Dimtad { get { return tad; } set { W(); tad = value; } }
-        [P] public string Dimpost { get { return post; } set { W(); post = value; } }
     }
 
     public class RegAppTableRecord : SymbolTableRecord { }
@@ -450,9 +412,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         int Find(string key) { return items.FindIndex(kv => string.Equals(kv.Key, key, StringComparison.OrdinalIgnoreCase) && kv.Value.IsValid && !kv.Value.IsErased); }
         public int Count { get { return Live().Count(); } }
         public bool Contains(string entryName) { return Find(entryName) >= 0; }
-        public bool Contains(ObjectId id) { return Live().Any(kv => kv.Value == id); }
         public ObjectId GetAt(string entryName) { int i = Find(entryName); if (i < 0) throw new Exception(ErrorStatus.eKeyNotFound); return items[i].Value; }
-        public string NameAt(ObjectId id) { return Live().Where(kv => kv.Value == id).Select(kv => kv.Key).FirstOrDefault(); }
         public ObjectId SetAt(string searchKey, DBObject newValue)
         {
             if (db == null) throw new Exception(ErrorStatus.eNotInDatabase);
@@ -462,8 +422,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             else items.Add(new KeyValuePair<string, ObjectId>(searchKey, id));
             return id;
         }
-        public ObjectId Remove(string key) { int i = Find(key); if (i < 0) throw new Exception(ErrorStatus.eKeyNotFound); T(); var id = items[i].Value; items.RemoveAt(i); return id; }
-        public void Remove(ObjectId objId) { T(); items.RemoveAll(kv => kv.Value == objId); }
         public IEnumerator<DBDictionaryEntry> GetEnumerator() { return Live().Select(kv => new DBDictionaryEntry(kv.Key, kv.Value)).ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -483,11 +441,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override void CopyLists() { base.CopyLists(); ids = new List<ObjectId>(ids); }
         [P] public string Description { get { return desc; } set { W(); desc = value; } }
         [P] public bool Selectable { get { return sel; } set { W(); sel = value; } }
-        public string Name { get { var d = OwnerId.Obj as DBDictionary; return d == null ? "" : d.NameAt(ObjectId); } }
-        public bool IsAnonymous { get { return Name.StartsWith("*"); } }
-        public int NumEntities { get { return GetAllEntityIds().Length; } }
         public ObjectId[] GetAllEntityIds() { return ids.Where(i => i.IsValid && !i.IsErased).ToArray(); }
-        public bool Has(Entity entity) { return ids.Contains(entity.ObjectId); }
         public void Append(ObjectId id) { W(); if (!ids.Contains(id)) ids.Add(id); }
         public void Append(ObjectIdCollection ids) { foreach (ObjectId id in ids) Append(id); }
         public void Remove(ObjectId id) { W(); ids.Remove(id); }

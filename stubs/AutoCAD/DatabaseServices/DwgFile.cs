@@ -15,6 +15,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         static readonly Dictionary<Type, PropertyInfo[]> props = new Dictionary<Type, PropertyInfo[]>();
         static readonly Dictionary<Type, object> defaults = new Dictionary<Type, object>();
         static readonly string[][] tables = { new[] { "Layer", "LayerTableRecord" }, new[] { "TextStyle", "TextStyleTableRecord" }, new[] { "DimStyle", "DimStyleTableRecord" }, new[] { "RegApp", "RegAppTableRecord" }, new[] { "View", "ViewTableRecord" } };
+        // the symbol tables in the order of the names above
+        static SymbolTable[] Tables(Database db) { return new SymbolTable[] { db.Layers, db.TextStyles, db.DimStyles, db.RegApps, (SymbolTable)db.ViewTableId.Obj }; }
 
         static PropertyInfo[] Props(Type t)
         {
@@ -108,7 +110,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var e = Obj(en.GetType().Name, en);
             var pl = en as Polyline; if (pl != null) e.Add(pl.v.Select(Vertex));
             var sp = en as Spline; if (sp != null) e.Add(sp.pts.Select(p => new XElement("Point", new XAttribute("P", Str(p)))));
-            var h = en as Hatch; if (h != null) e.Add(h.loops.Select(l => new XElement("Loop", new XAttribute("Closed", "true"), l.v.Select(Vertex))));
+            var h = en as Hatch; if (h != null) e.Add(h.loops.Select(l => new XElement("Loop", l.v.Select(Vertex))));
             var t = en as Table;
             if (t != null)
             {
@@ -120,7 +122,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         var d = t.cells[r][c]; var x = new XElement("Cell", new XAttribute("Row", r), new XAttribute("Column", c), new XAttribute("Text", d.Text), new XAttribute("Alignment", d.Align));
                         if (d.Bg >= 0) x.Add(new XAttribute("Background", d.Bg));
                         if (d.Style != null) x.Add(new XAttribute("Style", d.Style));
-                        if (d.TextHeight != 0) x.Add(new XAttribute("TextHeight", Str(d.TextHeight)));
                         e.Add(x);
                     }
             }
@@ -138,8 +139,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal static void Write(Database db, string fileName)
         {
-            var root = new XElement("Drawing", new XAttribute("Clayer", db.clayer), new XAttribute("Textstyle", db.textstyle), new XAttribute("Dimstyle", db.dimstyle), new XAttribute("Insbase", Str(db.Insbase)));
-            var tbls = new SymbolTable[] { db.Layers, db.TextStyles, db.DimStyles, db.RegApps, (SymbolTable)db.ViewTableId.Obj };
+            var root = new XElement("Drawing", new XAttribute("Clayer", db.clayer), new XAttribute("Dimstyle", db.dimstyle), new XAttribute("Insbase", Str(db.Insbase)));
+            var tbls = Tables(db);
             for (int i = 0; i < tbls.Length; i++) foreach (var r in tbls[i].Records()) root.Add(Obj(tables[i][0], r));
             foreach (BlockTableRecord b in db.Blocks.Records())
             {
@@ -208,8 +209,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         static Polyline.Vtx ReadVertex(XElement v)
         {
             Func<string, double> d = n => v.Attribute(n) == null ? 0 : double.Parse(v.Attribute(n).Value, IC);
-            var p = v.Attribute("P") != null ? (Point2d)Parse(typeof(Point2d), v.Attribute("P").Value) : new Point2d(d("X"), d("Y"));
-            return new Polyline.Vtx { P = p, B = d("Bulge"), SW = d("StartWidth"), EW = d("EndWidth") };
+            return new Polyline.Vtx { P = new Point2d(Nums((string)v.Attribute("P"))), B = d("Bulge"), SW = d("StartWidth"), EW = d("EndWidth") };
         }
         static Entity ReadEnt(Ctx c, XElement x, BlockTableRecord owner)
         {
@@ -236,7 +236,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     if (ce.Attribute("Alignment") != null) d.Align = (CellAlignment)Parse(typeof(CellAlignment), (string)ce.Attribute("Alignment"));
                     if (ce.Attribute("Background") != null) d.Bg = (short)(int)ce.Attribute("Background");
                     d.Style = (string)ce.Attribute("Style");
-                    if (ce.Attribute("TextHeight") != null) d.TextHeight = (double)Parse(typeof(double), (string)ce.Attribute("TextHeight"));
                 }
             }
             else if (en is BlockReference)
@@ -264,10 +263,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Database.loading = true;
             try
             {
-                db.Init(false);
+                db.Init();
                 long max = root.DescendantsAndSelf().Select(H).DefaultIfEmpty(0).Max();
                 db.nextHandle = Math.Max(db.nextHandle, max + 1);
-                var tbls = new SymbolTable[] { db.Layers, db.TextStyles, db.DimStyles, db.RegApps, (SymbolTable)db.ViewTableId.Obj };
+                var tbls = Tables(db);
                 foreach (var x in root.Elements())
                 {
                     string n = x.Name.LocalName; int ti = Array.FindIndex(tables, t => t[0] == n);
@@ -287,13 +286,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         ReadDict(c, d, new XElement("D", x));
                     }
                 }
-                if (!db.Blocks.Has(BlockTableRecord.ModelSpace)) db.Blocks.Add(new BlockTableRecord { Name = BlockTableRecord.ModelSpace });
-                if (!db.Blocks.Has(BlockTableRecord.PaperSpace)) db.Blocks.Add(new BlockTableRecord { Name = BlockTableRecord.PaperSpace });
-                if (!db.Layers.Has("0")) db.Layers.Add(new LayerTableRecord { Name = "0" });
-                if (!db.TextStyles.Has("Standard")) db.TextStyles.Add(new TextStyleTableRecord { Name = "Standard", FileName = "txt" });
-                if (!db.DimStyles.Has("Standard")) db.DimStyles.Add(new DimStyleTableRecord { Name = "Standard" });
-                if (!db.RegApps.Has("ACAD")) db.RegApps.Add(new RegAppTableRecord { Name = "ACAD" });
-                db.clayer = (string)root.Attribute("Clayer") ?? "0"; db.textstyle = (string)root.Attribute("Textstyle") ?? "Standard"; db.dimstyle = (string)root.Attribute("Dimstyle") ?? "Standard";
+                db.AddDefaults();
+                db.clayer = (string)root.Attribute("Clayer") ?? "0"; db.dimstyle = (string)root.Attribute("Dimstyle") ?? "Standard";
                 if (root.Attribute("Insbase") != null) db.Insbase = (Point3d)Parse(typeof(Point3d), (string)root.Attribute("Insbase"));
                 foreach (var a in c.later) a();
                 foreach (var o in db.objects.Values.ToList()) if (o.db == db) o.OnAdded();

@@ -21,8 +21,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         BaseFit = 17, BottomFit = 18, MiddleFit = 19, TopFit = 20, BaseMid = 21, BottomMid = 22, MiddleMid = 23, TopMid = 24
     }
     public enum CellAlignment { TopLeft = 1, TopCenter = 2, TopRight = 3, MiddleLeft = 4, MiddleCenter = 5, MiddleRight = 6, BottomLeft = 7, BottomCenter = 8, BottomRight = 9 }
-    public enum HatchPatternType { UserDefined = 0, PreDefined = 1, CustomDefined = 2 }
-    [Flags] public enum HatchLoopTypes { Default = 0, External = 1, Polyline = 2, Derived = 4, Textbox = 8, Outermost = 16, NotClosed = 32, SelfIntersecting = 64, TextIsland = 128, Duplicate = 256 }
+    [Flags] public enum HatchLoopTypes { Default = 0, External = 1, Polyline = 2 }
 
     internal static class TextBox
     {
@@ -47,14 +46,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class DBText : Entity
     {
-        internal Point3d pos, align; internal bool alignSet; internal double height = 2.5, rotation, wf = 1, oblique;
+        internal Point3d pos, align; internal bool alignSet; internal double height = 2.5, rotation, wf = 1;
         internal string text = "", style; internal TextHorizontalMode hm; internal TextVerticalMode vm;
         public DBText() { }
         [P] public string TextString { get { return text; } set { W(); text = value ?? ""; } }
         [P] public double Height { get { return height; } set { W(); height = value; } }
         [P] public double Rotation { get { return rotation; } set { W(); rotation = value; } }
         [P] public double WidthFactor { get { return wf; } set { W(); wf = value; } }
-        [P] public double Oblique { get { return oblique; } set { W(); oblique = value; } }
         [P] public TextHorizontalMode HorizontalMode { get { return hm; } set { W(); hm = value; } }
         [P] public TextVerticalMode VerticalMode { get { return vm; } set { W(); vm = value; } }
         bool Justified { get { return hm != TextHorizontalMode.TextLeft || vm != TextVerticalMode.TextBase; } }
@@ -63,9 +61,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] internal string StyleName { get { return style ?? "Standard"; } set { W(); style = value; } }
         public string TextStyleName { get { return StyleName; } }
         public ObjectId TextStyleId { get { return TextBox.StyleId(this, StyleName); } set { var n = TextBox.Style(value); W(); style = n; if (db != null) db.ImportNeeds(this); } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } }
-        public bool IsDefaultAlignment { get { return !Justified; } }
-        public void AdjustAlignment(Database alignmentDb) { }
         public AttachmentPoint Justify
         {
             get
@@ -127,17 +122,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         [P] public string Tag { get { return tag; } set { W(); tag = value; } }
         [P] public bool Invisible { get { return invisible; } set { W(); invisible = value; } }
-        public bool IsConstant { get { return false; } }
         public void SetAttributeFromBlock(AttributeDefinition attDef, Matrix3d blkXform)
         {
             W(); pos = attDef.pos; align = attDef.align; alignSet = attDef.alignSet; height = attDef.height; rotation = attDef.rotation; wf = attDef.wf;
-            oblique = attDef.oblique; style = attDef.style; hm = attDef.hm; vm = attDef.vm; tag = attDef.Tag; invisible = attDef.Invisible;
+            style = attDef.style; hm = attDef.hm; vm = attDef.vm; tag = attDef.Tag; invisible = attDef.Invisible;
             if (string.IsNullOrEmpty(text)) text = attDef.text;
             if (attDef.layer != null) layer = attDef.layer;
             color = attDef.color;
             TransformCore(blkXform);
         }
-        public void SetAttributeFromBlock(Matrix3d blkXform) { W(); TransformCore(blkXform); }
         internal override string DxfName { get { return "ATTRIB"; } }
     }
 
@@ -162,7 +155,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] public AttachmentPoint Attachment { get { return attach; } set { W(); attach = value; } }
         [P] internal string StyleName { get { return style ?? "Standard"; } set { W(); style = value; } }
         public string TextStyleName { get { return StyleName; } }
-        public ObjectId TextStyleId { get { return TextBox.StyleId(this, StyleName); } set { var n = TextBox.Style(value); W(); style = n; if (db != null) db.ImportNeeds(this); } }
         public double ActualWidth { get { return Text.Split('\n').Max(l => TextBox.Width(l, th, 1)); } }
         public double ActualHeight { get { int n = Text.Split('\n').Length; return th * (n * 5.0 / 3 - 2.0 / 3); } }
         internal override bool TryExtents(out Extents3d ext)
@@ -214,9 +206,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] public Point3d Position { get { return pos; } set { W(); pos = value; } }
         [P] public double Rotation { get { return rot; } set { W(); rot = value; } }
         [P] public Scale3d ScaleFactors { get { return scale; } set { W(); scale = value; } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } }
-        public ObjectId DynamicBlockTableRecord { get { return btr; } }
-        public bool IsDynamicBlock { get { return false; } }
         public AttributeCollection AttributeCollection { get { return new AttributeCollection(this); } }
         internal BlockTableRecord Def { get { return btr.Obj as BlockTableRecord; } }
         public Matrix3d BlockTransform
@@ -227,7 +216,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 var s = new Matrix3d(new double[] { scale.X, 0, 0, 0, 0, scale.Y, 0, 0, 0, 0, scale.Z, 0, 0, 0, 0, 1 });
                 return Matrix3d.Displacement(pos.GetAsVector()) * Matrix3d.Rotation(rot, Vector3d.ZAxis, Point3d.Origin) * s * Matrix3d.Displacement(-o.GetAsVector());
             }
-            set { W(); TransformCore(value * BlockTransform.Inverse()); }
         }
         internal IEnumerable<Entity> Parts()
         {
@@ -266,7 +254,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     // tables
-    internal class CellData { public string Text = "", Style; public CellAlignment Align = CellAlignment.TopLeft; public short Bg = -1; public double TextHeight; }
+    internal class CellData { public string Text = "", Style; public CellAlignment Align = CellAlignment.TopLeft; public short Bg = -1; }
 
     public class CellReference
     {
@@ -279,11 +267,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal readonly Table t; internal readonly int r0, c0, r1, c1;
         internal CellRange(Table table, int topRow, int leftColumn, int bottomRow, int rightColumn) { t = table; r0 = topRow; c0 = leftColumn; r1 = bottomRow; c1 = rightColumn; }
-        public static CellRange Create(Table table, int topRow, int leftColumn, int bottomRow, int rightColumn) { return new CellRange(table, topRow, leftColumn, bottomRow, rightColumn); }
-        public int TopRow { get { return r0; } }
-        public int LeftColumn { get { return c0; } }
-        public int BottomRow { get { return r1; } }
-        public int RightColumn { get { return c1; } }
         public bool IsSingleCell { get { return r0 == r1 && c0 == c1; } }
         IEnumerable<CellData> All() { for (int r = r0; r <= r1; r++) for (int c = c0; c <= c1; c++) yield return t.cells[r][c]; }
         void Set(Action<CellData> a) { t.W(); foreach (var d in All()) a(d); }
@@ -292,7 +275,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public CellAlignment Alignment { get { return First0.Align; } set { Set(d => d.Align = value); } }
         public Color BackgroundColor { get { return First0.Bg < 0 ? null : Color.FromColorIndex(ColorMethod.ByAci, First0.Bg); } set { Set(d => d.Bg = value == null ? (short)-1 : value.ColorIndex); } }
         public ObjectId TextStyleId { get { return TextBox.StyleId(t, First0.Style ?? "Standard"); } set { var n = TextBox.Style(value); Set(d => d.Style = n); } }
-        public double TextHeight { get { return First0.TextHeight; } set { Set(d => d.TextHeight = value); } }
         public IEnumerator<CellReference> GetEnumerator()
         {
             var l = new List<CellReference>(); for (int r = r0; r <= r1; r++) for (int c = c0; c <= c1; c++) l.Add(new CellReference(r, c));
@@ -305,7 +287,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal Cell(Table table, int row, int column) : base(table, row, column, row, column) { }
         public string TextString { get { return t.cells[r0][c0].Text; } set { t.W(); t.cells[r0][c0].Text = value ?? ""; } }
-        public object Value { get { return TextString; } set { TextString = Convert.ToString(value, CultureInfo.InvariantCulture); } }
     }
     public class Column : CellRange
     {
@@ -315,23 +296,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Row : CellRange
     {
         internal Row(Table table, int r) : base(table, r, 0, r, table.colW.Count - 1) { }
-        public double Height { get { return t.rowH[r0]; } set { t.W(); t.rowH[r0] = value; } }
+        public double Height { get { return t.rowH[r0]; } }
     }
-    public class ColumnsCollection : IEnumerable<Column>
+    public class ColumnsCollection
     {
         readonly Table t; internal ColumnsCollection(Table table) { t = table; }
-        public int Count { get { return t.colW.Count; } }
-        public Column this[int index] { get { if (index < 0 || index >= Count) throw new Exception(ErrorStatus.eInvalidIndex); return new Column(t, index); } }
-        public IEnumerator<Column> GetEnumerator() { return Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        public Column this[int index] { get { if (index < 0 || index >= t.colW.Count) throw new Exception(ErrorStatus.eInvalidIndex); return new Column(t, index); } }
     }
-    public class RowsCollection : IEnumerable<Row>
+    public class RowsCollection
     {
         readonly Table t; internal RowsCollection(Table table) { t = table; }
-        public int Count { get { return t.rowH.Count; } }
-        public Row this[int index] { get { if (index < 0 || index >= Count) throw new Exception(ErrorStatus.eInvalidIndex); return new Row(t, index); } }
-        public IEnumerator<Row> GetEnumerator() { return Enumerable.Range(0, Count).Select(i => this[i]).GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        public Row this[int index] { get { if (index < 0 || index >= t.rowH.Count) throw new Exception(ErrorStatus.eInvalidIndex); return new Row(t, index); } }
     }
 
     public class Table : BlockReference
@@ -342,11 +317,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override void CopyLists()
         {
             base.CopyLists(); rowH = new List<double>(rowH); colW = new List<double>(colW);
-            cells = cells.Select(r => r.Select(c => new CellData { Text = c.Text, Style = c.Style, Align = c.Align, Bg = c.Bg, TextHeight = c.TextHeight }).ToList()).ToList();
+            cells = cells.Select(r => r.Select(c => new CellData { Text = c.Text, Style = c.Style, Align = c.Align, Bg = c.Bg }).ToList()).ToList();
         }
         public override string Name { get { return "*T"; } }
-        public int NumRows { get { return rowH.Count; } }
-        public int NumColumns { get { return colW.Count; } }
         public void SetSize(int rows, int columns)
         {
             W();
@@ -357,17 +330,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (var r in cells) { while (r.Count < columns) r.Add(new CellData()); while (r.Count > columns) r.RemoveAt(r.Count - 1); }
         }
         public void SetRowHeight(double height) { W(); for (int i = 0; i < rowH.Count; i++) rowH[i] = height; }
-        public void SetColumnWidth(double width) { W(); for (int i = 0; i < colW.Count; i++) colW[i] = width; }
         public CellRange Cells { get { return new CellRange(this, 0, 0, rowH.Count - 1, colW.Count - 1); } }
         public ColumnsCollection Columns { get { return new ColumnsCollection(this); } }
         public RowsCollection Rows { get { return new RowsCollection(this); } }
         public bool HasSubSelection { get { return sub != null; } }
-        public CellRange SubSelection
-        {
-            get { return sub == null ? null : new CellRange(this, sub[0], sub[1], sub[2], sub[3]); }
-            set { sub = value == null ? null : new[] { value.r0, value.c0, value.r1, value.c1 }; }
-        }
-        public void GenerateLayout() { }
+        public CellRange SubSelection { get { return sub == null ? null : new CellRange(this, sub[0], sub[1], sub[2], sub[3]); } }
         public double Width { get { return colW.Sum(); } }
         public double Height { get { return rowH.Sum(); } }
         internal override bool TryExtents(out Extents3d ext)
@@ -392,7 +359,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] public string DimensionText { get { return text; } set { W(); text = value ?? ""; } }
         [P] internal string SuffixOverride { get { return suffix; } set { suffix = value; } }
         [P] internal Point3d? TextPos { get { return textPosSet ? textPos : (Point3d?)null; } set { textPosSet = value != null; if (value != null) textPos = value.Value; } }
-        public string Suffix { get { return suffix ?? (Style == null ? "" : Style.Dimpost); } set { W(); suffix = value; } }
+        public string Suffix { get { return suffix ?? ""; } set { W(); suffix = value; } }
         [P] public double TextRotation { get { return textRot; } set { W(); textRot = value; } }
         public Point3d TextPosition { get { return textPosSet ? textPos : DefaultTextPosition; } set { W(); textPos = value; textPosSet = true; } }
         internal abstract Point3d DefaultTextPosition { get; }
@@ -430,7 +397,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class AlignedDimension : Dimension
     {
-        Point3d x1, x2, dl; double oblique;
+        Point3d x1, x2, dl;
         public AlignedDimension() { }
         public AlignedDimension(Point3d xLine1Point, Point3d xLine2Point, Point3d dimLinePoint, string dimText, ObjectId dimensionStyle)
         {
@@ -440,7 +407,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         [P] public Point3d XLine1Point { get { return x1; } set { W(); x1 = value; } }
         [P] public Point3d XLine2Point { get { return x2; } set { W(); x2 = value; } }
         [P] public Point3d DimLinePoint { get { return dl; } set { W(); dl = value; } }
-        [P] public double Oblique { get { return oblique; } set { W(); oblique = value; } }
         public override double Measurement { get { return x1.DistanceTo(x2); } }
         Vector3d Off()
         {
@@ -460,42 +426,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Hatch : Entity
     {
         internal List<Polyline> loops = new List<Polyline>();
-        string pattern = "SOLID"; double pscale = 1, pangle; HatchPatternType ptype = HatchPatternType.PreDefined; bool assoc;
         public Hatch() { }
         internal override void CopyLists() { base.CopyLists(); loops = new List<Polyline>(loops); }
         internal override void DeepClone() { loops = loops.Select(l => (Polyline)l.Clone()).ToList(); }
-        [P] public string PatternName { get { return pattern; } set { W(); pattern = value; } }
-        [P] public double PatternScale { get { return pscale; } set { W(); pscale = value; } }
-        [P] public double PatternAngle { get { return pangle; } set { W(); pangle = value; } }
-        [P] public HatchPatternType PatternType { get { return ptype; } set { W(); ptype = value; } }
-        [P] public bool Associative { get { return assoc; } set { W(); assoc = value; } }
-        public Vector3d Normal { get { return Vector3d.ZAxis; } set { } }
         public int NumberOfLoops { get { return loops.Count; } }
-        public double Area { get { return loops.Count == 0 ? 0 : Math.Abs(loops[0].Area - loops.Skip(1).Sum(l => l.Area)); } }
-        public void SetHatchPattern(HatchPatternType patType, string patName) { W(); ptype = patType; pattern = patName; }
-        public void EvaluateHatch(bool underEstimateNumLines) { }
-        public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection dbObjIds)
-        {
-            W();
-            foreach (ObjectId id in dbObjIds)
-            {
-                var o = id.Obj; var pl = o as Polyline;
-                if (pl != null) { var c = (Polyline)pl.Clone(); c.Closed = true; loops.Add(c); continue; }
-                var ci = o as Circle;
-                if (ci != null)
-                {
-                    var p = new Polyline(); var cc = ci.Center;
-                    p.AddVertexAt(0, new Point2d(cc.X - ci.Radius, cc.Y), 1, 0, 0); p.AddVertexAt(1, new Point2d(cc.X + ci.Radius, cc.Y), 1, 0, 0); p.Closed = true; loops.Add(p);
-                }
-            }
-        }
         public HatchLoop GetLoopAt(int loopIndex) { return new HatchLoop(loops[loopIndex]); }
-        public void AppendLoop(HatchLoop hatchLoop)
-        {
-            W(); var p = new Polyline(); int i = 0;
-            foreach (BulgeVertex v in hatchLoop.Polyline) p.AddVertexAt(i++, v.Vertex, v.Bulge, 0, 0);
-            p.Closed = true; loops.Add(p);
-        }
         internal override List<Seg> Segs() { return loops.SelectMany(l => l.Segs()).ToList(); }
         internal override void TransformCore(Matrix3d m) { foreach (var l in loops) l.TransformCore(m); }
         internal override string DxfName { get { return "HATCH"; } }
@@ -510,9 +445,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class BulgeVertexCollection : List<BulgeVertex> { }
     public class HatchLoop
     {
-        public HatchLoop(HatchLoopTypes loopType) { LoopType = loopType; Polyline = new BulgeVertexCollection(); }
-        internal HatchLoop(Polyline p) : this(HatchLoopTypes.Polyline | HatchLoopTypes.External)
+        internal HatchLoop(Polyline p)
         {
+            LoopType = HatchLoopTypes.Polyline | HatchLoopTypes.External; Polyline = new BulgeVertexCollection();
             for (int i = 0; i < p.NumberOfVertices; i++) Polyline.Add(new BulgeVertex(p.GetPoint2dAt(i), p.GetBulgeAt(i)));
         }
         public HatchLoopTypes LoopType { get; private set; }

@@ -14,20 +14,20 @@ namespace Autodesk.AutoCAD.EditorInput
 {
     public sealed class Editor
     {
-        internal const int ScreenWidth = 1000, ScreenHeight = 750;
+        const int ScreenWidth = 1000, ScreenHeight = 750;
         internal Editor(Document doc) { Document = doc; }
         public Document Document { get; }
         public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
         public event PointMonitorEventHandler PointMonitor;
 
-        // 当前视图（俯视，中心、宽、高）
-        internal double CenterX, CenterY, Width, Height;
+        // the current view (plan view: centre, width, height)
+        double CenterX, CenterY, Width, Height;
         bool viewSet;
 
         public void WriteMessage(string message) => CommandLine.Write(message);
         public void WriteMessage(string message, params object[] parameter) => CommandLine.Write(string.Format(message, parameter));
 
-        // 取下一行作答并回显；null 表示 Esc（或脚本已完）
+        // takes the next line as the answer and echoes it; null is Esc (or the end of the script)
         static string Answer(string message, bool allowSpaces)
         {
             string s = CommandLine.NextInput(allowSpaces);
@@ -35,7 +35,7 @@ namespace Autodesk.AutoCAD.EditorInput
             return s == null || s.Trim().Equals("*Cancel*", StringComparison.OrdinalIgnoreCase) ? null : s;
         }
 
-        internal static bool TryPoint(string s, out Point3d p)
+        static bool TryPoint(string s, out Point3d p)
         {
             p = Point3d.Origin;
             string[] f = (s ?? "").Trim().Split(',');
@@ -47,7 +47,7 @@ namespace Autodesk.AutoCAD.EditorInput
             return true;
         }
 
-        PromptPointResult GetPointCore(string message, bool allowNone)
+        PromptPointResult GetPointCore(string message)
         {
             while (true)
             {
@@ -58,8 +58,8 @@ namespace Autodesk.AutoCAD.EditorInput
                 CommandLine.Write("需要点或选项关键字。\n");
             }
         }
-        public PromptPointResult GetPoint(PromptPointOptions options) => GetPointCore(options.Message, options.AllowNone);
-        public PromptPointResult GetCorner(PromptCornerOptions options) => GetPointCore(options.Message, options.AllowNone);
+        public PromptPointResult GetPoint(PromptPointOptions options) => GetPointCore(options.Message);
+        public PromptPointResult GetCorner(PromptCornerOptions options) => GetPointCore(options.Message);
 
         public PromptResult GetString(PromptStringOptions options)
         {
@@ -122,8 +122,8 @@ namespace Autodesk.AutoCAD.EditorInput
             }
         }
 
-        // 选择行：ALL | W p1 p2 | C p1 p2 | WP p.. | CP p.. | F p.. | 点
-        // click：命令行外的单击（PICK）：移动光标（PointMonitor），点在表格上则选中单元格
+        // a selection line: ALL | W p1 p2 | C p1 p2 | WP p.. | CP p.. | F p.. | point
+        // click: a click outside a prompt (PICK): moves the cursor (PointMonitor) and, on a table, selects the cell
         internal List<ObjectId> SelectBy(string s, bool click)
         {
             string[] f = s.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -156,26 +156,18 @@ namespace Autodesk.AutoCAD.EditorInput
         List<ObjectId> Select(Func<Entity, bool> test, SelectionFilter filter) =>
             Document.Database.ModelSpaceEntities().Where(e => (filter == null || filter.Match(e)) && test(e)).Select(e => e.ObjectId).ToList();
 
-        public PromptSelectionResult SelectAll(SelectionFilter filter) => new PromptSelectionResult(Select(e => true, filter));
         public PromptSelectionResult SelectFence(Point3dCollection fence) => SelectFence(fence, null);
         public PromptSelectionResult SelectFence(Point3dCollection fence, SelectionFilter filter) =>
-            new PromptSelectionResult(Select(e => Fence(e, Pts(fence)), filter));
+            new PromptSelectionResult(Select(e => Fence(e, fence.ToList()), filter));
         public PromptSelectionResult SelectCrossingPolygon(Point3dCollection polygon, SelectionFilter filter) =>
-            new PromptSelectionResult(Select(e => Crossing(e, Pts(polygon)), filter));
+            new PromptSelectionResult(Select(e => Crossing(e, polygon.ToList()), filter));
         public PromptSelectionResult SelectWindowPolygon(Point3dCollection polygon, SelectionFilter filter) =>
-            new PromptSelectionResult(Select(e => Inside(e, Pts(polygon)), filter));
+            new PromptSelectionResult(Select(e => Inside(e, polygon.ToList()), filter));
 
         public PromptSelectionResult SelectImplied() => new PromptSelectionResult(Document.Pickfirst);
         public void SetImpliedSelection(ObjectId[] selectedObjects) => Document.SetPickfirst(selectedObjects);
 
-        static List<Point3d> Pts(Point3dCollection c)
-        {
-            var l = new List<Point3d>();
-            for (int i = 0; i < c.Count; i++) l.Add(c[i]);
-            return l;
-        }
-
-        // --- 几何判断（XY 平面）
+        // --- geometry tests (in XY)
         static bool InPolygon(Point3d p, List<Point3d> poly)
         {
             bool c = false;
@@ -214,7 +206,7 @@ namespace Autodesk.AutoCAD.EditorInput
         }
         static bool Fence(Entity e, List<Point3d> fence) => PathsCross(e.ShapePoints(), fence, false);
 
-        // 点取：拾取框内最近的实体
+        // a pick: the nearest entity within the pickbox
         internal Entity PickAt(Point3d p)
         {
             double tol = Convert.ToDouble(CoreApp.GetSystemVariable("PICKBOX")) * PixelSize();
@@ -249,16 +241,15 @@ namespace Autodesk.AutoCAD.EditorInput
             PointMonitor(this, new PointMonitorEventArgs(new InputPointContext(p, picked)));
         }
 
-        // --- 视图
+        // --- the view
         void EnsureView() { if (!viewSet) ZoomExtents(); }
         double PixelSize() { EnsureView(); return Math.Max(Width / ScreenWidth, Height / ScreenHeight); }
 
         internal void ZoomExtents()
         {
-            var pts = Document.Database.ModelSpaceEntities().SelectMany(e => e.ShapePoints()).ToList();
-            if (pts.Count == 0) { SetView(0, 0, ScreenWidth, ScreenHeight); return; }
-            double x0 = pts.Min(p => p.X), x1 = pts.Max(p => p.X), y0 = pts.Min(p => p.Y), y1 = pts.Max(p => p.Y);
-            SetView((x0 + x1) / 2, (y0 + y1) / 2, Math.Max(x1 - x0, 1e-6) * 1.05, Math.Max(y1 - y0, 1e-6) * 1.05);
+            Point3d a = Document.Database.Extmin, b = Document.Database.Extmax;
+            if (a.X > b.X) { SetView(0, 0, ScreenWidth, ScreenHeight); return; }
+            SetView((a.X + b.X) / 2, (a.Y + b.Y) / 2, Math.Max(b.X - a.X, 1e-6) * 1.05, Math.Max(b.Y - a.Y, 1e-6) * 1.05);
         }
         internal void Zoom(Point3d a, Point3d b) => SetView((a.X + b.X) / 2, (a.Y + b.Y) / 2, Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y));
         void SetView(double cx, double cy, double w, double h) { CenterX = cx; CenterY = cy; Width = w; Height = h; viewSet = true; }

@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public enum PromptStatus { None = 5000, Modeless = 5027, Other = 5028, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
+    public enum PromptStatus { None = 5000, OK = 5100, Cancel = -5002, Error = -5001 }
 
     public abstract class PromptOptions
     {
@@ -18,9 +18,8 @@ namespace Autodesk.AutoCAD.EditorInput
     }
     public class PromptCornerOptions : PromptOptions
     {
-        public PromptCornerOptions(string message, Point3d basePoint) : base(message) { BasePoint = basePoint; }
+        public PromptCornerOptions(string message, Point3d basePoint) : base(message) { }
         internal PromptCornerOptions(string message) : base(message) { }
-        public Point3d BasePoint { get; set; }
         public bool AllowNone { get; set; }
     }
     public class PromptPointOptions : PromptCornerOptions
@@ -31,7 +30,7 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         public PromptStringOptions(string message) : base(message) { }
         public bool AllowSpaces { get; set; }
-        public string DefaultValue { get; set; } = ""; // 如 AutoCAD：未设 UseDefaultValue 时回车不取它
+        public string DefaultValue { get; set; } = ""; // as in AutoCAD: without UseDefaultValue, Enter does not take it
     }
     public class PromptIntegerOptions : PromptOptions
     {
@@ -106,36 +105,13 @@ namespace Autodesk.AutoCAD.EditorInput
         public ObjectId[] GetObjectIds() => (ObjectId[])ids.Clone();
     }
 
-    // 过滤：0 类型、8 图层、7 文字样式、2 块名、62 颜色、1001 扩展数据应用名、-4 <and/<or/<not/<xor
+    // filters on 0 type, 8 layer, 7 text style, 62 colour, all of them together (-4 "<and" .. "and>" groups add nothing to that)
     public class SelectionFilter
     {
         readonly TypedValue[] values;
         public SelectionFilter(TypedValue[] value) { values = value ?? new TypedValue[0]; }
 
-        internal bool Match(Entity e)
-        {
-            int i = 0;
-            bool r = true;
-            while (i < values.Length) r &= Item(e, ref i);
-            return r;
-        }
-
-        bool Item(Entity e, ref int i)
-        {
-            TypedValue tv = values[i++];
-            if (tv.TypeCode != -4) return Test(e, tv);
-            string op = Convert.ToString(tv.Value).Trim().ToLowerInvariant().TrimStart('<');
-            var rs = new List<bool>();
-            while (i < values.Length && !(values[i].TypeCode == -4 && Convert.ToString(values[i].Value).Trim().EndsWith(">"))) rs.Add(Item(e, ref i));
-            i++;
-            switch (op)
-            {
-                case "or": return rs.Any(x => x);
-                case "not": return !rs.All(x => x);
-                case "xor": return rs.Count(x => x) == 1;
-                default: return rs.All(x => x);
-            }
-        }
+        internal bool Match(Entity e) => values.All(tv => Test(e, tv));
 
         static bool Test(Entity e, TypedValue tv)
         {
@@ -145,14 +121,12 @@ namespace Autodesk.AutoCAD.EditorInput
                 case 0: return WcMatch(e.DxfName, s);
                 case 8: return WcMatch(e.Layer, s);
                 case 7: return e is DBText t ? WcMatch(t.TextStyleName, s) : e is MText m && WcMatch(m.TextStyleName, s);
-                case 2: return e is BlockReference b && WcMatch(b.Name, s);
                 case 62: return e.ColorIndex == Convert.ToInt32(tv.Value);
-                case 1001: return e.GetXDataForApplication(s) != null;
                 default: return true;
             }
         }
 
-        // AutoCAD 通配符：, 分隔，* ? # @ . ~ [..]
+        // AutoCAD wildcards: patterns separated by commas, * ? # @ . ~ [..]
         internal static bool WcMatch(string text, string pattern)
         {
             text = text ?? "";

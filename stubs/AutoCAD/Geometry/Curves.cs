@@ -9,20 +9,15 @@ namespace Autodesk.AutoCAD.Geometry
         public bool IsOn(Point3d point) { return IsOn(point, Tolerance.Global); }
         public virtual bool IsOn(Point3d point, Tolerance tolerance) { return false; }
         public virtual Entity3d TransformBy(Matrix3d transform) { return this; }
-        public Entity3d Copy() { return (Entity3d)Clone(); }
     }
 
     public abstract class Curve3d : Entity3d
     {
         internal abstract double ClosestParam(Point3d p);
         public abstract Point3d EvaluatePoint(double param);
-        public virtual Point3d StartPoint { get { return EvaluatePoint(0); } }
-        public virtual Point3d EndPoint { get { return EvaluatePoint(1); } }
         public PointOnCurve3d GetClosestPointTo(Point3d point) { return new PointOnCurve3d(this, ClosestParam(point)); }
         public double GetDistanceTo(Point3d point) { return EvaluatePoint(ClosestParam(point)).DistanceTo(point); }
-        public double GetParameterOf(Point3d point) { return ClosestParam(point); }
         public override bool IsOn(Point3d point, Tolerance tolerance) { return GetDistanceTo(point) <= tolerance.EqualPoint; }
-        public abstract double GetLength(double fromParameter, double toParameter);
     }
 
     public class PointOnCurve3d : RXObject
@@ -31,26 +26,22 @@ namespace Autodesk.AutoCAD.Geometry
         public Curve3d Curve { get; private set; }
         public double Parameter { get; private set; }
         public Point3d Point { get { return Curve.EvaluatePoint(Parameter); } }
-        public Point3d GetPoint() { return Point; }
     }
 
     public abstract class LinearEntity3d : Curve3d
     {
         internal Point3d o; internal Vector3d d; internal bool bounded;
         internal LinearEntity3d(Point3d p1, Point3d p2, bool seg) { o = p1; d = p2 - p1; bounded = seg; }
-        public Point3d PointOnLine { get { return o; } }
         public Vector3d Direction { get { return d.GetNormal(); } }
         public override Point3d EvaluatePoint(double param) { return o + d * param; }
-        public override double GetLength(double fromParameter, double toParameter) { return d.Length * Math.Abs(toParameter - fromParameter); }
+        public double GetLength(double fromParameter, double toParameter) { return d.Length * Math.Abs(toParameter - fromParameter); }
         internal override double ClosestParam(Point3d p)
         {
             double l = d.LengthSqrd; if (l == 0) return 0;
             double t = (p - o).DotProduct(d) / l;
             return bounded ? Math.Max(0, Math.Min(1, t)) : t;
         }
-        public bool IsParallelTo(LinearEntity3d line) { return IsParallelTo(line, Tolerance.Global); }
         public bool IsParallelTo(LinearEntity3d line, Tolerance tolerance) { return Direction.IsParallelTo(line.Direction, tolerance); }
-        public bool IsColinearTo(LinearEntity3d line) { return IsColinearTo(line, Tolerance.Global); }
         public bool IsColinearTo(LinearEntity3d line, Tolerance tolerance)
         {
             if (!IsParallelTo(line, tolerance)) return false;
@@ -88,20 +79,13 @@ namespace Autodesk.AutoCAD.Geometry
 
     public class Line3d : LinearEntity3d
     {
-        public Line3d() : base(Point3d.Origin, new Point3d(1, 0, 0), false) { }
         public Line3d(Point3d point1, Point3d point2) : base(point1, point2, false) { }
-        public Line3d(Point3d point, Vector3d vector) : base(point, point + vector, false) { }
-        public void Set(Point3d point1, Point3d point2) { o = point1; d = point2 - point1; }
     }
 
     public class LineSegment3d : LinearEntity3d
     {
-        public LineSegment3d() : base(Point3d.Origin, new Point3d(1, 0, 0), true) { }
         public LineSegment3d(Point3d point1, Point3d point2) : base(point1, point2, true) { }
-        public LineSegment3d(Point3d point, Vector3d vector) : base(point, point + vector, true) { }
         public double Length { get { return d.Length; } }
-        public Point3d MidPoint { get { return o + d * 0.5; } }
-        public void Set(Point3d point1, Point3d point2) { o = point1; d = point2 - point1; }
     }
 
     // a database curve seen as a geometry curve (Curve.GetGeCurve)
@@ -110,16 +94,11 @@ namespace Autodesk.AutoCAD.Geometry
         readonly Autodesk.AutoCAD.DatabaseServices.Curve c;
         internal DbCurve3d(Autodesk.AutoCAD.DatabaseServices.Curve curve) { c = (Autodesk.AutoCAD.DatabaseServices.Curve)curve.Clone(); }
         public override Point3d EvaluatePoint(double param) { return c.GetPointAtParameter(param); }
-        public override Point3d StartPoint { get { return c.StartPoint; } }
-        public override Point3d EndPoint { get { return c.EndPoint; } }
         internal override double ClosestParam(Point3d p) { return c.GetParameterAtPoint(c.GetClosestPointTo(p, false)); }
-        public override double GetLength(double fromParameter, double toParameter) { return Math.Abs(c.GetDistanceAtParameter(toParameter) - c.GetDistanceAtParameter(fromParameter)); }
     }
 
     public abstract class Entity2d : RXObject
     {
-        public bool IsOn(Point2d point) { return IsOn(point, Tolerance.Global); }
-        public virtual bool IsOn(Point2d point, Tolerance tolerance) { return false; }
         public virtual Entity2d RotateBy(double angle, Point2d wrtPoint) { return this; }
     }
 
@@ -130,7 +109,6 @@ namespace Autodesk.AutoCAD.Geometry
         public abstract double GetLength(double fromParameter, double toParameter);
         public virtual Point2d StartPoint { get { return EvaluatePoint(0); } }
         public virtual Point2d EndPoint { get { return EvaluatePoint(1); } }
-        public override bool IsOn(Point2d point, Tolerance tolerance) { return GetDistanceTo(point) <= tolerance.EqualPoint; }
     }
 
     public abstract class LinearEntity2d : Curve2d
@@ -139,15 +117,9 @@ namespace Autodesk.AutoCAD.Geometry
         static Point3d P(Point2d p) { return new Point3d(p.X, p.Y, 0); }
         static Point2d Q(Point3d p) { return new Point2d(p.X, p.Y); }
         internal LinearEntity2d(Point2d p1, Point2d p2, bool seg) { l = seg ? (LinearEntity3d)new LineSegment3d(P(p1), P(p2)) : new Line3d(P(p1), P(p2)); }
-        public Point2d PointOnLine { get { return Q(l.o); } }
-        public Vector2d Direction { get { return new Vector2d(l.Direction.X, l.Direction.Y); } }
         public override Point2d EvaluatePoint(double param) { return Q(l.EvaluatePoint(param)); }
         public override double GetDistanceTo(Point2d point) { return l.GetDistanceTo(P(point)); }
         public override double GetLength(double fromParameter, double toParameter) { return l.GetLength(fromParameter, toParameter); }
-        public double GetParameterOf(Point2d point) { return l.GetParameterOf(P(point)); }
-        public bool IsParallelTo(LinearEntity2d line) { return l.IsParallelTo(line.l); }
-        public bool IsParallelTo(LinearEntity2d line, Tolerance tolerance) { return l.IsParallelTo(line.l, tolerance); }
-        public bool IsColinearTo(LinearEntity2d line) { return l.IsColinearTo(line.l); }
         public bool IsColinearTo(LinearEntity2d line, Tolerance tolerance) { return l.IsColinearTo(line.l, tolerance); }
         public Point2d[] IntersectWith(LinearEntity2d line) { return IntersectWith(line, Tolerance.Global); }
         public Point2d[] IntersectWith(LinearEntity2d line, Tolerance tolerance)
@@ -162,14 +134,11 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Line2d() : base(Point2d.Origin, new Point2d(1, 0), false) { }
         public Line2d(Point2d point1, Point2d point2) : base(point1, point2, false) { }
-        public Line2d(Point2d point, Vector2d vector) : base(point, point + vector, false) { }
     }
 
     public class LineSegment2d : LinearEntity2d
     {
-        public LineSegment2d() : base(Point2d.Origin, new Point2d(1, 0), true) { }
         public LineSegment2d(Point2d point1, Point2d point2) : base(point1, point2, true) { }
         public double Length { get { return l.d.Length; } }
-        public Point2d MidPoint { get { return EvaluatePoint(0.5); } }
     }
 }

@@ -8,10 +8,7 @@ namespace Autodesk.AutoCAD.Geometry
         readonly double[] m;
         public Matrix3d(double[] data) { m = (double[])data.Clone(); }
         double[] M { get { return m ?? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }; } }
-        public double this[int row, int column] { get { return M[row * 4 + column]; } }
         public static Matrix3d Identity { get { return new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }); } }
-        public bool IsIdentity { get { return IsEqualTo(Identity); } }
-        public bool IsEqualTo(Matrix3d b) { var a = M; var c = b.M; for (int i = 0; i < 16; i++) if (Math.Abs(a[i] - c[i]) > 1e-10) return false; return true; }
 
         internal Point3d Apply(Point3d p)
         {
@@ -34,8 +31,6 @@ namespace Autodesk.AutoCAD.Geometry
             for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) { double s = 0; for (int k = 0; k < 4; k++) s += x[i * 4 + k] * y[k * 4 + j]; r[i * 4 + j] = s; }
             return new Matrix3d(r);
         }
-        public Matrix3d PreMultiplyBy(Matrix3d leftSide) { return leftSide * this; }
-        public Matrix3d PostMultiplyBy(Matrix3d rightSide) { return this * rightSide; }
 
         public Matrix3d Inverse()
         {
@@ -77,59 +72,19 @@ namespace Autodesk.AutoCAD.Geometry
             Vector3d cv = center.GetAsVector();
             return Displacement(cv) * r * Displacement(-cv);
         }
-        public static Matrix3d Mirroring(Line3d line)
-        {
-            Vector3d d = line.Direction.GetNormal(); Point3d o = line.PointOnLine;
-            Vector3d n = d.CrossProduct(Vector3d.ZAxis).GetNormal();
-            return Mirroring(new Plane(o, n));
-        }
-        public static Matrix3d Mirroring(Plane plane)
-        {
-            Vector3d n = plane.Normal.GetNormal(); double x = n.X, y = n.Y, z = n.Z;
-            var r = new Matrix3d(new double[] { 1 - 2 * x * x, -2 * x * y, -2 * x * z, 0, -2 * x * y, 1 - 2 * y * y, -2 * y * z, 0, -2 * x * z, -2 * y * z, 1 - 2 * z * z, 0, 0, 0, 0, 1 });
-            Vector3d cv = plane.PointOnPlane.GetAsVector();
-            return Displacement(cv) * r * Displacement(-cv);
-        }
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis, Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis)
-        {
-            return Basis(toOrigin, toXAxis, toYAxis, toZAxis) * Basis(fromOrigin, fromXAxis, fromYAxis, fromZAxis).Inverse();
-        }
         static Matrix3d Basis(Point3d o, Vector3d x, Vector3d y, Vector3d z)
         {
             return new Matrix3d(new double[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
         }
         public static Matrix3d PlaneToWorld(Vector3d normal) { return PlaneToWorld(new Plane(Point3d.Origin, normal)); }
         public static Matrix3d PlaneToWorld(Plane plane) { return Basis(plane.PointOnPlane, plane.XAxis, plane.YAxis, plane.Normal); }
-        public static Matrix3d WorldToPlane(Vector3d normal) { return PlaneToWorld(normal).Inverse(); }
-        public static Matrix3d WorldToPlane(Plane plane) { return PlaneToWorld(plane).Inverse(); }
 
-        public CoordinateSystem3d CoordinateSystem3d
-        {
-            get
-            {
-                var a = M;
-                return new CoordinateSystem3d(new Point3d(a[3], a[7], a[11]), new Vector3d(a[0], a[4], a[8]), new Vector3d(a[1], a[5], a[9]), new Vector3d(a[2], a[6], a[10]));
-            }
-        }
-        public Vector3d Translation { get { var a = M; return new Vector3d(a[3], a[7], a[11]); } }
-        public double[] ToArray() { return (double[])M.Clone(); }
-        public override bool Equals(object obj) { return obj is Matrix3d && IsEqualTo((Matrix3d)obj); }
-        public override int GetHashCode() { return 0; }
-        public static bool operator ==(Matrix3d a, Matrix3d b) { return a.IsEqualTo(b); }
-        public static bool operator !=(Matrix3d a, Matrix3d b) { return !a.IsEqualTo(b); }
+        public CoordinateSystem3d CoordinateSystem3d { get { var a = M; return new CoordinateSystem3d(new Vector3d(a[2], a[6], a[10])); } }
     }
 
     public struct CoordinateSystem3d
     {
-        public CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis)
-            : this(origin, xAxis, yAxis, xAxis.CrossProduct(yAxis)) { }
-        internal CoordinateSystem3d(Point3d origin, Vector3d xAxis, Vector3d yAxis, Vector3d zAxis) : this()
-        {
-            Origin = origin; Xaxis = xAxis; Yaxis = yAxis; Zaxis = zAxis;
-        }
-        public Point3d Origin { get; private set; }
-        public Vector3d Xaxis { get; private set; }
-        public Vector3d Yaxis { get; private set; }
+        internal CoordinateSystem3d(Vector3d zAxis) : this() { Zaxis = zAxis; }
         public Vector3d Zaxis { get; private set; }
     }
 
@@ -141,23 +96,9 @@ namespace Autodesk.AutoCAD.Geometry
             PointOnPlane = origin; Normal = normal.GetNormal();
             XAxis = Normal.GetPerpendicularVector(); YAxis = Normal.CrossProduct(XAxis).GetNormal();
         }
-        public Plane(Point3d origin, Vector3d uAxis, Vector3d vAxis)
-        {
-            PointOnPlane = origin; XAxis = uAxis.GetNormal(); Normal = uAxis.CrossProduct(vAxis).GetNormal(); YAxis = Normal.CrossProduct(XAxis);
-        }
         public Point3d PointOnPlane { get; private set; }
         public Vector3d Normal { get; private set; }
         internal Vector3d XAxis { get; private set; }
         internal Vector3d YAxis { get; private set; }
-        public CoordinateSystem3d GetCoordinateSystem() { return new CoordinateSystem3d(PointOnPlane, XAxis, YAxis, Normal); }
-        public double DistanceTo(Point3d point) { return Math.Abs((point - PointOnPlane).DotProduct(Normal)); }
-        public override bool IsOn(Point3d point, Tolerance tolerance) { return DistanceTo(point) <= tolerance.EqualPoint; }
-        public override Entity3d TransformBy(Matrix3d transform)
-        {
-            var o = PointOnPlane.TransformBy(transform);
-            var x = XAxis.TransformBy(transform); var y = YAxis.TransformBy(transform);
-            PointOnPlane = o; Normal = x.CrossProduct(y).GetNormal(); XAxis = x.GetNormal(); YAxis = Normal.CrossProduct(XAxis);
-            return this;
-        }
     }
 }

@@ -13,11 +13,7 @@ namespace AcadHost
 {
     public static class Host
     {
-        public static Document Open(string path)
-        {
-            ScriptForms.Install();
-            return CoreApp.DocumentManager.Open(path);
-        }
+        public static Document Open(string path) => CoreApp.DocumentManager.Open(path);
 
         public static void Run(string scriptText) => Run(scriptText.Replace("\r\n", "\n").Split('\n'));
         public static void Run(IEnumerable<string> lines) => CommandLine.Run(lines);

@@ -24,7 +24,7 @@ namespace Autodesk.AutoCAD.Windows
 
     public class PaletteActivatedEventArgs : EventArgs
     {
-        public PaletteActivatedEventArgs(Palette activated, Palette deactivated) { Activated = activated; }
+        public PaletteActivatedEventArgs(Palette activated) { Activated = activated; }
         public Palette Activated { get; }
     }
     public delegate void PaletteActivatedEventHandler(object sender, PaletteActivatedEventArgs e);
@@ -37,7 +37,6 @@ namespace Autodesk.AutoCAD.Windows
         readonly Panel Body = new Panel { Dock = DockStyle.Fill };
         readonly List<Control> controls = new List<Control>();
         readonly List<Palette> palettes = new List<Palette>();
-        Palette current;
         bool loaded;
 
         public PaletteSet(string name, Guid toolId)
@@ -64,7 +63,6 @@ namespace Autodesk.AutoCAD.Windows
             Tabs.TabPages.Add(page);
             var p = new Palette(name);
             palettes.Add(p);
-            if (current == null) current = p;
             return p;
         }
 
@@ -82,13 +80,11 @@ namespace Autodesk.AutoCAD.Windows
         {
             if (index < 0 || index >= palettes.Count) return;
             if (Tabs.SelectedIndex != index) { Tabs.SelectedIndex = index; return; }
-            Palette old = current;
-            current = palettes[index];
             controls[index].BringToFront();
-            PaletteActivated?.Invoke(this, new PaletteActivatedEventArgs(current, old));
+            PaletteActivated?.Invoke(this, new PaletteActivatedEventArgs(palettes[index]));
         }
 
-        // 控件在非活动侧栏页上（被前面的页挡住）
+        // the control is on an inactive palette (behind the one in front)
         internal static bool Behind(Control c) => c != null && (c.Parent is Panel p && p.Tag is PaletteSet && p.Controls.GetChildIndex(c) > 0 || Behind(c.Parent));
 
         internal void RaiseSave() { if (loaded) Save?.Invoke(this, new PalettePersistEventArgs()); }

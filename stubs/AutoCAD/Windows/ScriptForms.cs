@@ -38,7 +38,7 @@ namespace Autodesk.AutoCAD.Windows
 
         static string MessageText(Form f) => f.GetType().GetField("msgbox_text", Any)?.GetValue(f) as string;
 
-        // 模态对话框：每次空闲取一行 @，没有则取消
+        // a modal dialog: each idle takes one @ line; with none, the dialog is cancelled
         static void OnIdle(object sender, EventArgs e)
         {
             Form f = TopModal();
@@ -62,7 +62,7 @@ namespace Autodesk.AutoCAD.Windows
             finally { busy.Remove(f); }
         }
 
-        // target: 模态对话框；null 表示侧栏（PaletteSet）与右键菜单
+        // target: the modal dialog; null for the palettes (PaletteSet) and context menus
         internal static void Do(Form target, string line)
         {
             Print(line);
@@ -75,12 +75,9 @@ namespace Autodesk.AutoCAD.Windows
                 {
                     case "ok": Press(target, DialogResult.OK); break;
                     case "cancel": Press(target, DialogResult.Cancel); break;
-                    case "yes": Press(target, DialogResult.Yes); break;
-                    case "no": Press(target, DialogResult.No); break;
                     case "click": Click(Find(target, rest)); break;
                     case "file": File(target, rest); break;
                     case "grid": Grid(target, rest); break;
-                    case "key": Key(target, rest); break;
                     case "menu": Menu(rest); break;
                     case "tab": Tab(rest); break;
                     default:
@@ -102,9 +99,8 @@ namespace Autodesk.AutoCAD.Windows
 
         static Control Find(Form target, string name)
         {
-            var all = Containers(target).SelectMany(Walk).ToList();
-            return all.OrderBy(c => c.Visible ? 0 : 1).FirstOrDefault(c => c.Name == name) ?? all.OrderBy(c => c.Visible ? 0 : 1).FirstOrDefault(c => c.Text == name)
-                ?? throw new ArgumentException("找不到控件 " + name);
+            var all = Containers(target).SelectMany(Walk).OrderBy(c => c.Visible ? 0 : 1).ToList();
+            return all.FirstOrDefault(c => c.Name == name) ?? all.FirstOrDefault(c => c.Text == name) ?? throw new ArgumentException("找不到控件 " + name);
         }
 
         static void Set(Control c, string value)
@@ -114,15 +110,12 @@ namespace Autodesk.AutoCAD.Windows
                 case ComboBox cb:
                     var texts = cb.Items.Cast<object>().Select(cb.GetItemText).ToList();
                     int i = texts.IndexOf(value);
-                    if (i < 0 && texts.Count(x => x.EndsWith(value)) == 1) i = texts.FindIndex(x => x.EndsWith(value)); // 如图形全路径只写文件名
+                    if (i < 0 && texts.Count(x => x.EndsWith(value)) == 1) i = texts.FindIndex(x => x.EndsWith(value)); // e.g. a drawing's full path given by its file name
                     if (i >= 0) cb.SelectedIndex = i;
                     else if (cb.DropDownStyle != ComboBoxStyle.DropDownList) cb.Text = value;
                     else throw new ArgumentException(c.Name + " 没有选项 " + value);
                     break;
-                case ListBox lb: lb.SelectedIndex = lb.FindStringExact(value); break;
-                case NumericUpDown n: n.Value = decimal.Parse(value); break;
                 case CheckBox k: k.Checked = Bool(value); break;
-                case RadioButton r: r.Checked = Bool(value); break;
                 default: c.Text = value; break;
             }
         }
@@ -156,7 +149,7 @@ namespace Autodesk.AutoCAD.Windows
             object owner = f?.GetType().GetField("owner", Any)?.GetValue(f);
             if (owner is FileDialog fd)
             {
-                // 如同在“文件名”框中输入再按“打开/保存”
+                // as if typed into the file name box, then Open/Save pressed
                 ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(fd)).Text = path;
                 ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(fd)).PerformClick();
             }
@@ -164,7 +157,7 @@ namespace Autodesk.AutoCAD.Windows
             else throw new ArgumentException("当前不是文件对话框");
         }
 
-        // @grid 名 cell R C 值 | click R C | dblclick R C | rowheader R | select R[,R..]
+        // @grid name cell R C value | click R C | dblclick R C | rowheader R | select R[,R..]
         static void Grid(Form target, string args)
         {
             string[] a = args.Split(new[] { ' ' }, 5, StringSplitOptions.RemoveEmptyEntries);
@@ -185,7 +178,7 @@ namespace Autodesk.AutoCAD.Windows
                         g.NotifyCurrentCellDirty(true);
                     }
                     try { g.EndEdit(); }
-                    catch (NullReferenceException) { } // Mono：CellEndEdit 中重建了表格
+                    catch (NullReferenceException) { } // Mono: the grid was rebuilt in CellEndEdit
                     break;
                 case "click":
                     g.CurrentCell = g[col, row];
@@ -218,16 +211,7 @@ namespace Autodesk.AutoCAD.Windows
             : (g.Columns.Cast<DataGridViewColumn>().FirstOrDefault(c => c.Name == spec || c.HeaderText == spec)
                ?? throw new ArgumentException("没有列 " + spec)).Index;
 
-        static void Key(Form target, string args)
-        {
-            string[] a = args.Split(' ');
-            Control c = Find(target, a[0]);
-            var k = new KeyEventArgs((Keys)Enum.Parse(typeof(Keys), a[1], true));
-            if (c is DataGridView g && k.KeyCode == Keys.F2) g.BeginEdit(true);
-            else Raise(c, "OnKeyDown", k);
-        }
-
-        // 右键菜单：作用于 pickfirst 选择集，各对象须属于注册的类
+        // context menu: acts on the pickfirst set, every object of which must be of the registered class
         static void Menu(string text)
         {
             Document doc = CoreApp.DocumentManager.MdiActiveDocument;

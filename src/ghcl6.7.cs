@@ -18,6 +18,7 @@ namespace garsarex
         [CommandMethod("ShowDH", CommandFlags.Modal)]
         public void makeghdhs()
         {
+            if (gridZH == null || !gridZH.Visible) maketools();
             List<GHCLENT> dhs = new List<GHCLENT>();
 
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -36,6 +37,7 @@ namespace garsarex
                         cent.getdoors();
                         if (cent.type == GHCLENT.type_dwdh)
                         {
+                            cent.pushzhs();
                             dhs.Add(cent);
                         }
                     }
@@ -44,6 +46,7 @@ namespace garsarex
                 tr.Commit();
             }
             dhs.Sort((x,y) => x.dh.CompareTo(y.dh));
+            ZHTreeView.dhs = dhs;
             if (gridDH != null)
             {
                 gridDH.updateDHDataGridView(dhs);

@@ -110,9 +110,12 @@ namespace garsarex.Tests
         [Fact]
         public void ShowDH_lists_all_points_in_the_palette_sorted()
         {
-            Cad.Run("ShowZH\nBDH\n0\n140,10\n\n\nShowDH", Tagged);
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => Cad.Find(f, "dataGridViewDH") != null).ToList()) f.Close();   // palette closed: ShowDH opens it
+            string output = Cad.Run("ShowDH\nBDH\n2\n140,10\n1\n150,10\n\n\nShowDH\n@grid dataGridViewDH select 1\nGetXD", Site);
             var grid = (DataGridView)Application.OpenForms.Cast<Control>().Select(f => Cad.Find(f, "dataGridViewDH")).First(c => c != null);
-            Assert.Equal(new[] { "0", "1", "2" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["点号"].Value.ToString()));
+            Assert.True(grid.Visible);
+            Assert.Equal(new[] { "1 10.000 150.000", "2 10.000 140.000" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["点号"].Value + " " + r.Cells["定位X"].Value + " " + r.Cells["定位Y"].Value));
+            Assert.Contains("1000:666;8;dh;2;", output);
         }
 
         [Fact]

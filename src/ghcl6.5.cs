@@ -170,7 +170,6 @@ namespace garsarex
                         GHCLENT g = new GHCLENT(id);
                         g.getdoors();
                         g.pushzhs();
-                        g.setSelfHanleSrc();
                         listSrcs.Add(g);
                     }
                 }
@@ -267,6 +266,7 @@ namespace garsarex
                     foreach (GHCLENT g in listSrcs)
                     {
                         Autodesk.AutoCAD.Internal.Utils.SetApplicationStatusBarProgressMeter(indexall++);
+                        g.setSelfHanleSrc();
                         objIds.Add(g.objId);
                     }
                     Database dbnew = new Database(false, true);

@@ -84,6 +84,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void ExportMap_cancelled_at_the_target_leaves_the_tags_so_a_later_export_into_that_drawing_keeps_its_own_entities()
+        {
+            string output = Cad.Run("PICK ALL\nExportMap\n@cancel\nDOC 2\nPICK ALL\nExportMap\n@comboBoxDWG=d1.dwg\n@click buttonOK\n@ok", Src, Dst);
+            Assert.Contains("共更新3个实体。", output);
+            Assert.EndsWith("d1.dwg", Cad.Doc.Name);
+            Assert.Equal("666;13;zh;1#楼;order;1;", Cad.Tag("1A3"));
+        }
+
+        [Fact]
         public void ExportDoc_stops_at_the_licence_check_and_openkzxs_behind_it_writes_the_comparison_table()
         {
             string output = Cad.Run("ExportDoc\nShowZH", Src);

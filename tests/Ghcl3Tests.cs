@@ -58,6 +58,20 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void GetSinglebuilding_names_a_building_with_no_name_inside_by_its_number_even_under_a_hidden_name_marker()
+        {
+            // 第三栋压在第二栋的幢号大字（关闭的图层 _设计_外轮廓线1000）上
+            string output = Cad.Run("GetSinglebuilding", @"<Drawing><Layer Name=""AXIS"" />
+  <Block Name=""B1""><Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""20,0"" /><Vertex P=""20,10"" /><Vertex P=""0,10"" /></Polyline></Block>
+  <Block Name=""*Model_Space"">
+    <BlockReference Name=""B1"" Layer=""AXIS"" Position=""100,100,0"" /><BlockReference Name=""B1"" Layer=""AXIS"" Position=""100,130,0"" /><BlockReference Name=""B1"" Layer=""AXIS"" Position=""0,56000,0"" />
+    <DBText Position=""103,103,0"" Height=""1"" TextString=""1#楼"" /><DBText Position=""103,133,0"" Height=""1"" TextString=""2#楼"" />
+  </Block></Drawing>");
+            Assert.Contains(" 2个取到幢号。", output);
+            Assert.Equal("原层：0|原色：256|幢号 空3", X(Cad.Ents<Polyline>().Single(p => p.Layer == "_设计_外轮廓闭线" && p.GetPoint3dAt(0).Y == 56000)));
+        }
+
+        [Fact]
         public void DelLayerEntitys_erases_what_GetSinglebuilding_made()
         {
             string output = Cad.Run("getsty\n50.5,50.3\nGetSinglebuilding\nDelLayerEntitys", Block);

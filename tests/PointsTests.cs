@@ -168,6 +168,21 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void CreateDIM_leaves_a_dimension_that_passes_clear_of_the_outlines()
+        {
+            string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDIM", @"<Drawing><DimStyle Name=""平行"" Dimscale=""1"" Dimtxt=""3"" /><Block Name=""*Model_Space"">
+    <Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""30,0"" /><Vertex P=""30,30"" /><Vertex P=""0,30"" /></Polyline>
+    <Polyline Closed=""true""><Vertex P=""100,0"" /><Vertex P=""130,0"" /><Vertex P=""130,30"" /><Vertex P=""100,30"" /></Polyline>
+    <DBText Position=""10,10,0"" Height=""2"" TextString=""1#楼"" /><DBText Position=""110,10,0"" Height=""2"" TextString=""2#楼"" />
+    <AlignedDimension XLine1Point=""30,10,0"" XLine2Point=""100,10,0"" DimLinePoint=""60,12,0"" />
+    <AlignedDimension XLine1Point=""25,55,0"" XLine2Point=""55,25,0"" DimLinePoint=""41,56,0"" />
+  </Block></Drawing>");
+            Assert.Contains("共选出2个幢相关间距标注。", output);
+            Assert.StartsWith("666;6;zh;1#楼;dim1;1#楼;dim2;2#楼;dimout;3;", Cad.Tag(Dim(30, 100)));
+            Assert.Equal("", Cad.Tag(Dim(25, 55)));
+        }
+
+        [Fact]
         public void CreateDIMbak_tags_the_dimensions_between_buildings()
         {
             string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDIMbak", Site);

@@ -128,7 +128,7 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             string[] f = s.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             string op = f[0].ToUpperInvariant();
-            if (op == "ALL") return Select(e => true, null);
+            if (op == "ALL") return Select(e => true, null, true);
             var pts = new List<Point3d>();
             foreach (string x in f.Skip(TryPoint(f[0], out _) ? 0 : 1))
             {
@@ -153,8 +153,10 @@ namespace Autodesk.AutoCAD.EditorInput
             return null;
         }
 
-        List<ObjectId> Select(Func<Entity, bool> test, SelectionFilter filter) =>
-            Document.Database.ModelSpaceEntities().Where(e => (filter == null || filter.Match(e)) && test(e)).Select(e => e.ObjectId).ToList();
+        // graphical selections (all but ALL) skip entities on layers that are off
+        List<ObjectId> Select(Func<Entity, bool> test, SelectionFilter filter, bool all = false) =>
+            Document.Database.ModelSpaceEntities().Where(e => (all || IsOn(e)) && (filter == null || filter.Match(e)) && test(e)).Select(e => e.ObjectId).ToList();
+        bool IsOn(Entity e) => !((Document.Database.Layers.Get(e.Layer).Obj as LayerTableRecord)?.IsOff ?? false);
 
         public PromptSelectionResult SelectFence(Point3dCollection fence) => SelectFence(fence, null);
         public PromptSelectionResult SelectFence(Point3dCollection fence, SelectionFilter filter) =>
@@ -204,7 +206,9 @@ namespace Autodesk.AutoCAD.EditorInput
             var s = e.ShapePoints();
             return s.Any(p => InPolygon(p, poly)) || PathsCross(s, poly, true);
         }
-        static bool Fence(Entity e, List<Point3d> fence) => PathsCross(e.ShapePoints(), fence, false);
+        // a dimension is crossed by its lines or its text, not its extents box
+        static bool Fence(Entity e, List<Point3d> fence) => e is Dimension d
+            ? d.Lines().Any(l => PathsCross(l.ToList(), fence, false)) || Fence(d.TextEntity(), fence) : PathsCross(e.ShapePoints(), fence, false);
 
         // a pick: the nearest entity within the pickbox
         internal Entity PickAt(Point3d p)
@@ -212,7 +216,7 @@ namespace Autodesk.AutoCAD.EditorInput
             double tol = Convert.ToDouble(CoreApp.GetSystemVariable("PICKBOX")) * PixelSize();
             Entity best = null;
             double bd = double.MaxValue;
-            foreach (Entity e in Document.Database.ModelSpaceEntities())
+            foreach (Entity e in Document.Database.ModelSpaceEntities().Where(IsOn))
             {
                 double d = e.DistanceToPoint(p);
                 if (d <= tol && (d < bd || d == bd && (e is Curve || !(best is Curve)))) { bd = d; best = e; }

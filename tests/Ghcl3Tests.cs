@@ -60,7 +60,8 @@ namespace garsarex.Tests
         [Fact]
         public void GetSinglebuilding_names_a_building_with_no_name_inside_by_its_number_even_under_a_hidden_name_marker()
         {
-            // 第三栋压在第二栋的幢号大字（关闭的图层 _设计_外轮廓线1000）上
+            // 新会话，未取样本文字（getsty）；第三栋压在第二栋的幢号大字（关闭的图层 _设计_外轮廓线1000）上
+            ghcl3.zh = default(ghcl3.zhuanghaostyle);
             string output = Cad.Run("GetSinglebuilding", @"<Drawing><Layer Name=""AXIS"" />
   <Block Name=""B1""><Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""20,0"" /><Vertex P=""20,10"" /><Vertex P=""0,10"" /></Polyline></Block>
   <Block Name=""*Model_Space"">

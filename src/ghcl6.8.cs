@@ -131,6 +131,7 @@ namespace garsarex
             mi = new Autodesk.AutoCAD.Windows.MenuItem("取消鼠标处幢号属性");
             mi.Click += new EventHandler(ghcl_Click);
             cme.MenuItems.Add(mi);
+            Autodesk.AutoCAD.ApplicationServices.Application.AddDefaultContextMenuExtension(cme);
             cme = new Autodesk.AutoCAD.Windows.ContextMenuExtension();
             cme.Title = "规划测量幢号";
             mi = new Autodesk.AutoCAD.Windows.MenuItem("添加幢号属性");
@@ -154,11 +155,11 @@ namespace garsarex
             Autodesk.AutoCAD.Windows.MenuItem mi = sender as Autodesk.AutoCAD.Windows.MenuItem;
             using (DocumentLock l = Application.DocumentManager.MdiActiveDocument.LockDocument())
             {
-                if (mi.Text == "添加鼠标处幢号")
+                if (mi.Text == "鼠标处文字添加幢号属性")
                 {
                     this.saveaxis();
                 }
-                else if (mi.Text == "取消鼠标处幢号")
+                else if (mi.Text == "取消鼠标处幢号属性")
                 {
                     this.Unsaveaxis();
                 }

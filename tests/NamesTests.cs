@@ -60,6 +60,23 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void The_default_menu_tags_and_untags_the_name_under_the_cursor_and_leaves_empty_space()
+        {
+            // 新会话：插件在首次 ShowZH 时才跟踪当前图形的光标（PointMonitor）
+            typeof(ghcl6).GetField("bDefMenuAdded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            string output = Cad.Run("ShowZH\nPICK 300,300\n@menu 鼠标处文字添加幢号属性\n@menu 取消鼠标处幢号属性\nPICK 161,11\nPICK\n@menu 鼠标处文字添加幢号属性", Tagged);
+            Assert.Contains("添加鼠标处幢号：3#楼", output);
+            Assert.StartsWith("666;13;zh;3#楼;", Cad.Tag("A7"));
+            Assert.Contains(";order;4;", Cad.Tag("A7"));
+            Assert.Equal("A1 A2 A3 A7", Cad.Group(ZHTreeView.groupNameZH));
+            Assert.Equal("A7", Cad.Group("A7"));
+            Cad.More("PICK 61,11\nPICK\n@menu 取消鼠标处幢号属性");
+            Assert.DoesNotContain(";13;", Cad.Tag("A2"));
+            Assert.Equal("A1 A3 A7", Cad.Group(ZHTreeView.groupNameZH));
+            Assert.Equal("", Cad.Group("A2"));
+        }
+
+        [Fact]
         public void UZH_from_the_text_menu_asks_before_untagging_several_names()
         {
             string output = Cad.Run("ShowZH\nPICK W 0,5 100,15\n@menu 取消幢号属性\n@cancel", Tagged);

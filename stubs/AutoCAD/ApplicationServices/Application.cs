@@ -1,5 +1,5 @@
 // Stand-in for AutoCAD's Autodesk.AutoCAD.ApplicationServices(.Core).Application: documents, system variables,
-// alert and modal dialogs (operated from the host's script), object context menus.
+// alert and modal dialogs (operated from the host's script), object and default context menus.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -24,6 +24,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static DialogResult ShowModalDialog(Form formToShow) => formToShow.ShowDialog();
         public static void AddObjectContextMenuExtension(RXClass runtimeClass, ContextMenuExtension e) =>
             Core.Application.ObjectMenus.Add(new KeyValuePair<RXClass, ContextMenuExtension>(runtimeClass, e));
+        public static void AddDefaultContextMenuExtension(ContextMenuExtension e) => Core.Application.DefaultMenus.Add(e);
     }
 }
 
@@ -36,6 +37,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         public static event PreTranslateMessageEventHandler PreTranslateMessage { add { } remove { } }
 
         internal static readonly List<KeyValuePair<RXClass, ContextMenuExtension>> ObjectMenus = new List<KeyValuePair<RXClass, ContextMenuExtension>>();
+        internal static readonly List<ContextMenuExtension> DefaultMenus = new List<ContextMenuExtension>(); // shown with nothing selected
 
         static readonly Dictionary<string, object> sysvars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {

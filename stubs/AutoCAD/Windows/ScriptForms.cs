@@ -1,5 +1,5 @@
 // Part of the AutoCAD stand-in's host: operates WinForms dialogs (ShowModalDialog, Form.ShowDialog, MessageBox, file and
-// folder dialogs), the palettes and the object context menus from the script's @ lines. Modal loops are driven from
+// folder dialogs), the palettes and the context menus from the script's @ lines. Modal loops are driven from
 // System.Windows.Forms.Application.Idle, which Mono raises inside ShowDialog's nested loop too.
 using System;
 using System.Collections.Generic;
@@ -211,12 +211,17 @@ namespace Autodesk.AutoCAD.Windows
             : (g.Columns.Cast<DataGridViewColumn>().FirstOrDefault(c => c.Name == spec || c.HeaderText == spec)
                ?? throw new ArgumentException("没有列 " + spec)).Index;
 
-        // context menu: acts on the pickfirst set, every object of which must be of the registered class
+        // context menu: acts on the pickfirst set, every object of which must be of the registered class;
+        // with nothing selected, the default menu (its items read the cursor that PointMonitor last gave)
         static void Menu(string text)
         {
             Document doc = CoreApp.DocumentManager.MdiActiveDocument;
             var ents = doc == null ? new List<DBObject>() : doc.Pickfirst.Select(id => id.GetObject(OpenMode.ForRead)).ToList();
-            if (ents.Count == 0) throw new ArgumentException("没有选中对象，右键菜单无对象项");
+            if (ents.Count == 0)
+            {
+                (CoreApp.DefaultMenus.SelectMany(m => m.MenuItems).FirstOrDefault(x => x.Text == text) ?? throw new ArgumentException("默认右键菜单中没有 " + text)).PerformClick();
+                return;
+            }
             foreach (var m in CoreApp.ObjectMenus)
             {
                 if (!ents.All(o => m.Key.Type.IsInstanceOfType(o))) continue;

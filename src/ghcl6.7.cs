@@ -18,7 +18,10 @@ namespace garsarex
         [CommandMethod("ShowDH", CommandFlags.Modal)]
         public void makeghdhs()
         {
-            if (gridZH == null || !gridZH.Visible) maketools();
+            if (gridZH == null || !gridZH.Visible)
+            {
+                maketools();
+            }
             List<GHCLENT> dhs = new List<GHCLENT>();
 
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;

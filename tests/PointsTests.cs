@@ -110,7 +110,7 @@ namespace garsarex.Tests
         [Fact]
         public void ShowDH_lists_all_points_in_the_palette_sorted()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => Cad.Find(f, "dataGridViewDH") != null).ToList()) f.Close();   // palette closed: ShowDH opens it
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => Cad.Find(f, "dataGridViewDH") != null).ToList()) f.Close();   // 侧栏已关闭：ShowDH 应打开它
             string output = Cad.Run("ShowDH\nBDH\n2\n140,10\n1\n150,10\n\n\nShowDH\n@grid dataGridViewDH select 1\nGetXD", Site);
             var grid = (DataGridView)Application.OpenForms.Cast<Control>().Select(f => Cad.Find(f, "dataGridViewDH")).First(c => c != null);
             Assert.True(grid.Visible);

@@ -448,9 +448,10 @@ namespace garsarex
                 //read the real measurement
                 try
                 {
-                    algndim.UpgradeOpen();
+                    bool wasWrite = algndim.IsWriteEnabled;
+                    if (!wasWrite) algndim.UpgradeOpen();
                     distance = string.IsNullOrWhiteSpace(algndim.DimensionText) ? algndim.Measurement : Convert.ToDouble(algndim.DimensionText);
-                    algndim.DowngradeOpen();
+                    if (!wasWrite) algndim.DowngradeOpen();
                 }
                 catch (System.Exception e)
                 {
@@ -815,7 +816,7 @@ namespace garsarex
             DotNetARX.LayerTools.AddLayer(db,layer_dw_dh);
             ObjectId idblock = DotNetARX.BlockTools.InsertBlockReference(db.CurrentSpaceId, layer_dw_dh, "dh", retGH.position, new Scale3d(1.0), 0.0, attributes);
             BlockReference ent = (BlockReference)idblock.GetObject(OpenMode.ForWrite);
-            ent.UpgradeOpen();
+            if (!ent.IsWriteEnabled) ent.UpgradeOpen();
             ent.ColorIndex = 3;
             ent.DowngradeOpen();
 
@@ -855,7 +856,7 @@ namespace garsarex
             DotNetARX.LayerTools.AddLayer(db,layer_dw_dh);
             ObjectId idblock = DotNetARX.BlockTools.InsertBlockReference(db.CurrentSpaceId, layer_dw_dh, "dh", retGH.position, new Scale3d(1.0), 0.0, attributes);
             BlockReference ent = (BlockReference)idblock.GetObject(OpenMode.ForWrite);
-            ent.UpgradeOpen();
+            if (!ent.IsWriteEnabled) ent.UpgradeOpen();
             ent.ColorIndex = 62;
             ent.DowngradeOpen();
 

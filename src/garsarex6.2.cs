@@ -342,7 +342,7 @@ namespace garsarex
 									Entity ent2 = eid.GetObject(OpenMode.ForRead) as Entity;
 									if (ent2 != null)
 									{
-										ent2.UpgradeOpen();
+										if (!ent2.IsWriteEnabled) ent2.UpgradeOpen();
 										//特征线显示为紫色
 										if (IsColorIndex200)
 											ent2.ColorIndex = 200;
@@ -359,9 +359,9 @@ namespace garsarex
 									}
 									if (gz.type == GHCLENT.type_originlocateline || gz.type == GHCLENT.type_building_single_out)
 									{
-										entity.UpgradeOpen();
-										entity.LayerId = mdufloorlineedlayerid;
-										entity.DowngradeOpen();
+										if (!ent2.IsWriteEnabled) ent2.UpgradeOpen();
+										ent2.LayerId = mdufloorlineedlayerid;
+										ent2.DowngradeOpen();
 									}
 									gz.zh = selectzh.text;
 									gz.getcpus();

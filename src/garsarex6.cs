@@ -124,7 +124,7 @@ namespace garsarex
 						Line line = ent as Line;
 						if (line != null)
 						{
-							line.UpgradeOpen();
+							if (!line.IsWriteEnabled) line.UpgradeOpen();
 							hideblayers(line);
 							line.DowngradeOpen();
 						}
@@ -364,7 +364,7 @@ namespace garsarex
 										Entity entity = id.GetObject(OpenMode.ForRead) as Entity;
 										if (entity != null)
 										{
-											entity.UpgradeOpen();
+											if (!entity.IsWriteEnabled) entity.UpgradeOpen();
 											// Set the layer name
 											entity.Layer = GHCLENT.layer_dw_axis;
 											entity.ColorIndex = 200;
@@ -377,9 +377,9 @@ namespace garsarex
 
 										if (gh.type == GHCLENT.type_originlocateline)
 										{
-											ent.UpgradeOpen();
-											ent.LayerId = layerId_noprint;
-											ent.DowngradeOpen();
+											if (!entity.IsWriteEnabled) entity.UpgradeOpen();
+											entity.LayerId = layerId_noprint;
+											entity.DowngradeOpen();
 										}
 
 										gh.zh = op.text;

@@ -258,7 +258,7 @@ namespace garsarex
                             else
                             {
                                 outStr = attvalus;
-                                attRef.UpgradeOpen();
+                                if (!attRef.IsWriteEnabled) attRef.UpgradeOpen();
                                 attRef.TextString = attvalus;
                                 attRef.DowngradeOpen();
                             }
@@ -273,7 +273,7 @@ namespace garsarex
                         attNew.TextString = attvalus;
                         attNew.Position = blockRef.Position;
                         attNew.Invisible = true;  //隐藏属性
-                        blockRef.UpgradeOpen();
+                        if (!blockRef.IsWriteEnabled) blockRef.UpgradeOpen();
                         blockRef.AttributeCollection.AppendAttribute(attNew);
                         db.TransactionManager.AddNewlyCreatedDBObject(attNew, true);
                         blockRef.DowngradeOpen();

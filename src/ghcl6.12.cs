@@ -227,7 +227,7 @@ namespace garsarex
                             GHCLENT de = new GHCLENT(b.ObjectId);
                             de.pushzhs();
                             de.getdoors();
-                            b.UpgradeOpen();
+                            if (!b.IsWriteEnabled) b.UpgradeOpen();
                             if (b.ColorIndex != 200)
                             {
                                 b.ColorIndex = 256;
@@ -305,7 +305,7 @@ namespace garsarex
                                 DBText dad = b as DBText;
                                 if (dad.TextStyleId != id_ts_1 && dad.TextStyleId != id_ts_3)
                                 {
-                                    dad.UpgradeOpen();
+                                    if (!dad.IsWriteEnabled) dad.UpgradeOpen();
                                     dad.TextStyleId = id_ts_1;
                                     dad.DowngradeOpen();
                                     k++;
@@ -318,7 +318,7 @@ namespace garsarex
                                 Polyline p8d = b as Polyline;
                                 if (p8d.ConstantWidth != 0)
                                 {
-                                    p8d.UpgradeOpen();
+                                    if (!p8d.IsWriteEnabled) p8d.UpgradeOpen();
                                     p8d.ConstantWidth = 0;
                                     p8d.DowngradeOpen();
                                     k++;
@@ -330,7 +330,7 @@ namespace garsarex
                                 AlignedDimension ald = b as AlignedDimension;
                                 if (ald.DimensionStyleName != "平行" && ald.DimensionStyleName != "垂直" && ald.DimensionStyleName != "边长")
                                 {
-                                    ald.UpgradeOpen();
+                                    if (!ald.IsWriteEnabled) ald.UpgradeOpen();
                                     ald.DimensionStyle = id_dims;
                                     ald.DowngradeOpen();
                                     k++;

@@ -246,7 +246,7 @@ namespace garsarex
                         attr.Add("ZH", b_38);
                         ObjectId oid_dwdh = db.CurrentSpaceId.InsertBlockReference(GHCLENT.layer_dw_dh, "dh", pt, new Scale3d(1), 0, attr);
                         BlockReference br = (BlockReference)oid_dwdh.GetObject(OpenMode.ForWrite);
-                        br.UpgradeOpen();
+                        if (!br.IsWriteEnabled) br.UpgradeOpen();
                         br.ColorIndex = color;
                         br.DowngradeOpen();
                         GHCLENT ghcl_dwdh = new GHCLENT(oid_dwdh);

@@ -79,7 +79,7 @@ namespace garsarex
                             dimghc.getcpus();
                             if (!(dimghc.dimpos.IsNullOrWhiteSpace()))
                             {
-                                adim.UpgradeOpen();
+                                if (!adim.IsWriteEnabled) adim.UpgradeOpen();
                                 adim.Suffix = dimghc.dimpos;
                                 if (adim.Suffix == "轴") { adim.Suffix = ""; }
                                 adim.DowngradeOpen();
@@ -222,7 +222,7 @@ namespace garsarex
                                     dimghc.getcpus();
                                     if (!(dimghc.dimpos.IsNullOrWhiteSpace()))
                                     {
-                                        pldim.UpgradeOpen();
+                                        if (!pldim.IsWriteEnabled) pldim.UpgradeOpen();
                                         pldim.Suffix = dimghc.dimpos;
                                         if (pldim.Suffix == "轴") { pldim.Suffix = ""; }
                                         pldim.DowngradeOpen();

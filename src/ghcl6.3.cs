@@ -125,7 +125,7 @@ namespace garsarex
             db.AddLayer(GHCLENT.layer_dw_dh);
             ObjectId objectIds = db.CurrentSpaceId.InsertBlockReference(GHCLENT.layer_dw_dh, "dh", pt3d, new Autodesk.AutoCAD.Geometry.Scale3d(1.0), 0.0, atts);
             BlockReference bref = objectIds.GetObject(OpenMode.ForWrite) as BlockReference;
-            bref.UpgradeOpen();
+            if (!bref.IsWriteEnabled) bref.UpgradeOpen();
             bref.ColorIndex = colorindex;
             bref.DowngradeOpen();
             GHCLENT dhEnt = new GHCLENT(objectIds);

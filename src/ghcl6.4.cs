@@ -157,7 +157,7 @@ namespace garsarex
                     if (!(ghent.dimpos.IsNullOrWhiteSpace()) && !(ghent.type.IsNullOrWhiteSpace()))
                     {
                         if (adim != null) { 
-                            adim.UpgradeOpen();
+                            if (!adim.IsWriteEnabled) adim.UpgradeOpen();
                             adim.LayerId = layerid;
                             adim.Suffix = ghent.dimpos;
                             if (adim.Suffix == "轴") { adim.Suffix = ""; }

@@ -500,7 +500,7 @@ namespace garsarex
                             ObjectIdCollection blockRefs = blockTableRecord.GetBlockReferenceIds(true, true);
                             if (blockRefs == null || blockRefs.Count == 0)
                             {
-                                blockTableRecord.UpgradeOpen();
+                                if (!blockTableRecord.IsWriteEnabled) blockTableRecord.UpgradeOpen();
                                 blockTableRecord.Erase();
                             }
 

@@ -254,7 +254,7 @@ namespace garsarex
                     ObjectId id = BlockTools.InsertBlockReference(db.CurrentSpaceId, GHCLENT.layer_dw_dh, "dh", pt, new Scale3d(1.0, 1.0, 1.0), 0.0, attris);
 
                     BlockReference entdh = id.GetObject(OpenMode.ForWrite) as BlockReference;
-                    entdh.UpgradeOpen();
+                    if (!entdh.IsWriteEnabled) entdh.UpgradeOpen();
                     entdh.ColorIndex = 3;
                     entdh.DowngradeOpen();
 

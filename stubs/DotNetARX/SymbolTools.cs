@@ -22,7 +22,7 @@ namespace DotNetARX
                 {
                     T record = new T();
                     record.Name = name;
-                    table.UpgradeOpen();
+                    table = (SymbolTable)trans.GetObject(tableId, OpenMode.ForWrite);
                     id = table.Add(record);
                     trans.AddNewlyCreatedDBObject(record, true);
                     fill?.Invoke(record, trans);
@@ -151,7 +151,7 @@ namespace DotNetARX
                     {
                         AttributeReference att = (AttributeReference)trans.GetObject(attId, OpenMode.ForRead);
                         if (!Find(attNameValues, att.Tag, out string value)) continue;
-                        att.UpgradeOpen();
+                        att = (AttributeReference)trans.GetObject(attId, OpenMode.ForWrite);
                         att.TextString = value;
                     }
                 }
@@ -187,7 +187,7 @@ namespace DotNetARX
                 if (!groupDict.Contains(groupName))
                 {
                     Group group = new Group(groupName, true);
-                    groupDict.UpgradeOpen();
+                    groupDict = (DBDictionary)trans.GetObject(db.GroupDictionaryId, OpenMode.ForWrite);
                     id = groupDict.SetAt(groupName, group);
                     trans.AddNewlyCreatedDBObject(group, true);
                     group.Append(ids);

@@ -34,18 +34,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         internal void T() { if (db != null) db.Touch(this); }
 
-        // 已在事务中为写打开的对象：AutoCAD 的 UpgradeOpen 报 eWasOpenForWrite，对象仍为写；这里不报错，随后的 DowngradeOpen 也不降级
-        internal bool keptWrite;
+        // as in AutoCAD, an object already open for write (opened or created so in a transaction) cannot be upgraded: eWasOpenForWrite
+        public bool IsWriteEnabled { get { return db == null ? writable : db.TransactionManager.stack.Any(t => t.written.Contains(this)); } }
         public void UpgradeOpen()
         {
-            if (db != null && db.TransactionManager.stack.Any(t => t.written.Contains(this))) { keptWrite = true; return; }
+            if (db != null && IsWriteEnabled) throw new Exception(ErrorStatus.eWasOpenForWrite);
             writable = true;
             if (db == null) return;
             var t = db.TransactionManager.TopTransaction; if (t != null) { t.written.Add(this); t.Snap(this); }
         }
         public void DowngradeOpen()
         {
-            if (keptWrite) { keptWrite = false; return; }
             writable = false;
             if (db != null) foreach (var t in db.TransactionManager.stack) t.written.Remove(this);
         }

@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.Runtime
     {
         eNotApplicable = 2, eInvalidInput = 3, eKeyNotFound = 17, eInvalidIndex = 19, eNullObjectId = 29, eUnknownHandle = 52, eNullHandle = 53,
         eAlreadyInDb = 55, eNotInDatabase = 59, eNotOpenForWrite = 81, eWasErased = 84, eDuplicateRecordName = 91, eBadDwgFile = 106,
-        eFileNotFound = 108, eInvalidExtents = 139, eRegappIdNotFound = 142
+        eFileNotFound = 108, eInvalidExtents = 139, eRegappIdNotFound = 142, eWasOpenForWrite
     }
 
     public class Exception : System.Exception

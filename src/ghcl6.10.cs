@@ -20,8 +20,8 @@ namespace garsarex
             var e = doc.Editor;
             int noms = 0; //在模型空间中创建的轴线的编号
             using (doc.LockDocument())
+            using (var t = d.TransactionManager.StartTransaction())
             {
-                var t = d.TransactionManager.StartTransaction();
                 var noprintlayer = LayerTools.AddLayer(d, GHCLENT.layer_dw_noprint);
 
                 var lblks = ((from b
@@ -42,6 +42,7 @@ namespace garsarex
                         {
                             DBObjectCollection exploded = new DBObjectCollection();
                             br.Explode(exploded);
+                            foreach (DBObject o in exploded) o.Dispose();
                             BlockTableRecord blockTable = t.GetObject(br.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
                             if (blockTable != null && exploded.Count > 5)
                             {
@@ -448,6 +449,7 @@ namespace garsarex
                                                         zx.zh = currzh;
                                                         zx.getcpus();
                                                         gs.Add(zx);
+                                                        break;
                                                     }
                                                 }
                                             }
@@ -463,8 +465,8 @@ namespace garsarex
                                 {
                                     var zgd = (from b
                                                in gs
-                                               let c = b.objId.GetObject(OpenMode.ForRead) as Line
                                                where b.axis == axisname
+                                               let c = b.objId.GetObject(OpenMode.ForRead) as Line
                                                orderby c.Length descending
                                                select new { b, line = c } into a
                                                select new { line = a.line, p1x = a.line.StartPoint.X, p1y = a.line.StartPoint.Y, p2x = a.line.EndPoint.X, p2y = a.line.EndPoint.Y }).ToList();
@@ -478,7 +480,7 @@ namespace garsarex
                                             for (int i = zgd.Count - 1; i > 0; i--)
                                             {
                                                 var tmpline = zgd[i].line;
-                                                tmpline.UpgradeOpen();
+                                                if (!tmpline.IsWriteEnabled) tmpline.UpgradeOpen();
                                                 tmpline.Erase();
                                             }
                                         }
@@ -517,7 +519,7 @@ namespace garsarex
                                                 for (int i = zgd.Count - 1; i > -1; i--)
                                                 {
                                                     var tmpline = zgd[i].line;
-                                                    tmpline.UpgradeOpen();
+                                                    if (!tmpline.IsWriteEnabled) tmpline.UpgradeOpen();
                                                     tmpline.Erase();
                                                 }
                                             }

@@ -62,6 +62,28 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void ZTWriteAxisNumber_joins_an_axis_drawn_in_two_pieces_into_one_copy()
+        {
+            // 楼块内 1 轴分两段画
+            Cad.Run("ZTWriteAxisNumber", @"<Drawing>
+  <Block Name=""AXNO""><Circle Radius=""0.4"" /><AttributeDefinition Tag=""A"" Prompt=""轴号"" TextString=""1"" Height=""0.3"" /></Block>
+  <Block Name=""BLD1"">
+    <Line Layer=""DOTE"" StartPoint=""0,-1,0"" EndPoint=""0,4,0"" />
+    <Line Layer=""DOTE"" StartPoint=""0,4,0"" EndPoint=""0,9,0"" />
+    <Line Layer=""DOTE"" StartPoint=""12,-1,0"" EndPoint=""12,9,0"" />
+    <BlockReference Name=""AXNO"" Position=""0,9.4,0""><AttributeReference Tag=""A"" TextString=""1"" /></BlockReference>
+    <BlockReference Name=""AXNO"" Position=""12,9.4,0""><AttributeReference Tag=""A"" TextString=""2"" /></BlockReference>
+    <Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""12,0"" /><Vertex P=""12,8"" /><Vertex P=""0,8"" /></Polyline>
+  </Block>
+  <Block Name=""*Model_Space""><BlockReference Name=""BLD1"" Position=""200,100,0"" /></Block>
+</Drawing>");
+            Line[] copies = Cad.Ents<Line>().Where(l => l.Layer == GHCLENT.layer_dw_noprint).ToArray();
+            Assert.Equal(new[] { "2", "1" }, copies.Select(Axis));
+            Near(200, 99, copies[1].StartPoint);
+            Near(200, 109, copies[1].EndPoint);
+        }
+
+        [Fact]
         public void LocateAxis_inserts_the_outline_at_the_building_chosen_in_the_dialog()
         {
             string output = Cad.Run(Prepare + Outline + "LocateAxis\n" + Choose2, Single, Site);

@@ -30,10 +30,10 @@ namespace garsarex
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             using (doc.LockDocument())
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
-                Transaction tr = db.TransactionManager.StartTransaction();
                 PromptSelectionResult prSelRes = ed.SelectImplied();
                 if (prSelRes.Status != PromptStatus.OK)
                 {
@@ -147,6 +147,7 @@ namespace garsarex
                                                 Autodesk.AutoCAD.Geometry.Line2d sourecLine_line = new Autodesk.AutoCAD.Geometry.Line2d(startpt_sourceLine, endpt_sourceLine);
                                                 Point2d[] ptIntersec = sourecLine_line.IntersectWith(line_sourece);
                                                 Point2d[] ptIntersec2 = sourecLine_line.IntersectWith(line_target);
+                                                if (ptIntersec == null || ptIntersec2 == null) continue;
                                                 Point3d pt1 = new Point3d(ptIntersec[0].X, ptIntersec[0].Y, 0);
                                                 Point3d pt2 = new Point3d(ptIntersec2[0].X, ptIntersec2[0].Y, 0);
                                                 Vector3d diff = pt2.GetVectorTo(pt1);

@@ -159,6 +159,27 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void Locate_passes_over_an_axis_parallel_to_the_first()
+        {
+            // 1、2 轴平行，A 轴与之相交
+            Cad.Run("PICK W 98,98 114,110\nLocate", @"<Drawing>
+  <RegApp Name=""ghcl6"" />
+  <Block Name=""*Model_Space"">
+    <Line StartPoint=""200,100,0"" EndPoint=""200,110,0""><XData App=""ghcl6""><V Code=""1000"">666;1;zh;1#楼;axis;1;</V></XData></Line>
+    <Line StartPoint=""212,100,0"" EndPoint=""212,110,0""><XData App=""ghcl6""><V Code=""1000"">666;1;zh;1#楼;axis;2;</V></XData></Line>
+    <Line StartPoint=""198,102,0"" EndPoint=""214,102,0""><XData App=""ghcl6""><V Code=""1000"">666;1;zh;1#楼;axis;A;</V></XData></Line>
+    <Line StartPoint=""100,99,0"" EndPoint=""100,109,0""><XData App=""ghcl6""><V Code=""1000"">666;2;zh;1#楼;axis;1;</V></XData></Line>
+    <Line StartPoint=""112,99,0"" EndPoint=""112,109,0""><XData App=""ghcl6""><V Code=""1000"">666;2;zh;1#楼;axis;2;</V></XData></Line>
+    <Line StartPoint=""99,100,0"" EndPoint=""113,100,0""><XData App=""ghcl6""><V Code=""1000"">666;2;zh;1#楼;axis;A;</V></XData></Line>
+    <Polyline Closed=""true""><Vertex P=""100,100"" /><Vertex P=""112,100"" /><Vertex P=""112,108"" /><Vertex P=""100,108"" /></Polyline>
+  </Block>
+</Drawing>");
+            Polyline moved = Cad.Ents<Polyline>().Single();
+            Near(200, 102, moved.GetPoint3dAt(0));
+            Near(212, 110, moved.GetPoint3dAt(2));
+        }
+
+        [Fact]
         public void writeleveltoaxis_tags_the_level_texts_and_their_frames_17()
         {
             Cad.Run("writeleveltoaxis", "axes-levels.dwg");

@@ -207,7 +207,9 @@ namespace garsarex
             db = HostApplicationServices.WorkingDatabase;
             PromptSelectionOptions pso = new PromptSelectionOptions();
             pso.MessageForAdding = "请输入复制到新文件的实体";
-            ObjectIdCollection idc = new ObjectIdCollection(ed.GetSelection(pso).Value.GetObjectIds());
+            PromptSelectionResult psr = ed.GetSelection(pso);
+            if (psr.Status != PromptStatus.OK) return;
+            ObjectIdCollection idc = new ObjectIdCollection(psr.Value.GetObjectIds());
             Database blkdb = db.Wblock(idc, db.Ucsorg);
             blkdb.SaveAs(@"C:\test.dwg", DwgVersion.Current);
 

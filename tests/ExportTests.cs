@@ -193,6 +193,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void CopyEntities_cancelled_or_with_nothing_selected_writes_nothing()
+        {
+            Directory.CreateDirectory("C:");
+            string output = Cad.Run("CopyEntities\n*Cancel*\nCopyEntities\n", Src);
+            Assert.DoesNotContain("出错", output);
+            Assert.False(File.Exists(@"C:\test.dwg"));
+        }
+
+        [Fact]
         public void GetBlocksFromDwgs_makes_a_block_of_each_drawing_in_the_folder()
         {
             File.Copy(Cad.Data(Src), Path.Combine(dir, "甲.dwg"));

@@ -104,9 +104,9 @@ namespace garsarex
             Database acDb = acDoc.Database;//获取到数据库对象
             Editor ed = acDoc.Editor;
             using (DocumentLock docLock = acDoc.LockDocument())
+            using (Transaction trans = acDb.TransactionManager.StartTransaction())
             {
 
-                Transaction trans = acDb.TransactionManager.StartTransaction();
 
 
 

@@ -17,5 +17,12 @@ namespace garsarex.Tests
             string output = Cad.Run("SetGlobalScale\n0,0\n1000,800", "<Drawing/>");
             Assert.Contains("A0", output);
         }
+
+        [Fact]
+        public void SetGlobalScale_cancelled_leaves_no_transaction_open()
+        {
+            Cad.Run("SetGlobalScale\n*Cancel*\nSetGlobalScale\n0,0\n*Cancel*", "<Drawing/>");
+            Assert.Null(Cad.Db.TransactionManager.TopTransaction);
+        }
     }
 }

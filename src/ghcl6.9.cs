@@ -392,6 +392,7 @@ namespace garsarex
                         if (circenter.DistanceTo(p3d) < bg && circleradiu < bg)
                         {
                             jhs.Add(item.ObjectId);
+                            break;
                         }
                     }
                 }

@@ -231,13 +231,14 @@ namespace garsarex
 					Point3d pto = point;
 
 					dwgname = GHCLENT.newBlockName(selectzh.text, true);
-					Database ndb = db.Wblock(copyids, pto);
-
-					//
-					// Save the new database as dwg file
-					//
-					dwgpath = Path.GetTempPath() + dwgname + ".dwg";
-					ndb.SaveAs(dwgpath, DwgVersion.AC1800);
+					using (Database ndb = db.Wblock(copyids, pto))
+					{
+						//
+						// Save the new database as dwg file
+						//
+						dwgpath = Path.GetTempPath() + dwgname + ".dwg";
+						ndb.SaveAs(dwgpath, DwgVersion.AC1800);
+					}
 				}
 				catch (Autodesk.AutoCAD.Runtime.Exception ex)
 				{
@@ -448,6 +449,8 @@ namespace garsarex
 						foreach (Point3d pt in pts)
 						{
 							if (pt.DistanceTo(lines[j].StartPoint) > dis || pt.DistanceTo(lines[j].EndPoint) > dis)
+								continue;
+							if (pt.DistanceTo(lines[k].StartPoint) > lines[k].Length || pt.DistanceTo(lines[k].EndPoint) > lines[k].Length)
 								continue;
 							points.Add(pt);
 						}

@@ -66,7 +66,7 @@ namespace garsarex
 						}
 					}
 				}
-				if( axisnumBlkName.IsNullOrWhiteSpace() )
+				if( axisnumBlkName.IsNullOrWhiteSpace() && blockdescriptors.Count > 0 )
 					axisnumBlkName = blockdescriptors.First().blockname;
 				
 				

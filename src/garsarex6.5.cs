@@ -127,7 +127,7 @@ namespace garsarex
 
                             }
                         }
-                        var x = (from e in ents3
+                        var x = (from e in db.GetEntsInModelSpace<BlockReference>()
                                  let ext = e.GeometricExtents
                                  let w = ext.MaxPoint.X - ext.MinPoint.X
                                  where e is BlockReference

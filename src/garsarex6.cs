@@ -277,11 +277,11 @@ namespace garsarex
 					ObjectIdCollection objIdCollection = new ObjectIdCollection(objIds);
 
 					bname = GHCLENT.newBlockName(op.text, true);
-					Database wblockdb = new Database(false, true);
-					wblockdb = db.Wblock(objIdCollection, insertPtWblock);
-
-					tempdwg = System.IO.Path.GetTempPath() + bname + ".dwg";
-					wblockdb.SaveAs(tempdwg, DwgVersion.AC1800);
+					using (Database wblockdb = db.Wblock(objIdCollection, insertPtWblock))
+					{
+						tempdwg = System.IO.Path.GetTempPath() + bname + ".dwg";
+						wblockdb.SaveAs(tempdwg, DwgVersion.AC1800);
+					}
 				}
 				catch (Autodesk.AutoCAD.Runtime.Exception ex)
 				{

@@ -70,7 +70,7 @@ namespace garsarex
                         {
                             dimghc.getrobots(GHCLENT.type_dim);
                             dimghc.dimpos = "";
-                            if (dimghc.dim1 != dimghc.dim2) { dimghc.dimout = 3; }
+                            if (dimghc.dim1 != dimghc.dim2 && dimghc.dim1 != "" && dimghc.dim2 != "") { dimghc.dimout = 3; }
                             else if (dimghc.dim1 == "") { dimghc.dimout = 2; }
                             else if (dimghc.dim2 == "") { dimghc.dimout = 1; }
                             else if (dimghc.dim1 == dimghc.dim2) { dimghc.dimout = 4; continue; }
@@ -125,7 +125,7 @@ namespace garsarex
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
-            doc.SendStringToExecute("zoom e ", false, false, false);
+            ed.ZoomWindow(db.Extmin, db.Extmax);
             List<GHCLENT> bds = ZHTreeView.bds;
             bds.Sort(delegate (GHCLENT x, GHCLENT y) { return x.area.CompareTo(y.area); });
             int num = 0;
@@ -271,11 +271,11 @@ namespace garsarex
                     double dist = (1.0 / bulge - bulge) / 2.0;
                     double x2 = 0.5 * (x1 + x3 - dist * (y3 - y1));
                     double y2 = 0.5 * (y1 + y3 + dist * (x3 - x1));
-                    //根据圆心两点做一条线，与圆弧的交点  bulge/2
+                    //从圆心沿弦的法向（凸出一侧）做一条线，与圆弧的交点即弧中点
                     Point3d pt2 = new Point3d(x2, y2, 0);
                     Point2d mid = new Point2d((x1 + x3) / 2.0, (y1 + y3) / 2.0);
                     Point2d center = new Point2d(x2, y2);
-                    Vector2d vector = mid - center;
+                    Vector2d vector = new Vector2d(y3 - y1, x1 - x3) * bulge;
                     Vector2d norm = vector.GetNormal();
                     double r2 = pt2.DistanceTo(pt1);
                     Point2d bulgept = center + norm * r2;

@@ -26,8 +26,8 @@ namespace garsarex
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
 
-                Transaction trans = db.TransactionManager.StartTransaction();
-
+                using (Transaction trans = db.TransactionManager.StartTransaction())
+                {
                 ObjectId layerid = db.AddLayer(GHCLENT.layer_dw_dim);
 
                 List<AlignedDimension> list = (
@@ -169,6 +169,7 @@ namespace garsarex
 
                 trans.Commit();
                 ed.WriteMessage("\n共更新(RefreshDIM：位置、比对)" + num + "个标注");
+                }
 
             }
 

@@ -281,6 +281,9 @@ namespace garsarex
                 catch (Autodesk.AutoCAD.Runtime.Exception err)
                 {
                     Tools.WriteMessageWithReturn(ed, err.ToString());
+                    tr.Abort();
+                    Autodesk.AutoCAD.Internal.Utils.RestoreApplicationStatusBar();
+                    return;
                 }
                 Autodesk.AutoCAD.Internal.Utils.RestoreApplicationStatusBar();
                 tr.Commit();
@@ -508,14 +511,14 @@ namespace garsarex
                         }
                         Tools.WriteMessageWithReturn(ed, "共更新" + listSrcs.Count + "个实体。");
                     }
-
+                    tr.Commit();
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception err)
                 {
                     ed.WriteMessage(err.ToString());
+                    tr.Abort();
                 }
                 Autodesk.AutoCAD.Internal.Utils.RestoreApplicationStatusBar();
-                tr.Commit();
 
                 doc.SendStringToExecute("zoom e ", false, false, false);
             }

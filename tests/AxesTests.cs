@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using AcadHost;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -118,6 +119,17 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void LocateAxis_with_a_picked_axis_line_in_a_drawing_without_blocks_inserts_the_outline()
+        {
+            // 单体图中无块参照、无轴号块定义，选中集中的轴线也照常处理
+            Cad.Run(Prepare + "PICK ALL\nLocateAxis\n" + Choose2, @"<Drawing><Layer Name=""DOTE"" /><Block Name=""*Model_Space"">
+    <Line Layer=""DOTE"" StartPoint=""-1000,0,0"" EndPoint=""13000,0,0"" />
+    <Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""12000,0"" /><Vertex P=""12000,8000"" /><Vertex P=""0,8000"" /></Polyline>
+  </Block></Drawing>", Site);
+            Assert.Single(Cad.Ents<Polyline>(), p => p.Layer == GHCLENT.layer_dw_axis);
+        }
+
+        [Fact]
         public void AppendAxis_adds_the_picked_lines_beside_the_located_outline()
         {
             // 第二次打开对话框时沿用上次的图纸和幢号，直接确定
@@ -188,6 +200,17 @@ namespace garsarex.Tests
             Line[] lines = Cad.Ents<Line>().ToArray();
             Assert.StartsWith("666;2;dh;一层平面图;", Cad.Tag(lines[1]));
             Assert.StartsWith("666;2;dh;二层平面图;", Cad.Tag(lines[3]));
+        }
+
+        [Fact]
+        public void writeleveltoaxis_tags_the_frame_block_around_a_level_and_its_lines()
+        {
+            string levels = File.ReadAllText(Cad.Data("axes-levels.dwg"))
+                .Replace("<Block Name=\"*Model_Space\">", "<Block Name=\"TK\"><Polyline Closed=\"true\"><Vertex P=\"0,0\" /><Vertex P=\"13000,0\" /><Vertex P=\"13000,11500\" /><Vertex P=\"0,11500\" /></Polyline></Block>\n  <Block Name=\"*Model_Space\">\n    <BlockReference Name=\"TK\" Position=\"-500,-500,0\" />");
+            Cad.Run("writeleveltoaxis", levels);
+            Assert.StartsWith("666;17;dh;图框：一层平面图;", Cad.Tag(Cad.Ents<BlockReference>().Single()));
+            Assert.Equal(new[] { 28000.0 }, Tagged<Polyline>("666;17;dh;").Select(p => p.GetPoint3dAt(0).Y));
+            Assert.StartsWith("666;2;dh;一层平面图;", Cad.Tag(Cad.Ents<Line>()[1]));
         }
     }
 }

@@ -168,6 +168,32 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void CreateDIM_takes_a_dimension_from_the_middle_of_an_arc_of_an_outline()
+        {
+            // 1#楼 东边为半圆弧（凸度 1），弧中点 (40,10) 到空地 (60,10) 的标注
+            string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDIM", @"<Drawing><DimStyle Name=""平行"" Dimscale=""1"" Dimtxt=""3"" /><Block Name=""*Model_Space"">
+    <Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""30,0"" Bulge=""1"" /><Vertex P=""30,20"" /><Vertex P=""0,20"" /></Polyline>
+    <DBText Position=""10,10,0"" Height=""2"" TextString=""1#楼"" />
+    <AlignedDimension XLine1Point=""40,10,0"" XLine2Point=""60,10,0"" DimLinePoint=""50,12,0"" />
+  </Block></Drawing>");
+            Assert.Contains("共选出1个幢相关间距标注。", output);
+            Assert.StartsWith("666;6;dim1;1#楼;dimout;1;", Cad.Tag(Dim(40, 60)));
+        }
+
+        [Fact]
+        public void CreateDIMbak_types_a_dimension_with_one_end_on_an_outline_by_that_end()
+        {
+            Cad.Run("CreateZH\nCreateBuilding\nCreateDIMbak", @"<Drawing><DimStyle Name=""平行"" Dimscale=""1"" Dimtxt=""3"" /><Block Name=""*Model_Space"">
+    <Polyline Closed=""true""><Vertex P=""0,0"" /><Vertex P=""30,0"" /><Vertex P=""30,20"" /><Vertex P=""0,20"" /></Polyline>
+    <DBText Position=""10,10,0"" Height=""2"" TextString=""1#楼"" />
+    <AlignedDimension XLine1Point=""30,10,0"" XLine2Point=""60,10,0"" DimLinePoint=""45,12,0"" />
+    <AlignedDimension XLine1Point=""60,5,0"" XLine2Point=""30,5,0"" DimLinePoint=""45,3,0"" />
+  </Block></Drawing>");
+            Assert.Contains(";dimout;1;", Cad.Tag(Dim(30, 60)));
+            Assert.Contains(";dimout;2;", Cad.Tag(Dim(60, 30)));
+        }
+
+        [Fact]
         public void CreateDIM_leaves_a_dimension_that_passes_clear_of_the_outlines()
         {
             string output = Cad.Run("CreateZH\nCreateBuilding\nCreateDIM", @"<Drawing><DimStyle Name=""平行"" Dimscale=""1"" Dimtxt=""3"" /><Block Name=""*Model_Space"">

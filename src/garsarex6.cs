@@ -74,6 +74,7 @@ namespace garsarex
 					hidestacks();
 					ed.WriteMessage("\n如需定位构面线，请先选择单体构面线。");
 					ta.Commit();
+					ta.Dispose();
 					return;
 				}
 
@@ -105,6 +106,7 @@ namespace garsarex
 				}
 
 				tr.Commit();
+				tr.Dispose();
 
 				Transaction ta1;
 				ta1 = db.TransactionManager.StartTransaction();
@@ -146,6 +148,7 @@ namespace garsarex
 				}
 
 				ta1.Commit();
+				ta1.Dispose();
 
 				if (flag == false)
 				{

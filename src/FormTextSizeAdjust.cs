@@ -48,16 +48,15 @@ namespace garsarex
         {
             Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 
+            // ObjectId.GetObject and the DotNetARX helpers below open objects through the top
+            // transaction, so it must be started first and committed at the end for the edits
+            // to persist; a factor that is no number leaves it uncommitted and disposing it undoes them.
             using (acDoc.LockDocument())
+            using (Transaction trans = acDoc.Database.TransactionManager.StartTransaction())
             {
                 Database db = acDoc.Database;
 
                 Editor ed = acDoc.Editor;
-
-                // ObjectId.GetObject and the DotNetARX helpers below open objects through the top
-                // transaction, so it must be started first and committed at the end for the edits
-                // to persist.
-                Transaction trans = db.TransactionManager.StartTransaction();
 
                 //标注样式处理
                 double scale = Convert.ToDouble(textBoxDIM.Text);

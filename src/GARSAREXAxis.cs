@@ -121,6 +121,10 @@ namespace garsarex
             listAxis.Sort((x, y) =>
                 Math.Min(x.StartPoint.DistanceTo(circle.Center), x.EndPoint.DistanceTo(circle.Center)).
             CompareTo(Math.Min(y.StartPoint.DistanceTo(circle.Center), y.EndPoint.DistanceTo(circle.Center))));
+            if (listAxis.Count == 0)
+            {
+                return;
+            }
             Line aLine = listAxis.First();
             Tolerance TOL = new Tolerance(0.1, 0.1);
             interLine = null;
@@ -172,10 +176,11 @@ namespace garsarex
                 axis = listAxis[0].Clone() as Line;
                 interLine = null;
             }
-            axisObjId = axis.ObjectId;
-            if (pl2Pl.ContainsKey(axis))
+            Line found = listAxis[index != -1 ? index : 0];
+            axisObjId = found.ObjectId;
+            if (pl2Pl.ContainsKey(found))
             {
-                axisObjId = pl2Pl[axis];
+                axisObjId = pl2Pl[found];
             }
         }
         public override bool Equals(object obj)

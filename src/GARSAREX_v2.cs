@@ -23,13 +23,14 @@ namespace garsarex
         [CommandMethod("EtoCAD")]
         public void ExcelToCadTable()
         {
+            ExcelApp excelApp = null;
             try
             {
                 Document doc = AcApp.DocumentManager.MdiActiveDocument;
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
 
-                ExcelApp excelApp = new ExcelApp();
+                excelApp = new ExcelApp();
 
                 excelApp.DisplayAlerts = false;
                 excelApp.Visible = true;
@@ -42,6 +43,8 @@ namespace garsarex
                 PromptFileNameResult open = ed.GetFileNameForOpen(openOpts);
                 if (open.Status != PromptStatus.OK)
                 {
+                    excelApp.Quit();
+                    excelApp.Dispose();
                     return;
                 }
 
@@ -69,7 +72,7 @@ namespace garsarex
                     DBText dbtxt = new DBText();
                     DBText cmttxt = new DBText();
                     sValue = sheet.Cells[i, 1].Value.ToString();
-                    cmttxt.TextString = sheet.Cells[i, 3].Value.ToString();
+                    cmttxt.TextString = Convert.ToString(sheet.Cells[i, 3].Value);
                     sValue2 = cmttxt.TextString;
                     sValue2 = MidStr(sValue2, "句柄：", ",");
                     if (string.IsNullOrEmpty(sValue2))
@@ -85,6 +88,7 @@ namespace garsarex
                 wb.Close();
                 excelApp.Quit();
                 excelApp.Dispose();
+                excelApp = null;
 
                 //以下是AutoCAD开始插入表格
                 using (Transaction myTran = db.TransactionManager.StartTransaction())
@@ -202,6 +206,7 @@ namespace garsarex
             }
             catch (System.Exception e)
             {
+                if (excelApp != null) { excelApp.Quit(); excelApp.Dispose(); }
                 AcApp.ShowAlertDialog("系统错误：" + e.ToString());
             }
         }
@@ -356,7 +361,7 @@ namespace garsarex
                                                     ent.Highlight();
                                                     if (sEntity != null)
                                                     {
-                                                        sEntity.Unhighlight();
+                                                        ((Entity)myTran.GetObject(sEntity.ObjectId, OpenMode.ForRead)).Unhighlight();
                                                     }
                                                     sEntity = ent;
                                                     eTable.UpgradeOpen();

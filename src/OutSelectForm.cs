@@ -188,6 +188,7 @@ namespace garsarex
           maxWidth = (int)temp.Width;
         }
       }
+      g.Dispose();
       //set DropDownWidth
       cmb.DropDownWidth = cmb.Width;
       if (cmb.DropDownWidth < maxWidth)

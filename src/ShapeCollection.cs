@@ -129,7 +129,7 @@ namespace garsarex
                 {
                     for(int j=0;j<listAngle[i].Count;j++)
                     {
-                        if(Math.Abs(d-listAngle[i][j])<eps_A)
+                        if(Math.Abs(d-listAngle[i][j])<eps_A||360-Math.Abs(d-listAngle[i][j])<eps_A)
                         {
                             iCountCurrent++;
                             break;
@@ -193,6 +193,10 @@ namespace garsarex
                 }
                 index.Add(iIndex)
                     ;
+                if (iIndex != -1)
+                {
+                    listTemp.RemoveAt(iIndex);
+                }
             }
             return index.Count(x=>x!=-1);
         }

@@ -50,6 +50,13 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void RefreshAxis_without_axis_lines_counts_none()
+        {
+            Assert.Contains("获得0条轴线数据。", Cad.Run("RefreshAxis", "<Drawing><Layer Name=\"AXIS\" /><Block Name=\"*Model_Space\">"
+                + "<Circle Layer=\"AXIS\" Center=\"0,0,0\" Radius=\"400\" /><DBText Layer=\"AXIS\" Position=\"-100,-100,0\" Height=\"300\" TextString=\"1\" /></Block></Drawing>"));
+        }
+
+        [Fact]
         public void ZTWriteAxisNumber_copies_the_axes_of_model_space_and_building_blocks_onto_the_noprint_layer()
         {
             Cad.Run("ZTWriteAxisNumber", "axes-zt.dwg");

@@ -169,6 +169,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void EtoCAD_takes_a_row_with_an_empty_description()
+        {
+            Cad.Run("EtoCAD\n" + Cad.Data("缺陷反馈-无说明.xlsx"), Src);
+            Table t = Cad.Ents<Table>().Single();
+            Assert.Equal(new[] { "2", "", "" }, Enumerable.Range(0, 3).Select(c => t.Cells[3, c].TextString));
+            Assert.Equal(new[] { "1A3" }, Cad.Ents<DBText>().Where(x => x.Layer == "缺陷反馈").Select(x => x.TextString));
+        }
+
+        [Fact]
         public void Clicking_a_handle_cell_zooms_to_its_entity_until_DelJump_and_again_after_AddJump()
         {
             Cad.Run("EtoCAD\n" + Cad.Data("缺陷反馈.xlsx"), Src);

@@ -266,6 +266,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void SetPrintScale_with_an_empty_factor_changes_nothing_until_confirmed_again()
+        {
+            string output = Cad.Run("SetPrintScale\n@textBoxDIM=2\n@textBoxDH=\n@click buttonconfirm\n@textBoxDH=1\n@click buttonconfirm", Tagged);
+            Assert.Contains("FormatException", output);
+            Assert.Null(Cad.Db.TransactionManager.TopTransaction);
+            Assert.Equal(2, Cad.Open<DimStyleTableRecord>(Cad.Open<DimStyleTable>(Cad.Db.DimStyleTableId)["平行"]).Dimscale);
+        }
+
+        [Fact]
         public void WriteBZ_writes_the_explanation_beside_the_longest_side()
         {
             Cad.Run("WriteBZ", Tagged);

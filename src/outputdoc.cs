@@ -63,24 +63,29 @@ namespace garsarex
             foreach (var group in dataSetB1.Rows.Cast<DataRow>().GroupBy(dr => dr["幢号"].ToString()))//输入formdataSet里所有的键值关系
             {
 
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("key=" + group.Key + "：");
                 foreach (DataRow dr in group)
                 {
-                    Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog(dr["幢号"].ToString().PadRight(10) + dr["点号"].ToString().PadRight(10) + dr["总图X"].ToString());
-
+                    table.Rows.Add(ref oMissing);
+                    table.Cell(table.Rows.Count, 1).Range.Text = group.Key;
+                    table.Cell(table.Rows.Count, 3).Range.Text = dr["点号"].ToString();
+                    table.Cell(table.Rows.Count, 5).Range.Text = dr["总图X"].ToString();
                 }
 
             }
+            trownum = table.Rows.Count;
             table.Rows.Add(ref oMissing);
             table.Rows[trownum + 1].Height = 45;
             string LinkToFile = "d:\\kk.jpg";//用来存放照片
             object Saveinpptaddress = false;//是否链接图片
             object Alink = true;//是否随文档保存图片
             object Range = table.Cell(trownum + 1, xns).Range;//word表格的哪个位置
-            wordDoc.Application.ActiveDocument.InlineShapes.AddPicture(LinkToFile, ref Saveinpptaddress, ref Alink, ref Range);//在表格指定单元格插入图片
-            wordDoc.Application.ActiveDocument.InlineShapes[1].Width = 75f;  //设置嵌入图片的大小		
-            wordDoc.Application.ActiveDocument.InlineShapes[1].Height = 45f;//设置嵌入图片的大小
-            wordDoc.Application.ActiveDocument.InlineShapes[1].ConvertToShape().WrapFormat.Type = WordApp.WdWrapType.wdWrapSquare;
+            if (File.Exists(LinkToFile))
+            {
+                wordDoc.Application.ActiveDocument.InlineShapes.AddPicture(LinkToFile, ref Saveinpptaddress, ref Alink, ref Range);//在表格指定单元格插入图片
+                wordDoc.Application.ActiveDocument.InlineShapes[1].Width = 75f;  //设置嵌入图片的大小		
+                wordDoc.Application.ActiveDocument.InlineShapes[1].Height = 45f;//设置嵌入图片的大小
+                wordDoc.Application.ActiveDocument.InlineShapes[1].ConvertToShape().WrapFormat.Type = WordApp.WdWrapType.wdWrapSquare;
+            }
             table.Rows.HeightRule = WordApp.WdRowHeightRule.wdRowHeightAtLeast;
             table.Rows.Height = wordApp.CentimetersToPoints(Single.Parse("0.8"));
             table.Range.Font.Size = (float)10.5;

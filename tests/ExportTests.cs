@@ -135,15 +135,28 @@ namespace garsarex.Tests
             File.Copy(Template, Path.Combine(dir, "规划测量模板.docx"));
             Directory.CreateDirectory("d:");
             File.WriteAllBytes(Path.Combine("d:", "kk.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            // File.Exists 在 Mono 下按原样查名为 d:\kk.jpg 的文件（MONO_IOMAP 只换写入的路径），由 cp 放一份
+            System.Diagnostics.Process.Start("cp", "d:/kk.jpg 'd:\\kk.jpg'").WaitForExit();
             tempDataSet.StorePath = Path.Combine(dir, "store.xml");
             File.WriteAllText(tempDataSet.StorePath, "<tempDataSet><ZTCoord><ID>1</ID><幢号>1#楼</幢号><点号>J1</点号><总图X>100.5</总图X><总图Y>200.5</总图Y></ZTCoord></tempDataSet>");
             string output = Cad.Run("Savedoc\n@file " + Path.Combine(dir, "规划测量模板.docx"), "<Drawing/>");
-            Assert.Contains("[提示] 1#楼       J1        100.5", output);
+            Assert.DoesNotContain("[提示]", output);
             string docx = Path.Combine(dir, "规划测量.docx");
             Assert.Contains(docx + ": Word文档创建表格完毕!", output);
-            Assert.Equal(3, WordRows(docx).Count);
+            Assert.Equal(4, WordRows(docx).Count);
+            Assert.Equal(new[] { "1#楼", "", "J1", "", "100.5", "", "" }, WordRows(docx)[2]);
             using (var zip = ZipFile.OpenRead(docx)) Assert.Equal(4, zip.GetEntry("word/media/image1.jpg").Length);
             Assert.Contains("<wp:inline", DocXml(docx).Split(new[] { "<w:tr" }, StringSplitOptions.None).Last());
+        }
+
+        [Fact]
+        public void Savedoc_without_the_picture_still_saves_the_table()
+        {
+            File.Copy(Template, Path.Combine(dir, "规划测量模板.docx"));
+            tempDataSet.StorePath = Path.Combine(dir, "store.xml");
+            File.WriteAllText(tempDataSet.StorePath, "<tempDataSet />");
+            string output = Cad.Run("Savedoc\n@file " + Path.Combine(dir, "规划测量模板.docx"), "<Drawing/>");
+            Assert.Contains(Path.Combine(dir, "规划测量.docx") + ": Word文档创建表格完毕!", output);
         }
 
         [Fact]

@@ -108,6 +108,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void LocateAxis_matches_every_key_point_of_an_outline_drawn_a_little_off_zero_degrees()
+        {
+            const string site = "<Drawing><Block Name=\"*Model_Space\"><Polyline Closed=\"true\"><Vertex P=\"100,100\" /><Vertex P=\"112,100.003\" />"
+                + "<Vertex P=\"112,107.997\" /><Vertex P=\"100,108\" /></Polyline><DBText Position=\"104,103,0\" Height=\"2\" TextString=\"1#楼\" /></Block></Drawing>";
+            string output = Cad.Run(Prepare + Outline + "LocateAxis\n@comboBoxDWG=d2.dwg\n@comboBoxZH=1#楼\n@click buttonOK\n", Single, site);
+            Assert.Contains("闭合线有4个关键点，程序匹配成功4个关键点", output);
+        }
+
+        [Fact]
         public void LocateAxis_cancelled_in_the_dialog_changes_no_drawing()
         {
             string output = Cad.Run(Prepare + Outline + "LocateAxis\n@click buttonCancel", Single, Site);

@@ -25,8 +25,8 @@ namespace garsarex
     public partial class KZXDataGridView : UserControl
     {
         /// <summary>
-        /// Static, so every instance of the panel shares one list; each new instance replaces it
-        /// with an empty list in its constructor.
+        /// Static, so every instance of the panel shares one list; the first instance gives it an
+        /// empty list in its constructor.
         /// </summary>
         public static List<GHCLENT> kzxs
         {
@@ -37,7 +37,8 @@ namespace garsarex
         public KZXDataGridView()
         {
             InitializeComponent();
-            kzxs = new List<GHCLENT>();
+            if (kzxs == null)
+                kzxs = new List<GHCLENT>();
 
         }
 
@@ -72,12 +73,14 @@ namespace garsarex
             if (kzxs == null)
                 return;
             List<Autodesk.AutoCAD.DatabaseServices.ObjectId> selectedObjecIds = new List<ObjectId>();
-            // Ends holding the index of the last row visited in SelectedRows, the only value the
-            // range check below looks at.
+            // Ends holding the index of the last row visited in SelectedRows; -1 when no row is
+            // selected.
             int index = -1;
             for (int i = 0; i < dataGridViewKZXSummary.SelectedRows.Count; i++)
             {
                 index = dataGridViewKZXSummary.SelectedRows[i].Index;
+                if (index >= kzxs.Count)
+                    return;
                 selectedObjecIds.Add(kzxs[index].objId);
             }
 
@@ -167,11 +170,11 @@ namespace garsarex
             updateDataGridView(kzxs);
 
             // 智能定位逻辑
-            if (index < 0 || index >= dataGridViewKZXSummary.Rows.Count)
+            if (index < 0 || selectedIndices[0] >= dataGridViewKZXSummary.Rows.Count)
                 return;
-            // Example: rows 2, 3 and 4 selected with 4 visited last gives 4 - 3 + 1 = 2, the row
-            // that moved up into the first removed slot.
-            int targetIndex = index - selectedIndices.Count + 1;
+            // Example: rows 2 and 4 removed gives 2, the row that moved up into the first removed
+            // slot.
+            int targetIndex = selectedIndices[0];
 
             // 确保索引有效
             if (targetIndex >= 0 && targetIndex < dataGridViewKZXSummary.Rows.Count)

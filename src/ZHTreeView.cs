@@ -198,8 +198,9 @@ namespace garsarex
             dataGridViewZH.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCellsExceptHeader;
             dataGridViewZH.RowHeadersWidth = 30;
             dataGridViewZH.Columns["幢名文字"].MinimumWidth = 140;
-            // Programmatic sort mode keeps a header click from re-sorting the name column and
-            // breaking the row-to-list match.
+            // Programmatic sort mode keeps a header click from re-sorting the order and name
+            // columns and breaking the row-to-list match.
+            dataGridViewZH.Columns[0].SortMode = DataGridViewColumnSortMode.Programmatic;
             dataGridViewZH.Columns[1].SortMode = DataGridViewColumnSortMode.Programmatic;
 
             // Clearing the detail grids here means they never show entities of a label that may
@@ -1311,8 +1312,9 @@ namespace garsarex
                     acTrans.Commit();
                 }
                 // The rebuild restores the selected row index; that index now holds whichever
-                // label moved into that position.
-                updateZHDataGridView(zhs, bds, dhs, splitedDims);
+                // label moved into that position. It runs once the edit has ended, because
+                // rebinding inside CellEndEdit would change the current cell reentrantly.
+                BeginInvoke(new Action(() => updateZHDataGridView(zhs, bds, dhs, splitedDims)));
             }
             else if (e.ColumnIndex == 1)
             {
@@ -1577,13 +1579,16 @@ namespace garsarex
         /// <summary>
         /// For a 比对距离 edit, rounds the entered text to three decimals (12.34567 becomes 12.346). It
         /// builds a GHCLENT from the row's ObjectID and calls getdoors on it, then stores the value
-        /// in comparedis and calls getcpus, all inside a transaction.
+        /// in comparedis and calls getcpus, all inside a transaction. Text that is not a number
+        /// puts the stored value back in the cell.
         /// </summary>
         void dataGridViewDIM_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
             if (e.ColumnIndex == dataGridViewDIM.Rows[e.RowIndex].Cells["比对距离"].ColumnIndex)
             {
-                double currentD = Math.Round(Convert.ToDouble(dataGridViewDIM.Rows[e.RowIndex].Cells["比对距离"].Value.ToString()), 3);
+                double currentD;
+                bool isNumber = double.TryParse(Convert.ToString(dataGridViewDIM.Rows[e.RowIndex].Cells["比对距离"].Value), out currentD);
+                currentD = Math.Round(currentD, 3);
                 Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                 using (acDoc.LockDocument())
                 {
@@ -1596,8 +1601,16 @@ namespace garsarex
                     else
                     {
                         dim.getdoors();
-                        dim.comparedis = currentD;
-                        dim.getcpus();
+                        if (isNumber)
+                        {
+                            dim.comparedis = currentD;
+                            dim.getcpus();
+                        }
+                        else
+                        {
+                            //不是数字时换回原值
+                            dataGridViewDIM.Rows[e.RowIndex].Cells["比对距离"].Value = dim.comparedis.ToString("f3");
+                        }
                     }
                     acTrans.Commit();
                 }

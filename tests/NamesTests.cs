@@ -12,6 +12,8 @@ namespace garsarex.Tests
 
         static string Names() => string.Join(" ", ZHTreeView.zhs.Select(z => z.order + z.text));
 
+        static System.Windows.Forms.DataGridView Grid(string name) => (System.Windows.Forms.DataGridView)System.Windows.Forms.Application.OpenForms.Cast<Form>().Select(f => Cad.Find(f, name)).First(c => c != null);
+
         [Fact]
         public void CreateZH_tags_the_names_in_order_and_groups_them()
         {
@@ -135,6 +137,14 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void Palette_order_header_click_keeps_the_rows_on_the_buildings_they_select()
+        {
+            Cad.Run("ShowZH\n@grid dataGridViewZH header 序号\n@grid dataGridViewZH header 序号\n@grid dataGridViewZH rowheader 0", Tagged);
+            Assert.Equal("1#楼", Grid("dataGridViewZH")[1, 0].Value);
+            Assert.Equal("A2 B4 D1 E1", Cad.PickedHandles());
+        }
+
+        [Fact]
         public void Palette_rename_and_reorder_write_the_drawing()
         {
             string output = Cad.Run("ShowZH\n@grid dataGridViewZH cell 0 1 9#楼\n@grid dataGridViewZH cell 2 0 1", Tagged);
@@ -186,6 +196,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void Palette_dimension_grid_puts_back_a_compared_distance_that_is_no_number()
+        {
+            string output = Cad.Run("ShowZH\n@grid dataGridViewZH rowheader 0\n@grid dataGridViewDIM cell 0 比对距离 12.3456\n@grid dataGridViewDIM cell 0 比对距离 abc\n@grid dataGridViewDIM cell 0 比对距离", Tagged);
+            Assert.DoesNotContain("Exception", output);
+            Assert.Equal("12.346", Grid("dataGridViewDIM")["比对距离", 0].Value);
+            Assert.Contains(";comparedis;12.346;", Cad.Tag("E1"));
+        }
+
+        [Fact]
         public void Palette_refresh_buttons_rescan_names_and_control_lines()
         {
             Cad.Run("ShowZHAll\n@tab 属性\nPICK 161,11\n@comboBoxType=幢名\n@click buttonApply\nPICK\nPICK -40,-40\n@comboBoxType=控制线\n@click buttonApply", Tagged);
@@ -213,6 +232,16 @@ namespace garsarex.Tests
             Cad.More("@grid dataGridViewKZXSummary select 1\n@click btnDelZH");
             Assert.Equal("666;;zh;;", Cad.Tag("C2"));
             Assert.Equal("C1", KZXDataGridView.kzxs.Single().handle);
+        }
+
+        [Fact]
+        public void ShowKZX_grid_removes_all_selected_control_lines()
+        {
+            string output = Cad.Run("ShowKZX\n@tab 控制线\n@grid dataGridViewKZXSummary select 0,1\n@click btnDelZH", Tagged);
+            Assert.DoesNotContain("[对话框]", output);
+            Assert.Equal("666;;zh;;", Cad.Tag("C1"));
+            Assert.Equal("666;;zh;;", Cad.Tag("C2"));
+            Assert.Empty(KZXDataGridView.kzxs);
         }
 
         [Fact]

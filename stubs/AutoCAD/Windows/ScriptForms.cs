@@ -157,12 +157,12 @@ namespace Autodesk.AutoCAD.Windows
             else throw new ArgumentException("当前不是文件对话框");
         }
 
-        // @grid name cell R C value | click R C | dblclick R C | rowheader R | select R[,R..]
+        // @grid name cell R C value | click R C | dblclick R C | header C | rowheader R | select R[,R..]
         static void Grid(Form target, string args)
         {
             string[] a = args.Split(new[] { ' ' }, 5, StringSplitOptions.RemoveEmptyEntries);
             var g = Find(target, a[0]) as DataGridView ?? throw new ArgumentException(a[0] + " 不是表格");
-            int row = a.Length > 2 && a[1] != "select" ? int.Parse(a[2]) : -1;
+            int row = a.Length > 2 && a[1] != "select" && a[1] != "header" ? int.Parse(a[2]) : -1;
             int col = a.Length > 3 ? Column(g, a[3]) : -1;
             switch (a[1])
             {
@@ -189,6 +189,9 @@ namespace Autodesk.AutoCAD.Windows
                     g.CurrentCell = g[col, row];
                     Raise(g, "OnCellClick", new DataGridViewCellEventArgs(col, row));
                     Raise(g, "OnCellDoubleClick", new DataGridViewCellEventArgs(col, row));
+                    break;
+                case "header":
+                    Raise(g, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(Column(g, a[2]), -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
                     break;
                 case "rowheader":
                     g.ClearSelection();

@@ -102,7 +102,7 @@ namespace garsarex
                                 {
                                     abc1 = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
                                     Polyline lastpol1 = lastpol;
-                                    while (abc1 != null)
+                                    while (abc1 != null && lastpol != null)
                                     {
                                         abc1 = null;
                                         List<Line> lineChain = new List<Line>();
@@ -196,7 +196,7 @@ namespace garsarex
                                     abc1 = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
                                     lastpol = lastpol1;
 
-                                    while (abc1 != null)
+                                    while (abc1 != null && lastpol != null)
                                     {
 
                                         abc1 = null;

@@ -101,7 +101,11 @@ namespace garsarex
                 {
                     PromptStringOptions pStr = new PromptStringOptions("\n请输缺省文字高");
                     pStr.AllowSpaces = false;
-                    defaulttexthight = Convert.ToDouble(ed.GetString(pStr).StringResult);
+                    if (!double.TryParse(ed.GetString(pStr).StringResult, out defaulttexthight))
+                    {
+                        ed.WriteMessage("\n输入错误，退出");
+                        return;
+                    }
                 }
                 while (true)
                 {
@@ -121,9 +125,11 @@ namespace garsarex
                         Point3d result1 = ppr.Value;
                         ppo.Message = "\n引线点1";
                         ppr = ed.GetPoint(ppo);
+                        if (ppr.Status != PromptStatus.OK) return;
                         Point3d result2 = ppr.Value;
                         ppo.Message = "\n引线点2";
                         ppr = ed.GetPoint(ppo);
+                        if (ppr.Status != PromptStatus.OK) return;
                         Point3d result3 = ppr.Value;
                         Point3d qiediandian = new Point3d(result3.X, result2.Y, 0);
                         double textheight;
@@ -251,7 +257,7 @@ namespace garsarex
 
         }
 #region 句柄索引和插入点缩放 
-        [CommandMethod("HandleZoom")]
+        [CommandMethod("HandleZoom", CommandFlags.Redraw)]
         public void HandleZoom()
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
@@ -262,7 +268,8 @@ namespace garsarex
                 PromptStringOptions pStr = new PromptStringOptions("\n输入句柄");
 
                 ObjectId id = HandleToObjectId(ed.GetString(pStr).StringResult);
-                Entity entp = id.GetObject(OpenMode.ForRead) as Entity;
+                Entity entp = id.IsNull ? null : id.GetObject(OpenMode.ForRead) as Entity;
+                if (entp == null) { ed.WriteMessage("\n输入错误，退出"); return; }
                 Point3d minpoint, maxpoint;
                 minpoint = entp.GeometricExtents.MinPoint;
                 maxpoint = entp.GeometricExtents.MaxPoint;
@@ -373,6 +380,7 @@ namespace garsarex
                             ed.WriteMessage("\n字典条目：{0}", x.Key);
                             ObjectId xRecObjId = extdict.GetAt(x.Key);
                             Xrecord xRec = xRecObjId.GetObject(OpenMode.ForRead) as Xrecord;
+                            if (xRec == null) { continue; }
                             TypedValueList tvl = new TypedValueList(new TypedValue[] { });
                             tvl = (TypedValueList)xRec.Data;
                             if (tvl != null)

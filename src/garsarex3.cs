@@ -143,7 +143,7 @@ namespace garsarex
                             t++;
                         }
 
-                        if (dbobts.Count < 50)
+                        if (dbobts.Count <= 50)
                         {
                             if (block1.Layer == "WINDOW")
                             {

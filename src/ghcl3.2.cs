@@ -388,6 +388,7 @@ namespace garsarex
                             if (flag1) break;
                         }
                     }
+                    foreach (DBObject obj in jkgl) obj.Dispose();
                 }
             }
             catch { }
@@ -407,7 +408,7 @@ namespace garsarex
         }
 
         //选中实体
-        [CommandMethod("SelLayerEntitys")]
+        [CommandMethod("SelLayerEntitys", CommandFlags.Redraw)]
         public static void sellayerentity()
         {
 
@@ -459,7 +460,7 @@ namespace garsarex
                             if (re.IsMatch(layn.ToUpper()))
                             {
 
-                                List<ObjectId> eids = curdb.GetEntsInModelSpace().Where(ent => ent.Layer.ToUpper() == layn.ToUpper())
+                                List<ObjectId> eids = curdb.GetEntsInModelSpace().Where(ent => ent.Layer.ToUpper() == layn.ToUpper() && !features.Contains(ent.ObjectId))
                                     .Select(ent => ent.ObjectId).ToList();
                                 features.AddRange(eids.ToArray());
 

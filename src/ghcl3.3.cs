@@ -115,7 +115,7 @@ namespace garsarex
                         foreach(ObjectId objids in btrtemp)
                         {
                             var ent = db.TransactionManager.GetObject(objids, OpenMode.ForRead) as Entity;
-                            if (ent.Layer.ToUpper().IndexOf("WALL") > 0)
+                            if (ent.Layer.ToUpper().IndexOf("WALL") >= 0)
                             {
                                 wallbtrnames.Add(btrtemp.Name);
                                 break;
@@ -132,7 +132,7 @@ namespace garsarex
                     foreach (ObjectId bloentoid in btr)
                     {
                         var bloent = db.TransactionManager.GetObject(bloentoid, OpenMode.ForRead) as Entity;
-                        if (bloent.Layer.ToUpper().IndexOf("WALL") > 0)
+                        if (bloent.Layer.ToUpper().IndexOf("WALL") >= 0)
                         {
                             wall = true;
                             break;
@@ -203,6 +203,7 @@ namespace garsarex
                                     }
                                 }
                         }
+                        tran.Commit();
                     }
                 }
             }

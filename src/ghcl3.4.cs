@@ -38,7 +38,7 @@ namespace garsarex
                 double d = Math.Sqrt(dx * dx + dy * dy);
                 d = d < 50 ? 50 : d;
                 d = d > 10000 ? 10000 : d;
-                double ds = (680) / d;
+                double ds = d / 680;
                 //写坐标位置                
                 Point3d pw = new Point3d(p2.X + 13 * ds, p2.Y, 0);
                 //写坐标参数
@@ -176,6 +176,7 @@ namespace garsarex
                         od.DefaultValue = 1;
                         od.AllowNone = false;
                         var iResult = ed.GetInteger(od);
+                        if (iResult.Status != PromptStatus.OK) return;
                         if (iResult.Value != 1)
                         {
                             CalculateJC();

@@ -265,7 +265,7 @@ namespace garsarex
                         }
                         strtagcollection.Add(attRef.Tag.ToString());
                     }
-                    if (!strtagcollection.Exists(t => t.ToUpper() == atttag.ToUpper()))
+                    if (attvalus != "_read_" && !strtagcollection.Exists(t => t.ToUpper() == atttag.ToUpper()))
                     {
                         //添加新的属性
                         AttributeReference attNew = new AttributeReference();
@@ -488,7 +488,7 @@ namespace garsarex
                     List<Entity> textEnts = db.GetEntsInModelSpace()
                         .Where(txt => ReadXdata(txt, "ghcl", "是") == "幢名文字").ToList();
                     DBDictionary groupDict = (DBDictionary)db.GroupDictionaryId.GetObject(OpenMode.ForRead);
-                    foreach (DBText txt in textEnts)
+                    foreach (DBText txt in textEnts.OfType<DBText>())
                     {
                         string strZH = txt.TextString;
                         List<ObjectId> entiToGroup = db.GetEntsInModelSpace()

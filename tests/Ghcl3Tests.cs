@@ -99,6 +99,15 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void GetGHKZX_copies_a_line_once_when_its_layer_matches_two_names()
+        {
+            string output = Cad.Run("GetGHKZX", "<Drawing><Layer Name=\"规划控制红线\" /><Block Name=\"*Model_Space\">"
+                + "<Polyline Layer=\"规划控制红线\"><Vertex P=\"0,0\" /><Vertex P=\"100,0\" /></Polyline></Block></Drawing>");
+            Assert.Contains("[提示] 共转移实体1个。", output);
+            Assert.Equal(new[] { "Polyline" }, OnLayer("_总图_四线"));
+        }
+
+        [Fact]
         public void getwall_copies_wall_lines_and_level_texts()
         {
             string output = Cad.Run("getwall\n4100,2600", Wall);
@@ -140,6 +149,18 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void ZBBZ_stops_on_a_text_height_that_is_no_number_or_a_cancelled_leader_point()
+        {
+            var field = typeof(ghcl3).GetField("defaulttexthight", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            field.SetValue(null, 0.0);
+            string output = Cad.Run("ZBBZ\nabc", "<Drawing/>");
+            Assert.Contains("请输缺省文字高: abc\n输入错误，退出", output);
+            Assert.DoesNotContain("出错", output);
+            Cad.Run("ZBBZ\n2.5\n10,30\n*Cancel*", "<Drawing/>");
+            Assert.Empty(Cad.Ents<Entity>());
+        }
+
+        [Fact]
         public void SetXR_writes_an_xrecord_to_the_picked_entities()
         {
             string output = Cad.Run("PICK 250,0\nSetXR\nk2\nhello", Names);
@@ -147,6 +168,15 @@ namespace garsarex.Tests
             var d = Cad.Open<DBDictionary>(Cad.Ent("105").ExtensionDictionary);
             Assert.Equal("hello", Cad.Open<Xrecord>(d.GetAt("k2")).Data.AsArray().Single().Value);
             Assert.True(d.Contains("info"));
+        }
+
+        [Fact]
+        public void GetXR_passes_over_a_nested_dictionary()
+        {
+            string output = Cad.Run("GetXR\nC 190,-5 310,5\n", "<Drawing><Block Name=\"*Model_Space\"><Line Handle=\"105\" StartPoint=\"200,0,0\" EndPoint=\"300,0,0\">"
+                + "<ExtensionDictionary><Dictionary Key=\"sub\" /><Xrecord Key=\"info\"><V Code=\"1\">说明</V></Xrecord></ExtensionDictionary></Line></Block></Drawing>");
+            Assert.Contains("字典条目：sub\n字典条目：info\ntypecode：1 valuse: 说明", output);
+            Assert.Contains("共1个实体有扩展字典。", output);
         }
 
         [Fact]
@@ -192,6 +222,14 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void HandleZoom_refuses_a_handle_of_no_entity()
+        {
+            string output = Cad.Run("HandleZoom zz\nHandleZoom 1", Names);
+            Assert.Equal(2, output.Split(new[] { "输入错误，退出" }, StringSplitOptions.None).Length - 1);
+            Assert.DoesNotContain("出错", output);
+        }
+
+        [Fact]
         public void SetZH_marks_names_that_SetGroup_then_groups_with_their_dimensions_keeping_the_other_applications_tags()
         {
             string output = Cad.Run("PICK 10.5,10.5\nSetZH\nPICK\nPICK C -20,0 40,45\nSetGroup\nPICK\nPICK C 100,-25 130,15\nSetGroup", Names);
@@ -219,6 +257,18 @@ namespace garsarex.Tests
             string output = Cad.Run("SameToGroup", Names);
             Assert.Contains("2个实体加入编组2#楼 组中。", output);
             Assert.Equal("104 105", Cad.Group("2#楼"));
+        }
+
+        [Fact]
+        public void SameToGroup_passes_over_a_multiline_text_marked_as_a_name()
+        {
+            string output = Cad.Run("PICK W 0,0 100,20\nS1\nPICK\nSameToGroup", @"<Drawing><Block Name=""*Model_Space"">
+  <DBText Handle=""100"" Position=""10,10,0"" Height=""2"" TextString=""1#楼"" /><MText Handle=""101"" Location=""50,12,0"" TextHeight=""2"" Width=""10"" Contents=""2#楼"" />
+  <AlignedDimension Handle=""102"" XLine1Point=""10,20,0"" XLine2Point=""10,40,0"" DimLinePoint=""5,30,0""><XData App=""ghcl""><V Code=""1000"">编组1#楼</V></XData></AlignedDimension>
+</Block></Drawing>");
+            Assert.Contains("共标记2个【是幢名文字】对象。", output);
+            Assert.DoesNotContain("出错", output);
+            Assert.Equal("102", Cad.Group("1#楼"));
         }
 
         [Fact]
@@ -262,6 +312,14 @@ namespace garsarex.Tests
         }
 
         [Fact]
+        public void blkrefattvalue_reading_a_tag_the_block_lacks_adds_nothing()
+        {
+            string output = Cad.Run("blkrefattvalue\n300,300\nZH\n", Names);
+            Assert.DoesNotContain("_read_", output);
+            Assert.Equal(new[] { "DH" }, ((BlockReference)Cad.Ent("106")).AttributeCollection.Cast<ObjectId>().Select(id => Cad.Open<AttributeReference>(id).Tag));
+        }
+
+        [Fact]
         public void GetSZ_stores_the_grouped_dimensions_of_each_name()
         {
             Store(null);
@@ -302,6 +360,16 @@ namespace garsarex.Tests
             Cad.Run("WriteCoord\n1", "<Drawing><Block Name=\"gctkhasatt\"><AttributeDefinition Tag=\"工程编号\" Height=\"3\" /></Block>"
                 + "<Block Name=\"*Model_Space\"><Line StartPoint=\"0,0,0\" EndPoint=\"100,100,0\" /></Block></Drawing>");
             Assert.Equal("工程编号：", Cad.Att(Cad.Ents<BlockReference>().Single(b => b.Name == "gctkhasatt"), "工程编号"));
+        }
+
+        [Fact]
+        public void WriteCoord_sizes_the_title_block_to_the_drawing()
+        {
+            Store(JcRows);
+            Cad.Run("WriteCoord\n1", Tk);
+            double small = Cad.Ents<BlockReference>().Single().ScaleFactors.X;
+            Cad.Run("WriteCoord\n1", File.ReadAllText(Cad.Data(Tk)).Replace("EndPoint=\"100,100,0\"", "EndPoint=\"1000,1000,0\""));
+            Assert.Equal(10, Cad.Ents<BlockReference>().Single().ScaleFactors.X / small, 9);
         }
 
         [Fact]

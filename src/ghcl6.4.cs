@@ -20,14 +20,13 @@ namespace garsarex
             maketools();
             Document doc = Application.DocumentManager.MdiActiveDocument;
             using (doc.LockDocument())
+            using (Transaction trans = doc.Database.TransactionManager.StartTransaction())
             {
                 doc.SendStringToExecute("zoom e ", false, false, false);
 
                 Database db = doc.Database;
                 Editor ed = doc.Editor;
 
-                using (Transaction trans = db.TransactionManager.StartTransaction())
-                {
                 ObjectId layerid = db.AddLayer(GHCLENT.layer_dw_dim);
 
                 List<AlignedDimension> list = (
@@ -169,7 +168,6 @@ namespace garsarex
 
                 trans.Commit();
                 ed.WriteMessage("\n共更新(RefreshDIM：位置、比对)" + num + "个标注");
-                }
 
             }
 

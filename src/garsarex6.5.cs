@@ -152,7 +152,8 @@ namespace garsarex
                                 ext3d.AddExtents(entk3ds.First().ent.GeometricExtents);
                             }
 
-                            var entk3dz = x.Where(rd => Math.Abs(rd.bref.GetCenter().Y - ext3d.MinPoint.Y) < 3000d).OrderBy(rd => rd.w).ToList();
+                            var entk3dz = x.Where(rd => Math.Abs(rd.bref.GetCenter().Y - ext3d.MinPoint.Y) < 3000d)
+                                .Where(rd => rd.ext.MinPoint.X <= ext3d.MinPoint.X && rd.ext.MaxPoint.X >= ext3d.MaxPoint.X && rd.ext.MinPoint.Y <= ext3d.MinPoint.Y && rd.ext.MaxPoint.Y >= ext3d.MaxPoint.Y).OrderBy(rd => rd.w).ToList();
 
                             Extents3d tkext3d = new Extents3d();
                             if (entk3dz.Count() > 0)

@@ -228,5 +228,17 @@ namespace garsarex.Tests
             Assert.Equal(new[] { 28000.0 }, Tagged<Polyline>("666;17;dh;").Select(p => p.GetPoint3dAt(0).Y));
             Assert.StartsWith("666;2;dh;一层平面图;", Cad.Tag(Cad.Ents<Line>()[1]));
         }
+
+        // 两张平面图并排：各有 AXNO 轴号块、TK 图框块与标题；轴号块不是楼层的图框，另一张图的块也不是。
+        [Fact]
+        public void writeleveltoaxis_takes_no_axis_bubble_as_a_frame()
+        {
+            Cad.Run("WriteAxisNumber\nwriteleveltoaxis", "axes-plans.dwg");
+            Assert.Equal(new[] { "一层平面图", "二层平面图" }, Tagged<DBText>("666;17;").Select(t => t.TextString));
+            Assert.Equal(new[] { "一层平面图", "二层平面图" }, Tagged<Polyline>("666;17;dh;").Select(p => Cad.Tag(p).Split(';')[3]));
+            BlockReference[] bubbles = Cad.Ents<BlockReference>().Where(b => b.Name == "AXNO").ToArray();
+            Assert.Equal(new[] { "1", "2", "A", "B", "1", "2", "A", "B" }, bubbles.Select(Axis));
+            Assert.All(bubbles, b => Assert.StartsWith("666;0;", Cad.Tag(b)));
+        }
     }
 }

@@ -113,7 +113,7 @@ namespace garsarex
         private void buttonRefresh_Click(object sender, EventArgs e)
         {
             // Same call as the hover and double-click handlers; the grid is not rebound here.
-            ghcl6.hidevalue();
+            ghcl6.refreshKZXGrid();
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace garsarex
         /// <param name="e"></param>
         private void KZXDataGridView_MouseHover(object sender, EventArgs e)
         {
-            ghcl6.hidevalue();
+            ghcl6.refreshKZXGrid();
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace garsarex
         /// <param name="e"></param>
         private void dataGridViewKZXSummary_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
         {
-            ghcl6.hidevalue();
+            ghcl6.refreshKZXGrid();
         }
 
 

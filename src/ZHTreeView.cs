@@ -95,7 +95,7 @@ namespace garsarex
         public static string paneDocName { get; set; }
 
         /// <summary>
-        /// Passed to ghcl6.loadblocks as a group name when a label is removed, alongside the
+        /// Passed to ghcl6.removeFromGroup as a group name when a label is removed, alongside the
         /// label's own handle string.
         /// </summary>
         public static string groupNameZH = "幢名文字组";
@@ -788,9 +788,9 @@ namespace garsarex
         }
 
         /// <summary>
-        /// Removes the selected labels. For each one it calls ghcl6.loadblocks with the shared
+        /// Removes the selected labels. For each one it calls ghcl6.removeFromGroup with the shared
         /// group name and with the label's handle string, then drops the label from the implied
-        /// selection. It calls ghcl6.setbuildings when no other label has the same text, then calls
+        /// selection. It calls ghcl6.untagZHEntities when no other label has the same text, then calls
         /// getgoods. Finally the remaining labels are renumbered and getcpus is called on each. The
         /// grid allows one selected row, so a single label is removed and the row now at its
         /// position is selected.
@@ -835,8 +835,8 @@ namespace garsarex
                         continue;
                     }
                     GHCLENT gh = zhs[idx];
-                    ghcl6.loadblocks(db, ZHTreeView.groupNameZH, gh.objId);
-                    ghcl6.loadblocks(db, gh.objId.Handle.ToString(), gh.objId);
+                    ghcl6.removeFromGroup(db, ZHTreeView.groupNameZH, gh.objId);
+                    ghcl6.removeFromGroup(db, gh.objId.Handle.ToString(), gh.objId);
                     PromptSelectionResult pr = ed.SelectImplied();
                     if (pr.Status == PromptStatus.OK)
                     {
@@ -845,14 +845,14 @@ namespace garsarex
                         ed.SetImpliedSelection(ids);
                     }
                     // The count includes gh itself, so a value of 1 means no other label has this
-                    // text; with texts A, B and A, removing one A gives 2 and skips setbuildings.
+                    // text; with texts A, B and A, removing one A gives 2 and skips untagZHEntities.
                     int cnts = zhs.Count(x =>
                     {
                         return x.text.Equals(gh.text);
                     });
                     if (cnts == 1)      //如果删除的是最后一个相同幢号
                     {
-                        ghcl6.setbuildings(db, gh.text);
+                        ghcl6.untagZHEntities(db, gh.text);
                     }
                     gh.getgoods();
                     zhs.RemoveAt(idx);
@@ -892,7 +892,7 @@ namespace garsarex
 
         /// <summary>
         /// Returns the handle string of the first label whose text equals zh, the same string
-        /// passed to ghcl6.loadblocks as a group name. It returns an empty string when nothing
+        /// passed to ghcl6.removeFromGroup as a group name. It returns an empty string when nothing
         /// matches or zhs is null.
         /// </summary>
         public static string getGroupNameFromZHList(string zh)
@@ -1226,7 +1226,7 @@ namespace garsarex
         /// Applies an edit to the label found by the row's hidden ObjectID. Column 0 moves the
         /// label to a new order and shifts the labels between the old and new positions. Column 1
         /// renames it, rejecting blank or duplicate names, and passes the old and new names to
-        /// ghcl6.setnames for each shared list.
+        /// ghcl6.renameZH for each shared list.
         /// </summary>
         void dataGridViewZH_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
@@ -1371,11 +1371,11 @@ namespace garsarex
                         ed.WriteMessage(er.ToString() + "\n");
                     }
 
-                    // Each shared list is passed to ghcl6.setnames with the old and new names
+                    // Each shared list is passed to ghcl6.renameZH with the old and new names
                     // after the label itself has been renamed.
-                    ghcl6.setnames(bds, oldZH, newZH);
-                    ghcl6.setnames(dhs, oldZH, newZH);
-                    ghcl6.setnames(splitedDims, oldZH, newZH);
+                    ghcl6.renameZH(bds, oldZH, newZH);
+                    ghcl6.renameZH(dhs, oldZH, newZH);
+                    ghcl6.renameZH(splitedDims, oldZH, newZH);
 
                     acTrans.Commit();
 
@@ -1394,7 +1394,7 @@ namespace garsarex
 
         void buttonRefresh_Click(object sender, EventArgs e)
         {
-            ghcl6.hidetrees(true);
+            ghcl6.refreshZHGrid(true);
         }
 
         /// <summary>
@@ -1491,8 +1491,8 @@ namespace garsarex
                         continue;
                     }
                     GHCLENT gh = zhs[idx];
-                    ghcl6.loadblocks(db, ZHTreeView.groupNameZH, gh.objId);
-                    ghcl6.loadblocks(db, gh.objId.Handle.ToString(), gh.objId);
+                    ghcl6.removeFromGroup(db, ZHTreeView.groupNameZH, gh.objId);
+                    ghcl6.removeFromGroup(db, gh.objId.Handle.ToString(), gh.objId);
                     PromptSelectionResult pr = ed.SelectImplied();
                     if (pr.Status == PromptStatus.OK)
                     {
@@ -1506,7 +1506,7 @@ namespace garsarex
                     });
                     if (cnts == 1)      //如果删除的是最后一个相同幢号
                     {
-                        ghcl6.setbuildings(db, gh.text);
+                        ghcl6.untagZHEntities(db, gh.text);
                     }
                     gh.getgoods();
                     zhs.RemoveAt(idx);

@@ -179,7 +179,7 @@ namespace garsarex
         [CommandMethod("ttt", CommandFlags.Redraw)]
         public void ttt()
         {
-            hideheaps();
+            findAxisBubbles();
         }
 
         [CommandMethod("DrawPoint", CommandFlags.Redraw)]
@@ -219,7 +219,7 @@ namespace garsarex
                     {
                         th = ZHTreeView.zhs[0].textHeight;
                     }
-                    setvalues(th);
+                    addDHBlock(th);
                     LayerTools.AddLayer(db, GHCLENT.layer_dw_dh);
                     LayerTools.SetLayerColor(db, GHCLENT.layer_dw_dh, 3);
                     int cnt = 0;

@@ -82,7 +82,7 @@ namespace garsarex
                 trans = db.TransactionManager.StartTransaction();
                 try
                 {
-                    setzhss(db, auxiliary.text);
+                    clearGroup(db, auxiliary.text);
                     Point3d position = new Point3d(0, 0, 0);
                     List<double> selectxs = new List<double>();
                     List<double> selectys = new List<double>();
@@ -90,7 +90,7 @@ namespace garsarex
                     {
                         Entity ent = id.GetObject(OpenMode.ForRead) as Entity; 
                         if (ent == null) continue;
-                        getarcs(db, auxiliary.text, id);
+                        addToGroup(db, auxiliary.text, id);
                         GHCLENT temp = new GHCLENT(id);
                         temp.getrobots(GHCLENT.type_building_axis);
                         temp.zh = auxiliary.text;
@@ -177,8 +177,8 @@ namespace garsarex
                                     temp.getrobots(GHCLENT.type_building_single_axis);
                                     temp.zh = auxiliary.text;
                                     temp.getcpus();
-                                    getarcs(db, ZHTreeView.getGroupNameFromZHList(auxiliary.text), id);
-                                    getarcs(db, blockname, id);
+                                    addToGroup(db, ZHTreeView.getGroupNameFromZHList(auxiliary.text), id);
+                                    addToGroup(db, blockname, id);
                                 }
                             }
                             editor.SetImpliedSelection(selectids.ToArray());
@@ -195,7 +195,7 @@ namespace garsarex
             }
             if (auxiliary != null)
                 ZHTreeView.ZoomToZH(auxiliary,null);
-            maketools();
+            showZH();
 
         }
         [CommandMethod("CopyEntities", CommandFlags.Redraw)]

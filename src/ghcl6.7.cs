@@ -20,7 +20,7 @@ namespace garsarex
         {
             if (gridZH == null || !gridZH.Visible)
             {
-                maketools();
+                showZH();
             }
             List<GHCLENT> dhs = new List<GHCLENT>();
 
@@ -245,7 +245,7 @@ namespace garsarex
 
                 try
                 {
-                    setvalues(textHeight);
+                    addDHBlock(textHeight);
 
                     Dictionary<string, string> attris = new Dictionary<string, string>();
                     attris.Add("DH", dh);

@@ -165,7 +165,7 @@ namespace garsarex
                 }
                 else if (mi.Text == "添加幢号属性")
                 {
-                    this.getlights();
+                    this.pickZH();
                 }
                 else if (mi.Text == "取消幢号属性")
                 {
@@ -222,8 +222,8 @@ namespace garsarex
                     zh.order = ZHTreeView.zhs.Max(x => x.order)+1;
                     zh.getcpus();
 
-                    getarcs(db, ZHTreeView.groupNameZH, zh.objId);
-                    getarcs(db, zh.objId.Handle.ToString(), zh.objId);
+                    addToGroup(db, ZHTreeView.groupNameZH, zh.objId);
+                    addToGroup(db, zh.objId.Handle.ToString(), zh.objId);
                     ed.WriteMessage("\n添加鼠标处幢号：" + zh.text + "\n");
                     issetzh = true;
                     incTrans.Commit();
@@ -231,7 +231,7 @@ namespace garsarex
             }
             if (issetzh)
             {
-                this.maketools();
+                this.showZH();
             }
         }
         /// <summary>
@@ -258,8 +258,8 @@ namespace garsarex
                     zh.getrobots(GHCLENT.type_zh);
                     zh.getgoods();
 
-                    loadblocks(db, ZHTreeView.groupNameZH, zh.objId);
-                    loadblocks(db, zh.objId.Handle.ToString(), zh.objId);
+                    removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
+                    removeFromGroup(db, zh.objId.Handle.ToString(), zh.objId);
 
                     ed.WriteMessage("\n取消鼠标处幢号：" + zh.text + "\n");
                     issetzh = true;
@@ -268,7 +268,7 @@ namespace garsarex
             }
             if (issetzh)
             {
-                this.maketools();
+                this.showZH();
             }
         }
 
@@ -283,7 +283,7 @@ namespace garsarex
             Editor ed = doc.Editor;//当前图形编辑器
             if (gridZH == null || !gridZH.Visible)
             {
-                maketools();
+                showZH();
             }
             //文档锁定
             using (DocumentLock l = doc.LockDocument())
@@ -327,8 +327,8 @@ namespace garsarex
                                         isfz++;
                                     }
 
-                                    loadblocks(db, ZHTreeView.groupNameZH, zh.objId);
-                                    loadblocks(db, zh.objId.Handle.ToString(), zh.objId);
+                                    removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
+                                    removeFromGroup(db, zh.objId.Handle.ToString(), zh.objId);
 
                                     ed.WriteMessage("取消选中的幢号:" + zh.text + "\n");
                                 }
@@ -351,7 +351,7 @@ namespace garsarex
                 }
                 incTrans.Commit();//关闭事务
             }
-            maketools();
+            showZH();
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace garsarex
             Editor ed = doc.Editor;//当前图形编辑器
             if (gridZH == null || !gridZH.Visible)
             {
-                maketools();
+                showZH();
             }
             //文档锁定
             using (DocumentLock l = doc.LockDocument())
@@ -392,11 +392,11 @@ namespace garsarex
                                 {
                                     zh.getgoods();
                                     isfz++;
-                                    loadblocks(db, ZHTreeView.groupNameZH, zh.objId);
-                                    loadblocks(db, zh.objId.Handle.ToString(), zh.objId);
-                                    loadblocks(db, ZHTreeView.getGroupNameFromZHList(zh.zh), zh.objId);
-                                    loadblocks(db, ZHTreeView.getGroupNameFromZHList(zh.dim1), zh.objId);
-                                    loadblocks(db, ZHTreeView.getGroupNameFromZHList(zh.dim2), zh.objId);
+                                    removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
+                                    removeFromGroup(db, zh.objId.Handle.ToString(), zh.objId);
+                                    removeFromGroup(db, ZHTreeView.getGroupNameFromZHList(zh.zh), zh.objId);
+                                    removeFromGroup(db, ZHTreeView.getGroupNameFromZHList(zh.dim1), zh.objId);
+                                    removeFromGroup(db, ZHTreeView.getGroupNameFromZHList(zh.dim2), zh.objId);
                                     ed.WriteMessage("\n取消选中的规划测量属性:" + zh.type + "\n");
                                 }
                             }
@@ -414,7 +414,7 @@ namespace garsarex
                 }
                 incTrans.Commit();//关闭事务
             }
-            maketools();//单独处理
+            showZH();//单独处理
         }
 
         public static List<DBText> openpolylines(Point3d pt)//查找范围包含该点的文字

@@ -367,7 +367,7 @@ namespace garsarex
 									gz.zh = selectzh.text;
 									gz.getcpus();
 
-									getarcs(db, dwgname, eid);
+									addToGroup(db, dwgname, eid);
 								}
 							}
 
@@ -407,7 +407,7 @@ namespace garsarex
 				ZHTreeView.ZoomToZH(selectzh);
 			}
 
-			hidetrees(false);
+			refreshZHGrid(false);
 			#endregion
 
 		}

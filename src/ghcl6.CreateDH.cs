@@ -195,7 +195,7 @@ namespace garsarex
                     }
                 }
             }
-            setvalues(ZHTreeView.zhs[0].textHeight);
+            addDHBlock(ZHTreeView.zhs[0].textHeight);
             List<GHCLENT> listbs = ZHTreeView.bds.FindAll((GHCLENT bd) => bd.getblocks());
             List<GHCLENT> listbcs = ZHTreeView.bds.FindAll((GHCLENT bd) => bd.getclasses());
             List<GHCLENT> sortedBDs = ZHTreeView.bds;
@@ -402,10 +402,10 @@ namespace garsarex
                 }
                 Autodesk.AutoCAD.Internal.Utils.RestoreApplicationStatusBar();
                 transaction.Commit();
-                maketools();
+                showZH();
             }
         }
-        private static void setvalues(double textHeight = 18.0)
+        private static void addDHBlock(double textHeight = 18.0)
         {
             if (textHeight < 0.0)
             {

@@ -92,7 +92,7 @@ namespace garsarex
                 trans.Commit();
                 ed.WriteMessage("\n共取" + num + "个四至间距");
                 loadhouses();
-                maketools();
+                showZH();
             }
         }
 
@@ -238,7 +238,7 @@ namespace garsarex
                 trans.Commit();
                 ed.WriteMessage("\n共选出" + num + "个幢相关间距标注。");
             }
-            maketools();
+            showZH();
 
 
         }

@@ -60,7 +60,7 @@ namespace garsarex
                             bool bstair = dim.getstairs();
                             if(bstair)
                             {
-                                makerockets(dim, listAllDIM);
+                                splitDimByZH(dim, listAllDIM);
                             }
                             continue;
                         }
@@ -104,7 +104,7 @@ namespace garsarex
 
 
 
-        public static void makerockets(GHCLENT dim, List<GHCLENT> listAllDIM)
+        public static void splitDimByZH(GHCLENT dim, List<GHCLENT> listAllDIM)
         {
             dim.pushzhs();
             dim.getdoors();

@@ -183,7 +183,7 @@ namespace garsarex
 
 				try
 				{
-					setzhss(db, op.text);
+					clearGroup(db, op.text);
 
 					foreach (GHCLENT gh in buildblocks)
 					{
@@ -204,7 +204,7 @@ namespace garsarex
 						if (ent == null) continue;
 
 						// 获得构面线关联的线条信息
-						getarcs(db, op.text, objId);
+						addToGroup(db, op.text, objId);
 
 						Polyline polyline = ent as Polyline;
 						GHCLENT gh = new GHCLENT(objId);
@@ -388,7 +388,7 @@ namespace garsarex
 										gh.zh = op.text;
 										gh.getcpus();
 
-										getarcs(db, bname, id);
+										addToGroup(db, bname, id);
 									}
 								}
 
@@ -435,7 +435,7 @@ namespace garsarex
 			}
 
 			if (op != null) ZHTreeView.ZoomToZH(op, null);
-			hidetrees(false);
+			refreshZHGrid(false);
 		}
 
 		[CommandMethod("RefreshAxis", CommandFlags.Redraw)]

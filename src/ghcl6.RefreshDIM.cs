@@ -17,7 +17,7 @@ namespace garsarex
         public void loadhouses()
         {
             sortnames();
-            maketools();
+            showZH();
             Document doc = Application.DocumentManager.MdiActiveDocument;
             using (doc.LockDocument())
             using (Transaction trans = doc.Database.TransactionManager.StartTransaction())

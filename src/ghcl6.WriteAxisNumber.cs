@@ -84,7 +84,7 @@ namespace garsarex
                         }
                     }
 
-                    var axl = hideheaps();
+                    var axl = findAxisBubbles();
 
                     var ss = (from b in acadDatabase.GetEntsInModelSpace<adb.Line>()
                               where b.Layer == layern
@@ -187,7 +187,7 @@ namespace garsarex
             }
         }
 
-        public static List<GHCLENT> hideheaps()
+        public static List<GHCLENT> findAxisBubbles()
         {
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
 

@@ -168,7 +168,7 @@ namespace garsarex
                                 cnx.dh = leveltext.TextString;
                                 cnx.getcpus();
                     
-                                getarcs(db, "LevelTextGroup", leveltext.ObjectId);
+                                addToGroup(db, "LevelTextGroup", leveltext.ObjectId);
                                 tkext3d = blk.GeometricExtents;
                                 var dorref = door_LevelName.Where(e => e.GeometricExtents.MinPoint.X >= tkext3d.MinPoint.X && e.GeometricExtents.MaxPoint.X <= tkext3d.MaxPoint.X && e.GeometricExtents.MinPoint.Y >= tkext3d.MinPoint.Y && e.GeometricExtents.MaxPoint.Y <= tkext3d.MaxPoint.Y).ToList();
                                 foreach (var swef in dorref)
@@ -212,7 +212,7 @@ namespace garsarex
                                 cnx.type = GHCLENT.type_building_single_Level;
                                 cnx.dh = leveltext.TextString;
                                 cnx.getcpus();
-                                getarcs(db, "LevelTextGroup", leveltext.ObjectId);
+                                addToGroup(db, "LevelTextGroup", leveltext.ObjectId);
 
                                 foreach (var e3c in ents5)
                                 {

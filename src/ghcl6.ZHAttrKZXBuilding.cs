@@ -26,7 +26,7 @@ namespace garsarex
     public partial class ghcl6
     {
         #region 字典操作:数据库初始化时，为图元建立组，设置过使用组名或结果转化为无组
-        public static void setzhss(Database db, string groupName)
+        public static void clearGroup(Database db, string groupName)
         {
             if (null == db || groupName == null || groupName == "")
             {
@@ -87,14 +87,14 @@ namespace garsarex
         #region 取幢名
         // 点选幢名
         [CommandMethod("ZH", CommandFlags.UsePickSet | CommandFlags.Redraw)]
-        public void getlights()
+        public void pickZH()
         {
             Document doc = acad_app.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
             if (ghcl6.gridZH == null || !ghcl6.gridZH.Visible)
             {
-                maketools();
+                showZH();
             }
             using (DocumentLock dl = doc.LockDocument())
             {
@@ -131,8 +131,8 @@ namespace garsarex
                                     }
                                     gh.getcpus();
 
-                                    getarcs(db, ZHTreeView.groupNameZH, gh.objId);//组合字典查找相关弧线
-                                    getarcs(db, gh.objId.Handle.ToString(), gh.objId);
+                                    addToGroup(db, ZHTreeView.groupNameZH, gh.objId);//组合字典查找相关弧线
+                                    addToGroup(db, gh.objId.Handle.ToString(), gh.objId);
 
                                     ed.WriteMessage("添加选中的幢号:" + gh.text + "\n");
                                 }
@@ -155,7 +155,7 @@ namespace garsarex
                 }
                 trans.Commit();
             }
-            maketools();
+            showZH();
         }
         #endregion
 
@@ -284,7 +284,7 @@ namespace garsarex
         public void makechdhs()
         {
             hidebuildings(true);
-            hidevalue();
+            refreshKZXGrid();
         }
         public bool sortbuildings(string name)
         {
@@ -302,7 +302,7 @@ namespace garsarex
         #endregion
 
         #region 控制显示：控制线详表
-        public static void hidevalue()
+        public static void refreshKZXGrid()
         {
             if (gridKZX == null || !gridKZX.Visible)
             {
@@ -509,7 +509,7 @@ namespace garsarex
                 trans1.Commit();
                 doc.Editor.WriteMessage("\n共取" + ghs.Count.ToString() + "个建筑关联块");
             }
-            maketools();
+            showZH();
             buildnames();
         }
         public void makenames()//取经济技术指标所有块

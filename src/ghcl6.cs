@@ -32,10 +32,10 @@ namespace garsarex
         ////显示面板
         #region 面板相关
         [CommandMethod("ShowZH", CommandFlags.Modal)]
-        public void maketools()
+        public void showZH()
         {
             hidebuildings();
-            hidetrees();
+            refreshZHGrid();
         }
 
         public void hidebuildings(bool show = true)
@@ -105,7 +105,7 @@ namespace garsarex
         [CommandMethod("ShowZHAll", CommandFlags.Modal)]
         public void makefields()
         {
-            maketools();
+            showZH();
             makechdhs();
             savepolylines();
 
@@ -174,7 +174,7 @@ namespace garsarex
             }
         }
 
-        public static int setnames(List<GHCLENT> list, string oldZH, string newZH)
+        public static int renameZH(List<GHCLENT> list, string oldZH, string newZH)
         {
             int changed = 0;
             if (Tools.IsNullOrWhiteSpace(oldZH) || Tools.IsNullOrWhiteSpace(newZH) || oldZH == newZH || list == null)
@@ -212,7 +212,7 @@ namespace garsarex
         {
             if (!bZHInited)
             {
-                maketools();
+                showZH();
                 bZHInited = true;
                 gettrunks();
             }
@@ -262,7 +262,7 @@ namespace garsarex
         }
         #endregion
 
-        public static void hidetrees(bool bRestoreSelection = true)
+        public static void refreshZHGrid(bool bRestoreSelection = true)
         {
             if (gridZH == null)
             {
@@ -323,7 +323,7 @@ namespace garsarex
                             else if (itemGHCLENT.getstairs())
                             {
                                 itemGHCLENT.pushzhs();
-                                makerockets(itemGHCLENT, upstair);
+                                splitDimByZH(itemGHCLENT, upstair);
                             }
                             else if (itemGHCLENT.type == GHCLENT.type_dwdh)
                             {
@@ -358,7 +358,7 @@ namespace garsarex
         [CommandMethod("CreateZH", CommandFlags.Modal)]
         public void setdims()
         {
-            maketools();
+            showZH();
 
             bool bAddMode = true;
             if (ZHTreeView.zhs.Count > 0)
@@ -424,13 +424,13 @@ namespace garsarex
                 {
                     trunks[i].order = i + 1;
                     trunks[i].getcpus();
-                    getarcs(db, ZHTreeView.groupNameZH, trunks[i].objId);
+                    addToGroup(db, ZHTreeView.groupNameZH, trunks[i].objId);
 
-                    getarcs(db, trunks[i].objId.Handle.ToString(), trunks[i].objId);
+                    addToGroup(db, trunks[i].objId.Handle.ToString(), trunks[i].objId);
                 }
                 tr.Commit();
             }
-            maketools();
+            showZH();
         }
 
         public static bool sortlayers( DBText ynZH)
@@ -547,7 +547,7 @@ namespace garsarex
         #endregion
 
         #region ix/ios
-        public static void getarcs(Database db, string groupName, ObjectId id)
+        public static void addToGroup(Database db, string groupName, ObjectId id)
         {
             if (db == null || groupName == null || groupName == "")
             {
@@ -587,7 +587,7 @@ namespace garsarex
             }
         }
 
-        public static void loadblocks(Database db, string groupName, ObjectId id)
+        public static void removeFromGroup(Database db, string groupName, ObjectId id)
         {
             if (db == null || groupName == null || groupName == "")
             {
@@ -642,11 +642,11 @@ namespace garsarex
             foreach (GHCLENT item in ZHTreeView.zhs)
             {
                 string groupName = ZHTreeView.getGroupNameFromZHList(item.text);
-                loadblocks(db, groupName, id);
+                removeFromGroup(db, groupName, id);
             }
         }
 
-        public static void setbuildings(Database db, string zh)
+        public static void untagZHEntities(Database db, string zh)
         {
             if (db == null || zh == null || zh == "")
             {
@@ -666,7 +666,7 @@ namespace garsarex
                     if (GHCLENT.type != GHCLENT.type_zh)
                     {
                         GHCLENT.getgoods();
-                        loadblocks(db, ZHTreeView.getGroupNameFromZHList(zh), GHCLENT.objId);
+                        removeFromGroup(db, ZHTreeView.getGroupNameFromZHList(zh), GHCLENT.objId);
                     }
                 }
             }

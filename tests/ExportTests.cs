@@ -109,7 +109,7 @@ namespace garsarex.Tests
                         var g = new GHCLENT(en.ObjectId);
                         g.getdoors();
                         if (g.isDH()) { g.pushzhs(); list.Add(g); }
-                        else if (g.getstairs()) ghcl6.makerockets(g, list);
+                        else if (g.getstairs()) ghcl6.splitDimByZH(g, list);
                     }
                     tr.Commit();
                 }

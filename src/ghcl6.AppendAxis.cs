@@ -27,7 +27,7 @@ namespace garsarex
 	{
 		//把选中的轮廓线，插入到另外一个图。
 		[CommandMethod("AppendAxis", CommandFlags.UsePickSet | CommandFlags.Session)]
-		public void getfunction()
+		public void appendAxis()
 		{
 			#region 选择图纸
 			OutSelectForm frm = new OutSelectForm();
@@ -220,7 +220,7 @@ namespace garsarex
 							Line ln = id.GetObject(OpenMode.ForRead) as Line;
 							if (ln != null)
 							{
-								hideblayers(ln);
+								writeLineAxisNumber(ln);
 							}
 						}
 						trans.Commit();
@@ -282,7 +282,7 @@ namespace garsarex
 			{
 				ShapeCollection basePC = new ShapeCollection(listExistPoints);
 				MatchResult rs = new MatchResult();
-				if (savefields(listExistPoints, listzh2, selectzh.text, ref rs, false))
+				if (matchShape(listExistPoints, listzh2, selectzh.text, ref rs, false))
 				{
 					locatepoint = rs.insertPt;
 					rotation = rs.rotation;
@@ -412,7 +412,7 @@ namespace garsarex
 
 		}
 
-		public List<Point3d> closenames()
+		public List<Point3d> getAxisIntersections()
 		{
 			List<Point3d> points = new List<Point3d>();
 
@@ -462,7 +462,7 @@ namespace garsarex
 			return points;
 		}
 
-		public void loadpolylines()
+		public void dropClosedDocAxes()
 		{
 			HashSet<string> names = new HashSet<string>();
 			foreach (ApplicationServices.Document doc in Application.DocumentManager)
@@ -472,7 +472,7 @@ namespace garsarex
 			listGARSAREXAxis = listGARSAREXAxis.FindAll(x => names.Contains(x.docName));
 		}
 		//获取轴线编号
-		public List<GARSAREXAxis> opendims(bool bForceRefresh = false)
+		public List<GARSAREXAxis> getAxes(bool bForceRefresh = false)
 		{
 			List<GARSAREXAxis> axchilds = new List<GARSAREXAxis>();
 

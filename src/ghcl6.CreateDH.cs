@@ -138,9 +138,9 @@ namespace garsarex
             return dhEnt;
         }
         [CommandMethod("CreateDH", CommandFlags.UsePickSet)]
-        public void setcollections()
+        public void createDH()
         {
-            sortnames();
+            ensureZHInited();
             if (ZHTreeView.zhs.Count == 0)
             {
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("请先提取幢号！");
@@ -159,7 +159,7 @@ namespace garsarex
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             if (ZHTreeView.bds.Count == 0)
             {
-                setjds();
+                createBuilding();
             }
             List<GHCLENT> existingDHs = closeghdhs();
             List<GHCLENT> axisNoPrint = GetAxisNoPrint();

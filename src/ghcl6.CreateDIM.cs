@@ -14,9 +14,9 @@ namespace garsarex
     public partial class ghcl6
     {
         [CommandMethod("CreateDIMbak", CommandFlags.Modal)]
-        public void setcircles()
+        public void createDIMbak()
         {
-            sortnames();
+            ensureZHInited();
             if (ZHTreeView.zhs.Count == 0)
             {
                 Application.ShowAlertDialog("请先提取幢号。");
@@ -34,7 +34,7 @@ namespace garsarex
             }
             if (ZHTreeView.bds.Count == 0)
             {
-                setjds();
+                createBuilding();
             }
             if (ZHTreeView.bds.Count == 0)
             {
@@ -91,16 +91,16 @@ namespace garsarex
                 }
                 trans.Commit();
                 ed.WriteMessage("\n共取" + num + "个四至间距");
-                loadhouses();
+                refreshDIM();
                 showZH();
             }
         }
 
         [CommandMethod("CreateDIM", CommandFlags.Modal)]
-        public void setarcs()
+        public void createDIM()
         {
-            sortnames();
-            loadhouses();
+            ensureZHInited();
+            refreshDIM();
             if (ZHTreeView.zhs.Count == 0)
             {
                 Application.ShowAlertDialog("请先提取幢号。");
@@ -141,7 +141,7 @@ namespace garsarex
                     Polyline pl = (bd.objId.GetObject(OpenMode.ForRead)) as Polyline;
                     if (pl == null) { continue; }
 
-                    Point3dList pnts = loadzhs(pl, false);
+                    Point3dList pnts = getFencePoints(pl, false);
                     Polyline polybd = new Polyline();
                     int i = 0;
                     foreach (Point3d pnt in pnts)
@@ -183,7 +183,7 @@ namespace garsarex
                     if (polybdx.NumberOfVertices >= 4)
                     {
                         Point3dList p95all = new Point3dList();
-                        p95all = loadzhs(polybdx);
+                        p95all = getFencePoints(polybdx);
                         PromptSelectionResult per = ed.SelectFence(p95all);
 
                         List<Entity> entsa = new List<Entity>();
@@ -244,7 +244,7 @@ namespace garsarex
         }
 
 
-        public static Point3dList loadzhs(Polyline pl, bool is95closed = true)
+        public static Point3dList getFencePoints(Polyline pl, bool is95closed = true)
         {
             Point3dList bdpnts = new Point3dList();
             int num = pl.NumberOfVertices;

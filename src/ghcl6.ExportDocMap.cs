@@ -25,7 +25,7 @@ namespace garsarex
             {
                 return;
             }
-            sortnames();
+            ensureZHInited();
             if (ZHTreeView.zhs.Count == 0)
             {
                 Autodesk.AutoCAD.ApplicationServices.Application.ShowAlertDialog("请先生成幢号：CreateZH");
@@ -139,7 +139,7 @@ namespace garsarex
 
 
         [CommandMethod("ExportMap", CommandFlags.UsePickSet | CommandFlags.Session)]
-        public void openchdhs()
+        public void exportMap()
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             string docname = doc.Name;
@@ -527,7 +527,7 @@ namespace garsarex
 
 
 
-        public bool savefields(List<Point3d> listSrcPts, List<GHCLENT> listAll, string zh,
+        public bool matchShape(List<Point3d> listSrcPts, List<GHCLENT> listAll, string zh,
             ref MatchResult result, bool matchLocatePts = true)
         {
 

@@ -12,7 +12,7 @@ namespace garsarex
 {
 	public partial class ghcl6
 	{
-		public static void hideblayers( Line line )
+		public static void writeLineAxisNumber( Line line )
 		{
 			Document doc = Application.DocumentManager.MdiActiveDocument;
 			using( doc.LockDocument() )

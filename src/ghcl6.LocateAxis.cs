@@ -20,7 +20,7 @@ namespace garsarex
 	public partial class ghcl6
 	{
 		[CommandMethod("LocateAxis", CommandFlags.UsePickSet | CommandFlags.Session)]
-		public void sortkzxs()
+		public void locateAxis()
 		{
 			OutSelectForm ofd = new OutSelectForm();
 
@@ -71,7 +71,7 @@ namespace garsarex
 				{
 					Transaction ta;
 					ta = maindoc.Database.TransactionManager.StartTransaction();
-					hidestacks();
+					writeAxisNumber();
 					ed.WriteMessage("\n如需定位构面线，请先选择单体构面线。");
 					ta.Commit();
 					ta.Dispose();
@@ -102,7 +102,7 @@ namespace garsarex
 				}
 				else
 				{
-					hidestacks();
+					writeAxisNumber();
 				}
 
 				tr.Commit();
@@ -127,7 +127,7 @@ namespace garsarex
 						if (line != null)
 						{
 							if (!line.IsWriteEnabled) line.UpgradeOpen();
-							hideblayers(line);
+							writeLineAxisNumber(line);
 							line.DowngradeOpen();
 						}
 					}
@@ -314,7 +314,7 @@ namespace garsarex
 
 			if (listCoorPts.Count > 0)
 			{
-				if (savefields(listCoorPts, zhblocks, op.zh, ref mr, true))
+				if (matchShape(listCoorPts, zhblocks, op.zh, ref mr, true))
 				{
 					rotation = mr.rotation;
 					orgin = mr.insertPt;
@@ -439,9 +439,9 @@ namespace garsarex
 		}
 
 		[CommandMethod("RefreshAxis", CommandFlags.Redraw)]
-		public void loadbuildings()
+		public void refreshAxis()
 		{
-			opendims(true);
+			getAxes(true);
 
 			Document doc = acad.DocumentManager.MdiActiveDocument;
 

@@ -14,9 +14,9 @@ namespace garsarex
     {
 
         [CommandMethod("RefreshDIM", CommandFlags.Modal)]
-        public void loadhouses()
+        public void refreshDIM()
         {
-            sortnames();
+            ensureZHInited();
             showZH();
             Document doc = Application.DocumentManager.MdiActiveDocument;
             using (doc.LockDocument())

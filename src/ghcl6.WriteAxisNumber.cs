@@ -22,7 +22,7 @@ namespace garsarex
     {
 
         [CommandMethod("WriteAxisNumber", CommandFlags.Modal)]
-        public static void hidestacks()
+        public static void writeAxisNumber()
         {
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             var acadDatabase = doc.Database;

@@ -50,7 +50,7 @@ namespace garsarex
         }
         #endregion
         #region 函数：根据名称判断是否是楼号
-        bool makebuildings(string text)
+        bool isBuildingName(string text)
         {
             if (text.Length > 12)
             {
@@ -161,14 +161,14 @@ namespace garsarex
 
         #region 控制显示：属性表
         [CommandMethod("ShowAttr", CommandFlags.Redraw)]
-        public void savepolylines()
+        public void showAttr()
         {
-            hidebuildings(true);
-            hidenames(null);
-            sortnames();
+            showPalette(true);
+            refreshAttrPane(null);
+            ensureZHInited();
         }
         // 控制显示：属性表
-        public void hidenames(GHCLENT ent)
+        public void refreshAttrPane(GHCLENT ent)
         {
             if (ghcl6.ps == null || !ghcl6.ps.Visible)
             {
@@ -204,7 +204,7 @@ namespace garsarex
                 PromptSelectionResult rss = doc.Editor.SelectImplied();
                 if (rss.Status != PromptStatus.OK)
                 {
-                    hidenames(null);
+                    refreshAttrPane(null);
                     return;
                 }
                 ObjectId[] ids = rss.Value.GetObjectIds();
@@ -225,7 +225,7 @@ namespace garsarex
                         gh.getdoors();
                         trans.Commit();
                     }
-                    hidenames(gh);
+                    refreshAttrPane(gh);
                 }
             }
         }
@@ -233,7 +233,7 @@ namespace garsarex
 
         #region 取控制线数据
         [CommandMethod("CreateKZX", CommandFlags.Redraw)]
-        public void setpolylines()
+        public void createKZX()
         {
             try
             {
@@ -247,7 +247,7 @@ namespace garsarex
                     //遍历图层
                     foreach (string layn in DotNetARX.LayerTools.GetAllLayers(db).Select(layer => layer.Name).ToList())
                     {
-                        if (sortbuildings(layn))
+                        if (isKZXLayer(layn))
                         {
                             IEnumerable<ObjectId> Ids = db.GetEntsInModelSpace().Where(ent => ent.Layer.ToUpper() == layn.ToUpper()).Select(ent => ent.ObjectId);
                             if (Ids != null)
@@ -278,15 +278,15 @@ namespace garsarex
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
             }
-            makechdhs();
+            showKZX();
         }
         [CommandMethod("ShowKZX", CommandFlags.Redraw)]
-        public void makechdhs()
+        public void showKZX()
         {
-            hidebuildings(true);
+            showPalette(true);
             refreshKZXGrid();
         }
-        public bool sortbuildings(string name)
+        public bool isKZXLayer(string name)
         {
             string[] names ={"规划控制" ,"绿化带"};
             name = name.ToUpper();
@@ -355,9 +355,9 @@ namespace garsarex
         #region 取建筑数据
         //点选总图所选幢
         [CommandMethod("CreateBuilding", CommandFlags.Redraw)]
-        public void setjds()
+        public void createBuilding()
         {
-            sortnames();
+            ensureZHInited();
             if (0 == ZHTreeView.zhs.Count)
             {
                 acad_app.ShowAlertDialog("请先生成幢号：CreateZH");
@@ -512,7 +512,7 @@ namespace garsarex
             showZH();
             buildnames();
         }
-        public void makenames()//取经济技术指标所有块
+        public void collectBuildings()//取经济技术指标所有块
         {
             List<GHCLENT> gs = new List<GHCLENT>();
             Document doc = acad_app.DocumentManager.MdiActiveDocument;

@@ -34,11 +34,11 @@ namespace garsarex
         [CommandMethod("ShowZH", CommandFlags.Modal)]
         public void showZH()
         {
-            hidebuildings();
+            showPalette();
             refreshZHGrid();
         }
 
-        public void hidebuildings(bool show = true)
+        public void showPalette(bool show = true)
         {
             if (ps == null)
             {
@@ -103,11 +103,11 @@ namespace garsarex
         }
 
         [CommandMethod("ShowZHAll", CommandFlags.Modal)]
-        public void makefields()
+        public void showZHAll()
         {
             showZH();
-            makechdhs();
-            savepolylines();
+            showKZX();
+            showAttr();
 
             Document doc = cadApp.DocumentManager.MdiActiveDocument;
             using (doc.LockDocument())
@@ -208,7 +208,7 @@ namespace garsarex
             return changed;
         }
 
-        public void sortnames()
+        public void ensureZHInited()
         {
             if (!bZHInited)
             {
@@ -234,7 +234,7 @@ namespace garsarex
             {
                 doc.ImpliedSelectionChanged -= new System.EventHandler(doc_ImpliedSelectionChanged);
             }
-            loadpolylines();
+            dropClosedDocAxes();
         }
 
         private void DocumentManager_DocumentActivated(object sender, Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventArgs e)
@@ -248,7 +248,7 @@ namespace garsarex
                 if (gridZH != null && gridKZX != null)
                 {
                     bool b = (ZHTreeView.paneDocName == doc.Name) ? true : false;
-                    hidebuildings(b);
+                    showPalette(b);
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace garsarex
         /// </summary>
         #region doZH 
         [CommandMethod("CreateZH", CommandFlags.Modal)]
-        public void setdims()
+        public void createZH()
         {
             showZH();
 
@@ -391,7 +391,7 @@ namespace garsarex
                     {
                         foreach (DBText item in blist)
                         {
-                            if (makebuildings(item.TextString) && item.Visible && !sortlayers(item))
+                            if (isBuildingName(item.TextString) && item.Visible && !isInTextColumn(item))
                             {
                                 if (bAddMode == true || ZHTreeView.zhs.Exists(x => x.zh == item.TextString) == false)
                                 {
@@ -433,7 +433,7 @@ namespace garsarex
             showZH();
         }
 
-        public static bool sortlayers( DBText ynZH)
+        public static bool isInTextColumn( DBText ynZH)
         {
             bool ok = false;
             try
@@ -632,7 +632,7 @@ namespace garsarex
             }
         }
 
-        public static void sortchdhs(Database db, ObjectId id)
+        public static void removeFromZHGroups(Database db, ObjectId id)
         {
             if (db == null || ZHTreeView.zhs == null)
             {

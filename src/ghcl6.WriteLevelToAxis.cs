@@ -32,7 +32,7 @@ namespace garsarex
             using (doc.LockDocument())
             {
                 Transaction trans = db.TransactionManager.StartTransaction();
-                List<string> levelist = new List<string>();
+                List<string> axisLayers = new List<string>();
                 var ents2 = db.GetEntsInModelSpace().Where(e =>e.Visible==true&& e is DBPoint || e is Line || e is Polyline || e is Ellipse || e is Spline).ToList();
                 List<Entity> ents3 = new List<Entity>();
                 foreach (Entity e in ents2)
@@ -67,25 +67,25 @@ namespace garsarex
                         var texted = db.GetEntsInModelSpace<DBText>().Where(e => e.TextStyleName == txtstylename && e.Layer == txtlayerename && e.ColorIndex == txtcolor && e.Height == h).ToList();
 
                         var polyz = db.GetEntsInModelSpace<Line>().Where(e => e.Visible == true).ToList();
-                        List<Entity> door_LevelName = new List<Entity>();
+                        List<Entity> axisLines = new List<Entity>();
                         if (polyz.Count() > 0)
                         {
                             foreach (Line e in polyz)
                             {
-                                GHCLENT ekk = new GHCLENT(e.ObjectId);
-                                ekk.getdoors();
-                                if (ekk.type == GHCLENT.type_originlocateline)
+                                GHCLENT gh = new GHCLENT(e.ObjectId);
+                                gh.getdoors();
+                                if (gh.type == GHCLENT.type_originlocateline)
                                 {
-                                    door_LevelName.Add(e);
-                                    levelist.Add(e.Layer);
+                                    axisLines.Add(e);
+                                    axisLayers.Add(e.Layer);
                                 }
                             }
-                            var doorleay = (from l in levelist
+                            var axisLayerCounts = (from l in axisLayers
                                             group l by l into g
                                             let cnt = g.Count()
                                             orderby cnt descending
                                             select new { layname = g.Key, cnt = cnt }).ToList();
-                            if (doorleay.Count() > 0) { string doorcenterleveayane = doorleay.First().layname; }
+                            if (axisLayerCounts.Count() > 0) { string axisLayer = axisLayerCounts.First().layname; }
                         }
                         var polyz2 = db.GetEntsInModelSpace<Polyline>().Where(e => e.Visible == true).ToList();
                         if (polyz2.Count() > 0)
@@ -93,56 +93,56 @@ namespace garsarex
                             
                             foreach (var e in polyz2)
                             {
-                                GHCLENT eklj = new GHCLENT(e.ObjectId);
-                                eklj.getdoors();
-                                if (eklj.type == GHCLENT.type_originlocateline)
+                                GHCLENT gh = new GHCLENT(e.ObjectId);
+                                gh.getdoors();
+                                if (gh.type == GHCLENT.type_originlocateline)
                                 {
-                                    door_LevelName.Add(e);
+                                    axisLines.Add(e);
                                 }
                             }
                         }
-                        List<GHCLENT> doorTextenties = new List <GHCLENT>();
-                        if (door_LevelName.Count() > 0)
+                        List<GHCLENT> axesWithLevel = new List <GHCLENT>();
+                        if (axisLines.Count() > 0)
                         {
-                            double maxyw = door_LevelName.Max(e => e.GeometricExtents.MaxPoint.Y - e.GeometricExtents.MinPoint.Y);
-                            foreach (Entity eki in door_LevelName)
+                            double maxyw = axisLines.Max(e => e.GeometricExtents.MaxPoint.Y - e.GeometricExtents.MinPoint.Y);
+                            foreach (Entity axisLine in axisLines)
                             {
-                                Point3d pcenter = new Point3d(eki.GeometricExtents.MinPoint.X / 2 + eki.GeometricExtents.MaxPoint.X / 2, eki.GeometricExtents.MinPoint.Y / 2 + eki.GeometricExtents.MaxPoint.Y / 2, 0);
+                                Point3d pcenter = new Point3d(axisLine.GeometricExtents.MinPoint.X / 2 + axisLine.GeometricExtents.MaxPoint.X / 2, axisLine.GeometricExtents.MinPoint.Y / 2 + axisLine.GeometricExtents.MaxPoint.Y / 2, 0);
                                 var texme = texted.Where(t => t.Position.Y > pcenter.Y).Select(t => new { a = t, d = t.Position.DistanceTo(pcenter) }).OrderBy(r => r.d).Select(e => new { txt = e.a, d = e.d }).ToList();
                                 if (texme.Count() > 0)
                                 {
                                     string levelname = texme.First().txt.TextString;
                                     if (texme.First().d > maxyw * 2)
                                     { levelname = ""; }
-                                    GHCLENT ekk = new GHCLENT(eki.ObjectId);
-                                    ekk.getdoors();
-                                    if (ekk.dh == "")
-                                    { ekk.dh = levelname; }
-                                    if (!ekk.dh.IsNullOrWhiteSpace())
+                                    GHCLENT gh = new GHCLENT(axisLine.ObjectId);
+                                    gh.getdoors();
+                                    if (gh.dh == "")
+                                    { gh.dh = levelname; }
+                                    if (!gh.dh.IsNullOrWhiteSpace())
                                     {
-                                        ekk.entId = texme.First().txt.ObjectId;
-                                        doorTextenties.Add(ekk);
+                                        gh.entId = texme.First().txt.ObjectId;
+                                        axesWithLevel.Add(gh);
                                     }
                                 }
 
                             }
                         }
-                        var x = (from e in db.GetEntsInModelSpace<BlockReference>()
+                        var blocks = (from e in db.GetEntsInModelSpace<BlockReference>()
                                  let ext = e.GeometricExtents
                                  let w = ext.MaxPoint.X - ext.MinPoint.X
                                  where e is BlockReference
-                                 select new { bref = e as BlockReference, ext, w }).ToList();
-                        var doorTextenties2 = doorTextenties.GroupBy(s => s.entId).Select(s => new { g = s, txtid = s.Key })
+                                 select new { bref = e, ext, w }).ToList();
+                        var axesByLevelText = axesWithLevel.GroupBy(s => s.entId).Select(s => new { g = s, txtid = s.Key })
                             .Select(s => new { g = s.g, txtid = s.txtid }).ToList();
 
 
                         int lecn = 0;
-                        foreach (var deKEY in doorTextenties2)
+                        foreach (var levelGroup in axesByLevelText)
                         {
-                            ObjectId txtid = deKEY.txtid;
+                            ObjectId txtid = levelGroup.txtid;
                             DBText leveltext = txtid.GetObject(OpenMode.ForRead) as DBText;
                             Extents3d ext3d = leveltext.GeometricExtents;
-                            var entk0 = (from k in deKEY.g
+                            var entk0 = (from k in levelGroup.g
                                          let en = k.objId.GetObject(OpenMode.ForRead) as Entity
                                          select en).ToList();
 
@@ -152,7 +152,7 @@ namespace garsarex
                                 ext3d.AddExtents(entk3ds.First().ent.GeometricExtents);
                             }
 
-                            var entk3dz = x.Where(rd => Math.Abs(rd.bref.GetCenter().Y - ext3d.MinPoint.Y) < 3000d)
+                            var entk3dz = blocks.Where(rd => Math.Abs(rd.bref.GetCenter().Y - ext3d.MinPoint.Y) < 3000d)
                                 .Where(rd => rd.ext.MinPoint.X <= ext3d.MinPoint.X && rd.ext.MaxPoint.X >= ext3d.MaxPoint.X && rd.ext.MinPoint.Y <= ext3d.MinPoint.Y && rd.ext.MaxPoint.Y >= ext3d.MaxPoint.Y).OrderBy(rd => rd.w).ToList();
 
                             Extents3d tkext3d = new Extents3d();
@@ -170,13 +170,13 @@ namespace garsarex
                     
                                 addToGroup(db, "LevelTextGroup", leveltext.ObjectId);
                                 tkext3d = blk.GeometricExtents;
-                                var dorref = door_LevelName.Where(e => e.GeometricExtents.MinPoint.X >= tkext3d.MinPoint.X && e.GeometricExtents.MaxPoint.X <= tkext3d.MaxPoint.X && e.GeometricExtents.MinPoint.Y >= tkext3d.MinPoint.Y && e.GeometricExtents.MaxPoint.Y <= tkext3d.MaxPoint.Y).ToList();
-                                foreach (var swef in dorref)
+                                var axisLinesInFrame = axisLines.Where(e => e.GeometricExtents.MinPoint.X >= tkext3d.MinPoint.X && e.GeometricExtents.MaxPoint.X <= tkext3d.MaxPoint.X && e.GeometricExtents.MinPoint.Y >= tkext3d.MinPoint.Y && e.GeometricExtents.MaxPoint.Y <= tkext3d.MaxPoint.Y).ToList();
+                                foreach (var axisLine in axisLinesInFrame)
                                 {
-                                    GHCLENT ekk = new GHCLENT(swef.ObjectId);
-                                    ekk.getdoors();
-                                    ekk.dh = leveltext.TextString;
-                                    ekk.getcpus();
+                                    GHCLENT gh = new GHCLENT(axisLine.ObjectId);
+                                    gh.getdoors();
+                                    gh.dh = leveltext.TextString;
+                                    gh.getcpus();
                                 }
                                 lecn = lecn + 1;
                             }
@@ -216,13 +216,13 @@ namespace garsarex
 
                                 foreach (var e3c in ents5)
                                 {
-                                    GHCLENT ekk = new GHCLENT(e3c.ObjectId);
-                                    ekk.getdoors();
-                                    if (ekk.dh.IsNullOrWhiteSpace())
+                                    GHCLENT gh = new GHCLENT(e3c.ObjectId);
+                                    gh.getdoors();
+                                    if (gh.dh.IsNullOrWhiteSpace())
                                     {
-                                        ekk.dh = leveltext.TextString;
+                                        gh.dh = leveltext.TextString;
                                     }
-                                    ekk.getcpus();
+                                    gh.getcpus();
                                     
                                     tkext3d.AddExtents(e3c.GeometricExtents);
                                 }

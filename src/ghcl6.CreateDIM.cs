@@ -57,7 +57,7 @@ namespace garsarex
                     foreach (Entity ent in ents)
                     {
                         if (ent.GetType() != typeof(AlignedDimension)) { continue; };
-                        AlignedDimension adim = (AlignedDimension)(ent as AlignedDimension);
+                        AlignedDimension adim = ent as AlignedDimension;
                         GHCLENT dimghc = new GHCLENT(adim.ObjectId);
                         dimghc.pushzhs();
                         foreach (GHCLENT bd in bds)

@@ -131,7 +131,7 @@ namespace garsarex
                                     }
                                     gh.getcpus();
 
-                                    addToGroup(db, ZHTreeView.groupNameZH, gh.objId);//组合字典查找相关弧线
+                                    addToGroup(db, ZHTreeView.groupNameZH, gh.objId);
                                     addToGroup(db, gh.objId.Handle.ToString(), gh.objId);
 
                                     ed.WriteMessage("添加选中的幢号:" + gh.text + "\n");
@@ -534,7 +534,7 @@ namespace garsarex
                             ent.pushzhs();
                             if (ent.getclasses())
                             {
-                                ent.pExLine = (Autodesk.AutoCAD.Runtime.RXObject)gpl.Clone() as Polyline;
+                                ent.pExLine = gpl.Clone() as Polyline;
                                 ent.listClosedPlines.Add(ent.pExLine);
 
                             }
@@ -544,7 +544,7 @@ namespace garsarex
                                 {
                                     continue;
                                 }
-                                ent.pExLine = (Autodesk.AutoCAD.Runtime.RXObject)gpl.Clone() as Polyline;
+                                ent.pExLine = gpl.Clone() as Polyline;
                                 ent.listClosedPlines.Add(ent.pExLine);
                             }
                             gs.Add(ent);

@@ -247,8 +247,7 @@ namespace garsarex
 
                 if (gridZH != null && gridKZX != null)
                 {
-                    bool b = (ZHTreeView.paneDocName == doc.Name) ? true : false;
-                    showPalette(b);
+                    showPalette(ZHTreeView.paneDocName == doc.Name);
                 }
             }
         }
@@ -479,7 +478,7 @@ namespace garsarex
 
                     //框选
                     PromptSelectionResult result =
-                      ed.SelectFence((Autodesk.AutoCAD.Geometry.Point3dCollection)ptCollection, filter);
+                      ed.SelectFence(ptCollection, filter);
 
                     if (result.Status == PromptStatus.OK)
                     {
@@ -622,7 +621,7 @@ namespace garsarex
                 group.UpgradeOpen();
                 try
                 {
-                    group.Remove((ObjectIdCollection)objList);
+                    group.Remove(objList);
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception ex)
                 {

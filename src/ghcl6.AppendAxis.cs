@@ -228,10 +228,9 @@ namespace garsarex
 
 
 					ObjectIdCollection copyids = new ObjectIdCollection(ids);
-					Point3d pto = point;
 
 					dwgname = GHCLENT.newBlockName(selectzh.text, true);
-					using (Database ndb = db.Wblock(copyids, pto))
+					using (Database ndb = db.Wblock(copyids, point))
 					{
 						//
 						// Save the new database as dwg file

@@ -274,8 +274,7 @@ namespace garsarex
                         {
                             continue;
                         }
-                        Point3d pt3d = default(Point3d);
-                        pt3d = new Point3d(Convert.ToDouble(yText.yy), Convert.ToDouble(xText.xx), 0.0);
+                        Point3d pt3d = new Point3d(Convert.ToDouble(yText.yy), Convert.ToDouble(xText.xx), 0.0);
                         GHCLENT owner = null;
                         foreach (GHCLENT kzx in kzxs)
                         {
@@ -334,8 +333,7 @@ namespace garsarex
                     {
                         Autodesk.AutoCAD.Internal.Utils.SetApplicationStatusBarProgressMeter(progress++);
                         GHCLENT owner = null;
-                        Point3d blockPt = default(Point3d);
-                        blockPt = new Point3d(Convert.ToDouble(blockPoint.yy), Convert.ToDouble(blockPoint.xx), 0.0);
+                        Point3d blockPt = new Point3d(Convert.ToDouble(blockPoint.yy), Convert.ToDouble(blockPoint.xx), 0.0);
                         foreach (GHCLENT kzx in kzxs)
                         {
                             if (kzx.pointOnKZX(blockPt))

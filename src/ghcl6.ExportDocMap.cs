@@ -228,8 +228,7 @@ namespace garsarex
                 foreach (var ghcl in listSrcs)
                 {
                     listObjIds.Add(ghcl.objId);
-                    int index = -1;
-                    index = listSrcsAnother.FindIndex(delegate (GHCLENT x) { return x.handlesrc == ghcl.handle; });
+                    int index = listSrcsAnother.FindIndex(delegate (GHCLENT x) { return x.handlesrc == ghcl.handle; });
                     if (index != -1)
                     {
                         listNeed.Add(listSrcsAnother[index]);

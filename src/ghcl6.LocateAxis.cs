@@ -58,8 +58,7 @@ namespace garsarex
 			MatchResult mr = new MatchResult();
 			int count_keypoints = 0;
 
-			var lock1 = maindoc.LockDocument();
-			using (lock1)
+			using (maindoc.LockDocument())
 			{
 				Database db = maindoc.Database;
 				Editor ed = maindoc.Editor;
@@ -326,8 +325,7 @@ namespace garsarex
 				}
 			}
 
-			var lock2 = maindoc.LockDocument();
-			using (lock2)
+			using (maindoc.LockDocument())
 			{
 				Database db = maindoc.Database;
 				Editor ed = maindoc.Editor;
@@ -445,8 +443,7 @@ namespace garsarex
 
 			Document doc = acad.DocumentManager.MdiActiveDocument;
 
-			var lock2 = doc.LockDocument();
-			using (lock2)
+			using (doc.LockDocument())
 			{
 				Editor ed = doc.Editor;
 

@@ -432,7 +432,7 @@ namespace garsarex
             showZH();
         }
 
-        public static bool isInTextColumn( DBText ynZH)
+        public static bool isInTextColumn( DBText text)
         {
             bool ok = false;
             try
@@ -446,12 +446,12 @@ namespace garsarex
                 {
                     Transaction tr = db.TransactionManager.StartTransaction();
 
-                    Point3d text3dposition = ynZH.Position;
+                    Point3d text3dposition = text.Position;
                     Point2d textposition = new Point2d(text3dposition.X, text3dposition.Y);
-                    double textWidthFactor = ynZH.WidthFactor;
-                    double textHeight = ynZH.Height;
-                    double textRotation = ynZH.Rotation;
-                    ObjectId textStyleId = ynZH.TextStyleId;
+                    double textWidthFactor = text.WidthFactor;
+                    double textHeight = text.Height;
+                    double textRotation = text.Rotation;
+                    ObjectId textStyleId = text.TextStyleId;
 
                     //新建射线.
                     Point2d p = new Point2d(text3dposition.X - textHeight * 6 + textHeight * 3 / 4, text3dposition.Y);

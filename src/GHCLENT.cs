@@ -285,7 +285,7 @@ namespace garsarex
         }
 
         //取得resultelement的属性值
-        public void pushfields(DBText t)
+        public void readXY(DBText t)
         {
             if (t == null)
                 return;
@@ -312,7 +312,7 @@ namespace garsarex
 
 
         //取得resultelement的属性值
-        public void pushfields(BlockReference br)
+        public void readXY(BlockReference br)
         {
             hasX = false;
             hasY = false;
@@ -364,7 +364,7 @@ namespace garsarex
             return layer;
         }
 
-        public void pushzhs()
+        public void readEntity()
         {
             Entity ent = objId.GetObject(OpenMode.ForRead) as Entity;
             if (ent == null)
@@ -408,7 +408,7 @@ namespace garsarex
 
 
                 this.listLocatePts.Clear();
-                this.listLocatePts.AddRange(getspeed(pExLine));
+                this.listLocatePts.AddRange(getLocatePoints(pExLine));
 
                 if (listPoints.Count > 0)
                 {
@@ -489,7 +489,7 @@ namespace garsarex
         }
 
 
-        public Polyline getdatabases(Editor ed, double scale, double rotation, Vector3d Vec3d, Polyline pl)
+        public Polyline transformBlockPolyline(Editor ed, double scale, double rotation, Vector3d Vec3d, Polyline pl)
         {
             //图块参照：缩放变换，比例变换，位移变换
             pl.TransformBy(Matrix3d.Scaling(scale, origin));
@@ -505,9 +505,9 @@ namespace garsarex
         /// 如果block scale了， insert。origin，matries
         /// 通过块中构件得到 总图 中的构件，图块插入比例的变换也影响真实坐标的变换
         /// </summary> 
-        public void pushnames(Editor ed)
+        public void readBlock(Editor ed)
         {
-            pushzhs();
+            readEntity();
             Entity ent = objId.GetObject(OpenMode.ForRead) as Entity;
             if (typeof(BlockReference) != ent.GetType())
                     return;
@@ -653,7 +653,7 @@ namespace garsarex
                 {
                     if (pl.Closed == false)
                     {
-                        Polyline ptmpNewPl = getdatabases(ed, scalebysymmetry, rotation, vec3dBetweenBtrOriginAndPosition, pl);
+                        Polyline ptmpNewPl = transformBlockPolyline(ed, scalebysymmetry, rotation, vec3dBetweenBtrOriginAndPosition, pl);
                         listNoneClosedPlines.Add(ptmpNewPl);
                         if(ptmpNewPl.NumberOfVertices == 2)
                         {
@@ -702,7 +702,7 @@ namespace garsarex
                 {
                     if (pl.Closed == true)
                     {
-                        Polyline ptmpNewPl = getdatabases(ed, scalebysymmetry, rotation, vec3dBetweenBtrOriginAndPosition, pl);
+                        Polyline ptmpNewPl = transformBlockPolyline(ed, scalebysymmetry, rotation, vec3dBetweenBtrOriginAndPosition, pl);
                         ptmpNewPl.Closed = true; //转换为新的多段线，前面SetClose方法不一下子起作用，这里再重新判断一次
                         listClosedPlines.Add(ptmpNewPl);
                         for (int i = 0; i < ptmpNewPl.NumberOfVertices; i++)
@@ -747,7 +747,7 @@ namespace garsarex
         //判断点是否在闭合多段线内部（暂时用于判断单体轴网是否在总图中）
         public bool pointInExtents(Point3d pt)
         {
-            if (pExLine == null || (!getclasses() && !getblocks()))
+            if (pExLine == null || (!isBuildingAxis() && !isBuildingSingle()))
                 return false;
             //1 行过程中需要扩展所代理的闭合和非闭合多段线
             //2 扩展其自身的提取出来的结果作为判定依据
@@ -771,7 +771,7 @@ namespace garsarex
 
         private GHCLENT createNearestCHDH(Database db, string dhtext, int textHeight, Point3d ghPt, List<GHCLENT> listDHs)
         {
-             if(!getclasses()&&!getblocks())
+             if(!isBuildingAxis()&&!isBuildingSingle())
                 return null;
 
             //判断最邻近点
@@ -782,7 +782,7 @@ namespace garsarex
                  if (pt.DistanceTo(ghPt) < mindis)
                  {
                      retGH = new GHCLENT(this.objId);
-                     retGH.getrobots(type_dwdh);
+                     retGH.setType(type_dwdh);
 
                      retGH.zh = this.zh;
                      retGH.position = pt;
@@ -828,11 +828,11 @@ namespace garsarex
 
         public GHCLENT createKZXCHDH(Database db, string dhtext, int textHeight, Point3d ghPt, List<GHCLENT> listDHs)
         {
-            if (!getchdhs())
+            if (!isKZX())
                 return null;
 
             GHCLENT retGH = new GHCLENT(this.objId);
-            retGH.getrobots(type_dwdh);
+            retGH.setType(type_dwdh);
 
             retGH.position = ghPt;
 
@@ -869,9 +869,9 @@ namespace garsarex
 
 
         //判断某点是否在多边形内
-        public bool getoffice(Point3d pt, double tol = 0.01)
+        public bool pointOnBuilding(Point3d pt, double tol = 0.01)
         {
-            if(!getclasses()&&!getlayers())
+            if(!isBuildingAxis()&&!isBuildingSingleAxis())
                 return false;
             foreach (Polyline pl in listClosedPlines)
             {
@@ -913,7 +913,7 @@ namespace garsarex
             return false;
         }
 
-        public void getcpus()
+        public void writeTag()
         {
             try
             {
@@ -921,7 +921,7 @@ namespace garsarex
 
                 string typetmp = type;
                 string codetmp = "";
-                getbrs(ref typetmp, ref codetmp, true);
+                convertTypeCode(ref typetmp, ref codetmp, true);
                 value.Add("666", codetmp);
                 if(!Tools.IsNullOrWhiteSpace(zh))
                     value.Add("zh", zh);
@@ -953,7 +953,7 @@ namespace garsarex
                     value.Add("axis", axis);
                 value.Add("comparedis", comparedis.ToString());
 
-                getzhss(objId, value);
+                writeTagFields(objId, value);
             }
             catch (Autodesk.AutoCAD.Runtime.Exception e)
             {
@@ -964,27 +964,27 @@ namespace garsarex
         {
             this.handleold = handlesrc;
             this.handlesrc = objId.Handle.ToString();
-            getcpus();
+            writeTag();
         }
 
         public void recoverHanldeSrc()
         {
             this.handlesrc = handleold;
-            getcpus();
+            writeTag();
         }
 
-        public void getgoods()
+        public void clearTag()
         {
             Dictionary<string, string> fieldValues = new Dictionary<string, string>();
             fieldValues.Add("666", "");
             fieldValues.Add("zh", "");
 
-            getzhss(objId, fieldValues);
+            writeTagFields(objId, fieldValues);
         }
 
         //code 2 type ?  true or type 2 code ? false
         //type是否已经确定
-        public static bool getbrs(ref string type, ref string code, bool type2code = true)
+        public static bool convertTypeCode(ref string type, ref string code, bool type2code = true)
         {
             if (type == null || code == null)
                 return false;
@@ -1033,11 +1033,11 @@ namespace garsarex
         }
         //在Xdata中是从code到type的转换
         //有时候输入和数据库中的背景不是一致的
-        public void getdoors()
+        public void readTag()
         {
             
             
-            Dictionary<string, string> fieldValues = getfeatures(objId);
+            Dictionary<string, string> fieldValues = readTagFields(objId);
             try
             {
 
@@ -1050,7 +1050,7 @@ namespace garsarex
                 {
                     string code = fieldValues["666"];
                     string type2 = "";
-                    getbrs(ref type2, ref code, false);
+                    convertTypeCode(ref type2, ref code, false);
                     type = type2;
                 }
                 if(fieldValues.ContainsKey("order"))
@@ -1125,7 +1125,7 @@ namespace garsarex
 
 
         //type = type_zh
-        public bool getroads()
+        public bool isZH()
         {
             if (type == type_zh)
             {
@@ -1153,7 +1153,7 @@ namespace garsarex
 
 
         //type = type_dim
-        public bool getstairs()
+        public bool isDim()
         {
             if (type == type_dim)
             {
@@ -1163,7 +1163,7 @@ namespace garsarex
         }
 
         //type = type_dimother
-        public bool gethouse()
+        public bool isDimOther()
         {
             if (type == type_dimother)
             {
@@ -1173,7 +1173,7 @@ namespace garsarex
         }
 
         //type = type_building_single_axis
-        public bool getlayers()
+        public bool isBuildingSingleAxis()
         {
             if (type == type_building_single_axis)
             {
@@ -1192,7 +1192,7 @@ namespace garsarex
         }
 
         //type = type_building_single_axis || type = type_building_single_out
-        public bool getblocks()
+        public bool isBuildingSingle()
         {
             if (type == type_building_single_axis || type == type_building_single_out)
             {
@@ -1204,7 +1204,7 @@ namespace garsarex
 
 
         //type = type_building_axis
-        public bool getclasses()
+        public bool isBuildingAxis()
         {
             if (type == type_building_axis)
             {
@@ -1214,7 +1214,7 @@ namespace garsarex
         }
         
         //type = type_originlocateline
-        public bool getnumbers()
+        public bool isOriginLocateLine()
         {
             if (type == type_originlocateline)
             {
@@ -1224,7 +1224,7 @@ namespace garsarex
         }
 
         //type = type_kzx
-        public bool getchdhs()
+        public bool isKZX()
         {
             if (type == type_kzx)
             {
@@ -1234,7 +1234,7 @@ namespace garsarex
         }
 
         //type = type_ydhx
-        public bool getghdhs()
+        public bool isYDHX()
         {
             if (type == type_ydhx)
             {
@@ -1245,7 +1245,7 @@ namespace garsarex
 
 
         //type = type_wqx
-        public bool getaxis()
+        public bool isWQX()
         {
             if (type == type_wqx)
             {
@@ -1254,7 +1254,7 @@ namespace garsarex
             return false;
         }
         //type = type_currentbuilding
-        public bool getfields()
+        public bool isCurrentBuilding()
         {
             if (type == type_currentbuilding)
             {
@@ -1274,7 +1274,7 @@ namespace garsarex
         }
 
         //type = type_asistprint
-        public bool getnames()
+        public bool isAsistPrint()
         {
             if (type == type_asistprint)
             {
@@ -1284,7 +1284,7 @@ namespace garsarex
         }
 
         //type = type_axis_pos
-        public bool getgardens()
+        public bool isAxisPos()
         {
             return type == type_axis_pos;
         }
@@ -1308,7 +1308,7 @@ namespace garsarex
         }
 
         
-        public void getrobots(string t)
+        public void setType(string t)
         {
             type = t;
 
@@ -1344,7 +1344,7 @@ namespace garsarex
             if (classType != gh.classType)
                 return false;
 
-            if (gh.getroads())
+            if (gh.isZH())
             {
                 if (text != gh.text)
                     return false;
@@ -1397,7 +1397,7 @@ namespace garsarex
         }
 
         //获取闭合多段线中前后均为直线段的顶点
-        public static List<Point3d> getapplication(Polyline pl)
+        public static List<Point3d> getPolylineLineJD(Polyline pl)
         {
             var PointList = new List<Point3d>();
             if (pl == null || pl.NumberOfVertices < 3 || pl.Closed == false)
@@ -1421,11 +1421,11 @@ namespace garsarex
         }
 
 
-        public static List<Point3d> getspeed(Polyline pl)
+        public static List<Point3d> getLocatePoints(Polyline pl)
         {
             var plist = new List<Point3d>();
             plist.AddRange(getPolylineArcJD(pl));
-            plist.AddRange(getapplication(pl));
+            plist.AddRange(getPolylineLineJD(pl));
 
             return plist;
         }
@@ -1488,7 +1488,7 @@ namespace garsarex
             return retList;
         }
 
-        public static String pushlayers(Point2d pt0, Point2d pt1)
+        public static String getDirection(Point2d pt0, Point2d pt1)
         {
             string direction = "";
             Vector2d vd1 = pt1 - pt0;
@@ -1544,7 +1544,7 @@ namespace garsarex
         }
 
         //将多个字段写入图元的扩展数据
-        private static void getzhss(ObjectId objId, Dictionary<string, string> fv)
+        private static void writeTagFields(ObjectId objId, Dictionary<string, string> fv)
         {
             string result = "";
             foreach (string key in fv.Keys)
@@ -1568,7 +1568,7 @@ namespace garsarex
             }
         }
 
-        private static Dictionary<string, string> getfeatures(ObjectId objId)
+        private static Dictionary<string, string> readTagFields(ObjectId objId)
         {
             Dictionary<string, string> retXdData = new Dictionary<string, string>();
             try

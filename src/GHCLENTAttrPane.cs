@@ -38,7 +38,7 @@ namespace garsarex
             for (int i = 0; ; i++)
             {
                 string type = "", code = i.ToString();
-                if (!GHCLENT.getbrs(ref type, ref code, false))
+                if (!GHCLENT.convertTypeCode(ref type, ref code, false))
                     break;
                 comboBoxType.Items.Add(type);
             }
@@ -116,7 +116,7 @@ namespace garsarex
         {
             ids = objIds ?? new ObjectId[0];
             multi = true;
-            List<GHCLENT> ents = ids.Select(id => { GHCLENT gh = new GHCLENT(id); gh.getdoors(); return gh; }).ToList();
+            List<GHCLENT> ents = ids.Select(id => { GHCLENT gh = new GHCLENT(id); gh.readTag(); return gh; }).ToList();
             Func<Func<GHCLENT, string>, string> same = f => ents.Select(f).Distinct().Count() == 1 ? f(ents[0]) : "";
             show("选中" + ids.Length + "个实体", same(x => x.type), same(x => x.zh), same(x => x.dh), same(x => x.explain), same(x => x.axis));
         }
@@ -134,13 +134,13 @@ namespace garsarex
                     foreach (ObjectId id in ids)
                     {
                         GHCLENT gh = new GHCLENT(id);
-                        gh.getdoors();
+                        gh.readTag();
                         if (changed(comboBoxType)) gh.type = comboBoxType.Text;
                         if (!multi && changed(comboBoxZH)) gh.zh = comboBoxZH.Text;
                         if (changed(textBoxDH)) gh.dh = textBoxDH.Text;
                         if (changed(textBoxExplain)) gh.explain = textBoxExplain.Text;
                         if (changed(textBoxAxis)) gh.axis = textBoxAxis.Text;
-                        gh.getcpus();
+                        gh.writeTag();
                     }
                     tr.Commit();
                 }
@@ -151,8 +151,8 @@ namespace garsarex
                     return;
                 }
                 GHCLENT ent = new GHCLENT(ids[0]);
-                ent.pushzhs();
-                ent.getdoors();
+                ent.readEntity();
+                ent.readTag();
                 updateAttrPane(ent, null);
             }
         }

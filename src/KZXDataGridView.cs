@@ -3,7 +3,7 @@
  * active drawing in step. updateDataGridView stores the list in the static kzxs and binds a
  * projection of it, so grid row i always stands for kzxs[i], and the selection and removal
  * handlers rely on that match. Selecting rows sends their ObjectIds to the editor as the implied
- * selection. Removal calls getgoods on each chosen item, drops it from the list and rebinds.
+ * selection. Removal calls clearTag on each chosen item, drops it from the list and rebinds.
  */
 using System;
 using System.Collections.Generic;
@@ -153,11 +153,11 @@ namespace garsarex
                     for (int i = selectedIndices.Count - 1; i >= 0; i--)
                     {
                         int removeIndex = selectedIndices[i];
-                        // Indices outside the list are skipped; each remaining item calls getgoods
+                        // Indices outside the list are skipped; each remaining item calls clearTag
                         // before it leaves the list.
                         if (removeIndex >= 0 && removeIndex < kzxs.Count)
                         {
-                            kzxs[removeIndex].getgoods();
+                            kzxs[removeIndex].clearTag();
                             
                             kzxs.RemoveAt(removeIndex);
                         }

@@ -139,8 +139,8 @@ namespace garsarex
       if (!hasFound || doc == null)
       { return; }
       List<GHCLENT> les = ghcl6.sortpolylines(doc.Database);
-      this.listzhs = les.FindAll(x => x.getroads());
-      this.listbds = les.FindAll(x => x.getclasses());
+      this.listzhs = les.FindAll(x => x.isZH());
+      this.listbds = les.FindAll(x => x.isBuildingAxis());
       int zhpindex = -1;
       foreach (GHCLENT en in listzhs)
       {

@@ -46,7 +46,7 @@ namespace garsarex
         private Button btnAddZH;
         private Button btnDelZH;
         /// <summary>
-        /// Shows the entities of the picked label for which getblocks() holds, with their area;
+        /// Shows the entities of the picked label for which isBuildingSingle() holds, with their area;
         /// read-only because it is bound to anonymous objects.
         /// </summary>
         private DataGridView dataGridViewBuilding;
@@ -65,7 +65,7 @@ namespace garsarex
         private Button buttonRefresh;
         private Label label3;
         /// <summary>
-        /// Entities of the picked label for which getclasses() holds.
+        /// Entities of the picked label for which isBuildingAxis() holds.
         /// </summary>
         private DataGridView dataGridViewZTBD;
         private Button buttonDelAllZH;
@@ -233,14 +233,14 @@ namespace garsarex
         }
 
         /// <summary>
-        /// Splits the given entities into two grids: those for which getclasses() holds go to
-        /// dataGridViewZTBD, and those for which getblocks() holds go to dataGridViewBuilding. An
+        /// Splits the given entities into two grids: those for which isBuildingAxis() holds go to
+        /// dataGridViewZTBD, and those for which isBuildingSingle() holds go to dataGridViewBuilding. An
         /// entity passing both tests shows in both grids. Area is printed with three decimals, so
         /// 123.45678 becomes "123.457".
         /// </summary>
         void updateBuildingDataGridView(List<GHCLENT> listBuildings)
         {
-            List<GHCLENT> listGoods = listBuildings.FindAll(x => x.getclasses());
+            List<GHCLENT> listGoods = listBuildings.FindAll(x => x.isBuildingAxis());
             var resultGoods = listGoods.Select(
                 bd => new
                 {
@@ -257,7 +257,7 @@ namespace garsarex
             dataGridViewZTBD.ClearSelection();
             dataGridViewZTBD.Columns["ObjectID"].Visible = false;
 
-            List<GHCLENT> listResult = listBuildings.FindAll(x => x.getblocks());
+            List<GHCLENT> listResult = listBuildings.FindAll(x => x.isBuildingSingle());
             var result = listResult.Select(
                 bd => new
                 {
@@ -486,7 +486,7 @@ namespace garsarex
                                 }
                                 lg.DowngradeOpen();
                             }
-                            dim.getcpus();
+                            dim.writeTag();
                             //提交事务
                             acTrans.Commit();
                             // The implied selection is emptied and then set to this dimension
@@ -572,11 +572,11 @@ namespace garsarex
 
 
         /// <summary>
-        /// Scans every model-space entity, wraps each in a GHCLENT and calls getdoors. Among those
+        /// Scans every model-space entity, wraps each in a GHCLENT and calls readTag. Among those
         /// with a non-blank type, it selects an entity when its zh equals the label's zh and
-        /// getroads, isDH or getblocks holds, or when getstairs holds and dim1 or dim2 equals the
-        /// label's zh. With andbuilding_axis true, same-zh entities for which getroads or
-        /// getclasses holds are added as well. Cost grows with the number of entities in model
+        /// isZH, isDH or isBuildingSingle holds, or when isDim holds and dim1 or dim2 equals the
+        /// label's zh. With andbuilding_axis true, same-zh entities for which isZH or
+        /// isBuildingAxis holds are added as well. Cost grows with the number of entities in model
         /// space.
         /// </summary>
         public static void SelectZHrelated(GHCLENT zh, bool andbuilding_axis = false)
@@ -624,10 +624,10 @@ namespace garsarex
                 {
                     foreach (Entity ent in ents)
                     {
-                        // getdoors runs before type, zh, dim1 and dim2 are read, because all the
+                        // readTag runs before type, zh, dim1 and dim2 are read, because all the
                         // tests below depend on those fields.
                         GHCLENT ghcl = new GHCLENT(ent.ObjectId);
-                        ghcl.getdoors();
+                        ghcl.readTag();
                         if (!Tools.IsNullOrWhiteSpace(ghcl.type))
                         {
                             if (andbuilding_axis)
@@ -635,7 +635,7 @@ namespace garsarex
                                 //构面和轴线
                                 if (ghcl.zh == zh.zh)
                                 {
-                                    if (ghcl.getroads() || ghcl.getclasses())
+                                    if (ghcl.isZH() || ghcl.isBuildingAxis())
                                     {
                                         objs.Add(ent.ObjectId);
                                     }
@@ -644,13 +644,13 @@ namespace garsarex
                             //如果与当前幢号相同，构面线，文字，点
                             if (ghcl.zh == zh.zh)
                             {
-                                if (ghcl.getroads() || ghcl.isDH() || ghcl.getblocks())
+                                if (ghcl.isZH() || ghcl.isDH() || ghcl.isBuildingSingle())
                                 {
                                     objs.Add(ent.ObjectId);
                                 }
                             }
                             //含有当前幢号的距离标注
-                            if (ghcl.getstairs())
+                            if (ghcl.isDim())
                             {
                                 if (ghcl.dim1 == zh.zh || ghcl.dim2 == zh.zh)
                                 {
@@ -791,7 +791,7 @@ namespace garsarex
         /// Removes the selected labels. For each one it calls ghcl6.removeFromGroup with the shared
         /// group name and with the label's handle string, then drops the label from the implied
         /// selection. It calls ghcl6.untagZHEntities when no other label has the same text, then calls
-        /// getgoods. Finally the remaining labels are renumbered and getcpus is called on each. The
+        /// clearTag. Finally the remaining labels are renumbered and writeTag is called on each. The
         /// grid allows one selected row, so a single label is removed and the row now at its
         /// position is selected.
         /// </summary>
@@ -854,7 +854,7 @@ namespace garsarex
                     {
                         ghcl6.untagZHEntities(db, gh.text);
                     }
-                    gh.getgoods();
+                    gh.clearTag();
                     zhs.RemoveAt(idx);
                 }
                 // Orders are reassigned from list position, so orders 1, 2 and 4 left after a
@@ -862,7 +862,7 @@ namespace garsarex
                 for (int i = 0; i < zhs.Count; i++)
                 {
                     zhs[i].order = i + 1;
-                    zhs[i].getcpus();
+                    zhs[i].writeTag();
                 }
                 trans.Commit();
             }
@@ -1097,7 +1097,7 @@ namespace garsarex
         /// <summary>
         /// Uses the row of the last selected cell as an index into zhs. It zooms first, which
         /// refills the detail grids, then selects the label's related entities, including those for
-        /// which getroads or getclasses holds.
+        /// which isZH or isBuildingAxis holds.
         /// </summary>
         void dataGridViewZH_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         { 
@@ -1281,10 +1281,10 @@ namespace garsarex
                         for (int i = 0; i < lstZHOldToNew.Count; i++)
                         {
                             lstZHOldToNew[i].order += 1;
-                            lstZHOldToNew[i].getcpus();
+                            lstZHOldToNew[i].writeTag();
                         }
                         zh.order = newOrder;
-                        zh.getcpus();
+                        zh.writeTag();
                     }
                     else
                     {
@@ -1296,14 +1296,14 @@ namespace garsarex
                         for (int i = 0; i < lstZHOldToNew.Count; i++)
                         {
                             lstZHOldToNew[i].order -= 1;
-                            lstZHOldToNew[i].getcpus();
+                            lstZHOldToNew[i].writeTag();
                         }
                         if (newOrder > zhs.Count)
                         {
                             newOrder = zhs.Count;
                         }
                         zh.order = newOrder;
-                        zh.getcpus();
+                        zh.writeTag();
                     }
                     // Sorting by order restores the match between zhs index and grid row before
                     // the grid is rebuilt.
@@ -1352,7 +1352,7 @@ namespace garsarex
                     zh.text = newZH;
                     zh.zh = newZH;
 
-                    zh.getcpus();
+                    zh.writeTag();
 
                     try
                     {
@@ -1508,13 +1508,13 @@ namespace garsarex
                     {
                         ghcl6.untagZHEntities(db, gh.text);
                     }
-                    gh.getgoods();
+                    gh.clearTag();
                     zhs.RemoveAt(idx);
                 }
                 for (int i = 0; i < zhs.Count; i++)
                 {
                     zhs[i].order = i + 1;
-                    zhs[i].getcpus();
+                    zhs[i].writeTag();
                 }
                 trans.Commit();
             }
@@ -1537,7 +1537,7 @@ namespace garsarex
 
         /// <summary>
         /// Uses the clicked row index directly. It zooms and refills the detail grids, then selects
-        /// related entities without the getclasses extras that a double-click adds.
+        /// related entities without the isBuildingAxis extras that a double-click adds.
         /// </summary>
         void dataGridViewZH_RowHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
@@ -1578,8 +1578,8 @@ namespace garsarex
 
         /// <summary>
         /// For a 比对距离 edit, rounds the entered text to three decimals (12.34567 becomes 12.346). It
-        /// builds a GHCLENT from the row's ObjectID and calls getdoors on it, then stores the value
-        /// in comparedis and calls getcpus, all inside a transaction. Text that is not a number
+        /// builds a GHCLENT from the row's ObjectID and calls readTag on it, then stores the value
+        /// in comparedis and calls writeTag, all inside a transaction. Text that is not a number
         /// puts the stored value back in the cell.
         /// </summary>
         void dataGridViewDIM_CellEndEdit(object sender, DataGridViewCellEventArgs e)
@@ -1600,11 +1600,11 @@ namespace garsarex
                     }
                     else
                     {
-                        dim.getdoors();
+                        dim.readTag();
                         if (isNumber)
                         {
                             dim.comparedis = currentD;
-                            dim.getcpus();
+                            dim.writeTag();
                         }
                         else
                         {

@@ -36,7 +36,7 @@ namespace garsarex
                     {
                         Utils.SetApplicationStatusBarProgressMeter(jd++ * 100 / lblks.Count);
                         var gent = new GHCLENT(br.ObjectId);
-                        gent.getdoors();
+                        gent.readTag();
                         var currzh = gent.zh;
                         if (br != null)
                         {
@@ -163,12 +163,12 @@ namespace garsarex
                                                in LinqToCAD.GetEntsInModelSpace<BlockReference>(d)
                                                where b.LayerId == noprintlayer
                                                select b.ObjectId).ToList();
-                                    yzc.getdoors();
+                                    yzc.readTag();
                                     if (Tools.IsNullOrWhiteSpace(yzc.axis) || oia.Count < noms + 1)
                                     {
                                         yzc.axis = "has";
                                         yzc.type = Tools.IsNullOrWhiteSpace(yzc.type) ? GHCLENT.type_building_axis : yzc.type;
-                                        yzc.getcpus();
+                                        yzc.writeTag();
                                         foreach (BlockReference blockobj in blkAxis)
                                         {
                                             string axisnum = "";
@@ -182,10 +182,10 @@ namespace garsarex
                                             }
                                             //GET实际轴线信息
                                             var zx = new GHCLENT(blockobj.ObjectId);//获取轴线的属性
-                                            zx.getdoors();
+                                            zx.readTag();
                                             zx.axis = axisnum;
                                             zx.type = GHCLENT.type_axis_pos;
-                                            zx.getcpus();
+                                            zx.writeTag();
 
                                             //插入轴线演示图
                                             BlockReference block1 = blockobj.Clone() as BlockReference;
@@ -201,8 +201,8 @@ namespace garsarex
                                             zx2.type = GHCLENT.type_axis_pos;
                                             zx2.axis = axisnum;
                                             zx2.zh = currzh;
-                                            zx2.getdoors();
-                                            zx2.getcpus();
+                                            zx2.readTag();
+                                            zx2.writeTag();
                                             noms++;
                                         }
                                         foreach (var l in lxpf)
@@ -238,10 +238,10 @@ namespace garsarex
                                                         if (Tools.IsNullOrWhiteSpace(axisname))
                                                             continue;
                                                         var zx = new GHCLENT(l.ObjectId);//获取轴线的属性
-                                                        zx.getdoors();
+                                                        zx.readTag();
                                                         zx.type = GHCLENT.type_building_axis;
                                                         zx.axis = axisname;
-                                                        zx.getcpus();
+                                                        zx.writeTag();
                                                         //GET实际轴线信息
                                                         var blockobj = l.Clone() as Line;
                                                         blockobj.TransformBy(Matrix3d.Scaling(bs, blkbp));//按图块自己插入比例
@@ -254,10 +254,10 @@ namespace garsarex
                                                         d.AddToModelSpace(blockobj);
 
                                                         var zx2 = new GHCLENT(blockobj.ObjectId);
-                                                        zx2.getdoors();
+                                                        zx2.readTag();
                                                         zx2.type = GHCLENT.type_building_axis;
                                                         zx2.zh = currzh;
-                                                        zx2.getcpus();
+                                                        zx2.writeTag();
                                                         gs.Add(zx2);
                                                         break;
                                                     }
@@ -312,10 +312,10 @@ namespace garsarex
                                         {
                                             //插入圆轴线轴号名（GHCLENT）
                                             var zx = new GHCLENT(c.ObjectId);
-                                            zx.getdoors();
+                                            zx.readTag();
                                             zx.type = GHCLENT.type_axis_pos;
                                             zx.axis = axnm.First().TextString;
-                                            zx.getcpus();
+                                            zx.writeTag();
                                             referCircle.Add(c);
                                         }
                                     }
@@ -376,12 +376,12 @@ namespace garsarex
                                                in LinqToCAD.GetEntsInModelSpace<Circle>(d)
                                                where b.LayerId == noprintlayer
                                                select b.ObjectId).ToList();
-                                    yzc.getdoors();
+                                    yzc.readTag();
                                     if (Tools.IsNullOrWhiteSpace(yzc.axis) || oia.Count < noms + 1)
                                     {
                                         yzc.axis = "has";
                                         yzc.type = Tools.IsNullOrWhiteSpace(yzc.type) ? GHCLENT.type_building_axis : yzc.type;
-                                        yzc.getcpus();
+                                        yzc.writeTag();
                                         foreach (Circle c in referCircle)
                                         {
                                             //插入轴线演示图
@@ -401,15 +401,15 @@ namespace garsarex
                                             text.HorizontalMode = TextHorizontalMode.TextMid;
                                             text.AlignmentPoint = text.Position;
                                             var zx = new GHCLENT(c.ObjectId);
-                                            zx.getdoors();
+                                            zx.readTag();
                                             text.TextString = zx.axis;
                                             d.AddToModelSpace(text);
                                             var zx2 = new GHCLENT(text.ObjectId);
-                                            zx2.getdoors();
+                                            zx2.readTag();
                                             zx2.type = GHCLENT.type_axis_pos;
                                             zx2.axis = zx.axis;
                                             zx2.zh = currzh;
-                                            zx2.getcpus();
+                                            zx2.writeTag();
                                             noms++;
                                         }
                                         foreach (var l in lxpf)
@@ -441,13 +441,13 @@ namespace garsarex
                                                         blockobj.LayerId = noprintlayer;
                                                         d.AddToModelSpace(blockobj);
                                                         var update = new GHCLENT(cr.ObjectId);
-                                                        update.getdoors();
+                                                        update.readTag();
                                                         var zx = new GHCLENT(blockobj.ObjectId);
-                                                        zx.getdoors();
+                                                        zx.readTag();
                                                         zx.type = GHCLENT.type_building_axis;
                                                         zx.axis = update.axis;
                                                         zx.zh = currzh;
-                                                        zx.getcpus();
+                                                        zx.writeTag();
                                                         gs.Add(zx);
                                                         break;
                                                     }
@@ -515,7 +515,7 @@ namespace garsarex
                                             {
                                                 l.LayerId = noprintlayer;
                                                 d.AddToModelSpace(l);
-                                                new GHCLENT(l.ObjectId) { type = GHCLENT.type_building_axis, axis = axisname, zh = currzh }.getcpus();
+                                                new GHCLENT(l.ObjectId) { type = GHCLENT.type_building_axis, axis = axisname, zh = currzh }.writeTag();
                                                 for (int i = zgd.Count - 1; i > -1; i--)
                                                 {
                                                     var tmpline = zgd[i].line;

@@ -106,10 +106,10 @@ namespace garsarex
                         nbr.LayerId = noprintlayer;
                         db.AddToModelSpace(nbr);
                         GHCLENT data = new GHCLENT(nbr.ObjectId);
-                        data.getdoors();
+                        data.readTag();
                         data.axis = tempText;
                         data.type = GHCLENT.type_axis_pos;
-                        data.getcpus();
+                        data.writeTag();
 
 
                         removeLimit++;
@@ -161,10 +161,10 @@ namespace garsarex
                                         newposLine.LayerId = noprintlayer;
                                         db.AddToModelSpace(newposLine);
                                         GHCLENT data = new GHCLENT(newposLine.ObjectId);
-                                        data.getdoors();
+                                        data.readTag();
                                         data.type = GHCLENT.type_building_axis;
                                         data.axis = tt;
-                                        data.getcpus();
+                                        data.writeTag();
                                         outDT.Add(data);
 
                                         break;
@@ -209,10 +209,10 @@ namespace garsarex
                                 ccN.LayerId = noprintlayer;
                                 db.AddToModelSpace(ccN);
                                 GHCLENT data = new GHCLENT(ccN.ObjectId);
-                                data.getdoors();
+                                data.readTag();
                                 data.type = GHCLENT.type_axis_pos;
                                 data.axis = textList.First().TextString;
-                                data.getcpus();
+                                data.writeTag();
                                 circleTemp1.Add(ccN);
                                 DBText dbtN = new DBText();
                                 dbtN.LayerId = noprintlayer;
@@ -224,10 +224,10 @@ namespace garsarex
                                 dbtN.TextString = data.axis;
                                 db.AddToModelSpace(dbtN);
                                 GHCLENT data1 = new GHCLENT(dbtN.ObjectId);
-                                data1.getdoors();
+                                data1.readTag();
                                 data1.type = GHCLENT.type_axis_pos;
                                 data1.axis = data.axis;
-                                data1.getcpus();
+                                data1.writeTag();
                                 removeLimit++;
                             }
 
@@ -272,12 +272,12 @@ namespace garsarex
                                             newposLine.LayerId = noprintlayer;
                                             db.AddToModelSpace(newposLine);
                                             GHCLENT data = new GHCLENT(bitem2.ObjectId);
-                                            data.getdoors();
+                                            data.readTag();
                                             GHCLENT datanew = new GHCLENT(newposLine.ObjectId);
-                                            datanew.getdoors();
+                                            datanew.readTag();
                                             datanew.type = GHCLENT.type_building_axis;
                                             datanew.axis = data.axis;
-                                            datanew.getcpus();
+                                            datanew.writeTag();
                                             outDT.Add(datanew);
 
 
@@ -351,7 +351,7 @@ namespace garsarex
                                 GHCLENT data = new GHCLENT(newLine.ObjectId);
                                 data.type = GHCLENT.type_building_axis;
                                 data.axis = axisname;
-                                data.getcpus();
+                                data.writeTag();
                                 for (int i = p.Count - 1; i > -1; i--)
                                 {
                                     Line lp = p[i].l;

@@ -57,7 +57,7 @@ namespace garsarex
                 foreach (Polyline pl in pls)
                 {
                     GHCLENT de = new GHCLENT(pl.ObjectId);
-                    de.getdoors();
+                    de.readTag();
                     if (de.type == GHCLENT.type_building_single_extent)
                     {
                         bldr.Add(de);
@@ -77,12 +77,12 @@ namespace garsarex
 
 
                                 GHCLENT de = new GHCLENT(ah.ObjectId);
-                                de.getdoors();
+                                de.readTag();
 
                                 if (de.zh.IsNullOrWhiteSpace())
                                 {
                                     de.zh = geh.zh;
-                                    de.getcpus();
+                                    de.writeTag();
                                     writtenaxis++;
                                 }
                             }
@@ -225,8 +225,8 @@ namespace garsarex
                         if (b != null)
                         {
                             GHCLENT de = new GHCLENT(b.ObjectId);
-                            de.pushzhs();
-                            de.getdoors();
+                            de.readEntity();
+                            de.readTag();
                             if (!b.IsWriteEnabled) b.UpgradeOpen();
                             if (b.ColorIndex != 200)
                             {
@@ -366,7 +366,7 @@ namespace garsarex
                     foreach (Entity b in lists)
                     {
                         GHCLENT de = new GHCLENT(b.ObjectId);
-                        de.getdoors();
+                        de.readTag();
                         if (de.type.IsNullOrWhiteSpace())
                         {
 
@@ -417,7 +417,7 @@ namespace garsarex
                     foreach (AlignedDimension adi in dims)
                     {
                         GHCLENT de = new GHCLENT(adi.ObjectId);
-                        de.getdoors();
+                        de.readTag();
                         if (de.dimpos.IsNullOrWhiteSpace())
                         {
                             ads.Add(adi);

@@ -54,8 +54,8 @@ namespace garsarex
                         foreach (Line ln in lines)
                         {
                             GHCLENT ghclent = new GHCLENT(ln.ObjectId);
-                            ghclent.getdoors();
-                            if (ghclent.getnumbers())
+                            ghclent.readTag();
+                            if (ghclent.isOriginLocateLine())
                             {
                                 if (!Tools.IsNullOrWhiteSpace(ghclent.axis))
                                 {
@@ -74,7 +74,7 @@ namespace garsarex
                                 if (targetLine != null)
                                 {
                                     GHCLENT ghclent_target = new GHCLENT(targetLine.ObjectId);
-                                    ghclent_target.getdoors();
+                                    ghclent_target.readTag();
                                     var lines_all = (from b in LinqToCAD.GetEntsInModelSpace<Line>(db)
                                                      select b).ToList();
                                     if (lines_all.Count > 0)
@@ -83,8 +83,8 @@ namespace garsarex
                                         foreach (Line l in lines_all)
                                         {
                                             GHCLENT gl = new GHCLENT(l.ObjectId);
-                                            gl.getdoors();
-                                            if (gl.getclasses() && gl.axis == ghclent_target.axis)
+                                            gl.readTag();
+                                            if (gl.isBuildingAxis() && gl.axis == ghclent_target.axis)
                                             {
                                                 ln_source = l;
                                                 if (ghclent_target.zh == gl.zh)
@@ -257,7 +257,7 @@ namespace garsarex
                         ghcl_dwdh.type = GHCLENT.type_dwdh;
                         ghcl_dwdh.xx = dr["X"].ToString();
                         ghcl_dwdh.yy = dr["Y"].ToString();
-                        ghcl_dwdh.getcpus();
+                        ghcl_dwdh.writeTag();
                         cnt++;
                     }
                     ed.WriteMessage("\n共" + dt.Rows.Count.ToString() + "条记录；成功展点" + cnt.ToString() + "个。");

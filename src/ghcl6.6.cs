@@ -92,7 +92,7 @@ namespace garsarex
                         if (ent == null) continue;
                         addToGroup(db, auxiliary.text, id);
                         GHCLENT temp = new GHCLENT(id);
-                        temp.getrobots(GHCLENT.type_building_axis);
+                        temp.setType(GHCLENT.type_building_axis);
                         temp.zh = auxiliary.text;
                         Type type = ent.GetType();
                         if (type == typeof(Polyline) || type == typeof(DBText) || type == typeof(Line) || type == typeof(Autodesk.AutoCAD.DatabaseServices.Circle))
@@ -174,9 +174,9 @@ namespace garsarex
                                 {
                                     selectids.Add(id);
                                     GHCLENT temp = new GHCLENT(id);
-                                    temp.getrobots(GHCLENT.type_building_single_axis);
+                                    temp.setType(GHCLENT.type_building_single_axis);
                                     temp.zh = auxiliary.text;
-                                    temp.getcpus();
+                                    temp.writeTag();
                                     addToGroup(db, ZHTreeView.getGroupNameFromZHList(auxiliary.text), id);
                                     addToGroup(db, blockname, id);
                                 }
@@ -275,11 +275,11 @@ namespace garsarex
                     foreach (ObjectId entId in btr)
                     {
                         GHCLENT clent = new GHCLENT((trans.GetObject(entId, OpenMode.ForRead) as Entity).ObjectId);
-                        clent.getdoors();
+                        clent.readTag();
                         if (!clent.type.IsNullOrWhiteSpace())
                         {
                             rowno++;
-                            clent.pushzhs();
+                            clent.readEntity();
                             result.Add(clent);
                         }
                     }
@@ -310,10 +310,10 @@ namespace garsarex
                     foreach (Entity ent in ents)
                     {
                         GHCLENT clent = new GHCLENT(ent.ObjectId);
-                        clent.getdoors();
+                        clent.readTag();
                         if (!clent.type.IsNullOrWhiteSpace())
                         {
-                            if (clent.getroads() || clent.isDH() || clent.getblocks() || clent.getstairs() || clent.gethouse() || clent.getchdhs() || clent.getnames() || clent.getghdhs() || clent.isnoprint() || clent.getfields() || clent.getgardens() || clent.getaxis()|| (clent.getclasses() && ent.GetType() == typeof(Line)))
+                            if (clent.isZH() || clent.isDH() || clent.isBuildingSingle() || clent.isDim() || clent.isDimOther() || clent.isKZX() || clent.isAsistPrint() || clent.isYDHX() || clent.isnoprint() || clent.isCurrentBuilding() || clent.isAxisPos() || clent.isWQX()|| (clent.isBuildingAxis() && ent.GetType() == typeof(Line)))
                                 selections.Add(ent.ObjectId);
                         }
                     }
@@ -340,7 +340,7 @@ namespace garsarex
                     foreach (Entity ent in ents)
                     {
                         GHCLENT clent = new GHCLENT(ent.ObjectId);
-                        clent.getdoors();
+                        clent.readTag();
                         if (!clent.type.IsNullOrWhiteSpace())
                         {
                                 selections.Add(ent.ObjectId);
@@ -369,7 +369,7 @@ namespace garsarex
                     foreach (Entity ent in ents)
                     {
                         GHCLENT clent = new GHCLENT(ent.ObjectId);
-                        clent.getdoors();
+                        clent.readTag();
                         if (!clent.type.IsNullOrWhiteSpace())
                         {
                             selections.Add(ent.ObjectId);
@@ -422,12 +422,12 @@ namespace garsarex
                     foreach (Entity ent in ents)
                     {
                         GHCLENT clent = new GHCLENT(ent.ObjectId);
-                        clent.getdoors();
+                        clent.readTag();
                         if (clent.type.IsNullOrWhiteSpace())
                             continue;
-                        if (!(clent.getroads() || clent.getchdhs() || clent.getstairs() || clent.getblocks() || clent.isDH() || clent.getnames() || clent.getghdhs() || clent.isnoprint() || clent.getfields() || clent.getgardens()))
+                        if (!(clent.isZH() || clent.isKZX() || clent.isDim() || clent.isBuildingSingle() || clent.isDH() || clent.isAsistPrint() || clent.isYDHX() || clent.isnoprint() || clent.isCurrentBuilding() || clent.isAxisPos()))
                             continue;
-                        clent.pushzhs();
+                        clent.readEntity();
                         list1.Add(clent);
                     }
                 }
@@ -515,7 +515,7 @@ namespace garsarex
                     foreach (Entity ent in ents)
                     {
                         GHCLENT clent = new GHCLENT(ent.ObjectId);
-                        clent.getdoors();
+                        clent.readTag();
                         if (clent.type == GHCLENT.type_dwdh)
                         {
                             selections.Add(ent.ObjectId);

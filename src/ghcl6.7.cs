@@ -37,10 +37,10 @@ namespace garsarex
                     foreach (BlockReference ent in allbks)
                     {
                         GHCLENT cent = new GHCLENT(ent.ObjectId);
-                        cent.getdoors();
+                        cent.readTag();
                         if (cent.type == GHCLENT.type_dwdh)
                         {
-                            cent.pushzhs();
+                            cent.readEntity();
                             dhs.Add(cent);
                         }
                     }
@@ -71,10 +71,10 @@ namespace garsarex
                     foreach (BlockReference ent in allbks)
                     {
                         GHCLENT cent = new GHCLENT(ent.ObjectId);
-                        cent.getdoors();
+                        cent.readTag();
                         if (cent.type == GHCLENT.type_dwdh)
                         {
-                            cent.pushzhs();
+                            cent.readEntity();
                             dhs.Add(cent);
                         }
                     }
@@ -262,8 +262,8 @@ namespace garsarex
                     cent.dh = dh;
                     cent.zh = zh;
                     cent.position = pt;
-                    cent.getrobots(GHCLENT.type_dwdh);
-                    cent.getcpus();
+                    cent.setType(GHCLENT.type_dwdh);
+                    cent.writeTag();
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception ex)
                 {
@@ -333,10 +333,10 @@ namespace garsarex
                     foreach (DBText ent in alltxts)
                     {
                         GHCLENT cent = new GHCLENT(ent.ObjectId);
-                        cent.getdoors();
+                        cent.readTag();
                         if (cent.type == GHCLENT.type_zh)
                         {
-                            cent.pushzhs();
+                            cent.readEntity();
                             listZHs.Add(cent);
                         }
                     }
@@ -368,14 +368,14 @@ namespace garsarex
                             if (ent.Layer.ToUpper() == GHCLENT.layer_dw_noprint.ToUpper())
                             {
                                 GHCLENT cent = new GHCLENT(ent.ObjectId);
-                                cent.getdoors();
-                                if (cent.getclasses() && !cent.axis.IsNullOrWhiteSpace())
+                                cent.readTag();
+                                if (cent.isBuildingAxis() && !cent.axis.IsNullOrWhiteSpace())
                                 {
 
-                                    cent.pushzhs();
+                                    cent.readEntity();
                                     if (ent.GetType() == typeof(BlockReference))
                                     {
-                                        cent.pushnames(ed);
+                                        cent.readBlock(ed);
                                     }
                                     axiss.Add(cent);
                                 }
@@ -409,13 +409,13 @@ namespace garsarex
                     foreach (Entity ent in allents)
                     {
                         GHCLENT cent = new GHCLENT(ent.ObjectId);
-                        cent.getdoors();
-                        if (cent.getclasses() || cent.getblocks())
+                        cent.readTag();
+                        if (cent.isBuildingAxis() || cent.isBuildingSingle())
                         {
-                            cent.pushzhs();
+                            cent.readEntity();
                             if (ent.GetType() == typeof(BlockReference))
                             {
-                                cent.pushnames(ed);
+                                cent.readBlock(ed);
                             }
                             axis.Add(cent);
                         }
@@ -475,7 +475,7 @@ namespace garsarex
                             attris.Add("ZH", alayer.text);
                             BlockTools.UpdateAttributesInBlock(adh.objId, attris);
                             adh.dh = dh.ToString();
-                            adh.getcpus();
+                            adh.writeTag();
                             dh++;
 
                         }
@@ -491,7 +491,7 @@ namespace garsarex
                         attris.Add("ZH", adh.zh);
                         BlockTools.UpdateAttributesInBlock(adh.objId, attris);
                         adh.dh = dh.ToString();
-                        adh.getcpus();
+                        adh.writeTag();
                         dh++;
                     }
                 }
@@ -520,10 +520,10 @@ namespace garsarex
                     foreach (Entity ent in allents)
                     {
                         GHCLENT cent = new GHCLENT(ent.ObjectId);
-                        cent.getdoors();
+                        cent.readTag();
                         if (!cent.type.IsNullOrWhiteSpace() && !cent.explain.IsNullOrWhiteSpace())
                         {
-                            cent.pushzhs();
+                            cent.readEntity();
                             lis.Add(cent);
                         }
                     }
@@ -578,9 +578,9 @@ namespace garsarex
                         Tools.AddToModelSpace(db, text);
 
                         GHCLENT ahz = new GHCLENT(text.ObjectId);
-                        ahz.getdoors();
+                        ahz.readTag();
                         ahz.type = GHCLENT.type_asistprint;
-                        ahz.getcpus();
+                        ahz.writeTag();
                     }
                 }
 

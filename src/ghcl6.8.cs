@@ -216,11 +216,11 @@ namespace garsarex
                     Transaction incTrans = db.TransactionManager.StartTransaction();
                     DBText dbt = dbts[0];
                     GHCLENT zh = new GHCLENT(dbt.ObjectId);
-                    zh.pushzhs();
-                    zh.getrobots(GHCLENT.type_zh);
+                    zh.readEntity();
+                    zh.setType(GHCLENT.type_zh);
                     zh.zh = dbt.TextString;
                     zh.order = ZHTreeView.zhs.Max(x => x.order)+1;
-                    zh.getcpus();
+                    zh.writeTag();
 
                     addToGroup(db, ZHTreeView.groupNameZH, zh.objId);
                     addToGroup(db, zh.objId.Handle.ToString(), zh.objId);
@@ -254,9 +254,9 @@ namespace garsarex
                     Transaction incTrans = db.TransactionManager.StartTransaction();
                     DBText dbt = dbts[0];
                     GHCLENT zh = new GHCLENT(dbt.ObjectId);
-                    zh.pushzhs();
-                    zh.getrobots(GHCLENT.type_zh);
-                    zh.getgoods();
+                    zh.readEntity();
+                    zh.setType(GHCLENT.type_zh);
+                    zh.clearTag();
 
                     removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
                     removeFromGroup(db, zh.objId.Handle.ToString(), zh.objId);
@@ -320,10 +320,10 @@ namespace garsarex
                                     DBText dbt = (DBText)ent;
                                     GHCLENT zh = new GHCLENT(dbt.ObjectId);
 
-                                    zh.getdoors();//读取门牌
-                                    if (zh.getroads())//读取道路和城市绿地
+                                    zh.readTag();//读取门牌
+                                    if (zh.isZH())//读取道路和城市绿地
                                     {
-                                        zh.getgoods();
+                                        zh.clearTag();
                                         isfz++;
                                     }
 
@@ -387,10 +387,10 @@ namespace garsarex
                                 Entity ent = item.GetObject(OpenMode.ForRead) as Entity;
                                 GHCLENT zh = new GHCLENT(ent.ObjectId);
 
-                                zh.getdoors();//读取门牌
+                                zh.readTag();//读取门牌
                                 if (!Tools.IsNullOrWhiteSpace(zh.type))
                                 {
-                                    zh.getgoods();
+                                    zh.clearTag();
                                     isfz++;
                                     removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
                                     removeFromGroup(db, zh.objId.Handle.ToString(), zh.objId);

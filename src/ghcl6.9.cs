@@ -34,7 +34,7 @@ namespace garsarex
                     foreach (Entity en in es)
                     {
                         GHCLENT ghclent = new GHCLENT(en.ObjectId);
-                        ghclent.getdoors();
+                        ghclent.readTag();
                         if (!DotNetARX.Tools.IsNullOrWhiteSpace(ghclent.type))
                         {
                             ss.Add(ghclent.type);
@@ -101,7 +101,7 @@ namespace garsarex
                     foreach (Entity en in es)
                     {
                         GHCLENT ghclent1 = new GHCLENT(en.ObjectId);
-                        ghclent1.getdoors();
+                        ghclent1.readTag();
                         ghclent1.classType = en.GetType();
                         if (!DotNetARX.Tools.IsNullOrWhiteSpace(ghclent1.type))
                         {
@@ -171,7 +171,7 @@ namespace garsarex
                     foreach (Entity en in es)
                     {
                         GHCLENT ghclent = new GHCLENT(en.ObjectId);
-                        ghclent.getdoors();
+                        ghclent.readTag();
                         if (!DotNetARX.Tools.IsNullOrWhiteSpace(ghclent.type))
                         {
                             gs.Add(ghclent);
@@ -208,7 +208,7 @@ namespace garsarex
                         foreach (Entity en in es)
                         {
                             GHCLENT gen = new GHCLENT(en.ObjectId);
-                            gen.getdoors();
+                            gen.readTag();
                             if (!DotNetARX.Tools.IsNullOrWhiteSpace(gen.type))
                             {
                                 if (en.GetType() == typeof(Line) && gen.type == GHCLENT.type_building_axis)

@@ -96,7 +96,7 @@ namespace garsarex
 						continue;
 					}
 					GHCLENT zh = new GHCLENT(id);
-					zh.pushzhs();
+					zh.readEntity();
 
 					if (zh.classType == typeof(Polyline) || zh.classType == typeof(DBText) || zh.classType == typeof(Line) || zh.classType == typeof(Circle))
 					{
@@ -133,11 +133,11 @@ namespace garsarex
 						continue;
 
 					GHCLENT zh = new GHCLENT(tempPL.ObjectId);
-					zh.getdoors();
-					if (!zh.getblocks())
+					zh.readTag();
+					if (!zh.isBuildingSingle())
 						continue;
 
-					zh.pushzhs();
+					zh.readEntity();
 					alllist.Add(zh);
 				}
 				opentrans.Commit();//锁定打开的实体不再操作
@@ -171,7 +171,7 @@ namespace garsarex
 
 				IsColorIndex200 = frm.checkBoxIsColorIndex200.Checked;
 
-				List<GHCLENT> listZH = alllist.FindAll(x => x.getblocks() && x.pClosed && x.zh == selectzh.text);
+				List<GHCLENT> listZH = alllist.FindAll(x => x.isBuildingSingle() && x.pClosed && x.zh == selectzh.text);
 				if (listZH.Count == 0)
 				{
 					Application.ShowAlertDialog(selectzh.text + "未提取过闭合单体构面线，请先使用[插入单体构面线]功能。");
@@ -204,11 +204,11 @@ namespace garsarex
 						}
 
 						GHCLENT zh1 = new GHCLENT(id);
-						zh1.getrobots(GHCLENT.type_building_single_out);
+						zh1.setType(GHCLENT.type_building_single_out);
 						zh1.zh = selectzh.text;
-						zh1.pushzhs();
+						zh1.readEntity();
 
-						zh1.getcpus();
+						zh1.writeTag();
 
 					}
 
@@ -271,7 +271,7 @@ namespace garsarex
 			Point3d locatepoint = new Point3d(selectzh.position.X - docbasex, selectzh.position.Y - docbasey, 0);
 			double rotation = selectzh.rotation;
 
-			List<GHCLENT> listzh2 = closezhs().FindAll(x => x.getblocks() && x.zh == selectzh.text && x.pClosed);
+			List<GHCLENT> listzh2 = closezhs().FindAll(x => x.isBuildingSingle() && x.zh == selectzh.text && x.pClosed);
 			if (listzh2.Count == 0)
 			{
 				Application.ShowAlertDialog("目标文档的[" + selectzh.text + "]没有从单体图中提取的闭合轴线或轮廓线。");
@@ -352,10 +352,10 @@ namespace garsarex
 									listids.Add(eid);
 
 									GHCLENT gz = new GHCLENT(eid);
-									gz.getdoors();
+									gz.readTag();
 									if (gz.type.IsNullOrWhiteSpace())
 									{
-										gz.getrobots(GHCLENT.type_building_single_out);
+										gz.setType(GHCLENT.type_building_single_out);
 									}
 									if (gz.type == GHCLENT.type_originlocateline || gz.type == GHCLENT.type_building_single_out)
 									{
@@ -364,7 +364,7 @@ namespace garsarex
 										ent2.DowngradeOpen();
 									}
 									gz.zh = selectzh.text;
-									gz.getcpus();
+									gz.writeTag();
 
 									addToGroup(db, dwgname, eid);
 								}

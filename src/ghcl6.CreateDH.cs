@@ -129,7 +129,7 @@ namespace garsarex
             bref.ColorIndex = colorindex;
             bref.DowngradeOpen();
             GHCLENT dhEnt = new GHCLENT(objectIds);
-            dhEnt.getrobots(GHCLENT.type_dwdh);
+            dhEnt.setType(GHCLENT.type_dwdh);
             dhEnt.zh = zh;
             dhEnt.dh = dhtext;
             dhEnt.position = pt3d;
@@ -196,8 +196,8 @@ namespace garsarex
                 }
             }
             addDHBlock(ZHTreeView.zhs[0].textHeight);
-            List<GHCLENT> listbs = ZHTreeView.bds.FindAll((GHCLENT bd) => bd.getblocks());
-            List<GHCLENT> listbcs = ZHTreeView.bds.FindAll((GHCLENT bd) => bd.getclasses());
+            List<GHCLENT> listbs = ZHTreeView.bds.FindAll((GHCLENT bd) => bd.isBuildingSingle());
+            List<GHCLENT> listbcs = ZHTreeView.bds.FindAll((GHCLENT bd) => bd.isBuildingAxis());
             List<GHCLENT> sortedBDs = ZHTreeView.bds;
             sortedBDs.Sort((GHCLENT x, GHCLENT y) => x.area.CompareTo(y.area));
             List<GHCLENT> kzxs = KZXDataGridView.kzxs;
@@ -219,15 +219,15 @@ namespace garsarex
                         foreach (DBText text in texts)
                         {
                             GHCLENT textEnt = new GHCLENT(text.ObjectId);
-                            textEnt.pushfields(text);
+                            textEnt.readXY(text);
                             if (textEnt.hasX)
                             {
-                                textEnt.pushzhs();
+                                textEnt.readEntity();
                                 xTexts.Add(textEnt);
                             }
                             else if (textEnt.hasY)
                             {
-                                textEnt.pushzhs();
+                                textEnt.readEntity();
                                 yTexts.Add(textEnt);
                             }
                         }
@@ -239,10 +239,10 @@ namespace garsarex
                         foreach (BlockReference blockRef in blockRefs)
                         {
                             GHCLENT blockEnt = new GHCLENT(blockRef.ObjectId);
-                            blockEnt.pushfields(blockRef);
+                            blockEnt.readXY(blockRef);
                             if (blockEnt.hasX && blockEnt.hasY)
                             {
-                                blockEnt.pushzhs();
+                                blockEnt.readEntity();
                                 blockPoints.Add(blockEnt);
                             }
                         }
@@ -288,7 +288,7 @@ namespace garsarex
                         {
                             foreach (GHCLENT building in listbs)
                             {
-                                if (building.getoffice(pt3d, 0.01))
+                                if (building.pointOnBuilding(pt3d, 0.01))
                                 {
                                     owner = building;
                                     break;
@@ -298,7 +298,7 @@ namespace garsarex
                             {
                                 foreach (GHCLENT building in listbcs)
                                 {
-                                    if (building.getoffice(pt3d, 0.01))
+                                    if (building.pointOnBuilding(pt3d, 0.01))
                                     {
                                         owner = building;
                                         break;
@@ -311,7 +311,7 @@ namespace garsarex
                                 if (dhEnt != null)
                                 {
                                     createdCount++;
-                                    dhEnt.getcpus();
+                                    dhEnt.writeTag();
                                 }
                             }
                         }
@@ -319,13 +319,13 @@ namespace garsarex
                         {
                             dhIndex++;
                             xText.zh = owner.zh;
-                            xText.getrobots(GHCLENT.type_ghdh);
-                            xText.getcpus();
+                            xText.setType(GHCLENT.type_ghdh);
+                            xText.writeTag();
                             if (!xText.hasY)
                             {
                                 yText.zh = owner.zh;
-                                yText.getrobots(GHCLENT.type_ghdh);
-                                yText.getcpus();
+                                yText.setType(GHCLENT.type_ghdh);
+                                yText.writeTag();
                             }
                         }
                     }
@@ -348,14 +348,14 @@ namespace garsarex
                             if (kzxDH != null)
                             {
                                 kzxIndex++;
-                                kzxDH.getcpus();
+                                kzxDH.writeTag();
                             }
                         }
                         else
                         {
                             foreach (GHCLENT building in listbs)
                             {
-                                if (building.getoffice(blockPt, 0.55))
+                                if (building.pointOnBuilding(blockPt, 0.55))
                                 {
                                     owner = building;
                                     break;
@@ -365,7 +365,7 @@ namespace garsarex
                             {
                                 foreach (GHCLENT building in listbcs)
                                 {
-                                    if (building.getoffice(blockPt, 0.55))
+                                    if (building.pointOnBuilding(blockPt, 0.55))
                                     {
                                         owner = building;
                                         break;
@@ -378,7 +378,7 @@ namespace garsarex
                                 if (dhEnt != null)
                                 {
                                     createdCount++;
-                                    dhEnt.getcpus();
+                                    dhEnt.writeTag();
                                 }
                             }
                         }
@@ -386,8 +386,8 @@ namespace garsarex
                         {
                             dhIndex++;
                             blockPoint.zh = owner.zh;
-                            blockPoint.getrobots(GHCLENT.type_ghdh);
-                            blockPoint.getcpus();
+                            blockPoint.setType(GHCLENT.type_ghdh);
+                            blockPoint.writeTag();
                         }
                     }
                     int pointCount = blockPoints.Count + xTexts.Count;

@@ -59,16 +59,16 @@ namespace garsarex
                         if (ent.GetType() != typeof(AlignedDimension)) { continue; };
                         AlignedDimension adim = ent as AlignedDimension;
                         GHCLENT dimghc = new GHCLENT(adim.ObjectId);
-                        dimghc.pushzhs();
+                        dimghc.readEntity();
                         foreach (GHCLENT bd in bds)
                         {
-                            if ((dimghc.dim1 == "") && bd.getoffice(dimghc.point1, 0.55)) { dimghc.dim1 = bd.zh; }
-                            if ((dimghc.dim2 == "") && bd.getoffice(dimghc.point2, 0.55)) { dimghc.dim2 = bd.zh; }
+                            if ((dimghc.dim1 == "") && bd.pointOnBuilding(dimghc.point1, 0.55)) { dimghc.dim1 = bd.zh; }
+                            if ((dimghc.dim2 == "") && bd.pointOnBuilding(dimghc.point2, 0.55)) { dimghc.dim2 = bd.zh; }
 
                         }
                         if (dimghc.dim1 != "" || dimghc.dim2 != "")
                         {
-                            dimghc.getrobots(GHCLENT.type_dim);
+                            dimghc.setType(GHCLENT.type_dim);
                             dimghc.dimpos = "";
                             if (dimghc.dim1 != dimghc.dim2 && dimghc.dim1 != "" && dimghc.dim2 != "") { dimghc.dimout = 3; }
                             else if (dimghc.dim1 == "") { dimghc.dimout = 2; }
@@ -76,7 +76,7 @@ namespace garsarex
                             else if (dimghc.dim1 == dimghc.dim2) { dimghc.dimout = 4; continue; }
                             else { dimghc.dimout = 0; }
 
-                            dimghc.getcpus();
+                            dimghc.writeTag();
                             if (!(dimghc.dimpos.IsNullOrWhiteSpace()))
                             {
                                 if (!adim.IsWriteEnabled) adim.UpgradeOpen();
@@ -202,14 +202,14 @@ namespace garsarex
                                     if (entx.GetType() != typeof(AlignedDimension)) { continue; }
                                     AlignedDimension pldim = (entx as AlignedDimension);
                                     GHCLENT dimghc = new GHCLENT(pldim.ObjectId);
-                                    dimghc.getdoors();
-                                    dimghc.pushzhs();
+                                    dimghc.readTag();
+                                    dimghc.readEntity();
                                     foreach (GHCLENT ds in bds)
                                     {
-                                        if ((dimghc.dim1 == "") && ds.getoffice(dimghc.point1, 0.00055)) { dimghc.dim1 = ds.zh; }
-                                        if ((dimghc.dim2 == "") && ds.getoffice(dimghc.point2, 0.00055)) { dimghc.dim2 = ds.zh; }
+                                        if ((dimghc.dim1 == "") && ds.pointOnBuilding(dimghc.point1, 0.00055)) { dimghc.dim1 = ds.zh; }
+                                        if ((dimghc.dim2 == "") && ds.pointOnBuilding(dimghc.point2, 0.00055)) { dimghc.dim2 = ds.zh; }
                                     }
-                                    dimghc.getrobots(GHCLENT.type_dim);
+                                    dimghc.setType(GHCLENT.type_dim);
                                     dimghc.dimout = 0;
 
                                     if (dimghc.dim1 == "" && dimghc.dim2 == "") { dimghc.dimout = 0; }
@@ -219,7 +219,7 @@ namespace garsarex
                                     if (dimghc.dim1 != "" && dimghc.dim2 != "" && dimghc.dim1 == dimghc.dim2) { dimghc.dimout = 4; }
                                     if (dimghc.dim1 != "" && dimghc.dim1 == dimghc.dim2) { dimghc.type = ""; }
 
-                                    dimghc.getcpus();
+                                    dimghc.writeTag();
                                     if (!(dimghc.dimpos.IsNullOrWhiteSpace()))
                                     {
                                         if (!pldim.IsWriteEnabled) pldim.UpgradeOpen();

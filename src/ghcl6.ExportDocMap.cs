@@ -56,8 +56,8 @@ namespace garsarex
                         if (tpEnt == typeof(AlignedDimension))
                         {//标注
                             GHCLENT dim = new GHCLENT(en.ObjectId);
-                            dim.getdoors();
-                            bool bstair = dim.getstairs();
+                            dim.readTag();
+                            bool bstair = dim.isDim();
                             if(bstair)
                             {
                                 splitDimByZH(dim, listAllDIM);
@@ -67,10 +67,10 @@ namespace garsarex
                         else if (tpEnt == typeof(BlockReference))
                         {//普通块
                             var ghclent = new GHCLENT(en.ObjectId);
-                            ghclent.getdoors();
+                            ghclent.readTag();
                             if (ghclent.type == GHCLENT.type_dwdh)
                             {
-                                ghclent.pushzhs();
+                                ghclent.readEntity();
                                 if (!Tools.IsNullOrWhiteSpace(ghclent.xx)
                                     && !Tools.IsNullOrWhiteSpace(ghclent.yy))
                                 {
@@ -106,17 +106,17 @@ namespace garsarex
 
         public static void splitDimByZH(GHCLENT dim, List<GHCLENT> listAllDIM)
         {
-            dim.pushzhs();
-            dim.getdoors();
+            dim.readEntity();
+            dim.readTag();
             if (!Tools.IsNullOrWhiteSpace(dim.dim1))
             {
                 GHCLENT ghdim1 = new GHCLENT(dim.objId);
-                ghdim1.getdoors();
-                ghdim1.pushzhs();
+                ghdim1.readTag();
+                ghdim1.readEntity();
                 ghdim1.zh = dim.dim1;
                 ghdim1.zhAnother = dim.dim2;
                 ghdim1.dimToTable = ghdim1.dim1out == 1;
-                ghdim1.direction = GHCLENT.pushlayers(new Point2d(ghdim1.point1.X, ghdim1.point1.Y), new Point2d(ghdim1.point2.X, ghdim1.point2.Y));
+                ghdim1.direction = GHCLENT.getDirection(new Point2d(ghdim1.point1.X, ghdim1.point1.Y), new Point2d(ghdim1.point2.X, ghdim1.point2.Y));
                 ghdim1.dimRealDis = dim.comparedis;
                 listAllDIM.Add(ghdim1);
             }
@@ -125,12 +125,12 @@ namespace garsarex
             if (!Tools.IsNullOrWhiteSpace(dim.dim2) && dim.dim1 != dim.dim2)
             {
                 GHCLENT ghdim2 = new GHCLENT(dim.objId);
-                ghdim2.getdoors();
-                ghdim2.pushzhs();
+                ghdim2.readTag();
+                ghdim2.readEntity();
                 ghdim2.zh = ghdim2.dim2;
                 ghdim2.zhAnother = ghdim2.dim1;
                 ghdim2.dimToTable = ghdim2.dim2out == 1;
-                ghdim2.direction = GHCLENT.pushlayers(new Point2d(ghdim2.point2.X, ghdim2.point2.Y), new Point2d(ghdim2.point1.X, dim.point1.Y));
+                ghdim2.direction = GHCLENT.getDirection(new Point2d(ghdim2.point2.X, ghdim2.point2.Y), new Point2d(ghdim2.point1.X, dim.point1.Y));
                 ghdim2.dimRealDis = dim.comparedis;
                 listAllDIM.Add(ghdim2);
             }
@@ -168,8 +168,8 @@ namespace garsarex
                     foreach (ObjectId id in psRes.Value.GetObjectIds())
                     {
                         GHCLENT g = new GHCLENT(id);
-                        g.getdoors();
-                        g.pushzhs();
+                        g.readTag();
+                        g.readEntity();
                         listSrcs.Add(g);
                     }
                 }
@@ -382,8 +382,8 @@ namespace garsarex
                                     if (addId.IsValid)
                                     {
                                         GHCLENT tt = new GHCLENT(addId);
-                                        tt.pushzhs();
-                                        tt.getdoors();
+                                        tt.readEntity();
+                                        tt.readTag();
                                         if (tt.classType == typeof(BlockReference) && Tools.IsNullOrWhiteSpace(tt.type))
                                         {
                                             foreach (var dh in listSrcs)
@@ -396,10 +396,10 @@ namespace garsarex
                                                         dh.objId = tt.objId;
                                                         dh.handleold = dh.handlesrc;
                                                         dh.handlesrc = addot.Handle.ToString();
-                                                        dh.getcpus();
+                                                        dh.writeTag();
                                                         dh.objId = addot;
                                                         dh.handlesrc = dh.handleold;
-                                                        tt.getdoors();
+                                                        tt.readTag();
                                                     }
                                                 }
                                             }

@@ -112,10 +112,10 @@ namespace garsarex
 							if( !axisnum.IsNullOrWhiteSpace() )
 							{
 								var cl = new GHCLENT( line.ObjectId );
-								cl.getdoors();
+								cl.readTag();
 								cl.axis = axisnum;
 								cl.type = GHCLENT.type_originlocateline; //special setting
-								cl.getcpus();
+								cl.writeTag();
 						}
 					}
 						

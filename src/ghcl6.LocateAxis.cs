@@ -90,8 +90,8 @@ namespace garsarex
 					foreach (var v in lines)
 					{
 						GHCLENT gh = new GHCLENT(v.ObjectId);
-						gh.getdoors();
-						if (gh.getnumbers()) cnt++;
+						gh.readTag();
+						if (gh.isOriginLocateLine()) cnt++;
 					}
 				}
 
@@ -138,9 +138,9 @@ namespace garsarex
 					if (ent == null) continue;
 
 					GHCLENT gh = new GHCLENT(ent.ObjectId);
-					gh.getdoors();
+					gh.readTag();
 					// 根据块来判断
-					if (gh.getblocks())
+					if (gh.isBuildingSingle())
 					{
 						buildblocks.Add(gh);
 					}
@@ -186,9 +186,9 @@ namespace garsarex
 
 					foreach (GHCLENT gh in buildblocks)
 					{
-						if (gh.getblocks() && gh.zh == op.text)
+						if (gh.isBuildingSingle() && gh.zh == op.text)
 						{
-							gh.getgoods();
+							gh.clearTag();
 						}
 					}
 
@@ -208,22 +208,22 @@ namespace garsarex
 						Polyline polyline = ent as Polyline;
 						GHCLENT gh = new GHCLENT(objId);
 
-						gh.getdoors();
+						gh.readTag();
 
 						if (polyline != null && polyline.Closed) // polygonlines
 						{
-							gh.getrobots(GHCLENT.type_building_single_axis);
+							gh.setType(GHCLENT.type_building_single_axis);
 						}
 
 						if (gh.type.IsNullOrWhiteSpace())
 						{
-							gh.getrobots(GHCLENT.type_building_single_out);
+							gh.setType(GHCLENT.type_building_single_out);
 						}
 
 						gh.zh = op.text;
-						gh.pushzhs();
+						gh.readEntity();
 
-						gh.getcpus();
+						gh.writeTag();
 
 						if (gh.classType == typeof(Polyline) && gh.listPoints.Count > 3)
 						{
@@ -307,9 +307,9 @@ namespace garsarex
 
 			Point3d orgin = new Point3d(op.position.X - offsetx, op.position.Y - offsety, 0);
 			List<GHCLENT> tempzhs = closezhs();
-			tempzhs.FindAll(line => line.getblocks() == false);
+			tempzhs.FindAll(line => line.isBuildingSingle() == false);
 			var zhblocks = tempzhs.FindAll(zh => zh.zh == op.text);
-			tempzhs.FindAll(block => block.getblocks());
+			tempzhs.FindAll(block => block.isBuildingSingle());
 
 			if (listCoorPts.Count > 0)
 			{
@@ -374,7 +374,7 @@ namespace garsarex
 										addIds.Add(id);
 
 										GHCLENT gh = new GHCLENT(id);
-										gh.getdoors();
+										gh.readTag();
 
 										if (gh.type == GHCLENT.type_originlocateline)
 										{
@@ -384,7 +384,7 @@ namespace garsarex
 										}
 
 										gh.zh = op.text;
-										gh.getcpus();
+										gh.writeTag();
 
 										addToGroup(db, bname, id);
 									}

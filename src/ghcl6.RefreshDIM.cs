@@ -39,8 +39,8 @@ namespace garsarex
                 {
                     Utils.SetApplicationStatusBarProgressMeter(num1++);
                     GHCLENT ghent = new GHCLENT(adim.ObjectId);
-                    ghent.pushzhs();
-                    ghent.getdoors();
+                    ghent.readEntity();
+                    ghent.readTag();
                     string type1 = "";
                     string type2 = "";
                     string zh1 = "";
@@ -117,7 +117,7 @@ namespace garsarex
                     if (!ghent.dimpos.IsNullOrWhiteSpace() || ghent.comparedis!=0)
                     {
                         if (!(ghent.dim1.IsNullOrWhiteSpace()) && ghent.dim1 == ghent.dim2) { ghent.type = ""; }
-                        ghent.getcpus();
+                        ghent.writeTag();
                         num++;
                     }
                     if (type1 == GHCLENT.type_kzx || type1 == GHCLENT.type_wqx || type1 == GHCLENT.type_ydhx || type1 == GHCLENT.type_currentbuilding)
@@ -131,7 +131,7 @@ namespace garsarex
                             }
                             if (!ghent.dim1.IsNullOrWhiteSpace())
                             {
-                                ghent.getcpus();
+                                ghent.writeTag();
                                 num++;
                             }
                         }
@@ -147,7 +147,7 @@ namespace garsarex
                             }
                             if (!ghent.dim2.IsNullOrWhiteSpace())
                             {
-                                ghent.getcpus();
+                                ghent.writeTag();
                                 num++;
                             }
                         }

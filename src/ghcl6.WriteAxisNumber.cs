@@ -122,10 +122,10 @@ namespace garsarex
                                 if (ln1l <= (ll * 2) && ln2l <= (ll * 2))
                                 {
                                     var garsarex = new GHCLENT(bx.ObjectId);
-                                    garsarex.getdoors();
+                                    garsarex.readTag();
                                     garsarex.axis = ls.axis;
                                     garsarex.type = GHCLENT.type_originlocateline;
-                                    garsarex.getcpus();
+                                    garsarex.writeTag();
                                     axs.Add(bx.ObjectId);
                                 }
                             }
@@ -170,10 +170,10 @@ namespace garsarex
                                 if (ln1l <= (ll * 2) && ln2l <= (ll * 2))
                                 {
                                     var garsarex = new GHCLENT(bx.ObjectId);
-                                    garsarex.getdoors();
+                                    garsarex.readTag();
                                     garsarex.axis = ls.axis;
                                     garsarex.type = GHCLENT.type_originlocateline;
-                                    garsarex.getcpus();
+                                    garsarex.writeTag();
                                     axs.Add(bx.ObjectId);
                                 }
                             }
@@ -260,11 +260,11 @@ namespace garsarex
                                 if (!Tools.IsNullOrWhiteSpace(attRef.TextString))
                                 {
                                     var garsarex = new GHCLENT(br.ObjectId);
-                                    garsarex.getdoors();
-                                    garsarex.pushzhs();
+                                    garsarex.readTag();
+                                    garsarex.readEntity();
                                     garsarex.axis = attRef.TextString;
                                     garsarex.type = GHCLENT.type_axis_pos;
-                                    garsarex.getcpus();
+                                    garsarex.writeTag();
 
                                     axl.Add(garsarex);
 
@@ -326,11 +326,11 @@ namespace garsarex
                         if (txts.Count == 1)
                         {
                             var garsarex = new GHCLENT(c.ObjectId);
-                            garsarex.getdoors();
-                            garsarex.pushzhs();
+                            garsarex.readTag();
+                            garsarex.readEntity();
                             garsarex.type = GHCLENT.type_axis_pos;
                             garsarex.axis = txts.First().TextString;
-                            garsarex.getcpus();
+                            garsarex.writeTag();
 
                             axl.Add(garsarex);
                         }

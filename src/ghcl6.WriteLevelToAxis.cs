@@ -73,7 +73,7 @@ namespace garsarex
                             foreach (Line e in polyz)
                             {
                                 GHCLENT gh = new GHCLENT(e.ObjectId);
-                                gh.getdoors();
+                                gh.readTag();
                                 if (gh.type == GHCLENT.type_originlocateline)
                                 {
                                     axisLines.Add(e);
@@ -94,7 +94,7 @@ namespace garsarex
                             foreach (var e in polyz2)
                             {
                                 GHCLENT gh = new GHCLENT(e.ObjectId);
-                                gh.getdoors();
+                                gh.readTag();
                                 if (gh.type == GHCLENT.type_originlocateline)
                                 {
                                     axisLines.Add(e);
@@ -115,7 +115,7 @@ namespace garsarex
                                     if (texme.First().d > maxyw * 2)
                                     { levelname = ""; }
                                     GHCLENT gh = new GHCLENT(axisLine.ObjectId);
-                                    gh.getdoors();
+                                    gh.readTag();
                                     if (gh.dh == "")
                                     { gh.dh = levelname; }
                                     if (!gh.dh.IsNullOrWhiteSpace())
@@ -162,11 +162,11 @@ namespace garsarex
                                 GHCLENT cndhi = new GHCLENT(blk.ObjectId);
                                 cndhi.type = GHCLENT.type_building_single_Level;
                                 cndhi.dh = "图框：" + leveltext.TextString;
-                                cndhi.getcpus();
+                                cndhi.writeTag();
                                 GHCLENT cnx = new GHCLENT(leveltext.ObjectId);
                                 cnx.type = GHCLENT.type_building_single_Level;
                                 cnx.dh = leveltext.TextString;
-                                cnx.getcpus();
+                                cnx.writeTag();
                     
                                 addToGroup(db, "LevelTextGroup", leveltext.ObjectId);
                                 tkext3d = blk.GeometricExtents;
@@ -174,9 +174,9 @@ namespace garsarex
                                 foreach (var axisLine in axisLinesInFrame)
                                 {
                                     GHCLENT gh = new GHCLENT(axisLine.ObjectId);
-                                    gh.getdoors();
+                                    gh.readTag();
                                     gh.dh = leveltext.TextString;
-                                    gh.getcpus();
+                                    gh.writeTag();
                                 }
                                 lecn = lecn + 1;
                             }
@@ -211,18 +211,18 @@ namespace garsarex
                                 GHCLENT cnx = new GHCLENT(leveltext.ObjectId);
                                 cnx.type = GHCLENT.type_building_single_Level;
                                 cnx.dh = leveltext.TextString;
-                                cnx.getcpus();
+                                cnx.writeTag();
                                 addToGroup(db, "LevelTextGroup", leveltext.ObjectId);
 
                                 foreach (var e3c in ents5)
                                 {
                                     GHCLENT gh = new GHCLENT(e3c.ObjectId);
-                                    gh.getdoors();
+                                    gh.readTag();
                                     if (gh.dh.IsNullOrWhiteSpace())
                                     {
                                         gh.dh = leveltext.TextString;
                                     }
-                                    gh.getcpus();
+                                    gh.writeTag();
                                     
                                     tkext3d.AddExtents(e3c.GeometricExtents);
                                 }
@@ -238,7 +238,7 @@ namespace garsarex
                                 GHCLENT cndhik = new GHCLENT(polyred.ObjectId);
                                 cndhik.type = GHCLENT.type_building_single_Level;
                                 cndhik.dh = leveltext.TextString;
-                                cndhik.getcpus();
+                                cndhik.writeTag();
 
                             }
                         }

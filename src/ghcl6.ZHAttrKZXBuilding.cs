@@ -117,8 +117,8 @@ namespace garsarex
                                     index++;
                                     DBText dbt = (DBText)ent;
                                     GHCLENT gh = new GHCLENT(ent.ObjectId);
-                                    gh.pushzhs();//获取组名
-                                    gh.getrobots(GHCLENT.type_zh);
+                                    gh.readEntity();//获取组名
+                                    gh.setType(GHCLENT.type_zh);
                                     gh.zh = gh.text = dbt.TextString;
                                     gh.inBlock = false;
                                     if (ZHTreeView.zhs != null && ZHTreeView.zhs.Count > 0)
@@ -129,7 +129,7 @@ namespace garsarex
                                     {
                                         gh.order = 0;
                                     }
-                                    gh.getcpus();
+                                    gh.writeTag();
 
                                     addToGroup(db, ZHTreeView.groupNameZH, gh.objId);
                                     addToGroup(db, gh.objId.Handle.ToString(), gh.objId);
@@ -221,8 +221,8 @@ namespace garsarex
                     using (DocumentLock dl1 = doc1.LockDocument())
                     {
                         Transaction trans = doc1.Database.TransactionManager.StartTransaction();
-                        gh.pushzhs();//获取组名
-                        gh.getdoors();
+                        gh.readEntity();//获取组名
+                        gh.readTag();
                         trans.Commit();
                     }
                     refreshAttrPane(gh);
@@ -258,14 +258,14 @@ namespace garsarex
                                     GHCLENT gh = new GHCLENT(id);
                                     gh.layerName = layn;
                                     gh.text = "";
-                                    gh.getrobots(GHCLENT.type_kzx);
-                                    gh.pushzhs();
+                                    gh.setType(GHCLENT.type_kzx);
+                                    gh.readEntity();
                                     if (ent.GetType() == typeof(DBText))
                                     {
                                         DBText dt = (DBText)ent;
                                         gh.text = dt.TextString;
                                     }
-                                    gh.getcpus();
+                                    gh.writeTag();
                                     gs.Add(gh);
                                 }
                             }
@@ -323,10 +323,10 @@ namespace garsarex
                     {
                         GHCLENT gh = new GHCLENT(ent.ObjectId);
 
-                        gh.getdoors();
-                        if (gh.getchdhs() || gh.getghdhs())
+                        gh.readTag();
+                        if (gh.isKZX() || gh.isYDHX())
                         {
-                            gh.pushzhs();
+                            gh.readEntity();
                             gs.Add(gh);
                         }
                     }
@@ -337,7 +337,7 @@ namespace garsarex
             List<GHCLENT> gs0 = new List<GHCLENT>();
             foreach (GHCLENT gh in gs)
             {
-                if (gh.getchdhs() || gh.getghdhs())
+                if (gh.isKZX() || gh.isYDHX())
                 {
                     gs0.Add(gh);
                 }
@@ -399,10 +399,10 @@ namespace garsarex
                             BlockTableRecord btr = trans.GetObject(bdref.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord;
                             GHCLENT gh = new GHCLENT((trans.GetObject(bdref.ObjectId, OpenMode.ForRead) as BlockReference).ObjectId);
                             gh.origin = btr.Origin;
-                            gh.pushnames(ed);
+                            gh.readBlock(ed);
 
                             if (gh.area > 150000) { continue; }
-                            gh.getdoors();
+                            gh.readTag();
 
                             bdsRegion.Add(gh);
                             ZHTreeView.pobds.Add(gh);
@@ -471,7 +471,7 @@ namespace garsarex
                 foreach (GHCLENT zh in ZHTreeView.zhs)
                 {
                     //处理BR
-                    List<GHCLENT> gs0 = zhsjd.FindAll(x => x.zh == zh.zh && x.classType == typeof(BlockReference) && x.getclasses());
+                    List<GHCLENT> gs0 = zhsjd.FindAll(x => x.zh == zh.zh && x.classType == typeof(BlockReference) && x.isBuildingAxis());
                     if (gs0.Count > 0)
                     {
                         gs0.Sort((x, y) => x.area.CompareTo(y.area));
@@ -483,10 +483,10 @@ namespace garsarex
                     if (bdsPls0.Count > 0)
                     {
                         GHCLENT gh = new GHCLENT(bdsPls0.First().ObjectId);
-                        gh.getdoors();
+                        gh.readTag();
                         gh.type = GHCLENT.type_building_axis;//用于识别
                         gh.zh = zh.zh;
-                        gh.pushzhs();//push 组
+                        gh.readEntity();//push 组
                         ghs.Add(gh);
                     }
                 }
@@ -501,9 +501,9 @@ namespace garsarex
                 Transaction trans1 = doc.Database.TransactionManager.StartTransaction();
                 foreach (GHCLENT gl in ghs)
                 {
-                    if (gl.getclasses())
+                    if (gl.isBuildingAxis())
                     {
-                        gl.getcpus();
+                        gl.writeTag();
                     }
                 }
                 trans1.Commit();
@@ -530,9 +530,9 @@ namespace garsarex
                         foreach (Polyline gpl in gPls)
                         {
                             GHCLENT ent = new GHCLENT(gpl.ObjectId);
-                            ent.getdoors();
-                            ent.pushzhs();
-                            if (ent.getclasses())
+                            ent.readTag();
+                            ent.readEntity();
+                            if (ent.isBuildingAxis())
                             {
                                 ent.pExLine = gpl.Clone() as Polyline;
                                 ent.listClosedPlines.Add(ent.pExLine);
@@ -540,7 +540,7 @@ namespace garsarex
                             }
                             else
                             {
-                                if (!ent.getblocks())
+                                if (!ent.isBuildingSingle())
                                 {
                                     continue;
                                 }
@@ -557,11 +557,11 @@ namespace garsarex
                         foreach (BlockReference bdref in bdrefs)
                         {
                             GHCLENT gp = new GHCLENT(bdref.ObjectId);
-                            gp.getdoors();
-                            if (gp.getclasses())
+                            gp.readTag();
+                            if (gp.isBuildingAxis())
                             {
-                                gp.pushzhs();
-                                gp.pushnames(ed);
+                                gp.readEntity();
+                                gp.readBlock(ed);
                                 gs.Add(gp);
                             }
                         }

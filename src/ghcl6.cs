@@ -202,7 +202,7 @@ namespace garsarex
                 if (bChanged)
                 {
                     changed++;
-                    list[i].getcpus();
+                    list[i].writeTag();
                 }
             }
             return changed;
@@ -301,32 +301,32 @@ namespace garsarex
                         {
                             GHCLENT itemGHCLENT = new GHCLENT(item.ObjectId);
 
-                            itemGHCLENT.getdoors();
-                            if ( itemGHCLENT.getroads())
+                            itemGHCLENT.readTag();
+                            if ( itemGHCLENT.isZH())
                             {
-                                itemGHCLENT.pushzhs();
+                                itemGHCLENT.readEntity();
                                 itemGHCLENT.zh = itemGHCLENT.text;
                                 trunks.Add(itemGHCLENT);
                             }
-                            else if (itemGHCLENT.getclasses())
+                            else if (itemGHCLENT.isBuildingAxis())
                             {
-                                itemGHCLENT.pushzhs();
-                                itemGHCLENT.pushnames(ed);
+                                itemGHCLENT.readEntity();
+                                itemGHCLENT.readBlock(ed);
                                 blocks.Add(itemGHCLENT);
                             }
-                            else if (itemGHCLENT.getblocks())
+                            else if (itemGHCLENT.isBuildingSingle())
                             {
-                                itemGHCLENT.pushzhs();
+                                itemGHCLENT.readEntity();
                                 blocks.Add(itemGHCLENT);
                             }
-                            else if (itemGHCLENT.getstairs())
+                            else if (itemGHCLENT.isDim())
                             {
-                                itemGHCLENT.pushzhs();
+                                itemGHCLENT.readEntity();
                                 splitDimByZH(itemGHCLENT, upstair);
                             }
                             else if (itemGHCLENT.type == GHCLENT.type_dwdh)
                             {
-                                itemGHCLENT.pushzhs();
+                                itemGHCLENT.readEntity();
                                 dws.Add(itemGHCLENT);
                             }
                         }
@@ -341,7 +341,7 @@ namespace garsarex
                         if (trunks[i].order != m)
                         {
                             trunks[i].order = i + 1;
-                            trunks[i].getcpus();
+                            trunks[i].writeTag();
                         }
                     }
                 }
@@ -395,9 +395,9 @@ namespace garsarex
                                 if (bAddMode == true || ZHTreeView.zhs.Exists(x => x.zh == item.TextString) == false)
                                 {
                                     GHCLENT itemGHCLENT = new GHCLENT(item.ObjectId); //实体
-                                    itemGHCLENT.pushzhs();
+                                    itemGHCLENT.readEntity();
                                     itemGHCLENT.zh = itemGHCLENT.text;
-                                    itemGHCLENT.getrobots(GHCLENT.type_zh);
+                                    itemGHCLENT.setType(GHCLENT.type_zh);
                                     trunks.Add(itemGHCLENT);
                                 }
                             }
@@ -422,7 +422,7 @@ namespace garsarex
                 for (int i = 0; i < trunks.Count; i++)
                 {
                     trunks[i].order = i + 1;
-                    trunks[i].getcpus();
+                    trunks[i].writeTag();
                     addToGroup(db, ZHTreeView.groupNameZH, trunks[i].objId);
 
                     addToGroup(db, trunks[i].objId.Handle.ToString(), trunks[i].objId);
@@ -659,12 +659,12 @@ namespace garsarex
             foreach (Entity item in list)//modelspace
             {
                 GHCLENT GHCLENT = new GHCLENT(item.ObjectId);//实体
-                GHCLENT.getdoors();
+                GHCLENT.readTag();
                 if (GHCLENT.zh == zh)//过滤数
                 {
                     if (GHCLENT.type != GHCLENT.type_zh)
                     {
-                        GHCLENT.getgoods();
+                        GHCLENT.clearTag();
                         removeFromGroup(db, ZHTreeView.getGroupNameFromZHList(zh), GHCLENT.objId);
                     }
                 }

@@ -107,9 +107,9 @@ namespace garsarex.Tests
                     foreach (Entity en in Cad.Ents<Entity>())
                     {
                         var g = new GHCLENT(en.ObjectId);
-                        g.getdoors();
-                        if (g.isDH()) { g.pushzhs(); list.Add(g); }
-                        else if (g.getstairs()) ghcl6.splitDimByZH(g, list);
+                        g.readTag();
+                        if (g.isDH()) { g.readEntity(); list.Add(g); }
+                        else if (g.isDim()) ghcl6.splitDimByZH(g, list);
                     }
                     tr.Commit();
                 }

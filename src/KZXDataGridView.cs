@@ -53,7 +53,7 @@ namespace garsarex
             kzxs = listKZX;
             // Rows are built from order, layerName, explain and objId in list order, which keeps
             // row index equal to list index.
-            List<ba<int, string, string, ObjectId>> GHCL = listKZX.Select(kzx => new ba<int, string, string, ObjectId>(kzx.order, kzx.layerName, kzx.explain, kzx.objId)).ToList();
+            List<KZXRow<int, string, string, ObjectId>> GHCL = listKZX.Select(kzx => new KZXRow<int, string, string, ObjectId>(kzx.order, kzx.layerName, kzx.explain, kzx.objId)).ToList();
             dataGridViewKZXSummary.DataSource = GHCL;
             //隐藏objectid列
             dataGridViewKZXSummary.Columns["ObjectID"].Visible = false;

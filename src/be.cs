@@ -3,9 +3,9 @@ namespace garsarex
     /// <summary>
     /// 块参照：块名、块定义ID、块参照ID
     /// </summary>
-    public class be<T1, T2, T3>
+    public class BlockRefInfo<T1, T2, T3>
     {
-        public be(T1 name, T2 blockid, T3 blockR_Id)
+        public BlockRefInfo(T1 name, T2 blockid, T3 blockR_Id)
         {
             Name = name;
             Blockid = blockid;
@@ -19,9 +19,9 @@ namespace garsarex
     /// <summary>
     /// 控制线表格的数据源：序号、图层、说明、ObjectID（隐藏列）
     /// </summary>
-    public class ba<T1, T2, T3, T4>
+    public class KZXRow<T1, T2, T3, T4>
     {
-        public ba(T1 order, T2 layer, T3 explain, T4 id)
+        public KZXRow(T1 order, T2 layer, T3 explain, T4 id)
         {
             序号 = order;
             图层 = layer;

@@ -38,11 +38,11 @@ namespace garsarex
                     string[] strs = new string[] { "DOOR", "WALL", "WINDOW" };
                     List<string> layeraxis = new List<string>();
                     layeraxis.AddRange(strs);
-                    List<be<string, ObjectId, ObjectId>> all = (from b in db.GetEntsInModelSpace<BlockReference>()
-                                                                select new be<string, ObjectId, ObjectId>(b.Name, b.BlockTableRecord, b.ObjectId)).ToList();
+                    List<BlockRefInfo<string, ObjectId, ObjectId>> all = (from b in db.GetEntsInModelSpace<BlockReference>()
+                                                                select new BlockRefInfo<string, ObjectId, ObjectId>(b.Name, b.BlockTableRecord, b.ObjectId)).ToList();
 
                     int t = 0;
-                    foreach (be<string, ObjectId, ObjectId> a in all)
+                    foreach (BlockRefInfo<string, ObjectId, ObjectId> a in all)
                     {
 
                         BlockTableRecord blocktable = trans.GetObject(a.Blockid, OpenMode.ForRead) as BlockTableRecord;

@@ -83,10 +83,10 @@ namespace garsarex
 
                 try
                 {
-                    List<be<string, ObjectId, ObjectId>> BlockRList = db.GetEntsInModelSpace<BlockReference>().Select(b => new be<string, ObjectId, ObjectId>(b.Name, b.BlockTableRecord, b.ObjectId)).ToList();
+                    List<BlockRefInfo<string, ObjectId, ObjectId>> BlockRList = db.GetEntsInModelSpace<BlockReference>().Select(b => new BlockRefInfo<string, ObjectId, ObjectId>(b.Name, b.BlockTableRecord, b.ObjectId)).ToList();
 
                     int p1 = 0, p2 = 0, p3 = 0,p4 = 0,p5 = 0;
-                    foreach (be<string, ObjectId, ObjectId> tt in BlockRList)
+                    foreach (BlockRefInfo<string, ObjectId, ObjectId> tt in BlockRList)
                     {
                         BlockTableRecord bll = objTrans.GetObject(tt.Blockid, OpenMode.ForRead) as BlockTableRecord;
                         BlockReference bl = objTrans.GetObject(tt.BlockR_Id, OpenMode.ForRead) as BlockReference;

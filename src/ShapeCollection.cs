@@ -47,7 +47,7 @@ namespace garsarex
             Vector3d vecX = new Vector3d(1, 0, 0);
             listShapeVec.Sort(delegate (Vector3d x, Vector3d y) { return x.GetAngleTo(vecX).CompareTo(y.GetAngleTo(vecX)); });
         }
-        public List<Vector3d> getbuildings(double scale,double angle)
+        public List<Vector3d> transformVectors(double scale,double angle)
         {
             List<Vector3d> listTemp = new List<Vector3d>(listShapeVec);
             Matrix3d matScale = Matrix3d.Scaling(scale, new Point3d(0, 0, 0));
@@ -62,7 +62,7 @@ namespace garsarex
         /// <summary>
         /// 以建筑点集中的每个点为基点分别生成形状集合
         /// </summary>
-        public static List<ShapeCollection> getflags(List<Point3d> listPts)
+        public static List<ShapeCollection> createForEachPoint(List<Point3d> listPts)
         {
             List<ShapeCollection> listFlags = new List<ShapeCollection>();
             Point3d ptZero = new Point3d(0, 0, 0);
@@ -86,7 +86,7 @@ namespace garsarex
         /// <summary>
         /// 计算匹配到数量最大的相对角度距离
         /// </summary>
-        public static int getdimss(List<Vector3d> src,List<Vector3d>sel,ref double dRA,double eps_L=0.05,double eps_A=0.05)
+        public static int bestMatchAngle(List<Vector3d> src,List<Vector3d>sel,ref double dRA,double eps_L=0.05,double eps_A=0.05)
         {
             if(src==null||sel==null)
             {

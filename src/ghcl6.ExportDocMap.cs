@@ -539,7 +539,7 @@ namespace garsarex
             double dis = 0.001;
 
             ShapeCollection shaSrc = new ShapeCollection(listSrcPts);
-            List<Vector3d> listBuilding = shaSrc.getbuildings(dis, 0);
+            List<Vector3d> listBuilding = shaSrc.transformVectors(dis, 0);
 
             List<GHCLENT> listInZH = new List<GHCLENT>();
             listInZH.AddRange(listAll.FindAll(delegate (GHCLENT x) { return x.zh == zh; }));
@@ -559,17 +559,17 @@ namespace garsarex
                 List<ShapeCollection> listFlags = new List<ShapeCollection>();
                 if (matchLocatePts)
                 {
-                    listFlags = ShapeCollection.getflags(item.listLocatePts);
+                    listFlags = ShapeCollection.createForEachPoint(item.listLocatePts);
                 }
                 else
                 {
-                    listFlags = ShapeCollection.getflags(item.listPoints);
+                    listFlags = ShapeCollection.createForEachPoint(item.listPoints);
                 }
                 foreach (var sha in listFlags)
                 {
                     double rotation = 0;
                     //获取看时候相同
-                    int matchCnt = ShapeCollection.getdimss(listBuilding, sha.listShapeVec, ref rotation,
+                    int matchCnt = ShapeCollection.bestMatchAngle(listBuilding, sha.listShapeVec, ref rotation,
                         0.05, 0.05);
                     if (matchCnt == 0)
                     {

@@ -68,16 +68,16 @@ namespace garsarex
             brRotation = br.Rotation;
             foreach (ObjectId id in blkRecord)
             {
-                Entity ename = id.GetObject(OpenMode.ForRead) as Entity;
-                if (ename == null)
+                Entity ent = id.GetObject(OpenMode.ForRead) as Entity;
+                if (ent == null)
                 {
                     continue;
                 }
-                if (ename.GetType() != typeof(Circle))
+                if (ent.GetType() != typeof(Circle))
                 {
                     continue;
                 }
-                circle = ename.Clone() as Circle;
+                circle = ent.Clone() as Circle;
                 circle.TransformBy(Matrix3d.Scaling(circleScale, blkRecord.Origin));
                 Matrix3d matrix = ed.CurrentUserCoordinateSystem;
                 CoordinateSystem3d coordinateSystem = matrix.CoordinateSystem3d;
@@ -103,10 +103,10 @@ namespace garsarex
                 return;
             }
             List<Line> listAxis = listpls.FindAll(x => x.Layer.ToUpper() == "DOTE");
-            Dictionary<Line, ObjectId> pl2Pl = new Dictionary<Line, ObjectId>();
+            Dictionary<Line, ObjectId> lineIds = new Dictionary<Line, ObjectId>();
             foreach (Line pl in listAxis)
             {
-                pl2Pl.Add(pl, pl.ObjectId);
+                lineIds.Add(pl, pl.ObjectId);
             }
             foreach (Polyline pd in listPoly)
             {
@@ -116,7 +116,7 @@ namespace garsarex
                 }
                 Line line = new Line(pd.GetPoint3dAt(0), pd.GetPoint3dAt(1));
                 listAxis.Add(line);
-                pl2Pl.Add(line, pd.ObjectId);
+                lineIds.Add(line, pd.ObjectId);
             }
             listAxis.Sort((x, y) =>
                 Math.Min(x.StartPoint.DistanceTo(circle.Center), x.EndPoint.DistanceTo(circle.Center)).
@@ -138,7 +138,7 @@ namespace garsarex
                 Line loopA = listAxis[i];
                 Line2d pln = new Line2d();
                 Point3dCollection interPts = new Point3dCollection();
-                loopA.IntersectWith((Entity)circle, Intersect.OnBothOperands, interPts, IntPtr.Zero, IntPtr.Zero);
+                loopA.IntersectWith(circle, Intersect.OnBothOperands, interPts, IntPtr.Zero, IntPtr.Zero);
                 if (interPts.Count > 1)
                 {
                     if (index == -1 || interLine == null)
@@ -169,7 +169,6 @@ namespace garsarex
             if (index!=-1)
             {
                 axis = listAxis[index].Clone() as Line;
-                interLine = interLine;
             }
             else
             {
@@ -178,9 +177,9 @@ namespace garsarex
             }
             Line found = listAxis[index != -1 ? index : 0];
             axisObjId = found.ObjectId;
-            if (pl2Pl.ContainsKey(found))
+            if (lineIds.ContainsKey(found))
             {
-                axisObjId = pl2Pl[found];
+                axisObjId = lineIds[found];
             }
         }
         public override bool Equals(object obj)

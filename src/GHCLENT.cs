@@ -440,9 +440,9 @@ namespace garsarex
                 point1 = algndim.XLine1Point;
                 point2 = algndim.XLine2Point;
                 position = point1;
-                double d_platoon_1 = point1.X - point2.X;
-                double d_platoon_2 = point1.Y - point2.Y;
-                distance = System.Math.Sqrt(d_platoon_1 * d_platoon_1 + d_platoon_2 * d_platoon_2);
+                double dx = point1.X - point2.X;
+                double dy = point1.Y - point2.Y;
+                distance = System.Math.Sqrt(dx * dx + dy * dy);
 
                 //Dimension对象查询过程的优化,，读取写作dimtext,之前的dwgprojectmanager将文本都直接写在dimtext 当中
                 //read the real measurement
@@ -526,7 +526,7 @@ namespace garsarex
             listIntersectionPts.Clear();
 
             Vector3d vec3dBetweenBtrOriginAndPosition = origin.GetVectorTo(position);
-            double scalebysymmetry = br.ScaleFactors[2];
+            double scale = br.ScaleFactors[2];
             double rotation = br.Rotation;
 
             //分色
@@ -653,7 +653,7 @@ namespace garsarex
                 {
                     if (pl.Closed == false)
                     {
-                        Polyline ptmpNewPl = transformBlockPolyline(ed, scalebysymmetry, rotation, vec3dBetweenBtrOriginAndPosition, pl);
+                        Polyline ptmpNewPl = transformBlockPolyline(ed, scale, rotation, vec3dBetweenBtrOriginAndPosition, pl);
                         listNoneClosedPlines.Add(ptmpNewPl);
                         if(ptmpNewPl.NumberOfVertices == 2)
                         {
@@ -702,7 +702,7 @@ namespace garsarex
                 {
                     if (pl.Closed == true)
                     {
-                        Polyline ptmpNewPl = transformBlockPolyline(ed, scalebysymmetry, rotation, vec3dBetweenBtrOriginAndPosition, pl);
+                        Polyline ptmpNewPl = transformBlockPolyline(ed, scale, rotation, vec3dBetweenBtrOriginAndPosition, pl);
                         ptmpNewPl.Closed = true; //转换为新的多段线，前面SetClose方法不一下子起作用，这里再重新判断一次
                         listClosedPlines.Add(ptmpNewPl);
                         for (int i = 0; i < ptmpNewPl.NumberOfVertices; i++)

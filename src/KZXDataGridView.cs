@@ -53,8 +53,8 @@ namespace garsarex
             kzxs = listKZX;
             // Rows are built from order, layerName, explain and objId in list order, which keeps
             // row index equal to list index.
-            List<KZXRow<int, string, string, ObjectId>> GHCL = listKZX.Select(kzx => new KZXRow<int, string, string, ObjectId>(kzx.order, kzx.layerName, kzx.explain, kzx.objId)).ToList();
-            dataGridViewKZXSummary.DataSource = GHCL;
+            List<KZXRow<int, string, string, ObjectId>> rows = listKZX.Select(kzx => new KZXRow<int, string, string, ObjectId>(kzx.order, kzx.layerName, kzx.explain, kzx.objId)).ToList();
+            dataGridViewKZXSummary.DataSource = rows;
             //隐藏objectid列
             dataGridViewKZXSummary.Columns["ObjectID"].Visible = false;
             // After clearing, SelectionChanged sees no selected rows, index stays -1, and nothing

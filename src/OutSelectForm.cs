@@ -131,7 +131,7 @@ namespace garsarex
       bool hasFound = false;
       foreach (Autodesk.AutoCAD.ApplicationServices.Document d in docs)
       {
-        doc = d as Autodesk.AutoCAD.ApplicationServices.Document;
+        doc = d;
         // If no name matches, doc still holds the last document visited, so hasFound, not doc,
         // decides whether to go on.
         if (doc.Name == selectName) { hasFound = true; break; }

@@ -136,8 +136,8 @@ namespace garsarex
                                 entOrigin = (Entity)originIds.GetObject(OpenMode.ForRead);
                                 pt1DB.Position = entOrigin.GeometricExtents.MinPoint;
                                 pt2DB.Position = entOrigin.GeometricExtents.MaxPoint;
-                                cmtX = (double)pt1DB.Position.X / 2 + (double)pt2DB.Position.X / 2;
-                                cmtY = (double)pt1DB.Position.Y / 2 + (double)pt2DB.Position.Y / 2;
+                                cmtX = pt1DB.Position.X / 2 + pt2DB.Position.X / 2;
+                                cmtY = pt1DB.Position.Y / 2 + pt2DB.Position.Y / 2;
                                 cmtZ = 0.0;
 
                                 dbList[m].Position = new Point3d(cmtX, cmtY, cmtZ);
@@ -355,8 +355,8 @@ namespace garsarex
                                                 try
                                                 {
                                                     Entity ent = myTran.GetObject(id2, OpenMode.ForRead) as Entity;
-                                                    Point3d MaxPt = new Point3d((double)ent.GeometricExtents.MaxPoint.X + 1, (double)ent.GeometricExtents.MaxPoint.Y + 1, 0);
-                                                    Point3d MinPt = new Point3d((double)ent.GeometricExtents.MinPoint.X - 1, (double)ent.GeometricExtents.MinPoint.Y - 1, 0);
+                                                    Point3d MaxPt = new Point3d(ent.GeometricExtents.MaxPoint.X + 1, ent.GeometricExtents.MaxPoint.Y + 1, 0);
+                                                    Point3d MinPt = new Point3d(ent.GeometricExtents.MinPoint.X - 1, ent.GeometricExtents.MinPoint.Y - 1, 0);
                                                     ViewTableTools.ZoomWindow(ed, MaxPt, MinPt);
                                                     ent.Highlight();
                                                     if (sEntity != null)

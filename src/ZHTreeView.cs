@@ -240,8 +240,8 @@ namespace garsarex
         /// </summary>
         void updateBuildingDataGridView(List<GHCLENT> listBuildings)
         {
-            List<GHCLENT> listGoods = listBuildings.FindAll(x => x.isBuildingAxis());
-            var resultGoods = listGoods.Select(
+            List<GHCLENT> listZTBD = listBuildings.FindAll(x => x.isBuildingAxis());
+            var resultZTBD = listZTBD.Select(
                 bd => new
                 {
                     实体类型 = bd.getClassName(),
@@ -251,7 +251,7 @@ namespace garsarex
                 ).ToList();
             // Binding to anonymous objects makes every column read-only; the hidden ObjectID
             // column is what the selection handlers read back.
-            dataGridViewZTBD.DataSource = resultGoods;
+            dataGridViewZTBD.DataSource = resultZTBD;
             dataGridViewZTBD.Columns["实体类型"].MinimumWidth = 70;
             dataGridViewZTBD.Columns["实体ID"].MinimumWidth = 120;
             dataGridViewZTBD.ClearSelection();
@@ -319,13 +319,13 @@ namespace garsarex
             listDIMs.Sort((x, y) => x.direction.CompareTo(y.direction));
 
 
-            foreach (GHCLENT dgClass in listDIMs)
+            foreach (GHCLENT dim in listDIMs)
             {
                 dt.Rows.Add(new object[] { 
-                    dgClass.dimToTable, dgClass.dimpos,
-                    dgClass.zh, dgClass.zhAnother,
-                    dgClass.distance.ToString("f3"), dgClass.dimRealDis.ToString("f3"),
-                    dgClass.objId
+                    dim.dimToTable, dim.dimpos,
+                    dim.zh, dim.zhAnother,
+                    dim.distance.ToString("f3"), dim.dimRealDis.ToString("f3"),
+                    dim.objId
                 });
             }
 
@@ -757,11 +757,11 @@ namespace garsarex
                 // The detail grids get only the entries of bds, dhs and splitedDims whose zh
                 // equals the label's zh; FindAll returns new lists, so the sorting done by the
                 // grid updates leaves the shared lists' order alone.
-                List<GHCLENT> ghClasses = bds.FindAll(x => x.zh==zh.zh);
+                List<GHCLENT> ghBDs = bds.FindAll(x => x.zh==zh.zh);
                 List<GHCLENT> ghDHs = dhs.FindAll(x => x.zh == zh.zh);
                 List<GHCLENT> ghDIMs = splitedDims.FindAll(x=>x.zh == zh.zh);
 
-                pane.updateBuildingDataGridView(ghClasses);
+                pane.updateBuildingDataGridView(ghBDs);
                 pane.updateDHDataGridView(ghDHs);
                 pane.updateDIMDataGridView(ghDIMs);
             }

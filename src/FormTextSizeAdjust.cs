@@ -152,11 +152,11 @@ namespace garsarex
                         // excluded by comparing LayerId.
                         ObjectId layerdh = db.AddLayer(GHCLENT.layer_dw_dh);
                         List<DBText> others = db.GetEntsInModelSpace<DBText>().Where(b => b.LayerId != layerdh).ToList ();
-                        foreach (DBText dh in others)
+                        foreach (DBText txt in others)
                         {
-                            dh.UpgradeOpen();
-                            dh.Height = othersize * dh.Height;
-                            dh.DowngradeOpen();
+                            txt.UpgradeOpen();
+                            txt.Height = othersize * txt.Height;
+                            txt.DowngradeOpen();
                         }
 
                         ed.WriteMessage("\n共调整其他文字" + others.Count.ToString() + "个");

@@ -64,7 +64,7 @@ namespace garsarex
         /// </summary>
         public static List<ShapeCollection> createForEachPoint(List<Point3d> listPts)
         {
-            List<ShapeCollection> listFlags = new List<ShapeCollection>();
+            List<ShapeCollection> listShapes = new List<ShapeCollection>();
             Point3d ptZero = new Point3d(0, 0, 0);
             listPts.Sort(delegate (Point3d x, Point3d y) { return x.DistanceTo(ptZero).CompareTo(y.DistanceTo(ptZero)); });
             for(int i=0;i<listPts.Count;i++)
@@ -79,9 +79,9 @@ namespace garsarex
                     }
                 }
                 ShapeCollection temp = new ShapeCollection(listTemp);
-                listFlags.Add(temp);
+                listShapes.Add(temp);
             }
-            return listFlags;
+            return listShapes;
         }
         /// <summary>
         /// 计算匹配到数量最大的相对角度距离

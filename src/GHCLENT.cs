@@ -726,9 +726,9 @@ namespace garsarex
             //生成轴线包含的矩形范围
             if (allXs.Count > 0 && allYs.Count > 0)
             {
-                var fgbd = 0.1;
-                Point3d pt0 = new Point3d(allXs.Min() - fgbd, allYs.Min() - fgbd, 0);
-                Point3d pt2 = new Point3d(allXs.Max() + fgbd, allYs.Max() + fgbd, 0);
+                var margin = 0.1;
+                Point3d pt0 = new Point3d(allXs.Min() - margin, allYs.Min() - margin, 0);
+                Point3d pt2 = new Point3d(allXs.Max() + margin, allYs.Max() + margin, 0);
                 Point3d pt1 = new Point3d(pt0.X, pt2.Y, 0);
                 Point3d pt3 = new Point3d(pt2.X, pt0.Y, 0);
 

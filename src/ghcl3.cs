@@ -40,12 +40,12 @@ namespace garsarex
                 Entity ent = (trans.GetObject(per1.ObjectId, OpenMode.ForRead)) as Entity;
                 if (ent.GetType() == typeof(DBText))
                 {
-                    DBText db = ent as DBText;
+                    DBText text = ent as DBText;
                     zh = new zhuanghaostyle();
-                    zh.layername = db.Layer;
-                    zh.color = db.ColorIndex;
-                    zh.textstylename = db.TextStyleName;
-                    zh.hight = db.Height;
+                    zh.layername = text.Layer;
+                    zh.color = text.ColorIndex;
+                    zh.textstylename = text.TextStyleName;
+                    zh.hight = text.Height;
                 }
                 else
                 {
@@ -65,18 +65,18 @@ namespace garsarex
             using (Transaction objTrans = db.TransactionManager.StartTransaction())
             {
 
-                ObjectId wff = LayerTools.AddLayer(db, "_设计_外轮廓闭线");
+                ObjectId closedLayerId = LayerTools.AddLayer(db, "_设计_外轮廓闭线");
                 LayerTools.SetLayerColor(db, "_设计_外轮廓闭线", 1);
 
-                ObjectId wfs = LayerTools.AddLayer(db, "_设计_外轮廓散线");
+                ObjectId looseLayerId = LayerTools.AddLayer(db, "_设计_外轮廓散线");
                 LayerTools.SetLayerColor(db, "_设计_外轮廓散线", 1);
 
                 ObjectId dote = LayerTools.AddLayer(db, "_设计_DOTE层轴线");
                 LayerTools.SetLayerColor(db, "_设计_DOTE层轴线", 6);
                 
-                ObjectId mgff = LayerTools.AddLayer(db, "_设计_外轮廓线1000");
+                ObjectId markLayerId = LayerTools.AddLayer(db, "_设计_外轮廓线1000");
 
-                LayerTableRecord standardLayer = objTrans.GetObject(mgff, OpenMode.ForWrite) as LayerTableRecord; //获取层对象
+                LayerTableRecord standardLayer = objTrans.GetObject(markLayerId, OpenMode.ForWrite) as LayerTableRecord; //获取层对象
                 standardLayer.IsOff = true;
                 LayerTools.SetLayerColor(db, "_设计_外轮廓线1000", 7);
                 standardLayer.DowngradeOpen(); //降级以读方式打开
@@ -102,14 +102,14 @@ namespace garsarex
                             List<Polyline> BlockPolyline = new List<Polyline>();
                             List<Entity> marks = new List<Entity>();
                             List<Hatch> BlockHatch = new List<Hatch>();
-                            List<Entity> wezhi = new List<Entity>();
+                            List<Entity> looseEntities = new List<Entity>();
                             foreach (ObjectId e in bll)
                             {
                                 Entity ent = objTrans.GetObject(e, OpenMode.ForRead) as Entity;
                                 if (ent != null)
                                 {
                                     Entity ren = ent.Clone() as Entity;
-                                    bool anheshinei = false;
+                                    bool isOutline = false;
                                     if (ren.GetType() == typeof(Polyline))
                                     {
                                         Polyline renpl = ren.Clone() as Polyline;
@@ -126,21 +126,20 @@ namespace garsarex
                                         }
                                         if (renpl.Closed)
                                         {
-                                            anheshinei = true;
+                                            isOutline = true;
                                             BlockPolyline.Add(renpl);
                                         }
                                     }
 
-                                    if (IsLayerName(ren.Layer.ToString().ToUpper(), flname) && !anheshinei)
+                                    if (IsLayerName(ren.Layer.ToString().ToUpper(), flname) && !isOutline)
                                     {
-                                        wezhi.Add(ren);
+                                        looseEntities.Add(ren);
                                         marks.Add(ren.Clone() as Entity);
                                     }
 
                                     if (ren.GetType() == typeof(Hatch))
                                     {
-                                        Hatch re11 = ren as Hatch;
-                                        BlockHatch.Add(re11);
+                                        BlockHatch.Add(ren as Hatch);
                                     }
                                 }
                             }
@@ -148,9 +147,9 @@ namespace garsarex
                             if (BlockHatch.Count == 1)
                             {
                                 p4++;
-                                Polyline re11b = GetHatchPolyline(BlockHatch.First(), 3);
-                                re11b.ColorIndex = 180;
-                                BlockPolyline.Add(re11b);
+                                Polyline hatchOutline = GetHatchPolyline(BlockHatch.First(), 3);
+                                hatchOutline.ColorIndex = 180;
+                                BlockPolyline.Add(hatchOutline);
                             }
                             if (BlockPolyline.Count > 0)
                             {
@@ -160,7 +159,7 @@ namespace garsarex
                                 maxarea = maxarea / 4;
                                 BlockPolyline = BlockPolyline.FindAll(t => t.Area > maxarea);
                             }
-                            string jjh = "空";
+                            string buildingName = "空";
                             Point3dList vt2 = new Point3dList();
                             Point3d V1, V2;
                             V1 = bl.GeometricExtents.MinPoint;
@@ -178,8 +177,7 @@ namespace garsarex
                                 foreach (Polyline iblpl in BlockPolyline)
                                 {
                                     iblpl.ConstantWidth = 0;
-                                    Polyline cpc = iblpl.Clone() as Polyline;
-                                    marks.Add(cpc);
+                                    marks.Add(iblpl.Clone() as Polyline);
                                     iblpl.TransformBy(Matrix3d.Scaling(bscale, base1));
                                     Matrix3d matCS = ed.CurrentUserCoordinateSystem;
                                     CoordinateSystem3d cs = matCS.CoordinateSystem3d;
@@ -214,7 +212,7 @@ namespace garsarex
                             PromptSelectionResult psr = ed.SelectCrossingPolygon(vt2, selectionFilter);
                             if (psr.Status == PromptStatus.OK)
                             {
-                                jjh = "空";
+                                buildingName = "空";
                                 FirstDB = null;
                                 string onenumber = "";
                                 foreach (ObjectId id in psr.Value.GetObjectIds().ToList())
@@ -243,18 +241,17 @@ namespace garsarex
 
                                 if (FirstDB != null)
                                 {
-                                    jjh = FirstDB.TextString;
-                                    DBText dbwz = FirstDB.Clone() as DBText;
-                                    Vector3d wzmove = base2.GetVectorTo(base1);
-                                    dbwz.TransformBy(Matrix3d.Displacement(wzmove));
-                                    dbwz.Height *= 1000;
-                                    marks.Add(dbwz);
+                                    buildingName = FirstDB.TextString;
+                                    DBText markText = FirstDB.Clone() as DBText;
+                                    markText.TransformBy(Matrix3d.Displacement(base2.GetVectorTo(base1)));
+                                    markText.Height *= 1000;
+                                    marks.Add(markText);
 
-                                    DBText wnwz = FirstDB.Clone() as DBText;
-                                    wnwz.LayerId = wff;
-                                    wnwz.ColorIndex = 200;
+                                    DBText outlineText = FirstDB.Clone() as DBText;
+                                    outlineText.LayerId = closedLayerId;
+                                    outlineText.ColorIndex = 200;
 
-                                    Tools.AddToModelSpace(db, wnwz);
+                                    Tools.AddToModelSpace(db, outlineText);
                                     p5++;
                                 }
                                 else
@@ -263,30 +260,30 @@ namespace garsarex
                                 }
 
                             }
-                            jjh = jjh == "空" ? jjh + p1.ToString() : jjh;
+                            buildingName = buildingName == "空" ? buildingName + p1.ToString() : buildingName;
                             if (BlockPolyline.Count > 0)
                             {
                                 foreach (Polyline iblpl in BlockPolyline)
                                 {
                                     Entity ent = iblpl;
-                                    setxdata(ref ent, "幢号 " + jjh);
+                                    setxdata(ref ent, "幢号 " + buildingName);
                                     if (iblpl.Color.ColorIndex == 256)
                                     {
-                                        ObjectId WFFId = iblpl.LayerId;
-                                        LayerTableRecord ltr = WFFId.GetObject(OpenMode.ForRead) as LayerTableRecord;
+                                        ObjectId layerId = iblpl.LayerId;
+                                        LayerTableRecord ltr = layerId.GetObject(OpenMode.ForRead) as LayerTableRecord;
                                         iblpl.Color = ltr.Color;
                                     }
-                                    iblpl.LayerId = wff;
+                                    iblpl.LayerId = closedLayerId;
                                     iblpl.ConstantWidth = 0;
                                     Tools.AddToModelSpace(db, iblpl);
                                 }
                             }
-                            if (wezhi.Count > 0)
+                            if (looseEntities.Count > 0)
                             {
-                                foreach (Entity en in wezhi)
+                                foreach (Entity en in looseEntities)
                                 {
                                     Entity entt = en;
-                                    setxdata(ref entt, "幢号 " + jjh);
+                                    setxdata(ref entt, "幢号 " + buildingName);
                                     en.TransformBy(Matrix3d.Scaling(bscale, base1));
                                     Matrix3d matCS = ed.CurrentUserCoordinateSystem;
                                     CoordinateSystem3d cs = matCS.CoordinateSystem3d;
@@ -294,9 +291,8 @@ namespace garsarex
                                     en.TransformBy(Matrix3d.Displacement(move));
                                     if (en.Color.ColorIndex == 256)
                                     {
-                                        ObjectId WFFId = en.LayerId;
-                                        Color xxyse = (WFFId.GetObject(OpenMode.ForRead) as LayerTableRecord).Color;
-                                        en.Color = xxyse;
+                                        ObjectId layerId = en.LayerId;
+                                        en.Color = (layerId.GetObject(OpenMode.ForRead) as LayerTableRecord).Color;
                                     }
                                     if (en.Layer.ToUpper() == "DOTE")
                                     {
@@ -304,33 +300,33 @@ namespace garsarex
                                     }
                                     else
                                     {
-                                        en.LayerId = wfs;
+                                        en.LayerId = looseLayerId;
                                     }
                                     Tools.AddToModelSpace(db, en);
                                 }
                             }
 
-                            ObjectIdList OLL = new ObjectIdList();
+                            ObjectIdList markIds = new ObjectIdList();
                             if (marks.Count > 0 && BlockPolyline.Count > 0)
                             {
                                 foreach (Entity m in marks)
                                 {
                                     Entity mm = m;
-                                    setxdata(ref mm, "幢号 " + jjh);
-                                    mm.LayerId = mgff;
+                                    setxdata(ref mm, "幢号 " + buildingName);
+                                    mm.LayerId = markLayerId;
                                     mm.ColorIndex = 256;
-                                    Point3d psciaa = new Point3d(base1.X, base1.Y + 28000 * p1, base1.Z);
-                                    Vector3d dsciaa = base1.GetVectorTo(psciaa);
-                                    mm.TransformBy(Matrix3d.Displacement(dsciaa));
+                                    Point3d markPosition = new Point3d(base1.X, base1.Y + 28000 * p1, base1.Z);
+                                    Vector3d markOffset = base1.GetVectorTo(markPosition);
+                                    mm.TransformBy(Matrix3d.Displacement(markOffset));
                                     Tools.AddToModelSpace(db, mm);
-                                    OLL.Add(mm.ObjectId);
+                                    markIds.Add(mm.ObjectId);
                                 }
-                                jjh = p1.ToString() + "：" + jjh;
+                                buildingName = p1.ToString() + "：" + buildingName;
                                 ObjectId dictionaryId = db.GroupDictionaryId;
                                 DBDictionary dict = dictionaryId.GetObject(OpenMode.ForRead) as DBDictionary;
-                                if (dict.Contains(jjh))
+                                if (dict.Contains(buildingName))
                                 {
-                                    ObjectId id = dict.GetAt(jjh);
+                                    ObjectId id = dict.GetAt(buildingName);
                                 }
 
                             }

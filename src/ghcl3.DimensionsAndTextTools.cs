@@ -238,7 +238,7 @@ namespace garsarex
                         }
                     }
                     Polyline pline = new Polyline();
-                    pline =  getnextpoint(lines, null);
+                    pline =  TraceOutline(lines, null);
                     if (pline != null)
                     {
                         db.AddToModelSpace(pline);

@@ -79,7 +79,7 @@ namespace garsarex
 
                                 if (abc1 != null)
                                 {
-                                    lastpol = getnextpoint(prolist, abc1);
+                                    lastpol = TraceOutline(prolist, abc1);
                                     if (lastpol != null)
                                     {
                                         RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
@@ -168,7 +168,7 @@ namespace garsarex
                                                 }
                                                 if (abc1 != null)
                                                 {
-                                                    lastpol = getnextpoint(prolist, abc1);
+                                                    lastpol = TraceOutline(prolist, abc1);
                                                     if (lastpol != null)
                                                     {
                                                         RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
@@ -265,7 +265,7 @@ namespace garsarex
 
                                                 if (abc1 != null)
                                                 {
-                                                    lastpol = getnextpoint(prolist, abc1);
+                                                    lastpol = TraceOutline(prolist, abc1);
                                                     if (lastpol != null)
                                                     {
                                                         RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
@@ -296,7 +296,7 @@ namespace garsarex
                     else
                     {
                         Polyline p1 = new Polyline();
-                        p1 = getnextpoint(prolist, null);
+                        p1 = TraceOutline(prolist, null);
                         if (p1 != null)
                         {
                             db.AddToModelSpace(p1);

@@ -29,7 +29,7 @@ namespace garsarex
     /// </summary> 
     public partial class ghcl3
     {
-        public static Polyline getnextpoint(List<Line> lines, Line line0_1 = null)
+        public static Polyline TraceOutline(List<Line> lines, Line startLine = null)
         {
             //用acdoc.database参与数据库操作和位置描述等
             Document acDoc = AcApp.DocumentManager.MdiActiveDocument;
@@ -76,10 +76,10 @@ namespace garsarex
                         pp1 = pp2;
                         Point2d ppx = yp1;
 
-                        if (line0_1 != null)
+                        if (startLine != null)
                         {
-                            yp1 = new Point2d(line0_1.StartPoint.X, line0_1.StartPoint.Y);
-                            pp2 = new Point2d(line0_1.EndPoint.X, line0_1.EndPoint.Y);
+                            yp1 = new Point2d(startLine.StartPoint.X, startLine.StartPoint.Y);
+                            pp2 = new Point2d(startLine.EndPoint.X, startLine.EndPoint.Y);
                             ppx = yp1;
                             pp1 = pp2;
                         }
@@ -88,9 +88,9 @@ namespace garsarex
 
                         pline.AddVertexAt(0, yp1, 0, 0, 0);
                         pline.AddVertexAt(1, pp2, 0, 0, 0);
-                        List<Point2d> mypcls = new List<Point2d>();
-                        mypcls.Add(yp1);
-                        mypcls.Add(pp2);
+                        List<Point2d> visitedPoints = new List<Point2d>();
+                        visitedPoints.Add(yp1);
+                        visitedPoints.Add(pp2);
                         Vector2d sssba = default(Vector2d);
                         linesnum = 2;
 
@@ -149,19 +149,19 @@ namespace garsarex
 
                             if (psr45.Status == PromptStatus.OK)
                             {
-                                List<Line> ddww = new List<Line>();
+                                List<Line> hitLines = new List<Line>();
                                 foreach (ObjectId objId in psr45.Value.GetObjectIds())
                                 {
-                                    Line Shiku = acTrans.GetObject(objId, OpenMode.ForRead) as Line;
+                                    Line hitLine = acTrans.GetObject(objId, OpenMode.ForRead) as Line;
 
-                                    ddww.Add(Shiku);
+                                    hitLines.Add(hitLine);
                                 }
                                 Line lmin = new Line();
-                                if (ddww.Count > 0)
+                                if (hitLines.Count > 0)
                                 {
-                                    double min1 = ddww.Min(t => t.Length);
+                                    double min1 = hitLines.Min(t => t.Length);
 
-                                    lmin = ddww.Find(p => p.Length == min1);
+                                    lmin = hitLines.Find(p => p.Length == min1);
 
                                     Point2d pox1 = new Point2d(lmin.StartPoint.X, lmin.StartPoint.Y);
                                     Point2d pox2 = new Point2d(lmin.EndPoint.X, lmin.EndPoint.Y);
@@ -218,17 +218,17 @@ namespace garsarex
 
                                     if (psr46.Status == PromptStatus.OK)
                                     {
-                                        Line Shiku99 = new Line();
+                                        Line crossLine = new Line();
 
                                         foreach (ObjectId objId in psr46.Value.GetObjectIds())
                                         {
-                                            Shiku99 = acTrans.GetObject(objId, OpenMode.ForRead) as Line;
+                                            crossLine = acTrans.GetObject(objId, OpenMode.ForRead) as Line;
                                             break;
                                         }
 
                                         Point3dCollection p3ds = new Point3dCollection();
                                         IntPtr intptr = new IntPtr();
-                                        Shiku99.IntersectWith(lmin, Intersect.ExtendThis, new Plane(), p3ds, intptr, intptr);
+                                        crossLine.IntersectWith(lmin, Intersect.ExtendThis, new Plane(), p3ds, intptr, intptr);
                                         if (p3ds.Count > 0)
                                         {
                                             double x1 = p3ds[0].X;
@@ -268,15 +268,15 @@ namespace garsarex
 
                                                 foreach (ObjectId objId in psr47.Value.GetObjectIds())
                                                 {
-                                                    Line Shiku1 = acTrans.GetObject(objId, OpenMode.ForRead) as Line;
+                                                    Line sideLine = acTrans.GetObject(objId, OpenMode.ForRead) as Line;
 
-                                                    if (Shiku1.StartPoint.DistanceTo(c1) < Shiku1.EndPoint.DistanceTo(c1))
+                                                    if (sideLine.StartPoint.DistanceTo(c1) < sideLine.EndPoint.DistanceTo(c1))
                                                     {
-                                                        ls2 = new LineSegment2d(Shiku1.StartPoint.Convert2d(new Plane()), Shiku1.EndPoint.Convert2d(new Plane()));
+                                                        ls2 = new LineSegment2d(sideLine.StartPoint.Convert2d(new Plane()), sideLine.EndPoint.Convert2d(new Plane()));
                                                     }
                                                     else
                                                     {
-                                                        ls2 = new LineSegment2d(Shiku1.EndPoint.Convert2d(new Plane()), Shiku1.StartPoint.Convert2d(new Plane()));
+                                                        ls2 = new LineSegment2d(sideLine.EndPoint.Convert2d(new Plane()), sideLine.StartPoint.Convert2d(new Plane()));
                                                     }
 
                                                     sssbaiiieq = ls2.StartPoint.GetVectorTo(ls2.EndPoint);
@@ -285,8 +285,6 @@ namespace garsarex
 
                                                 if (ls2.Length < 300 + 10)
                                                 {
-                                                    Line jjj = new Line(new Point3d(yp1.X, yp1.Y, 0), new Point3d(pp2.X, pp2.Y, 0));
-
                                                     if (yp1.GetVectorTo(pp2).GetAngleTo(sssbaiiieq) < 0.1)
                                                     {
                                                         yppd = ls2.StartPoint;
@@ -318,13 +316,13 @@ namespace garsarex
                             pline.AddVertexAt(linesnum, pnext, 0, 0, 0);
 
                             linesnum++;
-                            Point2d ligetname = mypcls.Find(p => p.Equals(pnext));
-                            if (ligetname.Equals(pnext))
+                            Point2d visited = visitedPoints.Find(p => p.Equals(pnext));
+                            if (visited.Equals(pnext))
                             {
                                 break;
                             }
 
-                            mypcls.Add(pnext);
+                            visitedPoints.Add(pnext);
                         }
 
                         if (pline.GetPoint2dAt(0).GetDistanceTo(pline.GetPoint2dAt(linesnum - 1)) < 1)
@@ -369,11 +367,11 @@ namespace garsarex
                 }
                 if (!flag1)
                 {
-                    DBObjectCollection jkgl = new DBObjectCollection();
-                    br.Explode(jkgl);
-                    if (jkgl.Count > 10)
+                    DBObjectCollection exploded = new DBObjectCollection();
+                    br.Explode(exploded);
+                    if (exploded.Count > 10)
                     {
-                        foreach (Entity ent2 in jkgl)
+                        foreach (Entity ent2 in exploded)
                         {
                             string layername2 = ent2.Layer.ToUpper();
                             foreach (string layname2 in layernames)
@@ -388,7 +386,7 @@ namespace garsarex
                             if (flag1) break;
                         }
                     }
-                    foreach (DBObject obj in jkgl) obj.Dispose();
+                    foreach (DBObject obj in exploded) obj.Dispose();
                 }
             }
             catch { }

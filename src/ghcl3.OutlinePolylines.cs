@@ -35,10 +35,10 @@ namespace garsarex
                 {
 
 
-                    ObjectId layerysid1000 = LayerTools.AddLayer(db, "墙外轮廓线_设计（单体）");
-                    List<Line> prolist = db.GetEntsInModelSpace<Line>().Where(a => a.LayerId == layerysid1000).ToList();
+                    ObjectId outlineLayerId = LayerTools.AddLayer(db, "墙外轮廓线_设计（单体）");
+                    List<Line> wallLines = db.GetEntsInModelSpace<Line>().Where(a => a.LayerId == outlineLayerId).ToList();
 
-                    List<DBText> text = db.GetEntsInModelSpace<DBText>().Where(a => a.LayerId == layerysid1000).ToList();
+                    List<DBText> text = db.GetEntsInModelSpace<DBText>().Where(a => a.LayerId == outlineLayerId).ToList();
                     if (text.Count > 0)
                     {
 
@@ -60,26 +60,25 @@ namespace garsarex
                             string sid = item.TextString;
                             if (res.Status == PromptStatus.OK)
                             {
-                                Line abc = new Line();
+                                Line baseLine = new Line();
                                 foreach (ObjectId sle in res.Value.GetObjectIds())
                                 {
-                                    abc = trans.GetObject(sle, OpenMode.ForRead) as Line;
-                                    if (Math.Abs(abc.StartPoint.Y - abc.EndPoint.Y) < 10)
+                                    baseLine = trans.GetObject(sle, OpenMode.ForRead) as Line;
+                                    if (Math.Abs(baseLine.StartPoint.Y - baseLine.EndPoint.Y) < 10)
                                     {
                                         break;
                                     }
 
                                 }
 
-                                Line abc1 = null;
-                                abc1 = abc.StartPoint.X > abc.EndPoint.X ? new Line(abc.StartPoint, abc.EndPoint) : abc1 = new Line(abc.EndPoint, abc.StartPoint);
+                                Line edgeLine = baseLine.StartPoint.X > baseLine.EndPoint.X ? new Line(baseLine.StartPoint, baseLine.EndPoint) : new Line(baseLine.EndPoint, baseLine.StartPoint);
 
                                 Polyline lastpol = new Polyline();
 
 
-                                if (abc1 != null)
+                                if (edgeLine != null)
                                 {
-                                    lastpol = TraceOutline(prolist, abc1);
+                                    lastpol = TraceOutline(wallLines, edgeLine);
                                     if (lastpol != null)
                                     {
                                         RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
@@ -100,11 +99,11 @@ namespace garsarex
 
                                 if (lastpol != null)
                                 {
-                                    abc1 = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
+                                    edgeLine = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
                                     Polyline lastpol1 = lastpol;
-                                    while (abc1 != null && lastpol != null)
+                                    while (edgeLine != null && lastpol != null)
                                     {
-                                        abc1 = null;
+                                        edgeLine = null;
                                         List<Line> lineChain = new List<Line>();
 
                                         int vertices = lastpol.NumberOfVertices;
@@ -154,21 +153,21 @@ namespace garsarex
                                                     Line abc11x = trans.GetObject(sle, OpenMode.ForRead) as Line;
                                                     if (abc11x.StartPoint.Y > abc11x.EndPoint.Y)
                                                     {
-                                                        abc1 = new Line(abc11x.StartPoint, abc11x.EndPoint);
+                                                        edgeLine = new Line(abc11x.StartPoint, abc11x.EndPoint);
                                                     }
                                                     else
                                                     {
-                                                        abc1 = new Line(abc11x.EndPoint, abc11x.StartPoint);
+                                                        edgeLine = new Line(abc11x.EndPoint, abc11x.StartPoint);
                                                     }
                                                     if (Math.Abs(abc11x.StartPoint.X - abc11x.EndPoint.X) < 10)
                                                     {
                                                         break;
                                                     }
-                                                    abc1 = null;
+                                                    edgeLine = null;
                                                 }
-                                                if (abc1 != null)
+                                                if (edgeLine != null)
                                                 {
-                                                    lastpol = TraceOutline(prolist, abc1);
+                                                    lastpol = TraceOutline(wallLines, edgeLine);
                                                     if (lastpol != null)
                                                     {
                                                         RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
@@ -193,13 +192,13 @@ namespace garsarex
 
 
 
-                                    abc1 = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
+                                    edgeLine = new Line(new Point3d(0, 0, 0), new Point3d(1, 1, 0));
                                     lastpol = lastpol1;
 
-                                    while (abc1 != null && lastpol != null)
+                                    while (edgeLine != null && lastpol != null)
                                     {
 
-                                        abc1 = null;
+                                        edgeLine = null;
                                         List<Line> lineChain = new List<Line>();
 
                                         int vertices = lastpol.NumberOfVertices;
@@ -249,23 +248,23 @@ namespace garsarex
                                                     Line abc11x = trans.GetObject(sle, OpenMode.ForRead) as Line;
                                                     if (abc11x.StartPoint.Y < abc11x.EndPoint.Y)
                                                     {
-                                                        abc1 = new Line(abc11x.StartPoint, abc11x.EndPoint);
+                                                        edgeLine = new Line(abc11x.StartPoint, abc11x.EndPoint);
                                                     }
                                                     else
                                                     {
-                                                        abc1 = new Line(abc11x.EndPoint, abc11x.StartPoint);
+                                                        edgeLine = new Line(abc11x.EndPoint, abc11x.StartPoint);
                                                     }
                                                     if (Math.Abs(abc11x.StartPoint.X - abc11x.EndPoint.X) < 10)
                                                     {
                                                         break;
                                                     }
-                                                    abc1 = null;
+                                                    edgeLine = null;
                                                 }
 
 
-                                                if (abc1 != null)
+                                                if (edgeLine != null)
                                                 {
-                                                    lastpol = TraceOutline(prolist, abc1);
+                                                    lastpol = TraceOutline(wallLines, edgeLine);
                                                     if (lastpol != null)
                                                     {
                                                         RegAppTable pRat = (RegAppTable)trans.GetObject(db.RegAppTableId, OpenMode.ForWrite);
@@ -295,8 +294,7 @@ namespace garsarex
                     }
                     else
                     {
-                        Polyline p1 = new Polyline();
-                        p1 = TraceOutline(prolist, null);
+                        Polyline p1 = TraceOutline(wallLines, null);
                         if (p1 != null)
                         {
                             db.AddToModelSpace(p1);

@@ -17,7 +17,6 @@ namespace garsarex
     public partial class ghcl3
     {
 
-        #region 第三步
         [CommandMethod("getwall")]
         public static void GetWall()
         {
@@ -229,6 +228,5 @@ namespace garsarex
 
 
         }
-        #endregion
     }
 }

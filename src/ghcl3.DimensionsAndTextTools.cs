@@ -37,7 +37,7 @@ namespace garsarex
                     var OutlineList = LinqToCAD.GetEntsInModelSpace<Polyline>(acCurDb).Where(b => b.Layer == "_设计_外轮廓闭线" || b.Layer == "_总图_四线" || b.Layer == "_设计_DOTE层轴线").Select(b => b.ObjectId).ToList();
                     //获取轴线中的线段
                     var AxislineList = LinqToCAD.GetEntsInModelSpace<Line>(acCurDb).Where(b => b.Layer == "_设计_外轮廓闭线" || b.Layer == "_总图_四线" || b.Layer == "_设计_DOTE层轴线").Select(b=>b.ObjectId).ToList();
-                    var AlignedDimList = LinqToCAD.GetEntsInModelSpace(acCurDb).Where(d =>(Type)d.GetType() == typeof(AlignedDimension)).Select(d => d.ObjectId).ToList();
+                    var AlignedDimList = LinqToCAD.GetEntsInModelSpace(acCurDb).Where(d => d.GetType() == typeof(AlignedDimension)).Select(d => d.ObjectId).ToList();
                     foreach (ObjectId oid in AlignedDimList) {
                         var adim = (AlignedDimension)oid.GetObject(OpenMode.ForRead);
                         var xline1=adim.XLine1Point;
@@ -52,7 +52,7 @@ namespace garsarex
                                 var d2 = curve.GetDistanceTo(xline2);
                                 if (d1<0.0001|| d2 < 0.0001)
                                 {
-                                    var newdim = ((AlignedDimension)adim).Clone() as AlignedDimension;
+                                    var newdim = adim.Clone() as AlignedDimension;
                                     newdim.LayerId = acLyrTblId;
                                     acCurDb.AddToModelSpace(newdim);
                                     break;
@@ -77,7 +77,7 @@ namespace garsarex
         //判断有没有此图层
         public static bool IsLayerName(string ln, string[] layernames)
         {
-            bool hyn = false;
+            bool matched = false;
             try
             {
 
@@ -86,15 +86,15 @@ namespace garsarex
                     Regex reg = new Regex(@".*" + s.ToUpper() + ".*", RegexOptions.Singleline);
                     if (reg.IsMatch(ln.ToUpper()))
                     {
-                        hyn = true;
+                        matched = true;
                     }
                 }
             }
             catch
             {
-                return hyn;
+                return matched;
             }
-            return hyn;
+            return matched;
         }
         public static bool IsWall(BlockTableRecord btr)
         {
@@ -180,8 +180,7 @@ namespace garsarex
             Point3dList pts = new Point3dList();
             for (int i = 0; i < pl.NumberOfVertices; i++)
             {
-                Point3d pt = pl.GetPoint3dAt(i);
-                pts.Add(pt);
+                pts.Add(pl.GetPoint3dAt(i));
             }
             SelectionFilter sfilter = new SelectionFilter(new TypedValueList { { DxfCode.LayerName, layname }, { DxfCode.Color, color }, { DxfCode.Start, "TEXT" }, { DxfCode.TextStyleName, txtstlyename } });                        
             PromptSelectionResult ssPmt = ed.SelectWindowPolygon(pts, sfilter);
@@ -194,12 +193,12 @@ namespace garsarex
                         foreach (ObjectId textoid in ssPmt.Value.GetObjectIds())
                         {
                             Entity ent = tran.GetObject(textoid, OpenMode.ForRead) as Entity;
-                                if (ent.Layer == layname && ent.ColorIndex == color && (Type)ent.GetType() == typeof(DBText))
+                                if (ent.Layer == layname && ent.ColorIndex == color && ent.GetType() == typeof(DBText))
                                 {
-                                    DBText DTE = ent as DBText;
-                                    if (DTE.TextStyleName == txtstlyename)
+                                    DBText text = ent as DBText;
+                                    if (text.TextStyleName == txtstlyename)
                                     {
-                                        TxtForReturns = DTE;
+                                        TxtForReturns = text;
                                     }
                                 }
                         }
@@ -231,14 +230,12 @@ namespace garsarex
                     foreach (var id in ids)
                     {
                         var ent = id.GetObject(OpenMode.ForRead) as Entity;
-                        if ((Type)ent.GetType() == typeof(Line))
+                        if (ent.GetType() == typeof(Line))
                         {
-                            Line line = ent as Line;
-                            lines.Add(line);
+                            lines.Add(ent as Line);
                         }
                     }
-                    Polyline pline = new Polyline();
-                    pline =  TraceOutline(lines, null);
+                    Polyline pline = TraceOutline(lines, null);
                     if (pline != null)
                     {
                         db.AddToModelSpace(pline);
@@ -327,7 +324,7 @@ namespace garsarex
         }
 
         [CommandMethod("BBC")]
-        public static void setbiangcang()
+        public static void DimensionSegment()
         {
             try
             {
@@ -352,7 +349,7 @@ namespace garsarex
                             var ent = per.ObjectId.GetObject(OpenMode.ForRead) as Entity;
                             //如果是直线
                             AlignedDimension ad = new AlignedDimension();
-                            if ((Type)ent.GetType() == typeof(Line))
+                            if (ent.GetType() == typeof(Line))
                             {
                                 Line line = ent as Line;
                                 //定义尺寸文字的位置
@@ -372,7 +369,7 @@ namespace garsarex
                                 }
                             }
                             //如果是轻质
-                            if ((Type)ent.GetType() == typeof(Polyline))
+                            if (ent.GetType() == typeof(Polyline))
                             {
                                 Polyline polyline = ent as Polyline;
                                 //定义尺寸文字的位置

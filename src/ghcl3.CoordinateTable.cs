@@ -337,7 +337,7 @@ namespace garsarex
                 garsarex.tempDataSetTableAdapters.jcDinWeiTableAdapter dw = new garsarex.tempDataSetTableAdapters.jcDinWeiTableAdapter();
                 tempDataSet.jcDinWeiDataTable dwAl = new tempDataSet.jcDinWeiDataTable();
                 dw.Fill(dwAl);
-                int jsJcshuliang = 0;
+                int matchedCount = 0;
                 //把定位点的点号和坐标放到定位结构列表
                 List<dhxy> listdhxy = new List<dhxy>();
                 foreach (var j in dwAl)
@@ -361,7 +361,7 @@ namespace garsarex
                     //确定是同一个点的，在检测表中记录定位坐标，与误差
                     if (ldD < 0.4)
                     {
-                        jsJcshuliang++;
+                        matchedCount++;
                         j.DinWeiDH = ldDH;
                         j.DinWeiX = ldX;
                         j.DinWeiY = ldY;
@@ -373,7 +373,7 @@ namespace garsarex
 
                 }
                 jc.Update(jcAl);
-                Application.ShowAlertDialog("共计算检测点 " + jsJcshuliang.ToString() + " 个。");
+                Application.ShowAlertDialog("共计算检测点 " + matchedCount.ToString() + " 个。");
             }
             catch (System.Exception ex)
             {
@@ -498,11 +498,11 @@ namespace garsarex
 
                 PromptStringOptions opStr = new PromptStringOptions("\n请输入点号前缀");
                 opStr.AllowSpaces = false;
-                string QZ = ed.GetString(opStr).StringResult;
+                string prefix = ed.GetString(opStr).StringResult;
 
                 PromptIntegerOptions opInt = new PromptIntegerOptions("\n请输入起始序号");
-                int KS = ed.GetInteger(opInt).Value;
-                int KSFlag = KS;
+                int number = ed.GetInteger(opInt).Value;
+                int startNumber = number;
 
                 PromptPointOptions pto = new PromptPointOptions("\n请点选点号插入点");
                 pto.AllowNone = true;
@@ -510,7 +510,7 @@ namespace garsarex
                 while (dr.Status == PromptStatus.OK)
                 {
                     Point3d il = dr.Value;
-                    if (KSFlag == 0)
+                    if (startNumber == 0)
                     {
                         opStr.Message = "\n请输入点号";
                         var DH1 = ed.GetString(opStr).StringResult;
@@ -518,11 +518,11 @@ namespace garsarex
                     }
                     else
                     {
-                        string sh0 = (KS < 10 && QZ != "") ? "0" : "";
-                        insertdh(il, QZ + sh0 + KS.ToString(), "");
+                        string zeroPad = (number < 10 && prefix != "") ? "0" : "";
+                        insertdh(il, prefix + zeroPad + number.ToString(), "");
 
-                        KS++;
-                        pto.Message = "\n请点选点号插入点, 当前点号" + QZ + KS.ToString();
+                        number++;
+                        pto.Message = "\n请点选点号插入点, 当前点号" + prefix + number.ToString();
                     }
                     dr = ed.GetPoint(pto);
                 }

@@ -70,8 +70,8 @@ namespace garsarex
                     Dictionary<string, string> atts = new Dictionary<string, string>();
                     atts.Add("DH", dh);
                     atts.Add("ZH", zh);
-                    ObjectId idbIdDimId = BlockTools.InsertBlockReference(currentdb.CurrentSpaceId, "dh", "dh", insertp, new Scale3d(1), 0, atts);
-                    Addblkrefatt(idbIdDimId, "DH", dh);
+                    ObjectId blockRefId = BlockTools.InsertBlockReference(currentdb.CurrentSpaceId, "dh", "dh", insertp, new Scale3d(1), 0, atts);
+                    Addblkrefatt(blockRefId, "DH", dh);
                     DBText dbT = new DBText();
                     dbT.TextString = dh;
                     dbT.Position = insertp;
@@ -111,7 +111,7 @@ namespace garsarex
                 {
                     using (Transaction trans = db.TransactionManager.StartTransaction())
                     {
-                        ObjectId OldLayerId = LayerTools.AddLayer(db, "坐标标注");
+                        ObjectId layerId = LayerTools.AddLayer(db, "坐标标注");
                         PromptPointOptions ppo = new PromptPointOptions("\n请点选标注点（采用当前捕捉模式）");
                         ppo.AllowNone = true;
                         PromptPointResult ppr;
@@ -145,11 +145,11 @@ namespace garsarex
                         dbText1 = new DBText();
                         dbText1.TextString = result1.Y.ToString("F3");
                         dbText1.Height = textheight;
-                        dbText1.LayerId = OldLayerId;
+                        dbText1.LayerId = layerId;
                         dbText2 = new DBText();
                         dbText2.TextString = result1.X.ToString("F3");
                         dbText2.Height = textheight;
-                        dbText2.LayerId = OldLayerId;
+                        dbText2.LayerId = layerId;
 
                         if (result2.X > qiediandian.X)
                         {
@@ -361,7 +361,7 @@ namespace garsarex
                     return;//退出函数
                 }
                 ed.WriteMessage("\n----------------\n");
-                int sjk = 0;
+                int entityCount = 0;
                 foreach (ObjectId oid in psr.Value.GetObjectIds())
                 {
 
@@ -370,10 +370,9 @@ namespace garsarex
                         Entity ent = trans.GetObject(oid, OpenMode.ForRead) as Entity;
                         if (ent.ExtensionDictionary.IsNull) { continue; }
                         
-                        DBDictionary extdict = new DBDictionary();
-                        extdict = trans.GetObject(ent.ExtensionDictionary, OpenMode.ForRead) as DBDictionary;
+                        DBDictionary extdict = trans.GetObject(ent.ExtensionDictionary, OpenMode.ForRead) as DBDictionary;
                         if(extdict==null){ continue; }
-                        sjk=sjk+1;
+                        entityCount=entityCount+1;
                         ed.WriteMessage("\n实体类型：" + ent.GetType().Name.ToString() + " 句柄：" + ent.Handle.ToString());
                         foreach (DBDictionaryEntry x in extdict)
                         {
@@ -381,8 +380,7 @@ namespace garsarex
                             ObjectId xRecObjId = extdict.GetAt(x.Key);
                             Xrecord xRec = xRecObjId.GetObject(OpenMode.ForRead) as Xrecord;
                             if (xRec == null) { continue; }
-                            TypedValueList tvl = new TypedValueList(new TypedValue[] { });
-                            tvl = (TypedValueList)xRec.Data;
+                            TypedValueList tvl = (TypedValueList)xRec.Data;
                             if (tvl != null)
                             {
                                 foreach (TypedValue t in tvl)
@@ -400,7 +398,7 @@ namespace garsarex
 
                 }
                 trans.Commit();
-                ed.WriteMessage("\n共" + sjk + "个实体有扩展字典。\n");
+                ed.WriteMessage("\n共" + entityCount + "个实体有扩展字典。\n");
             }
         }
 

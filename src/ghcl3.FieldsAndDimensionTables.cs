@@ -88,12 +88,12 @@ namespace garsarex
                     foreach (AlignedDimension dim in lstdim)
                     {
                         var v = dim.XLine2Point.Convert2d(new Plane()) - dim.XLine1Point.Convert2d(new Plane());
-                        var angel = v.Angle;
+                        var angle = v.Angle;
 
                         var ztnew = ztdimall.NewRow() as tempDataSet.ZTDimensionsRow;
                         //判断测量方向
-                        if ((angel > 45 * 3.14159265 / 180 && angel < 135 * 3.14159265 / 180) ||
-                    (angel > 225 * 3.14159265 / 180 && angel < 315 * 3.14159265 / 180))
+                        if ((angle > 45 * 3.14159265 / 180 && angle < 135 * 3.14159265 / 180) ||
+                    (angle > 225 * 3.14159265 / 180 && angle < 315 * 3.14159265 / 180))
                         {
                             //竖直测量
                             var ty1 = item.Position.Y;
@@ -165,7 +165,7 @@ namespace garsarex
                     var chd = chdball.NewRow() as tempDataSet.CHDimRow;
 
                     var v = dim.XLine2Point.Convert2d(new Plane()) - dim.XLine1Point.Convert2d(new Plane());
-                    var angel = v.Angle;
+                    var angle = v.Angle;
 
                     chd.建筑名称 = "";
                     chd.测绘尺寸 = Convert.ToDouble(dim.Measurement.ToString("F3"));
@@ -199,8 +199,7 @@ namespace garsarex
 
             foreach (tempDataSet.ZTDimensionsRow ztrow in ztdimall)
             {
-                int id = (int)ztrow.ID;
-                table = adapter.GetDataByid(id);
+                table = adapter.GetDataByid(ztrow.ID);
                 if (table.Count > 0)
                 {
                     var cd = table.First().测绘尺寸;

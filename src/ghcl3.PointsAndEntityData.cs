@@ -71,7 +71,7 @@ namespace garsarex
                     atts.Add("DH", dh);
                     atts.Add("ZH", zh);
                     ObjectId blockRefId = BlockTools.InsertBlockReference(currentdb.CurrentSpaceId, "dh", "dh", insertp, new Scale3d(1), 0, atts);
-                    Addblkrefatt(blockRefId, "DH", dh);
+                    ReadWriteBlockAttribute(blockRefId, "DH", dh);
                     DBText dbT = new DBText();
                     dbT.TextString = dh;
                     dbT.Position = insertp;

@@ -234,7 +234,7 @@ namespace garsarex
         /// <summary>
         /// 在块参照中读取或写入指定的属性
         /// </summary>
-        public static string Addblkrefatt(ObjectId blockRefId, string atttag, string attvalus = "_read_")
+        public static string ReadWriteBlockAttribute(ObjectId blockRefId, string atttag, string attvalus = "_read_")
         {
             Database db = AcadApp.DocumentManager.MdiActiveDocument.Database;
             string outStr = "未知错误";
@@ -367,7 +367,7 @@ namespace garsarex
                     string attTag = atttag.StringResult;
                     string attValues = attvalu.StringResult;
                     attValues = attValues == "" ? "_read_" : attValues;
-                    string outStr = Addblkrefatt(selres.ObjectId, attTag, attValues);
+                    string outStr = ReadWriteBlockAttribute(selres.ObjectId, attTag, attValues);
                     ed.WriteMessage("\n属性：" + attTag + " 属性值：" + outStr);
                     tr.Commit();
                 }
@@ -406,8 +406,7 @@ namespace garsarex
 
                     // 获得组名
                     string groupName = "";
-                    List<ObjectId> entiToGroup = new List<ObjectId>();
-                    entiToGroup = psr.Value.GetObjectIds().ToList();
+                    List<ObjectId> entiToGroup = psr.Value.GetObjectIds().ToList();
                     // 检查选择集中是否有幢名文字
                     List<ObjectId> txts = entiToGroup.Select(id => new { id, obj = id.GetObject(OpenMode.ForRead) })
                         .Where(a => ReadXdata(a.obj as Entity, "ghcl", "是") == "幢名文字").Select(a => a.id).ToList();
@@ -520,8 +519,7 @@ namespace garsarex
             Autodesk.AutoCAD.ApplicationServices.Document doc = AcadApp.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
-            DBText txt = new DBText();
-            txt = null;
+            DBText txt = null;
             using (Transaction trans = db.TransactionManager.StartTransaction())
             {
                 List<DBText> txts = db.GetEntsInModelSpace<DBText>().Where(b => b.TextString == strZH).ToList();

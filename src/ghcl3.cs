@@ -85,7 +85,7 @@ namespace garsarex
                 {
                     List<BlockRefInfo<string, ObjectId, ObjectId>> BlockRList = db.GetEntsInModelSpace<BlockReference>().Select(b => new BlockRefInfo<string, ObjectId, ObjectId>(b.Name, b.BlockTableRecord, b.ObjectId)).ToList();
 
-                    int p1 = 0, p2 = 0, p3 = 0,p4 = 0,p5 = 0;
+                    int blockCount = 0, unnamedCount = 0, outlineCount = 0,hatchCount = 0,namedCount = 0;
                     foreach (BlockRefInfo<string, ObjectId, ObjectId> tt in BlockRList)
                     {
                         BlockTableRecord bll = objTrans.GetObject(tt.Blockid, OpenMode.ForRead) as BlockTableRecord;
@@ -93,7 +93,7 @@ namespace garsarex
                         string[] flname = new string[] { "AXIS", "DOTE" };
                         if (IsNeedBlockReference(bl, flname))
                         {
-                            p1++;
+                            blockCount++;
                             Point3d base1 = new Point3d(bll.Origin.X, bll.Origin.Y, bll.Origin.Z);
                             Point3d base2 = new Point3d(bl.Position.X, bl.Position.Y, bl.Position.Z);
                             Vector3d move = base1.GetVectorTo(base2);
@@ -146,14 +146,14 @@ namespace garsarex
 
                             if (BlockHatch.Count == 1)
                             {
-                                p4++;
+                                hatchCount++;
                                 Polyline hatchOutline = GetHatchPolyline(BlockHatch.First(), 3);
                                 hatchOutline.ColorIndex = 180;
                                 BlockPolyline.Add(hatchOutline);
                             }
                             if (BlockPolyline.Count > 0)
                             {
-                                p3++;
+                                outlineCount++;
                                 double maxarea = BlockPolyline.Max(t => t.Area);
                                 BlockPolyline.Find(t => t.Area == maxarea);
                                 maxarea = maxarea / 4;
@@ -252,15 +252,15 @@ namespace garsarex
                                     outlineText.ColorIndex = 200;
 
                                     Tools.AddToModelSpace(db, outlineText);
-                                    p5++;
+                                    namedCount++;
                                 }
                                 else
                                 {
-                                    p2++;
+                                    unnamedCount++;
                                 }
 
                             }
-                            buildingName = buildingName == "空" ? buildingName + p1.ToString() : buildingName;
+                            buildingName = buildingName == "空" ? buildingName + blockCount.ToString() : buildingName;
                             if (BlockPolyline.Count > 0)
                             {
                                 foreach (Polyline iblpl in BlockPolyline)
@@ -315,13 +315,13 @@ namespace garsarex
                                     setxdata(ref mm, "幢号 " + buildingName);
                                     mm.LayerId = markLayerId;
                                     mm.ColorIndex = 256;
-                                    Point3d markPosition = new Point3d(base1.X, base1.Y + 28000 * p1, base1.Z);
+                                    Point3d markPosition = new Point3d(base1.X, base1.Y + 28000 * blockCount, base1.Z);
                                     Vector3d markOffset = base1.GetVectorTo(markPosition);
                                     mm.TransformBy(Matrix3d.Displacement(markOffset));
                                     Tools.AddToModelSpace(db, mm);
                                     markIds.Add(mm.ObjectId);
                                 }
-                                buildingName = p1.ToString() + "：" + buildingName;
+                                buildingName = blockCount.ToString() + "：" + buildingName;
                                 ObjectId dictionaryId = db.GroupDictionaryId;
                                 DBDictionary dict = dictionaryId.GetObject(OpenMode.ForRead) as DBDictionary;
                                 if (dict.Contains(buildingName))
@@ -334,7 +334,7 @@ namespace garsarex
                         }
                     }
                     objTrans.Commit();
-                    ed.WriteMessage("\n搜索了" + p1.ToString() + "个块参照, 其中" + p3.ToString() + "个有闭合的多段线；另外" + p4.ToString() + "个图案填充转多段线。 " + p5.ToString() + "个取到幢号。\n");
+                    ed.WriteMessage("\n搜索了" + blockCount.ToString() + "个块参照, 其中" + outlineCount.ToString() + "个有闭合的多段线；另外" + hatchCount.ToString() + "个图案填充转多段线。 " + namedCount.ToString() + "个取到幢号。\n");
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception ex)
                 {

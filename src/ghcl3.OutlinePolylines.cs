@@ -130,14 +130,14 @@ namespace garsarex
 
 
                                         // Now, return the line with exactly that sum
-                                        Line screwLine = lineChain.Find(t => t.StartPoint.X + t.EndPoint.X == minx);
-                                        if (screwLine != null
-                                            && Math.Abs(screwLine.StartPoint.X - screwLine.EndPoint.X) < 10)
+                                        Line sideLine = lineChain.Find(t => t.StartPoint.X + t.EndPoint.X == minx);
+                                        if (sideLine != null
+                                            && Math.Abs(sideLine.StartPoint.X - sideLine.EndPoint.X) < 10)
                                         {
 
 
-                                            Point3d Point3d1x = new Point3d(screwLine.StartPoint.X - 10, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
-                                            Point3d Point3d2x = new Point3d(screwLine.StartPoint.X - 501, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
+                                            Point3d Point3d1x = new Point3d(sideLine.StartPoint.X - 10, sideLine.StartPoint.Y / 2 + sideLine.EndPoint.Y / 2, 0);
+                                            Point3d Point3d2x = new Point3d(sideLine.StartPoint.X - 501, sideLine.StartPoint.Y / 2 + sideLine.EndPoint.Y / 2, 0);
 
                                             Point3dList linepointlist1 = new Point3dList();
                                             linepointlist1.Add(Point3d1x);
@@ -150,16 +150,16 @@ namespace garsarex
 
                                                 foreach (ObjectId sle in res2.Value.GetObjectIds())
                                                 {
-                                                    Line abc11x = trans.GetObject(sle, OpenMode.ForRead) as Line;
-                                                    if (abc11x.StartPoint.Y > abc11x.EndPoint.Y)
+                                                    Line hitLine = trans.GetObject(sle, OpenMode.ForRead) as Line;
+                                                    if (hitLine.StartPoint.Y > hitLine.EndPoint.Y)
                                                     {
-                                                        edgeLine = new Line(abc11x.StartPoint, abc11x.EndPoint);
+                                                        edgeLine = new Line(hitLine.StartPoint, hitLine.EndPoint);
                                                     }
                                                     else
                                                     {
-                                                        edgeLine = new Line(abc11x.EndPoint, abc11x.StartPoint);
+                                                        edgeLine = new Line(hitLine.EndPoint, hitLine.StartPoint);
                                                     }
-                                                    if (Math.Abs(abc11x.StartPoint.X - abc11x.EndPoint.X) < 10)
+                                                    if (Math.Abs(hitLine.StartPoint.X - hitLine.EndPoint.X) < 10)
                                                     {
                                                         break;
                                                     }
@@ -225,15 +225,15 @@ namespace garsarex
 
 
                                         // Now, return the line with exactly that sum
-                                        Line screwLine = lineChain.Find(t => t.StartPoint.X + t.EndPoint.X == maxx);
-                                        if (screwLine != null
-                                            && Math.Abs(screwLine.StartPoint.X - screwLine.EndPoint.X) < 10)
+                                        Line sideLine = lineChain.Find(t => t.StartPoint.X + t.EndPoint.X == maxx);
+                                        if (sideLine != null
+                                            && Math.Abs(sideLine.StartPoint.X - sideLine.EndPoint.X) < 10)
                                         {
 
 
 
-                                            Point3d Point3d1x = new Point3d(screwLine.StartPoint.X + 10, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
-                                            Point3d Point3d2x = new Point3d(screwLine.StartPoint.X + 501, screwLine.StartPoint.Y / 2 + screwLine.EndPoint.Y / 2, 0);
+                                            Point3d Point3d1x = new Point3d(sideLine.StartPoint.X + 10, sideLine.StartPoint.Y / 2 + sideLine.EndPoint.Y / 2, 0);
+                                            Point3d Point3d2x = new Point3d(sideLine.StartPoint.X + 501, sideLine.StartPoint.Y / 2 + sideLine.EndPoint.Y / 2, 0);
                                             Point3dList linepointlist1 = new Point3dList();
                                             linepointlist1.Add(Point3d1x);
                                             linepointlist1.Add(Point3d2x);
@@ -245,16 +245,16 @@ namespace garsarex
 
                                                 foreach (ObjectId sle in res2.Value.GetObjectIds())
                                                 {
-                                                    Line abc11x = trans.GetObject(sle, OpenMode.ForRead) as Line;
-                                                    if (abc11x.StartPoint.Y < abc11x.EndPoint.Y)
+                                                    Line hitLine = trans.GetObject(sle, OpenMode.ForRead) as Line;
+                                                    if (hitLine.StartPoint.Y < hitLine.EndPoint.Y)
                                                     {
-                                                        edgeLine = new Line(abc11x.StartPoint, abc11x.EndPoint);
+                                                        edgeLine = new Line(hitLine.StartPoint, hitLine.EndPoint);
                                                     }
                                                     else
                                                     {
-                                                        edgeLine = new Line(abc11x.EndPoint, abc11x.StartPoint);
+                                                        edgeLine = new Line(hitLine.EndPoint, hitLine.StartPoint);
                                                     }
-                                                    if (Math.Abs(abc11x.StartPoint.X - abc11x.EndPoint.X) < 10)
+                                                    if (Math.Abs(hitLine.StartPoint.X - hitLine.EndPoint.X) < 10)
                                                     {
                                                         break;
                                                     }

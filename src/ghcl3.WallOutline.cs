@@ -30,7 +30,7 @@ namespace garsarex
             {
                 LayerTools.AddLayer(db, "墙外轮廓线_设计");
                 LayerTools.SetLayerColor(db, "墙外轮廓线_设计", 1);
-                ObjectId idmod = LayerTools.AddLayer(db, "墙外轮廓线_设计（单体）");
+                ObjectId outlineLayerId = LayerTools.AddLayer(db, "墙外轮廓线_设计（单体）");
                 LayerTools.SetLayerColor(db, "墙外轮廓线_设计（单体）", 7);
                 try
                 {
@@ -101,9 +101,9 @@ namespace garsarex
                                                     Point3d p6 = new Point3d(p1.X + width1, p1.Y - 100, p1.Z);
                                                     Line lineadd1 = new Line(p3, p4);
                                                     Line lineadd2 = new Line(p5, p6);
-                                                    lineadd1.LayerId = idmod;
+                                                    lineadd1.LayerId = outlineLayerId;
                                                     lineadd1.ColorIndex = 256;
-                                                    lineadd2.LayerId = idmod;
+                                                    lineadd2.LayerId = outlineLayerId;
                                                     lineadd2.ColorIndex = 256;
 
                                                     lineadd1.AddToModelSpace(db);
@@ -115,7 +115,7 @@ namespace garsarex
                                                     {
                                                         if (dbob4.GetType() == typeof(Line))
                                                         {
-                                                            dbob4.LayerId = idmod;
+                                                            dbob4.LayerId = outlineLayerId;
                                                             dbob4.ColorIndex = colindex;
                                                             dbob4.AddToModelSpace(db);
                                                         }
@@ -134,7 +134,7 @@ namespace garsarex
                             {
                                 foreach (Entity dbob5 in nlines)
                                 {
-                                    dbob5.LayerId = idmod;
+                                    dbob5.LayerId = outlineLayerId;
                                     dbob5.ColorIndex = 256;
                                     dbob5.AddToModelSpace(db);
                                 }
@@ -158,9 +158,9 @@ namespace garsarex
                                     Point3d p6 = new Point3d(p1.X + width1, p1.Y - 100, p1.Z);
                                     Line lineadd1 = new Line(p3, p4);
                                     Line lineadd2 = new Line(p5, p6);
-                                    lineadd1.LayerId = idmod;
+                                    lineadd1.LayerId = outlineLayerId;
                                     lineadd1.ColorIndex = 256;
-                                    lineadd2.LayerId = idmod;
+                                    lineadd2.LayerId = outlineLayerId;
                                     lineadd2.ColorIndex = 256;
 
                                     lineadd1.AddToModelSpace(db);
@@ -173,7 +173,7 @@ namespace garsarex
                                     {
                                         if (dbob.GetType() == typeof(Line))
                                         {
-                                            dbob.LayerId = idmod;
+                                            dbob.LayerId = outlineLayerId;
                                             dbob.ColorIndex = colindex;
                                             dbob.AddToModelSpace(db);
 
@@ -195,7 +195,7 @@ namespace garsarex
                         foreach (Line li in lines)
                         {
                             Entity n = li.Clone() as Entity;
-                            n.LayerId = idmod;
+                            n.LayerId = outlineLayerId;
                             n.ColorIndex = 256;
                             n.AddToModelSpace(db);
                         }
@@ -209,7 +209,7 @@ namespace garsarex
                         foreach (DBText li in dBTexts)
                         {
                             DBText n = li.Clone() as DBText;
-                            n.LayerId = idmod;
+                            n.LayerId = outlineLayerId;
                             n.ColorIndex = 256;
                             n.AddToModelSpace(db);
 

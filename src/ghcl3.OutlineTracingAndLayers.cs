@@ -112,7 +112,7 @@ namespace garsarex
                             lrrpoly1.TransformBy(Matrix3d.Rotation(ang, cs3d.Zaxis, b0));
                             lrrpoly1.TransformBy(Matrix3d.Displacement(b10));
 
-                            SelectionFilter sf45 = new SelectionFilter(new TypedValueList { { (int)DxfCode.Start, "LINE" } });
+                            SelectionFilter lineFilter = new SelectionFilter(new TypedValueList { { (int)DxfCode.Start, "LINE" } });
 
                             for (int ilrr = 0; ilrr < 3; ilrr++)
                             {
@@ -120,7 +120,7 @@ namespace garsarex
                                 pts_Select.Add(ppp3);
                             }
 
-                            PromptSelectionResult psr45 = acDocEd.SelectFence(pts_Select, sf45);
+                            PromptSelectionResult psr45 = acDocEd.SelectFence(pts_Select, lineFilter);
                             if (psr45.Status != PromptStatus.OK)
                             {
                                 pts_Select.Clear();
@@ -129,7 +129,7 @@ namespace garsarex
                                 pts_Select.Add(ppp3);
                                 ppp3 = lrrpoly1.GetPoint3dAt(3);
                                 pts_Select.Add(ppp3);
-                                psr45 = acDocEd.SelectFence(pts_Select, sf45);
+                                psr45 = acDocEd.SelectFence(pts_Select, lineFilter);
                                 if (psr45.Status != PromptStatus.OK)
                                 {
                                     pts_Select.Clear();
@@ -140,7 +140,7 @@ namespace garsarex
                                     pts_Select.Add(ppp3);
                                     ppp3 = lrrpoly1.GetPoint3dAt(5);
                                     pts_Select.Add(ppp3);
-                                    psr45 = acDocEd.SelectFence(pts_Select, sf45);
+                                    psr45 = acDocEd.SelectFence(pts_Select, lineFilter);
                                 }
                             }
 
@@ -214,7 +214,7 @@ namespace garsarex
                                     pts_Select2.Add(new Point3d(pnext1.X, pnext1.Y, 0));
                                     pts_Select2.Add(new Point3d(pnext2.X, pnext2.Y, 0));
 
-                                    PromptSelectionResult psr46 = acDocEd.SelectFence(pts_Select2, sf45);
+                                    PromptSelectionResult psr46 = acDocEd.SelectFence(pts_Select2, lineFilter);
 
                                     if (psr46.Status == PromptStatus.OK)
                                     {
@@ -260,7 +260,7 @@ namespace garsarex
                                             pts_Select1.Add(c1);
                                             pts_Select1.Add(c2);
 
-                                            PromptSelectionResult psr47 = acDocEd.SelectFence(pts_Select1, sf45);
+                                            PromptSelectionResult psr47 = acDocEd.SelectFence(pts_Select1, lineFilter);
                                             if (psr47.Status == PromptStatus.OK)
                                             {
                                                 LineSegment2d ls2 = null;

@@ -13,7 +13,7 @@ namespace garsarex
     public partial class ghcl6
     {
         [CommandMethod("DelPoxyEntity", CommandFlags.Redraw | CommandFlags.Modal)]
-        public static void openzhs()
+        public static void DelProxyEntity()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;//当前工作的图纸对象
 
@@ -96,7 +96,7 @@ namespace garsarex
 
         }
         [CommandMethod("SetGlobalScale", CommandFlags.Redraw | CommandFlags.Modal)]
-        public static void savebuildings()
+        public static void SetGlobalScale()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;//当前工作的图纸对象
 
@@ -172,13 +172,13 @@ namespace garsarex
 
         }
         [CommandMethod("SetPrintScale", CommandFlags.UsePickSet | CommandFlags.Redraw | CommandFlags.Modal)]
-        public static void savelife()
+        public static void SetPrintScale()
         {
             FormTextSizeAdjust frm = new FormTextSizeAdjust();
             Application.ShowModalDialog(frm);
         }
         [CommandMethod("SelectNoAtt", CommandFlags.Redraw | CommandFlags.Modal)]
-        public static void savelayers()
+        public static void SelectNoAtt()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;//当前工作的图纸对象
 
@@ -351,7 +351,7 @@ namespace garsarex
                 trans.Commit();
             }
 
-            savecircles();
+            SetSuffix();
 
             using (DocumentLock docLock2 = acDoc.LockDocument())
             {
@@ -398,7 +398,7 @@ namespace garsarex
             }
         }
         [CommandMethod("SetSuffix", CommandFlags.Redraw | CommandFlags.Modal)]
-        public static void savecircles()
+        public static void SetSuffix()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;//当前工作的图纸对象
 

@@ -20,7 +20,7 @@ namespace garsarex
     public partial class ghcl6
     {
         [CommandMethod("GHCLMenu", CommandFlags.Redraw)]
-        public void closepolylines()//创建规划测量菜单
+        public void GHCLMenu()//创建规划测量菜单
         {
             //提取当前文件夹路径
             string filepath = DotNetARX.Tools.GetCurrentPath() + ".\\ghcl.cuix";
@@ -109,7 +109,7 @@ namespace garsarex
             }
         }
         [CommandMethod("BundleFolder", CommandFlags.Redraw)]
-        public void getregets()//打开插件安装目录位置
+        public void BundleFolder()//打开插件安装目录位置
         {
             string aimfolder= @"C:\ProgramData\Autodesk\ApplicationPlugins\ghcl.bundle\Contents";
             System.Diagnostics.Process.Start("Explorer.exe", aimfolder);
@@ -157,11 +157,11 @@ namespace garsarex
             {
                 if (mi.Text == "鼠标处文字添加幢号属性")
                 {
-                    this.saveaxis();
+                    this.AddZHAtCursor();
                 }
                 else if (mi.Text == "取消鼠标处幢号属性")
                 {
-                    this.Unsaveaxis();
+                    this.RemoveZHAtCursor();
                 }
                 else if (mi.Text == "添加幢号属性")
                 {
@@ -169,11 +169,11 @@ namespace garsarex
                 }
                 else if (mi.Text == "取消幢号属性")
                 {
-                    this.makedims();
+                    this.UZH();
                 }
                 else if (mi.Text == "取消规划测量属性")
                 {
-                    this.maketrees();
+                    this.UGHCL();
                 }
             }
         }
@@ -199,7 +199,7 @@ namespace garsarex
         /// <summary>
         /// 从鼠标点击处提取幢号相关实体，保存为ZH变量
         /// </summary>
-        public void saveaxis()
+        public void AddZHAtCursor()
         {
             bool issetzh = false;
             Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -209,7 +209,7 @@ namespace garsarex
             using (DocumentLock l = doc.LockDocument())
             {
                 int cvport = Convert.ToInt32(Application.GetSystemVariable("CVPORT"));
-                List<DBText> dbts = openpolylines(rpt);
+                List<DBText> dbts = GetTextsAtPoint(rpt);
 
                 if(dbts.Count>0)
                 {
@@ -237,7 +237,7 @@ namespace garsarex
         /// <summary>
         /// 从鼠标点击处提取幢号相关实体，解除保存的幢号
         /// </summary>
-        public void Unsaveaxis()
+        public void RemoveZHAtCursor()
         {
             bool issetzh = false;
             Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -247,7 +247,7 @@ namespace garsarex
             using (DocumentLock l = doc.LockDocument())
             {
                 int cvport = Convert.ToInt32(Application.GetSystemVariable("CVPORT"));
-                List<DBText> dbts = openpolylines(rpt);
+                List<DBText> dbts = GetTextsAtPoint(rpt);
 
                 if (dbts.Count > 0)
                 {
@@ -276,7 +276,7 @@ namespace garsarex
         /// 取消幢号属性
         /// </summary>
         [CommandMethod("UZH", CommandFlags.UsePickSet)]
-        public void makedims()
+        public void UZH()
         {
             Document doc = Application.DocumentManager.MdiActiveDocument; //当前图形文件
             Database db = doc.Database;//当前图形数据库
@@ -358,7 +358,7 @@ namespace garsarex
         /// 取消规划测量属性
         /// </summary>
         [CommandMethod("UGHCL", CommandFlags.UsePickSet)]
-        public void maketrees()
+        public void UGHCL()
         {
             Document doc = Application.DocumentManager.MdiActiveDocument; //当前图形文件
             Database db = doc.Database;//当前图形数据库
@@ -417,7 +417,7 @@ namespace garsarex
             showZH();//单独处理
         }
 
-        public static List<DBText> openpolylines(Point3d pt)//查找范围包含该点的文字
+        public static List<DBText> GetTextsAtPoint(Point3d pt)//查找范围包含该点的文字
         {
             List<DBText> acDBTexts = new List<DBText>();
             Document doc = Application.DocumentManager.MdiActiveDocument; //当前图形文件
@@ -451,7 +451,7 @@ namespace garsarex
             return acDBTexts;
         }
 
-        public static List<Entity> sortdatabase(Point3d point, string type = "L", double tol = 0.001)//在鼠标处按tol容差查找实体，type可以为多种类型
+        public static List<Entity> GetEntitiesAtPoint(Point3d point, string type = "L", double tol = 0.001)//在鼠标处按tol容差查找实体，type可以为多种类型
         {
             List<Entity> enlines = new List<Entity>();//用于存储线
             List<Entity> enpolylines = new List<Entity>();//用于存储多段线

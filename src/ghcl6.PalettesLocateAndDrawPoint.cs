@@ -26,7 +26,7 @@ namespace garsarex
         private static string activedpalettename = "";
 
         [CommandMethod("Locate", CommandFlags.UsePickSet | CommandFlags.Redraw | CommandFlags.Modal)]
-        public static void sortghdhs()
+        public static void Locate()
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             using (doc.LockDocument())
@@ -241,7 +241,7 @@ namespace garsarex
                             continue;
                         }
                         Point3d pt = new Point3d(yy, xx, 0);
-                        string b_38 = pointthrough_zh(pt, 0.1);
+                        string b_38 = GetZHAtPoint(pt, 0.1);
                         Dictionary<String, String> attr = new Dictionary<string, string>();
                         attr.Add("DH", dh);
                         attr.Add("ZH", b_38);

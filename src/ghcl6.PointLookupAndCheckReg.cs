@@ -18,7 +18,7 @@ namespace garsarex
 {
     public partial class ghcl6
     {
-        public static string loadfields(Point3d p3d, double tol = 0.002)
+        public static string GetTypeAtPoint(Point3d p3d, double tol = 0.002)
         {
             string resstr = "";
             Document doc = AcApp.DocumentManager.MdiActiveDocument;
@@ -27,7 +27,7 @@ namespace garsarex
             using (DocumentLock dl = doc.LockDocument())
             {
                 Transaction ttt = db.TransactionManager.StartTransaction();
-                List<Entity> es = sortdatabase(p3d, "ALL", tol);
+                List<Entity> es = GetEntitiesAtPoint(p3d, "ALL", tol);
                 List<string> ss = new List<string>();
                 if (es != null && es.Count > 0)
                 {
@@ -94,7 +94,7 @@ namespace garsarex
             using (DocumentLock dl = doc.LockDocument())
             {
                 Transaction ttt = db.TransactionManager.StartTransaction();
-                List<Entity> es = sortdatabase(p3d, "ALL", tol);
+                List<Entity> es = GetEntitiesAtPoint(p3d, "ALL", tol);
                 List<GHCLENT> gs = new List<GHCLENT>();
                 if (es != null && es.Count > 0)
                 {
@@ -156,7 +156,7 @@ namespace garsarex
             }
             return ghclent;
         }
-        public static string pointthrough_zh(Point3d p3d, double tol = 0.002)
+        public static string GetZHAtPoint(Point3d p3d, double tol = 0.002)
         {
             string resstr = "";
             Document doc = AcApp.DocumentManager.MdiActiveDocument;
@@ -164,7 +164,7 @@ namespace garsarex
             using (DocumentLock dl = doc.LockDocument())
             {
                 Transaction ttt = db.TransactionManager.StartTransaction();
-                List<Entity> es = sortdatabase(p3d, "ALL", tol);
+                List<Entity> es = GetEntitiesAtPoint(p3d, "ALL", tol);
                 List<GHCLENT> gs = new List<GHCLENT>();
                 if (es != null && es.Count > 0)
                 {
@@ -200,7 +200,7 @@ namespace garsarex
                 Transaction ttt = db.TransactionManager.StartTransaction();
                 try
                 {
-                    List<Entity> es = sortdatabase(p3d, "L+PL", tol);
+                    List<Entity> es = GetEntitiesAtPoint(p3d, "L+PL", tol);
                     List<Line> ll = new List<Line>();
                     List<Polyline> pl = new List<Polyline>();
                     if (es != null && es.Count > 0)
@@ -369,7 +369,7 @@ namespace garsarex
             }
         }
         [CommandMethod("SelectTextInCircle",CommandFlags.Session)]
-        public static void savezhs()
+        public static void SelectTextInCircle()
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             List<ObjectId> jhs = new List<ObjectId>();

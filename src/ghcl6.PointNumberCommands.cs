@@ -16,7 +16,7 @@ namespace garsarex
     public partial class ghcl6
     {
         [CommandMethod("ShowDH", CommandFlags.Modal)]
-        public void makeghdhs()
+        public void ShowDH()
         {
             if (gridZH == null || !gridZH.Visible)
             {
@@ -85,10 +85,10 @@ namespace garsarex
             return dhs;
         }
         [CommandMethod("DH", CommandFlags.Modal)]
-        public void opennames()
+        public void DH()
         {
             List<GHCLENT> listBDs = this.closeghdhs();
-            List<GHCLENT> listZHs = this.closelayers();
+            List<GHCLENT> listZHs = this.GetZHs();
             List<GHCLENT> listads = this.closezhs();
             double dhheihgt = 18;
             if(listZHs.Count > 0)
@@ -152,10 +152,10 @@ namespace garsarex
                 while (pntRes.Status == PromptStatus.OK)
                 {
                     Point3d ptRotate = pntRes.Value;
-                    string zh = openghdhs(listads, ptRotate);
+                    string zh = FindZHAtPoint(listads, ptRotate);
                     if (isauto)
                     {
-                        this.setfields(ptRotate, stringResult, zh, dhheihgt);
+                        this.InsertDH(ptRotate, stringResult, zh, dhheihgt);
                         PromptStringOptions stringOpts1 = new PromptStringOptions("\n点位" + stringResult + "生成成功!" + "\n手工输入下一个点号");
                         stringOpts1.AllowSpaces = false;
                         string stringResult1 = ed.GetString(stringOpts1).StringResult;
@@ -170,7 +170,7 @@ namespace garsarex
                     {
                         string a = (dh < 10 && wdh != "") ? "0" : "";
                         a = wdh + a + dh.ToString();
-                        this.setfields(ptRotate, a, zh, dhheihgt);
+                        this.InsertDH(ptRotate, a, zh, dhheihgt);
                         pntOpts.Message = "\n点位" + a + "生成成功!";
                         dh = dh + 1;
                         a = (dh < 10 && wdh != "") ? "0" : "";
@@ -186,10 +186,10 @@ namespace garsarex
             }
         }
         [CommandMethod("BDH", CommandFlags.Modal)]
-        public void getcsharp()
+        public void BDH()
         {
              List<GHCLENT> listBDs = this.closeghdhs();
-             List<GHCLENT> listZHs = this.closelayers();
+             List<GHCLENT> listZHs = this.GetZHs();
              List<GHCLENT> listads = this.closezhs();
              double dhheihgt = 18;
              if(listZHs.Count > 0)
@@ -215,8 +215,8 @@ namespace garsarex
                 while (pntRes.Status == PromptStatus.OK)
                 {
                     Point3d ptRotate = pntRes.Value;
-                    string zh = openghdhs(listads, ptRotate);
-                    this.setfields(ptRotate,stringResult,zh,dhheihgt);
+                    string zh = FindZHAtPoint(listads, ptRotate);
+                    this.InsertDH(ptRotate,stringResult,zh,dhheihgt);
                     PromptStringOptions stringOpts1 = new PromptStringOptions("\n点位" + stringResult + "生成成功!" + "\n输入下一个点号");
                     stringOpts1.AllowSpaces = false;
                     string stringResult1 = ed.GetString(stringOpts1).StringResult;
@@ -234,7 +234,7 @@ namespace garsarex
             }
 
         }
-        private void setfields(Point3d pt, string dh, string zh, double textHeight = 18)
+        private void InsertDH(Point3d pt, string dh, string zh, double textHeight = 18)
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             using (DocumentLock docLock = doc.LockDocument())
@@ -274,7 +274,7 @@ namespace garsarex
                 tr.Commit();
             }
         }
-        public string openghdhs(List<GHCLENT> listBDs, Point3d pt)
+        public string FindZHAtPoint(List<GHCLENT> listBDs, Point3d pt)
         {
             string zh = "";
             Tolerance tol = new Tolerance(0.1, 0.1);
@@ -301,7 +301,7 @@ namespace garsarex
             return zh;
         }
 
-        public string openlayers(List<GHCLENT> listZHs, Point3d pt)
+        public string NearestZH(List<GHCLENT> listZHs, Point3d pt)
         {
             string zxjzh = "";
             for (int i = 0; i < listZHs.Count; i++)
@@ -316,7 +316,7 @@ namespace garsarex
             return zxjzh;
         }
 
-        public List<GHCLENT> closelayers()
+        public List<GHCLENT> GetZHs()
         {
             List<GHCLENT> listZHs = new List<GHCLENT>();
 
@@ -426,7 +426,7 @@ namespace garsarex
             }
             return axis;
         }
-        public static string getdirects(double dx, double dy, ref double dScale, ref double dTxtHeight)
+        public static string GetPaperSize(double dx, double dy, ref double dScale, ref double dTxtHeight)
         {
             int wid = 297; int hei = 420; string size = "A0"; dTxtHeight = 2.1;
             double dLen = Math.Sqrt(dx * dx + dy * dy) * 1000.0;
@@ -449,9 +449,9 @@ namespace garsarex
             return size;
         }
         [CommandMethod("SortDH", CommandFlags.Modal)]
-        public void makevalue()
+        public void SortDH()
         {
-             List<GHCLENT> listZHs = this.closelayers();
+             List<GHCLENT> listZHs = this.GetZHs();
              listZHs.Sort((x, y) => x.order.CompareTo(y.order));
              List<GHCLENT> listBDs = this.closeghdhs().FindAll(x => x.dh.IsInt());
 
@@ -502,7 +502,7 @@ namespace garsarex
              }
         }
         [CommandMethod("WriteBZ", CommandFlags.Modal)]
-        public void buildzhs()
+        public void WriteBZ()
         {
              List<GHCLENT> lis = new List<GHCLENT>();
 

@@ -16,7 +16,7 @@ namespace garsarex
     public partial class ghcl6
     {
         [CommandMethod("AddSingle", CommandFlags.UsePickSet | CommandFlags.Session)]
-        public void getcircles()
+        public void AddSingle()
         {
             OutSelectForm outselect = new OutSelectForm();
             Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -199,7 +199,7 @@ namespace garsarex
 
         }
         [CommandMethod("CopyEntities", CommandFlags.Redraw)]
-        public void setghdhs()
+        public void CopyEntities()
         {
 
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -217,7 +217,7 @@ namespace garsarex
         }
 
         [CommandMethod("GetBlocksFromDwgs", CommandFlags.Redraw)]
-        public void closechdhs()
+        public void GetBlocksFromDwgs()
         {
             Database db = HostApplicationServices.WorkingDatabase;
             System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
@@ -242,7 +242,7 @@ namespace garsarex
             }
         }
         [CommandMethod("ModelSpaceIterator", CommandFlags.Redraw)]
-        public static void sortblocks()
+        public static void ModelSpaceIterator()
         {
             // 获取当前文档及数据库
             Database db = HostApplicationServices.WorkingDatabase;
@@ -295,7 +295,7 @@ namespace garsarex
             return result;
         }
         [CommandMethod("SelectAll", CommandFlags.Redraw)]
-        public void loaddatabase()
+        public void SelectAll()
         {
             List<Autodesk.AutoCAD.DatabaseServices.ObjectId> selections = new List<Autodesk.AutoCAD.DatabaseServices.ObjectId>();
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -354,7 +354,7 @@ namespace garsarex
             }
         }
         [CommandMethod("SelectAllHasType", CommandFlags.Redraw)]
-        public void loaddims()
+        public void SelectAllHasType()
         {
             List<Autodesk.AutoCAD.DatabaseServices.ObjectId> selections = new List<Autodesk.AutoCAD.DatabaseServices.ObjectId>();
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -383,7 +383,7 @@ namespace garsarex
             }
         }
         [CommandMethod("SelectExport", CommandFlags.Redraw)]
-        public void savenames()
+        public void SelectExport()
         {
             Document outdoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             string outdocname = outdoc.Name;
@@ -500,7 +500,7 @@ namespace garsarex
         }
 
         [CommandMethod("SelectDH", CommandFlags.Redraw)]
-        public void loadchdhs()
+        public void SelectDH()
         {
             List<Autodesk.AutoCAD.DatabaseServices.ObjectId> selections = new List<Autodesk.AutoCAD.DatabaseServices.ObjectId>();
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;

@@ -138,7 +138,7 @@ namespace garsarex
       }
       if (!hasFound || doc == null)
       { return; }
-      List<GHCLENT> les = ghcl6.sortpolylines(doc.Database);
+      List<GHCLENT> les = ghcl6.GetTaggedEntities(doc.Database);
       this.listzhs = les.FindAll(x => x.isZH());
       this.listbds = les.FindAll(x => x.isBuildingAxis());
       int zhpindex = -1;
@@ -158,7 +158,7 @@ namespace garsarex
       }
       if (listzhs.Count > 0)
       {
-        string str = ghcl6.makelayers();
+        string str = ghcl6.GetMostFrequentZH();
         // FindString matches a prefix and returns -1 when nothing matches, which leaves no
         // building selected.
         this.comboBoxZH.SelectedIndex = this.comboBoxZH.FindString(str);

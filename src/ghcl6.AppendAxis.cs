@@ -271,7 +271,7 @@ namespace garsarex
 			Point3d locatepoint = new Point3d(selectzh.position.X - docbasex, selectzh.position.Y - docbasey, 0);
 			double rotation = selectzh.rotation;
 
-			List<GHCLENT> listzh2 = closezhs().FindAll(x => x.isBuildingSingle() && x.zh == selectzh.text && x.pClosed);
+			List<GHCLENT> listzh2 = GetBuildingLines().FindAll(x => x.isBuildingSingle() && x.zh == selectzh.text && x.pClosed);
 			if (listzh2.Count == 0)
 			{
 				Application.ShowAlertDialog("目标文档的[" + selectzh.text + "]没有从单体图中提取的闭合轴线或轮廓线。");

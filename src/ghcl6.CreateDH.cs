@@ -161,7 +161,7 @@ namespace garsarex
             {
                 createBuilding();
             }
-            List<GHCLENT> existingDHs = closeghdhs();
+            List<GHCLENT> existingDHs = GetDHs();
             List<GHCLENT> axisNoPrint = GetAxisNoPrint();
             if (existingDHs.Count > 0)
             {

@@ -146,7 +146,7 @@ namespace garsarex
             }
 
         }
-        public static int setchdhs()
+        public static int ClosePolylines()
         {
             int nom = 0;
             Document acDoc = Application.DocumentManager.MdiActiveDocument;//当前工作的图纸对象
@@ -442,7 +442,7 @@ namespace garsarex
             }
 
         }
-        public static string makelayers() {
+        public static string GetMostFrequentZH() {
 
             string zh = "";
             Document acDoc = Application.DocumentManager.MdiActiveDocument;//当前工作的图纸对象

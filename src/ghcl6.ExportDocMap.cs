@@ -219,7 +219,7 @@ namespace garsarex
             List<GHCLENT> listSrcsAnother = new List<GHCLENT>();
             using (DocumentLock docLock = doc.LockDocument())
             {
-                listSrcsAnother = sortpolylines(doc.Database);
+                listSrcsAnother = GetTaggedEntities(doc.Database);
             }
 
             List<GHCLENT> listNeed = new List<GHCLENT>();

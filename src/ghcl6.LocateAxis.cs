@@ -306,7 +306,7 @@ namespace garsarex
 			if (maindoc == null) return;
 
 			Point3d orgin = new Point3d(op.position.X - offsetx, op.position.Y - offsety, 0);
-			List<GHCLENT> tempzhs = closezhs();
+			List<GHCLENT> tempzhs = GetBuildingLines();
 			tempzhs.FindAll(line => line.isBuildingSingle() == false);
 			var zhblocks = tempzhs.FindAll(zh => zh.zh == op.text);
 			tempzhs.FindAll(block => block.isBuildingSingle());

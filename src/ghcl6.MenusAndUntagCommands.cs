@@ -116,7 +116,7 @@ namespace garsarex
             System.Windows.Forms.Clipboard.SetText(aimfolder);
         }
         [CommandMethod("AddContextMenuSetZH", CommandFlags.Redraw)]
-        public void gettrunks()//自定义右键菜单
+        public void AddContextMenuSetZH()//自定义右键菜单
         {
             if (bDefMenuAdded)
                 return;

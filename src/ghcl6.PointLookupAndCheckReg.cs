@@ -86,7 +86,7 @@ namespace garsarex
             }
             return resstr;
         }
-        public static GHCLENT loadnames(Point3d p3d, double tol = 0.002)
+        public static GHCLENT GetEntityAtPoint(Point3d p3d, double tol = 0.002)
         {
             GHCLENT ghclent = null;
             Document doc = AcApp.DocumentManager.MdiActiveDocument;

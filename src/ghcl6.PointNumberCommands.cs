@@ -55,7 +55,7 @@ namespace garsarex
                 gridDH.updateDHDataGridView(dhs);
             }
         }
-        public List<GHCLENT> closeghdhs()
+        public List<GHCLENT> GetDHs()
         {
             List<GHCLENT> dhs = new List<GHCLENT>();
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -87,9 +87,9 @@ namespace garsarex
         [CommandMethod("DH", CommandFlags.Modal)]
         public void DH()
         {
-            List<GHCLENT> listBDs = this.closeghdhs();
+            List<GHCLENT> listBDs = this.GetDHs();
             List<GHCLENT> listZHs = this.GetZHs();
-            List<GHCLENT> listads = this.closezhs();
+            List<GHCLENT> listads = this.GetBuildingLines();
             double dhheihgt = 18;
             if(listZHs.Count > 0)
             {
@@ -188,9 +188,9 @@ namespace garsarex
         [CommandMethod("BDH", CommandFlags.Modal)]
         public void BDH()
         {
-             List<GHCLENT> listBDs = this.closeghdhs();
+             List<GHCLENT> listBDs = this.GetDHs();
              List<GHCLENT> listZHs = this.GetZHs();
-             List<GHCLENT> listads = this.closezhs();
+             List<GHCLENT> listads = this.GetBuildingLines();
              double dhheihgt = 18;
              if(listZHs.Count > 0)
              {
@@ -392,7 +392,7 @@ namespace garsarex
             }
             return axiss;
         }
-        public List<GHCLENT> closezhs()
+        public List<GHCLENT> GetBuildingLines()
         {
             List<GHCLENT> axis = new List<GHCLENT>();
 
@@ -453,7 +453,7 @@ namespace garsarex
         {
              List<GHCLENT> listZHs = this.GetZHs();
              listZHs.Sort((x, y) => x.order.CompareTo(y.order));
-             List<GHCLENT> listBDs = this.closeghdhs().FindAll(x => x.dh.IsInt());
+             List<GHCLENT> listBDs = this.GetDHs().FindAll(x => x.dh.IsInt());
 
              Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
              using (DocumentLock docLock = doc.LockDocument())

@@ -45,8 +45,8 @@ namespace garsarex
                     string type2 = "";
                     string zh1 = "";
                     string zh2 = "";
-                    GHCLENT ghent1 = loadnames(ghent.point1, 0.003);
-                    GHCLENT ghent2 = loadnames(ghent.point2, 0.003);
+                    GHCLENT ghent1 = GetEntityAtPoint(ghent.point1, 0.003);
+                    GHCLENT ghent2 = GetEntityAtPoint(ghent.point2, 0.003);
                     if (ghent1 != null) { type1 = ghent1.type; zh1 = ghent1.zh; }
                     if (ghent2 != null) { type2 = ghent2.type; zh2 = ghent2.zh; }
 

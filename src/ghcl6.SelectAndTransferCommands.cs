@@ -261,7 +261,7 @@ namespace garsarex
                 trans.Commit();
             }
         }
-        public static List<GHCLENT> sortpolylines(Database db)
+        public static List<GHCLENT> GetTaggedEntities(Database db)
         {
             List<GHCLENT> result = new List<GHCLENT>();
 
@@ -457,7 +457,7 @@ namespace garsarex
             using (outdoc.LockDocument())
             {
                 Database db = outdoc.Database;
-                list2 = sortpolylines(db);
+                list2 = GetTaggedEntities(db);
             }
             List<GHCLENT> notExists = new List<GHCLENT>();
             List<ObjectId> notExist_Ids = new List<ObjectId>();

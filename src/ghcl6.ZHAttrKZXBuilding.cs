@@ -465,7 +465,7 @@ namespace garsarex
                 Database db = doc.Database;
                 Transaction trans = db.TransactionManager.StartTransaction();
 
-                setchdhs();
+                ClosePolylines();
 
                 List<Polyline> bdsPls = db.GetEntsInModelSpace<Polyline>().Where(b => b.Closed && b.Area < 5000).ToList();
                 foreach (GHCLENT zh in ZHTreeView.zhs)
@@ -510,7 +510,7 @@ namespace garsarex
                 doc.Editor.WriteMessage("\n共取" + ghs.Count.ToString() + "个建筑关联块");
             }
             showZH();
-            buildnames();
+            ZTWriteAxisNumber();
         }
         public void collectBuildings()//取经济技术指标所有块
         {

@@ -12,7 +12,7 @@ namespace garsarex
     public partial class ghcl6
     {
         [CommandMethod("ZTWriteAxisNumber", CommandFlags.Redraw)]
-        public static void buildnames()
+        public static void ZTWriteAxisNumber()
         {
             WriteAxisNumberZTforModeSpc();
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;

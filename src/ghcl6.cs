@@ -88,7 +88,7 @@ namespace garsarex
             {
                 cadApp.DocumentManager.MdiActiveDocument.Editor.PointMonitor += new PointMonitorEventHandler(ed_PointMonitor);
 
-                gettrunks();
+                AddContextMenuSetZH();
 
                 bDefMenuAdded = true;
             }
@@ -214,7 +214,7 @@ namespace garsarex
             {
                 showZH();
                 bZHInited = true;
-                gettrunks();
+                AddContextMenuSetZH();
             }
         }
 

@@ -463,10 +463,10 @@ namespace garsarex
             List<Entity> enreturn = new List<Entity>();//用于存储返回实体
             List<Entity> ldbText = new List<Entity>();//用于存储文字
 
-            Document ed = Application.DocumentManager.MdiActiveDocument; //当前图形文件
-            Database acCurDb = ed.Database;//当前图形数据库
-            Editor aced = ed.Editor;//当前图形编辑器
-            using (DocumentLock l = ed.LockDocument())
+            Document doc = Application.DocumentManager.MdiActiveDocument; //当前图形文件
+            Database acCurDb = doc.Database;//当前图形数据库
+            Editor ed = doc.Editor;//当前图形编辑器
+            using (DocumentLock l = doc.LockDocument())
             {
                 Transaction acTrans = acCurDb.TransactionManager.StartTransaction();//启动事务
                 try
@@ -486,7 +486,7 @@ namespace garsarex
 
                     type = type.ToUpper();//全大写，防止误判
 
-                    PromptSelectionResult selRes = aced.SelectFence(pt3ds);//在周围抓取点
+                    PromptSelectionResult selRes = ed.SelectFence(pt3ds);//在周围抓取点
                     if (selRes.Status == PromptStatus.OK)
                     {
                         foreach (ObjectId acObjId in selRes.Value.GetObjectIds())

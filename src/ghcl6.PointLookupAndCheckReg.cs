@@ -26,7 +26,7 @@ namespace garsarex
             Editor editor = doc.Editor;
             using (DocumentLock dl = doc.LockDocument())
             {
-                Transaction ttt = db.TransactionManager.StartTransaction();
+                Transaction tr = db.TransactionManager.StartTransaction();
                 List<Entity> es = GetEntitiesAtPoint(p3d, "ALL", tol);
                 List<string> ss = new List<string>();
                 if (es != null && es.Count > 0)
@@ -82,7 +82,7 @@ namespace garsarex
                         resstr = "";
                     }
                 }
-                ttt.Commit();
+                tr.Commit();
             }
             return resstr;
         }
@@ -93,7 +93,7 @@ namespace garsarex
             Database db = doc.Database;
             using (DocumentLock dl = doc.LockDocument())
             {
-                Transaction ttt = db.TransactionManager.StartTransaction();
+                Transaction tr = db.TransactionManager.StartTransaction();
                 List<Entity> es = GetEntitiesAtPoint(p3d, "ALL", tol);
                 List<GHCLENT> gs = new List<GHCLENT>();
                 if (es != null && es.Count > 0)
@@ -152,7 +152,7 @@ namespace garsarex
                         ghclent = llss.First();
                     }
                 }
-                ttt.Commit();
+                tr.Commit();
             }
             return ghclent;
         }
@@ -163,7 +163,7 @@ namespace garsarex
             Database db = doc.Database;
             using (DocumentLock dl = doc.LockDocument())
             {
-                Transaction ttt = db.TransactionManager.StartTransaction();
+                Transaction tr = db.TransactionManager.StartTransaction();
                 List<Entity> es = GetEntitiesAtPoint(p3d, "ALL", tol);
                 List<GHCLENT> gs = new List<GHCLENT>();
                 if (es != null && es.Count > 0)
@@ -186,7 +186,7 @@ namespace garsarex
                         resstr = llss.First().zh;
                     }
                 }
-                ttt.Commit();
+                tr.Commit();
             }
             return resstr;
         }
@@ -197,7 +197,7 @@ namespace garsarex
             Point3d pointa = new Point3d();
             using (DocumentLock dl = doc.LockDocument())
             {
-                Transaction ttt = db.TransactionManager.StartTransaction();
+                Transaction tr = db.TransactionManager.StartTransaction();
                 try
                 {
                     List<Entity> es = GetEntitiesAtPoint(p3d, "L+PL", tol);
@@ -302,7 +302,7 @@ namespace garsarex
                     ex.ToString();
                 }
 
-                ttt.Commit();
+                tr.Commit();
             }
             return pointa;
         }
@@ -372,33 +372,33 @@ namespace garsarex
         public static void SelectTextInCircle()
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            List<ObjectId> jhs = new List<ObjectId>();
+            List<ObjectId> selectedIds = new List<ObjectId>();
             using (DocumentLock dl = doc.LockDocument())
             {
                 Database db = doc.Database;
                 Editor editor = doc.Editor;
 
-                Transaction ttt = db.TransactionManager.StartTransaction();
-                List<DBText> tollppp = db.GetEntsInModelSpace<DBText>().Select(b => b).ToList();
-                List<Circle> cirlist = db.GetEntsInModelSpace<Circle>().Select(b => b).ToList();
-                foreach (DBText item in tollppp)
+                Transaction tr = db.TransactionManager.StartTransaction();
+                List<DBText> texts = db.GetEntsInModelSpace<DBText>().ToList();
+                List<Circle> circles = db.GetEntsInModelSpace<Circle>().ToList();
+                foreach (DBText item in texts)
                 {
                     Point3d p3d = item.Position;
-                    double bg = item.Height;
-                    foreach (Circle cirlist1 in cirlist)
+                    double height = item.Height;
+                    foreach (Circle circle in circles)
                     {
-                        Point3d circenter = cirlist1.Center;
-                        double circleradiu = cirlist1.Radius;
-                        if (circenter.DistanceTo(p3d) < bg && circleradiu < bg)
+                        Point3d circenter = circle.Center;
+                        double circleradiu = circle.Radius;
+                        if (circenter.DistanceTo(p3d) < height && circleradiu < height)
                         {
-                            jhs.Add(item.ObjectId);
+                            selectedIds.Add(item.ObjectId);
                             break;
                         }
                     }
                 }
-                editor.WriteMessage("\n共选择" + jhs.Count.ToString() + "个圆内文字。");
-                editor.SetImpliedSelection(jhs.ToArray());
-                ttt.Commit();
+                editor.WriteMessage("\n共选择" + selectedIds.Count.ToString() + "个圆内文字。");
+                editor.SetImpliedSelection(selectedIds.ToArray());
+                tr.Commit();
             }
 
         }

@@ -90,10 +90,10 @@ namespace garsarex
             List<GHCLENT> listBDs = this.GetDHs();
             List<GHCLENT> listZHs = this.GetZHs();
             List<GHCLENT> listads = this.GetBuildingLines();
-            double dhheihgt = 18;
+            double dhHeight = 18;
             if(listZHs.Count > 0)
             {
-                dhheihgt = listZHs[0].textHeight;
+                dhHeight = listZHs[0].textHeight;
             }
 
             int maxdh = 0;
@@ -155,7 +155,7 @@ namespace garsarex
                     string zh = FindZHAtPoint(listads, ptRotate);
                     if (isauto)
                     {
-                        this.InsertDH(ptRotate, stringResult, zh, dhheihgt);
+                        this.InsertDH(ptRotate, stringResult, zh, dhHeight);
                         PromptStringOptions stringOpts1 = new PromptStringOptions("\n点位" + stringResult + "生成成功!" + "\n手工输入下一个点号");
                         stringOpts1.AllowSpaces = false;
                         string stringResult1 = ed.GetString(stringOpts1).StringResult;
@@ -170,7 +170,7 @@ namespace garsarex
                     {
                         string a = (dh < 10 && wdh != "") ? "0" : "";
                         a = wdh + a + dh.ToString();
-                        this.InsertDH(ptRotate, a, zh, dhheihgt);
+                        this.InsertDH(ptRotate, a, zh, dhHeight);
                         pntOpts.Message = "\n点位" + a + "生成成功!";
                         dh = dh + 1;
                         a = (dh < 10 && wdh != "") ? "0" : "";
@@ -182,7 +182,7 @@ namespace garsarex
             }
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
-                Application.ShowAlertDialog("插入点号出错了"+((object)ex).ToString());
+                Application.ShowAlertDialog("插入点号出错了"+ex.ToString());
             }
         }
         [CommandMethod("BDH", CommandFlags.Modal)]
@@ -191,10 +191,10 @@ namespace garsarex
              List<GHCLENT> listBDs = this.GetDHs();
              List<GHCLENT> listZHs = this.GetZHs();
              List<GHCLENT> listads = this.GetBuildingLines();
-             double dhheihgt = 18;
+             double dhHeight = 18;
              if(listZHs.Count > 0)
              {
-                 dhheihgt = listZHs[0].textHeight;
+                 dhHeight = listZHs[0].textHeight;
              }
 
             try
@@ -216,7 +216,7 @@ namespace garsarex
                 {
                     Point3d ptRotate = pntRes.Value;
                     string zh = FindZHAtPoint(listads, ptRotate);
-                    this.InsertDH(ptRotate,stringResult,zh,dhheihgt);
+                    this.InsertDH(ptRotate,stringResult,zh,dhHeight);
                     PromptStringOptions stringOpts1 = new PromptStringOptions("\n点位" + stringResult + "生成成功!" + "\n输入下一个点号");
                     stringOpts1.AllowSpaces = false;
                     string stringResult1 = ed.GetString(stringOpts1).StringResult;
@@ -230,7 +230,7 @@ namespace garsarex
             }
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
             {
-                Application.ShowAlertDialog("补点号出错了"+((object)ex).ToString());
+                Application.ShowAlertDialog("补点号出错了"+ex.ToString());
             }
 
         }
@@ -267,7 +267,7 @@ namespace garsarex
                 }
                 catch (Autodesk.AutoCAD.Runtime.Exception ex)
                 {
-                    Tools.WriteMessageWithReturn(ed, ((object)ex).ToString() + "\n");
+                    Tools.WriteMessageWithReturn(ed, ex.ToString() + "\n");
 
                 }
 

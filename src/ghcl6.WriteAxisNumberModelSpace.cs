@@ -61,7 +61,7 @@ namespace garsarex
 
                 #region 提取所有线
                 //从图中所有的线里，进行筛选::如原图的图签框，表格线，文本框框等---也可以是统计图中块轴线数据时保存的--记录线
-                List<Line> lineAll = db.GetEntsInModelSpace<Line>().Select(b => b).ToList();
+                List<Line> lineAll = db.GetEntsInModelSpace<Line>().ToList();
                 List<Line> lineRight = new List<Line>();
                 List<GHCLENT> outDT = new List<GHCLENT>();
                 foreach (Polyline nextpoly in db.GetEntsInModelSpace<Polyline>().Where(b => b.NumberOfVertices == 2).ToList())

@@ -104,7 +104,7 @@ namespace garsarex
                                 var blkAxis = axisframe.Where(b => b.Name == axisnumBlkName).ToList();
                                 var lxp = new List<Line>();
                                 var lxpf = new List<Line>();
-                                var yzc = new GHCLENT(br.ObjectId);
+                                var blockEnt = new GHCLENT(br.ObjectId);
                                 var gs = new List<GHCLENT>();
                                 if (blkAxis.Count > 0)
                                 {
@@ -116,10 +116,10 @@ namespace garsarex
                                         if (pl != null && pl.NumberOfVertices == 2)
                                         {
                                             pxClean.Add(pl);
-                                            DBObjectCollection db = new DBObjectCollection();
-                                            pl.Explode(db);
+                                            DBObjectCollection pieces = new DBObjectCollection();
+                                            pl.Explode(pieces);
                                             Line l = new Line();
-                                            foreach (var u in db)
+                                            foreach (var u in pieces)
                                             {
                                                 if (u.GetType() == typeof(Line))
                                                 {
@@ -159,16 +159,16 @@ namespace garsarex
                                             where b.Length * bs > 0.3
                                             select b).ToList();
 
-                                    var oia = (from b
+                                    var axisMarkIds = (from b
                                                in LinqToCAD.GetEntsInModelSpace<BlockReference>(d)
                                                where b.LayerId == noprintlayer
                                                select b.ObjectId).ToList();
-                                    yzc.readTag();
-                                    if (Tools.IsNullOrWhiteSpace(yzc.axis) || oia.Count < noms + 1)
+                                    blockEnt.readTag();
+                                    if (Tools.IsNullOrWhiteSpace(blockEnt.axis) || axisMarkIds.Count < noms + 1)
                                     {
-                                        yzc.axis = "has";
-                                        yzc.type = Tools.IsNullOrWhiteSpace(yzc.type) ? GHCLENT.type_building_axis : yzc.type;
-                                        yzc.writeTag();
+                                        blockEnt.axis = "has";
+                                        blockEnt.type = Tools.IsNullOrWhiteSpace(blockEnt.type) ? GHCLENT.type_building_axis : blockEnt.type;
+                                        blockEnt.writeTag();
                                         foreach (BlockReference blockobj in blkAxis)
                                         {
                                             string axisnum = "";
@@ -330,10 +330,10 @@ namespace garsarex
                                         if (pl != null && pl.NumberOfVertices == 2)
                                         {
                                             pxClean.Add(pl);
-                                            DBObjectCollection db = new DBObjectCollection();
-                                            pl.Explode(db);
+                                            DBObjectCollection pieces = new DBObjectCollection();
+                                            pl.Explode(pieces);
                                             Line l = new Line();
-                                            foreach (var u in db)
+                                            foreach (var u in pieces)
                                             {
                                                 if (u.GetType() == typeof(Line))
                                                 {
@@ -372,16 +372,16 @@ namespace garsarex
                                             in lxp
                                             where b.Length * bs > 0.3
                                             select b).ToList();
-                                    var oia = (from b
+                                    var axisMarkIds = (from b
                                                in LinqToCAD.GetEntsInModelSpace<Circle>(d)
                                                where b.LayerId == noprintlayer
                                                select b.ObjectId).ToList();
-                                    yzc.readTag();
-                                    if (Tools.IsNullOrWhiteSpace(yzc.axis) || oia.Count < noms + 1)
+                                    blockEnt.readTag();
+                                    if (Tools.IsNullOrWhiteSpace(blockEnt.axis) || axisMarkIds.Count < noms + 1)
                                     {
-                                        yzc.axis = "has";
-                                        yzc.type = Tools.IsNullOrWhiteSpace(yzc.type) ? GHCLENT.type_building_axis : yzc.type;
-                                        yzc.writeTag();
+                                        blockEnt.axis = "has";
+                                        blockEnt.type = Tools.IsNullOrWhiteSpace(blockEnt.type) ? GHCLENT.type_building_axis : blockEnt.type;
+                                        blockEnt.writeTag();
                                         foreach (Circle c in referCircle)
                                         {
                                             //插入轴线演示图
@@ -457,43 +457,43 @@ namespace garsarex
                                     }
                                 }
                                 //尝试生成轴线
-                                var lxp0 = (from b
+                                var axisNames = (from b
                                         in gs
                                         group b by b.axis into g
                                         select g.First().axis).ToList();
-                                foreach (var axisname in lxp0)
+                                foreach (var axisname in axisNames)
                                 {
-                                    var zgd = (from b
+                                    var axisLines = (from b
                                                in gs
                                                where b.axis == axisname
                                                let c = b.objId.GetObject(OpenMode.ForRead) as Line
                                                orderby c.Length descending
                                                select new { b, line = c } into a
                                                select new { line = a.line, p1x = a.line.StartPoint.X, p1y = a.line.StartPoint.Y, p2x = a.line.EndPoint.X, p2y = a.line.EndPoint.Y }).ToList();
-                                    if (zgd.Count > 1)
+                                    if (axisLines.Count > 1)
                                     {
-                                        var firl = zgd[0].line;
-                                        var lastl = zgd[1].line;
+                                        var firl = axisLines[0].line;
+                                        var lastl = axisLines[1].line;
                                         if (firl.Length > lastl.Length * 2 && firl.Length > 25)
                                         {
                                             //删除全部多余数据
-                                            for (int i = zgd.Count - 1; i > 0; i--)
+                                            for (int i = axisLines.Count - 1; i > 0; i--)
                                             {
-                                                var tmpline = zgd[i].line;
+                                                var tmpline = axisLines[i].line;
                                                 if (!tmpline.IsWriteEnabled) tmpline.UpgradeOpen();
                                                 tmpline.Erase();
                                             }
                                         }
                                         else
                                         {
-                                            var min_p1x = zgd.Min(b => b.p1x);
-                                            var min_p1y = zgd.Min(b => b.p1y);
-                                            var min_p2x = zgd.Min(b => b.p2x);
-                                            var min_p2y = zgd.Min(b => b.p2y);
-                                            var max_p1x = zgd.Max(b => b.p1x);
-                                            var max_p1y = zgd.Max(b => b.p1y);
-                                            var max_p2x = zgd.Max(b => b.p2x);
-                                            var max_p2y = zgd.Max(b => b.p2y);
+                                            var min_p1x = axisLines.Min(b => b.p1x);
+                                            var min_p1y = axisLines.Min(b => b.p1y);
+                                            var min_p2x = axisLines.Min(b => b.p2x);
+                                            var min_p2y = axisLines.Min(b => b.p2y);
+                                            var max_p1x = axisLines.Max(b => b.p1x);
+                                            var max_p1y = axisLines.Max(b => b.p1y);
+                                            var max_p2x = axisLines.Max(b => b.p2x);
+                                            var max_p2y = axisLines.Max(b => b.p2y);
                                             var se_min_x = min_p1x < min_p2x ? min_p1x : min_p2x;
                                             var se_min_y = min_p1y < min_p2y ? min_p1y : min_p2y;
                                             var se_max_x = max_p1x > max_p2x ? max_p1x : max_p2x;
@@ -516,9 +516,9 @@ namespace garsarex
                                                 l.LayerId = noprintlayer;
                                                 d.AddToModelSpace(l);
                                                 new GHCLENT(l.ObjectId) { type = GHCLENT.type_building_axis, axis = axisname, zh = currzh }.writeTag();
-                                                for (int i = zgd.Count - 1; i > -1; i--)
+                                                for (int i = axisLines.Count - 1; i > -1; i--)
                                                 {
-                                                    var tmpline = zgd[i].line;
+                                                    var tmpline = axisLines[i].line;
                                                     if (!tmpline.IsWriteEnabled) tmpline.UpgradeOpen();
                                                     tmpline.Erase();
                                                 }

@@ -119,29 +119,29 @@ namespace garsarex
                 PromptCornerOptions pco = new PromptCornerOptions("\n获取出图比例：框选仅包含所有出图要素的范围,请输入第二点", 平面基点);
                 PromptPointResult 参照点 = ed.GetCorner(pco);
                 if (参照点.Status != PromptStatus.OK) { return; }
-                Point3d rr = 参照点.Value;
-                double w = Math.Abs(平面基点.X - rr.X);
-                double h = Math.Abs(平面基点.Y - rr.Y);
+                Point3d corner = 参照点.Value;
+                double w = Math.Abs(平面基点.X - corner.X);
+                double h = Math.Abs(平面基点.Y - corner.Y);
                 double l = w > h ? w : h;
                 double s = w > h ? h : w;
-                string ss = "";
+                string paperSize = "";
                 if (l > 380 || s > 240)
                 {
-                    ss = "A2";
+                    paperSize = "A2";
                     if (l > 502 || s > 380)
                     {
-                        ss = "A1";
+                        paperSize = "A1";
                         if (l > 734 || s > 554)
                         {
-                            ss = "A0";
+                            paperSize = "A0";
                         }
                     }
                 }
                 else
                 {
-                    ss = "A3";
+                    paperSize = "A3";
                 }
-                ed.WriteMessage("\n推荐出图图纸尺寸：  " + ss);
+                ed.WriteMessage("\n推荐出图图纸尺寸：  " + paperSize);
                 trans.Commit();
             }
 
@@ -302,12 +302,12 @@ namespace garsarex
 
                             if (b.GetType() == typeof(DBText))
                             {
-                                DBText dad = b as DBText;
-                                if (dad.TextStyleId != id_ts_1 && dad.TextStyleId != id_ts_3)
+                                DBText text = b as DBText;
+                                if (text.TextStyleId != id_ts_1 && text.TextStyleId != id_ts_3)
                                 {
-                                    if (!dad.IsWriteEnabled) dad.UpgradeOpen();
-                                    dad.TextStyleId = id_ts_1;
-                                    dad.DowngradeOpen();
+                                    if (!text.IsWriteEnabled) text.UpgradeOpen();
+                                    text.TextStyleId = id_ts_1;
+                                    text.DowngradeOpen();
                                     k++;
                                 }
 
@@ -315,12 +315,12 @@ namespace garsarex
                             }
                             if (b.GetType() == typeof(Polyline))
                             {
-                                Polyline p8d = b as Polyline;
-                                if (p8d.ConstantWidth != 0)
+                                Polyline pl = b as Polyline;
+                                if (pl.ConstantWidth != 0)
                                 {
-                                    if (!p8d.IsWriteEnabled) p8d.UpgradeOpen();
-                                    p8d.ConstantWidth = 0;
-                                    p8d.DowngradeOpen();
+                                    if (!pl.IsWriteEnabled) pl.UpgradeOpen();
+                                    pl.ConstantWidth = 0;
+                                    pl.DowngradeOpen();
                                     k++;
                                 }
 

@@ -241,10 +241,10 @@ namespace garsarex
                             continue;
                         }
                         Point3d pt = new Point3d(yy, xx, 0);
-                        string b_38 = GetZHAtPoint(pt, 0.1);
+                        string zh = GetZHAtPoint(pt, 0.1);
                         Dictionary<String, String> attr = new Dictionary<string, string>();
                         attr.Add("DH", dh);
-                        attr.Add("ZH", b_38);
+                        attr.Add("ZH", zh);
                         ObjectId oid_dwdh = db.CurrentSpaceId.InsertBlockReference(GHCLENT.layer_dw_dh, "dh", pt, new Scale3d(1), 0, attr);
                         BlockReference br = (BlockReference)oid_dwdh.GetObject(OpenMode.ForWrite);
                         if (!br.IsWriteEnabled) br.UpgradeOpen();
@@ -253,7 +253,7 @@ namespace garsarex
                         GHCLENT ghcl_dwdh = new GHCLENT(oid_dwdh);
                         ghcl_dwdh.objId = oid_dwdh;
                         ghcl_dwdh.dh = dh;
-                        ghcl_dwdh.zh = b_38;
+                        ghcl_dwdh.zh = zh;
                         ghcl_dwdh.type = GHCLENT.type_dwdh;
                         ghcl_dwdh.xx = dr["X"].ToString();
                         ghcl_dwdh.yy = dr["Y"].ToString();

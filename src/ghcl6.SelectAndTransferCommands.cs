@@ -37,11 +37,11 @@ namespace garsarex
             
             List<Entity> selectents = new List<Entity>(); 
             string selectdocname = "";
-            GHCLENT auxiliary = null;
+            GHCLENT selectedZH = null;
             string blockname = "";
             string blockfilename = "";
             double deltx = 0,delty = 0;
-            double xl = 0.001;
+            double scale = 0.001;
             using (doc.LockDocument())
             {
                 Database db = doc.Database;
@@ -54,14 +54,14 @@ namespace garsarex
                 }
                 ObjectId[] ids = selectAll.Value.GetObjectIds();
                 Transaction trans = db.TransactionManager.StartTransaction();
-                bool checkopen = false;
+                bool hasClosedPolyline = false;
                 foreach (ObjectId id in ids)
                 {
                     Entity ent = id.GetObject(OpenMode.ForRead) as Entity;
-                    if (ent != null && ent.GetType() == typeof(Polyline) && (ent as Polyline).Closed) { checkopen = true; break; }
+                    if (ent != null && ent.GetType() == typeof(Polyline) && (ent as Polyline).Closed) { hasClosedPolyline = true; break; }
                 }
                 trans.Commit();
-                if (!checkopen)
+                if (!hasClosedPolyline)
                 {
                     Application.ShowAlertDialog("当前选中集中无闭合多段线，请至少选中一个闭合多段线。");
                     return;
@@ -76,13 +76,13 @@ namespace garsarex
                 selectdocname = outselect.selectName;
                 if (selectdocname.IsNullOrWhiteSpace())
                     return;
-                auxiliary = outselect.selectZH;
-                if (auxiliary.text.IsNullOrWhiteSpace())
+                selectedZH = outselect.selectZH;
+                if (selectedZH.text.IsNullOrWhiteSpace())
                     return;
                 trans = db.TransactionManager.StartTransaction();
                 try
                 {
-                    clearGroup(db, auxiliary.text);
+                    clearGroup(db, selectedZH.text);
                     Point3d position = new Point3d(0, 0, 0);
                     List<double> selectxs = new List<double>();
                     List<double> selectys = new List<double>();
@@ -90,10 +90,10 @@ namespace garsarex
                     {
                         Entity ent = id.GetObject(OpenMode.ForRead) as Entity; 
                         if (ent == null) continue;
-                        addToGroup(db, auxiliary.text, id);
+                        addToGroup(db, selectedZH.text, id);
                         GHCLENT temp = new GHCLENT(id);
                         temp.setType(GHCLENT.type_building_axis);
-                        temp.zh = auxiliary.text;
+                        temp.zh = selectedZH.text;
                         Type type = ent.GetType();
                         if (type == typeof(Polyline) || type == typeof(DBText) || type == typeof(Line) || type == typeof(Autodesk.AutoCAD.DatabaseServices.Circle))
                         {
@@ -110,12 +110,12 @@ namespace garsarex
                     if (selectys.Count > 0 && selectxs.Count > 0)
                     {
                         position = new Point3d(selectxs.Min(),selectys.Min(),0);
-                        deltx = (selectxs.Max() - selectxs.Min()) / 2 * xl;
-                        delty = (selectys.Max() - selectys.Min()) / 2 * xl;
+                        deltx = (selectxs.Max() - selectxs.Min()) / 2 * scale;
+                        delty = (selectys.Max() - selectys.Min()) / 2 * scale;
                     }
                     
                     ObjectIdCollection objIds = new ObjectIdCollection(ids);
-                    blockname = GHCLENT.newBlockName(auxiliary.text, true);
+                    blockname = GHCLENT.newBlockName(selectedZH.text, true);
                     Database blockdb = new Database(false,true);
                     blockdb = db.Wblock(objIds, position);
                     blockfilename = System.IO.Path.GetTempPath() + blockname + ".dwg";
@@ -156,8 +156,8 @@ namespace garsarex
                         blockdb.CloseInput(true);
                         db.Insert(blockname, blockdb, false);
                         LayerTools.AddLayer(db, GHCLENT.layer_dw_axis);
-                        Point3d position = new Point3d(auxiliary.position.X - deltx, auxiliary.position.Y - delty, 0);
-                        ObjectId br = BlockTools.InsertBlockReference(Tools.GetModelSpaceId(db), GHCLENT.layer_dw_axis, blockname, position, new Scale3d(xl), auxiliary.rotation);
+                        Point3d position = new Point3d(selectedZH.position.X - deltx, selectedZH.position.Y - delty, 0);
+                        ObjectId br = BlockTools.InsertBlockReference(Tools.GetModelSpaceId(db), GHCLENT.layer_dw_axis, blockname, position, new Scale3d(scale), selectedZH.rotation);
                         if (br.IsValid)
                         {
                             Autodesk.AutoCAD.DatabaseServices.BlockReference dbRef = br.GetObject(OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.BlockReference;
@@ -175,9 +175,9 @@ namespace garsarex
                                     selectids.Add(id);
                                     GHCLENT temp = new GHCLENT(id);
                                     temp.setType(GHCLENT.type_building_single_axis);
-                                    temp.zh = auxiliary.text;
+                                    temp.zh = selectedZH.text;
                                     temp.writeTag();
-                                    addToGroup(db, ZHTreeView.getGroupNameFromZHList(auxiliary.text), id);
+                                    addToGroup(db, ZHTreeView.getGroupNameFromZHList(selectedZH.text), id);
                                     addToGroup(db, blockname, id);
                                 }
                             }
@@ -193,8 +193,8 @@ namespace garsarex
 
                 trans.Commit();
             }
-            if (auxiliary != null)
-                ZHTreeView.ZoomToZH(auxiliary,null);
+            if (selectedZH != null)
+                ZHTreeView.ZoomToZH(selectedZH,null);
             showZH();
 
         }

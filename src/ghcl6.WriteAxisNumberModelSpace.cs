@@ -141,7 +141,7 @@ namespace garsarex
 
                                 if (len1 <= 40 || len2 <= 40)
                                 {
-                                    string tt = "";
+                                    string axisText = "";
                                     if (bitem2.AttributeCollection.Count == 1)
                                     {
 
@@ -150,12 +150,12 @@ namespace garsarex
                                             AttributeReference attRef = tr.GetObject(id, OpenMode.ForRead) as AttributeReference;
                                             if (attRef != null)
                                             {
-                                                tt = attRef.TextString;
+                                                axisText = attRef.TextString;
                                             }
                                         }
 
                                     }
-                                    if (!tt.IsNullOrWhiteSpace())
+                                    if (!axisText.IsNullOrWhiteSpace())
                                     {
                                         Line newposLine = nextlineRr.Clone() as Line;
                                         newposLine.LayerId = noprintlayer;
@@ -163,7 +163,7 @@ namespace garsarex
                                         GHCLENT data = new GHCLENT(newposLine.ObjectId);
                                         data.readTag();
                                         data.type = GHCLENT.type_building_axis;
-                                        data.axis = tt;
+                                        data.axis = axisText;
                                         data.writeTag();
                                         outDT.Add(data);
 

@@ -53,21 +53,21 @@ namespace garsarex
                 int writtenaxis = 0;
                 List<Entity> all = (from Entity t in acDb.GetEntsInModelSpace() where t.GetType() == typeof(Line) || t.GetType() == typeof(Polyline) || t.GetType() == typeof(Arc) select t).ToList();
                 List<Polyline> pls = (from Polyline s in acDb.GetEntsInModelSpace<Polyline>() select s).ToList();
-                List<GHCLENT> bldr = new List<GHCLENT>();
+                List<GHCLENT> extents = new List<GHCLENT>();
                 foreach (Polyline pl in pls)
                 {
                     GHCLENT de = new GHCLENT(pl.ObjectId);
                     de.readTag();
                     if (de.type == GHCLENT.type_building_single_extent)
                     {
-                        bldr.Add(de);
+                        extents.Add(de);
                     }
                 }
-                if (bldr.Count > 0)
+                if (extents.Count > 0)
                 {
-                    foreach (GHCLENT geh in bldr)
+                    foreach (GHCLENT extent in extents)
                     {
-                        Polyline plr = geh.objId.GetObject(OpenMode.ForRead) as Polyline;
+                        Polyline plr = extent.objId.GetObject(OpenMode.ForRead) as Polyline;
                         Extents3d ext3d = plr.GeometricExtents;
                         List<Entity> axis = (from Entity b in all where b.GeometricExtents.MinPoint.X >= ext3d.MinPoint.X && b.GeometricExtents.MinPoint.Y >= ext3d.MinPoint.Y && b.GeometricExtents.MinPoint.X <= ext3d.MaxPoint.X && b.GeometricExtents.MinPoint.Y <= ext3d.MaxPoint.Y || b.GeometricExtents.MaxPoint.X >= ext3d.MinPoint.X && b.GeometricExtents.MaxPoint.Y >= ext3d.MinPoint.Y && b.GeometricExtents.MaxPoint.X <= ext3d.MaxPoint.X && b.GeometricExtents.MaxPoint.Y <= ext3d.MaxPoint.Y select b).ToList();
                         if (axis.Count > 0)
@@ -81,7 +81,7 @@ namespace garsarex
 
                                 if (de.zh.IsNullOrWhiteSpace())
                                 {
-                                    de.zh = geh.zh;
+                                    de.zh = extent.zh;
                                     de.writeTag();
                                     writtenaxis++;
                                 }
@@ -90,7 +90,7 @@ namespace garsarex
                     }
 
                 }
-                ed.WriteMessage("\n有幢范围 " + bldr.Count.ToString() + "个；赋幢号实体" + writtenaxis.ToString() + "个。");
+                ed.WriteMessage("\n有幢范围 " + extents.Count.ToString() + "个；赋幢号实体" + writtenaxis.ToString() + "个。");
                 trans.Commit();
             }
 

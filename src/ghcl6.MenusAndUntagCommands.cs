@@ -310,7 +310,7 @@ namespace garsarex
                                 }
                             }
                             //循环开始
-                            int isfz = 0;
+                            int count = 0;
                             ed.WriteMessage("\n");
                             foreach (ObjectId item in lstId)
                             {
@@ -324,7 +324,7 @@ namespace garsarex
                                     if (zh.isZH())//读取道路和城市绿地
                                     {
                                         zh.clearTag();
-                                        isfz++;
+                                        count++;
                                     }
 
                                     removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
@@ -337,7 +337,7 @@ namespace garsarex
                                     ed.WriteMessage("跳过非幢号文字实体\n");
                                 }
                             }
-                            ed.WriteMessage("取消" + isfz.ToString() + "个幢号文字\n");
+                            ed.WriteMessage("取消" + count.ToString() + "个幢号文字\n");
                         }
                     }
                     else
@@ -381,7 +381,7 @@ namespace garsarex
                         List<ObjectId> lstId = selRes.Value.GetObjectIds().ToList();//建立实体id列表
                         if (lstId.Count > 0)//循环开始
                         {
-                            int isfz = 0;
+                            int count = 0;
                             foreach (ObjectId item in lstId)
                             {
                                 Entity ent = item.GetObject(OpenMode.ForRead) as Entity;
@@ -391,7 +391,7 @@ namespace garsarex
                                 if (!Tools.IsNullOrWhiteSpace(zh.type))
                                 {
                                     zh.clearTag();
-                                    isfz++;
+                                    count++;
                                     removeFromGroup(db, ZHTreeView.groupNameZH, zh.objId);
                                     removeFromGroup(db, zh.objId.Handle.ToString(), zh.objId);
                                     removeFromGroup(db, ZHTreeView.getGroupNameFromZHList(zh.zh), zh.objId);
@@ -400,7 +400,7 @@ namespace garsarex
                                     ed.WriteMessage("\n取消选中的规划测量属性:" + zh.type + "\n");
                                 }
                             }
-                            ed.WriteMessage("取消" + isfz.ToString() + "个规划测量属性\n");
+                            ed.WriteMessage("取消" + count.ToString() + "个规划测量属性\n");
                         }
                     }
                     else

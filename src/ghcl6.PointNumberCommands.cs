@@ -89,7 +89,7 @@ namespace garsarex
         {
             List<GHCLENT> listBDs = this.GetDHs();
             List<GHCLENT> listZHs = this.GetZHs();
-            List<GHCLENT> listads = this.GetBuildingLines();
+            List<GHCLENT> buildingLines = this.GetBuildingLines();
             double dhHeight = 18;
             if(listZHs.Count > 0)
             {
@@ -152,7 +152,7 @@ namespace garsarex
                 while (pntRes.Status == PromptStatus.OK)
                 {
                     Point3d ptRotate = pntRes.Value;
-                    string zh = FindZHAtPoint(listads, ptRotate);
+                    string zh = FindZHAtPoint(buildingLines, ptRotate);
                     if (isauto)
                     {
                         this.InsertDH(ptRotate, stringResult, zh, dhHeight);
@@ -190,7 +190,7 @@ namespace garsarex
         {
              List<GHCLENT> listBDs = this.GetDHs();
              List<GHCLENT> listZHs = this.GetZHs();
-             List<GHCLENT> listads = this.GetBuildingLines();
+             List<GHCLENT> buildingLines = this.GetBuildingLines();
              double dhHeight = 18;
              if(listZHs.Count > 0)
              {
@@ -215,7 +215,7 @@ namespace garsarex
                 while (pntRes.Status == PromptStatus.OK)
                 {
                     Point3d ptRotate = pntRes.Value;
-                    string zh = FindZHAtPoint(listads, ptRotate);
+                    string zh = FindZHAtPoint(buildingLines, ptRotate);
                     this.InsertDH(ptRotate,stringResult,zh,dhHeight);
                     PromptStringOptions stringOpts1 = new PromptStringOptions("\n点位" + stringResult + "生成成功!" + "\n输入下一个点号");
                     stringOpts1.AllowSpaces = false;
@@ -274,12 +274,12 @@ namespace garsarex
                 tr.Commit();
             }
         }
-        public string FindZHAtPoint(List<GHCLENT> listBDs, Point3d pt)
+        public string FindZHAtPoint(List<GHCLENT> buildingLines, Point3d pt)
         {
             string zh = "";
             Tolerance tol = new Tolerance(0.1, 0.1);
 
-            foreach (GHCLENT adh in listBDs)
+            foreach (GHCLENT adh in buildingLines)
             {
                 foreach (Point3d aPt in adh.listPoints)
                 {
@@ -289,8 +289,8 @@ namespace garsarex
                     }
                 }
             }
-            listBDs.Sort((x, y) => x.area.CompareTo(y.area));
-            foreach (GHCLENT aght in listBDs)
+            buildingLines.Sort((x, y) => x.area.CompareTo(y.area));
+            foreach (GHCLENT aght in buildingLines)
             {
                 int rt = PointIsInPolyline.PtRelationToPoly(aght.pExLine, pt, 0.01);
                 if (rt != -1)
